@@ -1,0 +1,42 @@
+using UnityEngine;
+using Zenject;
+
+using TellaDor.Services;
+using TellaDor.Services.EnvironmentService;
+
+public class DeformableSurfaceLight : MonoBehaviour
+{
+    IEnvironmentService _envService;
+    Light _light;
+
+    [Inject]
+    void Inject(IOrchestrator o, IEnvironmentService e)
+    {
+        _envService = e;
+        _envService.OnEnvConfiguration += OnEnvConfiguration;
+
+        _light = gameObject.GetComponent<Light>();
+    }
+
+    void OnEnvConfiguration(IEnvironmentConfiguration environmentConfiguration)
+    {
+        if(environmentConfiguration.CurrentDaytime == DayTimeType.Day && environmentConfiguration.CurrentWeather == WeatherType.Dry)
+        {
+            EnabledLight(true);
+        }
+        else
+        {
+            EnabledLight(false);
+        }
+    }
+
+    void EnabledLight(bool enabled)
+    {
+        _light.enabled = enabled;
+    }
+
+    void OnDestroy()
+    {
+        _envService.OnEnvConfiguration -= OnEnvConfiguration;
+    }
+}

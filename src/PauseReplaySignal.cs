@@ -1,0 +1,9 @@
+using UnityEngine;
+using Zenject;
+
+/// <summary>
+/// Marker signal with no payload.
+/// </summary>
+public class PauseReplaySignal
+{
+}

@@ -1,0 +1,150 @@
+using System;
+using System.Collections.Generic;
+using System.Xml.Serialization;
+using UnityEngine;
+
+[Serializable]
+public class TSConnectorOtherPoints
+{
+	/// <summary>
+	/// All three start at -1, outside any array index, so an unassigned reference points at no
+	/// lane, connector or point.
+	/// </summary>
+	[XmlElement("lane")]
+	public int lane = -1;
+
+	[XmlElement("connector")]
+	public int connector = -1;
+
+	[XmlElement("pointIndex")]
+	public int pointIndex = -1;
+}
+[Serializable]
+public partial class TSLaneInfo
+{
+	public enum LaneTypeInfo
+	{
+		Bridge,
+		AdjacentLanesToTheLeft,
+		Ceiling
+	}
+
+	public enum VehicleType
+	{
+		Taxi,
+		Bus,
+		Light,
+		Medium,
+		Heavy,
+		Train,
+		Heavy_Machinery,
+		Pedestrians,
+		BRT_Bus,
+		user_Taxi,
+		user_Bus,
+		user_Light,
+		user_Medium,
+		user_Heavy,
+		user_Train,
+		user_Heavy_Machinery,
+		user_Pedestrians,
+		user_BRT_Bus,
+		Cyclist,
+		user_Cyclist,
+		Railway
+	}
+
+	[XmlElement("key")]
+	public string key;
+
+	[XmlElement("LaneWidth")]
+	public float laneWidth;
+
+	[XmlIgnore]
+	public VehicleType vehicleType;
+
+	[XmlElement("MaxSpeedAllowed")]
+	public float maxSpeed;
+
+	[XmlArray("AllPoints")]
+	[XmlArrayItem("point")]
+	[SerializeField]
+	public TSPoints[] points;
+
+	[XmlArray("Connectors")]
+	[XmlArrayItem("connector")]
+	[SerializeField]
+	public TSLaneConnector[] connectors;
+
+	[XmlElement("RightLinkIndex")]
+	public int laneLinkRight;
+
+	[XmlElement("LeftLinkIndex")]
+	public int laneLinkLeft;
+
+	[XmlElement("TrafficDensity")]
+	public float trafficDensity;
+
+	[XmlElement("Ocupation")]
+	public float totalOcupation;
+
+	[XmlElement("TotalDistance")]
+	public float totalDistance;
+
+	[XmlIgnore]
+	public LaneTypeInfo laneAuxInfo;
+
+	[XmlIgnore]
+	public TSTrafficLight trafficLight;
+
+	[XmlElement("MaxOcupation")]
+	public float maxTotalOcupation;
+
+	public int localizedMaxSpeed;
+
+	/// <summary>
+	/// Casts without a range check, so any int read from XML, including -1, is kept as is.
+	/// </summary>
+	[XmlElement("VehicleTypeMask")]
+	public int vehicleTypeMask
+	{
+		get
+		{
+			return (int)vehicleType;
+		}
+		set
+		{
+			vehicleType = (VehicleType)value;
+		}
+	}
+
+	[XmlElement("LaneAuxInfoMask")]
+	public int laneAuxInfoMask
+	{
+		get
+		{
+			return (int)laneAuxInfo;
+		}
+		set
+		{
+			laneAuxInfo = (LaneTypeInfo)value;
+		}
+	}
+
+	/// <summary>
+	/// XmlSerializer runs this before reading, so these values remain for any element missing from
+	/// the file.
+	/// </summary>
+	public TSLaneInfo()
+	{
+		key = string.Empty;
+		middlePoints = new List<Vector3>();
+		laneWidth = 2.5f;
+		vehicleType = (VehicleType)(-1);
+		maxSpeed = 50f;
+		laneLinkRight = -1;
+		laneLinkLeft = -1;
+		trafficDensity = 1f;
+		maxTotalOcupation = 75f;
+	}
+}

@@ -1,0 +1,127 @@
+namespace TellaDor.EventLog
+{
+  using TellaDor.Services;
+  using TellaDor.Services.Passengers;
+  using System;
+
+  /// <summary>
+  /// Records board, unboard and release requests. Injured passengers get their own ids and keys.
+  /// </summary>
+  public class PassengersEventFactory : IEventFactory
+  {
+    private ILocalizationService localization;
+
+    private ExerciseTimeManager _jaltalorTimeManager;
+
+    private IPassengersService _passengersService;
+
+    public event Action<EventHistoryLog> OnEvent;
+
+    public PassengersEventFactory(ILocalizationService localization, IPassengersService passengersService, ExerciseTimeManager jaltalorTimeManager)
+    {
+      this.localization = localization;
+      _jaltalorTimeManager = jaltalorTimeManager;
+      _passengersService = passengersService;
+
+      Init();
+    }
+
+    #region IEventFactory implementation
+
+    public void Init()
+    {
+      _passengersService.OnUnboardPassengersRequest += OnUnboardPassengersRequest;
+      _passengersService.OnBoardPassengersRequest += OnBoardPassengersRequest;
+      _passengersService.OnReleaseAllPassengersRequests += OnReleaseAllPassengersRequests;
+    }
+
+    public void Dispose()
+    {
+      _passengersService.OnUnboardPassengersRequest -= OnUnboardPassengersRequest;
+      _passengersService.OnBoardPassengersRequest -= OnBoardPassengersRequest;
+      _passengersService.OnReleaseAllPassengersRequests -= OnReleaseAllPassengersRequests;
+    }
+
+
+    private void OnUnboardPassengersRequest(PassengerType passengerType)
+    {
+      if (ObjectUtil.IsNotNull(OnEvent))
+      {
+        OnEvent(StopRequestedEvent(passengerType));
+      }
+    }
+
+    private void OnBoardPassengersRequest(PassengerType passengerType)
+    {
+      if (ObjectUtil.IsNotNull(OnEvent))
+      {
+        OnEvent(UploadRequestedEvent(passengerType));
+      }
+    }
+
+    private void OnReleaseAllPassengersRequests()
+    {
+      if (ObjectUtil.IsNotNull(OnEvent))
+      {
+        OnEvent(ReleaseAllPassengersRequestsEvent());
+      }
+    }
+
+    #endregion
+
+
+    private EventHistoryLog CreateEventHistoryLog(int entity) { return new EventHistoryLog(entity, _jaltalorTimeManager.GetCurrentTime()); }
+
+    /// <summary>
+    /// The default id 107 and key apply to all passenger types. Only Injured switches them, to 244
+    /// and its own key.
+    /// </summary>
+    private EventHistoryLog StopRequestedEvent(PassengerType passengerType)
+    {
+      string localized_key = "Locution_0051";
+      int entityField = 107;
+
+      if (passengerType == PassengerType.Injured)
+      {
+        localized_key = "Locution_1492";
+        entityField = 244;
+      }
+
+      EventHistoryLog elog = CreateEventHistoryLog(entityField);
+      elog.Body = localization.Get(localized_key);
+
+      return elog;
+    }
+
+    /// <summary>
+    /// Same pattern as StopRequestedEvent: the default id is 106, and Injured uses 243.
+    /// </summary>
+    private EventHistoryLog UploadRequestedEvent(PassengerType passengerType)
+    {
+      string localized_key = "Locution_0052";
+      int entityField = 106;
+
+      if (passengerType == PassengerType.Injured)
+      {
+        localized_key = "Locution_1493";
+        entityField = 243;
+      }
+
+      EventHistoryLog elog = CreateEventHistoryLog(entityField);
+      elog.Body = localization.Get(localized_key);
+
+      return elog;
+    }
+
+    /// <summary>
+    /// Release-all has no passenger type, so it always uses id 138.
+    /// </summary>
+    private EventHistoryLog ReleaseAllPassengersRequestsEvent()
+    {
+      EventHistoryLog elog = CreateEventHistoryLog(138);
+      elog.Body = localization.Get("Locution_1524");
+
+      return elog;
+    }
+  }
+}

@@ -1,0 +1,185 @@
+namespace TellaDor.Services
+{
+    using System;
+    using Zenject;
+
+    /// <summary>
+    /// Forwards every IInputService call to the injected inner service; subclasses override the
+    /// virtual members to change behaviour.
+    /// </summary>
+    public abstract class InputServiceDecorator : IInputService
+    {
+        [Inject]
+        public IInputService decoratedService;
+
+        #region IGlobalService methods implementation
+        public void GlobalInitialization()
+        {
+            // With no inner service injected, OnServiceReady is never raised.
+            if (this.decoratedService != null)
+            {
+                // Subscribe before initializing so a ready signal raised during
+                // GlobalInitialization is not missed.
+                this.decoratedService.OnServiceReady += this.HandleOnGlobalServiceInitialized;
+                this.decoratedService.GlobalInitialization();
+            }
+        }
+        #endregion
+        
+        #region ZENJECT
+        public virtual void Initialize()
+        {
+            
+        }
+
+        public virtual void Tick()
+        {
+            
+        }
+
+        public virtual void Dispose()
+        {
+           
+        }
+        #endregion
+
+        protected virtual void HandleOnGlobalServiceInitialized(IService service)
+        {
+            // One-shot handler, detached so readiness is re-announced only once per
+            // initialization.
+            this.decoratedService.OnServiceReady -= this.HandleOnGlobalServiceInitialized;
+
+            this.NotifyReadyness();
+        }
+
+        private void NotifyReadyness()
+        {
+            // Sends this decorator, not the inner service, so listeners see the outer wrapper as
+            // the ready service.
+            this.OnServiceReady?.Invoke(this);
+        }
+        
+        #region ISERVICE METHODS IMPLEMENTATIONS
+
+        public string ServiceName
+        {
+            get
+            {
+                return decoratedService.ServiceName;
+            }
+        }
+
+        public bool IsServiceReady
+        {
+            get
+            {
+                return decoratedService.IsServiceReady;
+            }
+        }
+
+        public event ServiceReady OnServiceReady;
+
+        /// <summary>
+        /// Declared but never raised here; failures of the inner service are not passed on.
+        /// </summary>
+        public event ServiceInitializationFailed OnServiceFailed;
+
+        #endregion
+        #region IINPUTSERVICE METHODS IMPLEMENTATIONS
+        
+        public virtual bool GetButton(int actionButtonName)
+        {
+            return decoratedService.GetButton(actionButtonName);
+        }
+
+        public virtual bool GetButtonUp(int actionButtonName)
+        {
+            return decoratedService.GetButtonUp(actionButtonName);
+        }
+
+        public virtual bool GetButtonDown(int actionButtonName)
+        {
+            return decoratedService.GetButtonDown(actionButtonName);
+        }
+
+        public virtual double GetButtonTimePressed(int actionButtonName)
+        {
+            return decoratedService.GetButtonTimePressed(actionButtonName);
+        }
+
+        public virtual bool GetAnyButton()
+        {
+            return decoratedService.GetAnyButton();
+        }
+
+        public virtual float GetAxis(int actionAxisName)
+        {
+            return decoratedService.GetAxis(actionAxisName);
+        }
+
+        public virtual int[] GetActionAxis()
+        {
+            return decoratedService.GetActionAxis();
+        }
+
+        public virtual int[] GetActionButtons()
+        {
+            return decoratedService.GetActionButtons();
+        }
+
+        public virtual void SubscribeAxis(Action<InputEventData> callback, int actionId)
+        {
+            decoratedService.SubscribeAxis(callback, actionId);
+        }
+
+        public virtual void SubscribeButtonPressed(Action<InputEventData> callback, int actionId)
+        {
+            decoratedService.SubscribeButtonPressed(callback, actionId);
+        }
+
+        public virtual void SubscribeButtonReleased(Action<InputEventData> callback, int actionId)
+        {
+            decoratedService.SubscribeButtonReleased(callback, actionId);
+        }
+
+        public virtual void UnsubscribeAxis(Action<InputEventData> callback, int actionId)
+        {
+            decoratedService.UnsubscribeAxis(callback, actionId);
+        }
+
+        public virtual void UnsubscribeButtonPressed(Action<InputEventData> callback, int actionId)
+        {
+            decoratedService.UnsubscribeButtonPressed(callback, actionId);
+        }
+
+        public virtual void UnsubscribeButtonReleased(Action<InputEventData> callback, int actionId)
+        {
+            decoratedService.UnsubscribeButtonReleased(callback, actionId);
+        }
+
+        /// <summary>
+        /// Not virtual, so subclasses cannot intercept action-name lookup.
+        /// </summary>
+        public int GetActionId(string actionName)
+        {
+            return decoratedService.GetActionId(actionName);
+        }
+
+        public virtual bool GetButtonTimedPressUp(int actionId, float time, float maxTime)
+        {
+            return decoratedService.GetButtonTimedPressUp(actionId, time, maxTime);
+        }
+
+        public virtual bool GetButtonTimedPressDown(int actionId, float pressedTime)
+        {
+            return decoratedService.GetButtonTimedPressDown(actionId, pressedTime);
+        }
+
+        public virtual bool GetButtonTimedPress(int actionId, float pressedTime)
+        {
+            return decoratedService.GetButtonTimedPress(actionId, pressedTime);
+        }
+
+        #endregion
+    }
+}
