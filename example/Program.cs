@@ -1,0 +1,29 @@
+using System;
+using System.Globalization;
+using UnityEngine;
+using Zenject;
+
+// The start: plays the engine's part, as the player opening the first scene. The installer lists below stand for the
+// contexts that the scene file holds; every service, installer and the orchestrator are the program's own (src/).
+public static class Start
+{
+    public static int Main(string[] args)
+    {
+        float seconds = args.Length > 0 ? float.Parse(args[0], CultureInfo.InvariantCulture) : 5f;
+        Application.SetDataRoot(AppContext.BaseDirectory);
+        Engine.Reset();
+
+        var project = new GameObject("ProjectContext");
+        // project installers
+        ProjectContext.Create(project.GetComponents<MonoInstaller>());
+
+        var scene = new GameObject("SceneContext");
+        // scene installers
+        SceneContext.Create(scene.GetComponents<MonoInstaller>()).Run();
+
+        Debug.Log($"Running the frame loop for {seconds.ToString(CultureInfo.InvariantCulture)} s");
+        Engine.Run(seconds);
+        Debug.Log($"Stopped at frame {Time.frameCount}, t={Time.time:F2} s");
+        return 0;
+    }
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Marker of the settings assets that the configuration serves by type.
+/// </summary>
+public interface ISettings
+{
+}

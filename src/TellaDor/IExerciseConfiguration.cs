@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+
+namespace TellaDor
+{
+    /// <summary>
+    /// The exercise that a scene is loaded for.
+    /// </summary>
+    public interface IExerciseConfiguration
+    {
+        IDictionary<string, string> Parameters { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace TellaDor.Services
+{
+    public interface ILocalizationService
+    {
+        string Get(string key);
+    }
+}

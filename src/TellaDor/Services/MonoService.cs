@@ -1,0 +1,15 @@
+using UnityEngine;
+
+namespace TellaDor.Services
+{
+    /// <summary>
+    /// Base of the services that live on a scene GameObject.
+    /// </summary>
+    public abstract class MonoService : MonoBehaviour, IService
+    {
+        public abstract string ServiceName { get; }
+        public bool IsServiceReady { get; protected set; }
+        public abstract event ServiceReady OnServiceReady;
+        public abstract event ServiceInitializationFailed OnServiceFailed;
+    }
+}

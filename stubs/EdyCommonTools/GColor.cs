@@ -1,0 +1,12 @@
+// Stand-in for Edy's common tools (EdyCommonTools): the named colour palette.
+using UnityEngine;
+
+namespace EdyCommonTools
+{
+    public static class GColor
+    {
+        public static readonly Color deepOrange = new Color(1f, 0.34f, 0.13f);
+        public static readonly Color purple = new Color(0.61f, 0.15f, 0.69f);
+        public static readonly Color green = new Color(0.3f, 0.69f, 0.31f);
+    }
+}

@@ -1,0 +1,29 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests
+{
+    public class StartTests
+    {
+        [Fact]
+        public void TheStartRunsTheFrameLoopAndPrintsTheLog()
+        {
+            var output = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                Assert.Equal(0, Start.Main(new[] { "1" }));
+            }
+            finally
+            {
+                Console.SetOut(console);
+                Engine.Reset();
+            }
+            Assert.Contains("Running the frame loop for 1 s", output.ToString());
+            Assert.Contains("Stopped at frame 50", output.ToString());
+        }
+    }
+}
