@@ -11,18 +11,23 @@ public static class Start
     {
         float seconds = args.Length > 0 ? float.Parse(args[0], CultureInfo.InvariantCulture) : 5f;
         Application.SetDataRoot(AppContext.BaseDirectory);
-        Engine.Reset();
+        EngineLoop.Reset();
 
         var project = new GameObject("ProjectContext");
         // project installers
+        project.AddComponent<GlobalServicesInstaller>();
+        project.AddComponent<VehicleGlobalInstaller>();
         ProjectContext.Create(project.GetComponents<MonoInstaller>());
 
         var scene = new GameObject("SceneContext");
         // scene installers
+        scene.AddComponent<SceneServicesInstaller>();
+        scene.AddComponent<VehicleInstaller>(); scene.AddComponent<TelemetryInstaller>();
+        scene.AddComponent<InfractionsInstaller>();
         SceneContext.Create(scene.GetComponents<MonoInstaller>()).Run();
 
         Debug.Log($"Running the frame loop for {seconds.ToString(CultureInfo.InvariantCulture)} s");
-        Engine.Run(seconds);
+        EngineLoop.Run(seconds);
         Debug.Log($"Stopped at frame {Time.frameCount}, t={Time.time:F2} s");
         return 0;
     }

@@ -94,7 +94,7 @@ namespace UnityEngine
 
     public static class Debug
     {
-        static readonly Logger s_Logger = new Logger(Engine.defaultLogHandler);
+        static readonly Logger s_Logger = new Logger(EngineLoop.defaultLogHandler);
         public static ILogger unityLogger => s_Logger;
         public static bool isDebugBuild => true;
         public static bool developerConsoleVisible { get; set; }

@@ -21,8 +21,8 @@ namespace UnityEngine
             m_NameRaw = name ?? "";
             m_Transform = new Transform();
             Attach(m_Transform);
-            Engine.RegisterGameObject(this);
-            Engine.AddRoot(m_Transform);
+            EngineLoop.RegisterGameObject(this);
+            EngineLoop.AddRoot(m_Transform);
         }
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, true) { RefreshActive(); }
@@ -35,7 +35,7 @@ namespace UnityEngine
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
             var go = new GameObject(type.ToString());
-            Engine.OnCreatePrimitive?.Invoke(go, type);
+            EngineLoop.OnCreatePrimitive?.Invoke(go, type);
             return go;
         }
 
@@ -61,19 +61,30 @@ namespace UnityEngine
             RefreshActive();
         }
 
+        // The whole subtree takes its new state first, then its components hear of it, parent first, as in the engine.
         internal void RefreshActive()
+        {
+            var changed = new List<GameObject>();
+            CollectActive(changed);
+            foreach (var go in changed)
+            {
+                bool now = go.m_ActiveInHierarchy;
+                foreach (var c in go.m_Components.ToArray())
+                {
+                    if (c.m_Destroyed || go.m_ActiveInHierarchy != now) continue;
+                    if (now) c.OnActivated(); else c.OnDeactivated();
+                }
+            }
+        }
+
+        void CollectActive(List<GameObject> changed)
         {
             Transform p = m_Transform.m_Parent;
             bool now = !m_Destroyed && !m_Dying && m_ActiveSelf && (p == null || p.gameObject.m_ActiveInHierarchy);
             if (now == m_ActiveInHierarchy) return;
             m_ActiveInHierarchy = now;
-            foreach (var c in m_Components.ToArray())
-            {
-                if (c.m_Destroyed || m_ActiveInHierarchy != now) continue;
-                if (now) c.OnActivated(); else c.OnDeactivated();
-            }
-            if (m_ActiveInHierarchy != now) return;
-            foreach (var ch in m_Transform.m_Children.ToArray()) ch.gameObject.RefreshActive();
+            changed.Add(this);
+            foreach (var ch in m_Transform.m_Children.ToArray()) ch.gameObject.CollectActive(changed);
         }
         internal bool m_Dying;
 
@@ -102,7 +113,7 @@ namespace UnityEngine
                     if (rt != null && GetComponent(rt) == null) AddComponent(rt);
             var c = (Component)CreateRaw(componentType);
             Attach(c);
-            if (c is MonoBehaviour mb) Engine.RegisterBehaviour(mb);
+            if (c is MonoBehaviour mb) EngineLoop.RegisterBehaviour(mb);
             if (m_ActiveInHierarchy) c.OnActivated();
             return c;
         }
@@ -179,14 +190,14 @@ namespace UnityEngine
                 string path = name.TrimStart('/');
                 int i = path.IndexOf('/');
                 string head = i < 0 ? path : path.Substring(0, i);
-                foreach (var r in Engine.Roots())
+                foreach (var r in EngineLoop.Roots())
                 {
                     if (r.name != head || !r.gameObject.m_ActiveInHierarchy) continue;
                     var t = i < 0 ? r : r.Find(path.Substring(i + 1));
                     if (t != null && t.gameObject.m_ActiveInHierarchy) return t.gameObject;
                 }
                 if (name.StartsWith("/")) return null;
-                foreach (var go in Engine.LiveGameObjects())
+                foreach (var go in EngineLoop.LiveGameObjects())
                 {
                     if (!go.m_ActiveInHierarchy || go.name != head) continue;
                     var t = i < 0 ? go.transform : go.transform.Find(path.Substring(i + 1));
@@ -194,19 +205,19 @@ namespace UnityEngine
                 }
                 return null;
             }
-            foreach (var go in Engine.LiveGameObjects()) if (go.m_ActiveInHierarchy && go.name == name) return go;
+            foreach (var go in EngineLoop.LiveGameObjects()) if (go.m_ActiveInHierarchy && go.name == name) return go;
             return null;
         }
         public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
         public static GameObject FindGameObjectWithTag(string tag)
         {
-            foreach (var go in Engine.LiveGameObjects()) if (go.m_ActiveInHierarchy && go.m_Tag == tag) return go;
+            foreach (var go in EngineLoop.LiveGameObjects()) if (go.m_ActiveInHierarchy && go.m_Tag == tag) return go;
             return null;
         }
         public static GameObject[] FindGameObjectsWithTag(string tag)
         {
             var l = new List<GameObject>();
-            foreach (var go in Engine.LiveGameObjects()) if (go.m_ActiveInHierarchy && go.m_Tag == tag) l.Add(go);
+            foreach (var go in EngineLoop.LiveGameObjects()) if (go.m_ActiveInHierarchy && go.m_Tag == tag) l.Add(go);
             return l.ToArray();
         }
 
@@ -215,19 +226,19 @@ namespace UnityEngine
         public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
-            if (!Engine.SendMessageTo(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
+            if (!EngineLoop.SendMessageTo(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
         public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
             bool any = false;
-            foreach (var go in GetComponentsInChildren<Transform>(true)) any |= Engine.SendMessageTo(go.gameObject, methodName, parameter);
+            foreach (var go in GetComponentsInChildren<Transform>(true)) any |= EngineLoop.SendMessageTo(go.gameObject, methodName, parameter);
             if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
         }
         public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
             bool any = false;
-            for (Transform t = m_Transform; t != null; t = t.m_Parent) any |= Engine.SendMessageTo(t.gameObject, methodName, value);
+            for (Transform t = m_Transform; t != null; t = t.m_Parent) any |= EngineLoop.SendMessageTo(t.gameObject, methodName, value);
             if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessageUpwards " + methodName + " has no receiver!");
         }
     }

@@ -15,28 +15,28 @@ namespace UnityEngine
             if (!m_Awoken)
             {
                 m_Awoken = true;
-                Engine.Send(this, "Awake");
+                EngineLoop.Send(this, "Awake");
                 if (m_Destroyed || !m_GameObject.m_ActiveInHierarchy) return;
             }
-            if (m_Enabled && !m_OnEnabled) { m_OnEnabled = true; Engine.Send(this, "OnEnable"); }
+            if (m_Enabled && !m_OnEnabled) { m_OnEnabled = true; EngineLoop.Send(this, "OnEnable"); }
         }
         internal override void OnDeactivated()
         {
-            if (m_OnEnabled) { m_OnEnabled = false; Engine.Send(this, "OnDisable"); }
-            Engine.StopCoroutines(this, null);
+            if (m_OnEnabled) { m_OnEnabled = false; EngineLoop.Send(this, "OnDisable"); }
+            EngineLoop.StopCoroutines(this, null);
         }
         internal override void OnEnabledChanged()
         {
             if (m_GameObject == null || !m_GameObject.m_ActiveInHierarchy || !m_Awoken) return;
-            if (m_Enabled && !m_OnEnabled) { m_OnEnabled = true; Engine.Send(this, "OnEnable"); }
-            else if (!m_Enabled && m_OnEnabled) { m_OnEnabled = false; Engine.Send(this, "OnDisable"); }
+            if (m_Enabled && !m_OnEnabled) { m_OnEnabled = true; EngineLoop.Send(this, "OnEnable"); }
+            else if (!m_Enabled && m_OnEnabled) { m_OnEnabled = false; EngineLoop.Send(this, "OnDisable"); }
         }
         internal override void OnDestroying()
         {
-            if (m_OnEnabled) { m_OnEnabled = false; Engine.Send(this, "OnDisable"); }
-            if (m_Awoken) Engine.Send(this, "OnDestroy");
-            Engine.StopCoroutines(this, null);
-            Engine.CancelInvokes(this, null);
+            if (m_OnEnabled) { m_OnEnabled = false; EngineLoop.Send(this, "OnDisable"); }
+            if (m_Awoken) EngineLoop.Send(this, "OnDestroy");
+            EngineLoop.StopCoroutines(this, null);
+            EngineLoop.CancelInvokes(this, null);
         }
 
         public Coroutine StartCoroutine(IEnumerator routine)
@@ -47,12 +47,12 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
                 return null;
             }
-            return Engine.StartCoroutine(this, routine, null);
+            return EngineLoop.StartCoroutine(this, routine, null);
         }
         public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
         public Coroutine StartCoroutine(string methodName, object value)
         {
-            var m = Engine.FindMethod(GetType(), methodName, value != null ? 1 : 0);
+            var m = EngineLoop.FindMethod(GetType(), methodName, value != null ? 1 : 0);
             if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
             var e = m.Invoke(this, value != null ? new[] { value } : null) as IEnumerator;
             if (e == null) return null;
@@ -61,21 +61,21 @@ namespace UnityEngine
             return c;
         }
         [Obsolete] public Coroutine StartCoroutine_Auto(IEnumerator routine) => StartCoroutine(routine);
-        public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutines(this, c => c.m_Root == routine);
-        public void StopCoroutine(Coroutine routine) { if (routine != null) Engine.StopCoroutines(this, c => c == routine); }
-        public void StopCoroutine(string methodName) => Engine.StopCoroutines(this, c => c.m_MethodName == methodName);
-        public void StopAllCoroutines() => Engine.StopCoroutines(this, null);
+        public void StopCoroutine(IEnumerator routine) => EngineLoop.StopCoroutines(this, c => c.m_Root == routine);
+        public void StopCoroutine(Coroutine routine) { if (routine != null) EngineLoop.StopCoroutines(this, c => c == routine); }
+        public void StopCoroutine(string methodName) => EngineLoop.StopCoroutines(this, c => c.m_MethodName == methodName);
+        public void StopAllCoroutines() => EngineLoop.StopCoroutines(this, null);
 
-        public void Invoke(string methodName, float time) => Engine.AddInvoke(this, methodName, time, -1f);
+        public void Invoke(string methodName, float time) => EngineLoop.AddInvoke(this, methodName, time, -1f);
         public void InvokeRepeating(string methodName, float time, float repeatRate)
         {
             if (repeatRate <= 0.00001f && repeatRate != 0f) throw new UnityException("Invoke repeat rate has to be larger than 0.00001F");
-            Engine.AddInvoke(this, methodName, time, repeatRate);
+            EngineLoop.AddInvoke(this, methodName, time, repeatRate);
         }
-        public void CancelInvoke() => Engine.CancelInvokes(this, null);
-        public void CancelInvoke(string methodName) => Engine.CancelInvokes(this, methodName);
-        public bool IsInvoking() => Engine.IsInvoking(this, null);
-        public bool IsInvoking(string methodName) => Engine.IsInvoking(this, methodName);
+        public void CancelInvoke() => EngineLoop.CancelInvokes(this, null);
+        public void CancelInvoke(string methodName) => EngineLoop.CancelInvokes(this, methodName);
+        public bool IsInvoking() => EngineLoop.IsInvoking(this, null);
+        public bool IsInvoking(string methodName) => EngineLoop.IsInvoking(this, methodName);
 
         public static void print(object message) => Debug.Log(message);
     }
@@ -90,7 +90,7 @@ namespace UnityEngine
                 return null;
             }
             var so = (ScriptableObject)CreateRaw(type);
-            Engine.RegisterScriptable(so);
+            EngineLoop.RegisterScriptable(so);
             return so;
         }
         public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));

@@ -55,10 +55,10 @@ namespace UnityEngine
         public static void Destroy(Object obj, float t)
         {
             if (IsNull(obj)) return;
-            Engine.ScheduleDestroy(obj, t);
+            EngineLoop.ScheduleDestroy(obj, t);
         }
-        public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => Engine.DestroyNow(obj);
+        public static void DestroyImmediate(Object obj) => EngineLoop.DestroyNow(obj);
+        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => EngineLoop.DestroyNow(obj);
         public static void DontDestroyOnLoad(Object target)
         {
             if (IsNull(target)) return;
@@ -71,7 +71,7 @@ namespace UnityEngine
         public static Object FindObjectOfType(Type type) => FindObjectOfType(type, false);
         public static Object FindObjectOfType(Type type, bool includeInactive)
         {
-            foreach (var o in Engine.FindAll(type, includeInactive)) return o;
+            foreach (var o in EngineLoop.FindAll(type, includeInactive)) return o;
             return null;
         }
         public static T FindFirstObjectByType<T>() where T : Object => FindObjectOfType<T>();
@@ -80,11 +80,11 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object
         {
             var l = new List<T>();
-            foreach (var o in Engine.FindAll(typeof(T), includeInactive)) l.Add((T)o);
+            foreach (var o in EngineLoop.FindAll(typeof(T), includeInactive)) l.Add((T)o);
             return l.ToArray();
         }
         public static Object[] FindObjectsOfType(Type type) => FindObjectsOfType(type, false);
-        public static Object[] FindObjectsOfType(Type type, bool includeInactive) => new List<Object>(Engine.FindAll(type, includeInactive)).ToArray();
+        public static Object[] FindObjectsOfType(Type type, bool includeInactive) => new List<Object>(EngineLoop.FindAll(type, includeInactive)).ToArray();
 
         // ---- Instantiate ----
         public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, false, false, default, default);
@@ -108,7 +108,7 @@ namespace UnityEngine
                 var copy = (Object)CreateRaw(original.GetType());
                 copy.m_Name = original.m_Name + "(Clone)";
                 CopyObjectFields(original, copy, map);
-                if (copy is ScriptableObject so) Engine.RegisterScriptable(so);
+                if (copy is ScriptableObject so) EngineLoop.RegisterScriptable(so);
                 return copy;
             }
             var pairs = new List<KeyValuePair<Component, Component>>();

@@ -15,8 +15,8 @@ namespace UnityEngine.SceneManagement
         public int buildIndex => SceneManager.BuildIndexOf(m_Name);
         public bool isLoaded => true;
         public bool IsValid() => m_Name != null;
-        public int rootCount => Engine.GetRootGameObjects().Length;
-        public GameObject[] GetRootGameObjects() => Engine.GetRootGameObjects();
+        public int rootCount => EngineLoop.GetRootGameObjects().Length;
+        public GameObject[] GetRootGameObjects() => EngineLoop.GetRootGameObjects();
         public int handle => m_Handle;
         public override string ToString() => m_Name;
     }
@@ -43,7 +43,7 @@ namespace UnityEngine.SceneManagement
             var old = GetActiveScene();
             if (mode == LoadSceneMode.Single)
             {
-                foreach (var go in Engine.GetRootGameObjects()) if (!go.m_DontDestroyOnLoad) Object.DestroyImmediate(go);
+                foreach (var go in EngineLoop.GetRootGameObjects()) if (!go.m_DontDestroyOnLoad) Object.DestroyImmediate(go);
                 sceneUnloaded?.Invoke(old);
                 s_Name = sceneName;
                 Time.MarkLevelLoad();

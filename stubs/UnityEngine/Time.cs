@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): Time, driven by Engine.Step.
+// Stand-in for the Unity engine (UnityEngine): Time, driven by EngineLoop.Step.
 namespace UnityEngine
 {
     public static class Time

@@ -64,13 +64,13 @@ namespace UnityEngine
         }
         internal void SetParentRaw(Transform p)
         {
-            if (m_Parent != null) m_Parent.m_Children.Remove(this); else Engine.RemoveRoot(this);
+            if (m_Parent != null) m_Parent.m_Children.Remove(this); else EngineLoop.RemoveRoot(this);
             m_Parent = p;
-            if (p != null) p.m_Children.Add(this); else Engine.AddRoot(this);
+            if (p != null) p.m_Children.Add(this); else EngineLoop.AddRoot(this);
         }
         public void DetachChildren() { foreach (var c in m_Children.ToArray()) c.SetParent(null, true); }
 
-        List<Transform> Siblings => m_Parent != null ? m_Parent.m_Children : Engine.s_Roots;
+        List<Transform> Siblings => m_Parent != null ? m_Parent.m_Children : EngineLoop.s_Roots;
         public int GetSiblingIndex() => Siblings.IndexOf(this);
         public void SetSiblingIndex(int index)
         {

@@ -51,7 +51,7 @@ namespace Zenject
             if (!injectScene) UObject.DontDestroyOnLoad(go);
         }
 
-        // The ticker went away (Engine.Reset, scene load): the context ends as if destroyed.
+        // The ticker went away (EngineLoop.Reset, scene load): the context ends as if destroyed.
         internal virtual void TickerDestroyed() { ticker = null; Dispose(); }
 
         public T Resolve<T>() => Container.Resolve<T>();
@@ -124,7 +124,7 @@ namespace Zenject
     }
 
     // Hidden frame hook: the engine calls its Update/LateUpdate/FixedUpdate, which tick the owning context; destroying it
-    // (Engine.Reset, a scene load for a scene context) disposes the context.
+    // (EngineLoop.Reset, a scene load for a scene context) disposes the context.
     public class ZenjectTicker : MonoBehaviour
     {
         internal ZenjectContext Context;

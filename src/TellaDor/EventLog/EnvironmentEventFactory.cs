@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using TellaDor.Services;
 using TellaDor.Services.EnvironmentService;
+using EnvironmentParams = TellaDor.Services.EnvironmentService.EnvironmentParams;
 
 namespace TellaDor.EventLog {
 	/// <summary>

@@ -96,6 +96,14 @@ namespace TellaDor.EventLog {
 					passengersService.OnServiceReady += OnPassengersReady;
 				}
 			}
+			if (ObjectUtil.IsNotNull(deformableTerrainService)) {
+				if (deformableTerrainService.IsServiceReady) {
+					OnDeformableTerrainServiceReady(deformableTerrainService);
+				}
+				else {
+					deformableTerrainService.OnServiceReady += OnDeformableTerrainServiceReady;
+				}
+			}
 		}
 
 		private void OnVehicleReady() {

@@ -14,7 +14,7 @@ namespace Program.Tests
     {
         public ComponentsAndDataTests()
         {
-            Engine.Reset();
+            EngineLoop.Reset();
         }
 
         [Fact]
@@ -60,7 +60,7 @@ namespace Program.Tests
             var rotation = go.AddComponent<SimpleConstantRotation>();
             rotation.localAxis = EdyCommonTools.MathUtility.Axis.Up;
             rotation.rate = 45f;
-            Engine.Run(1f, 0.02f);
+            EngineLoop.Run(1f, 0.02f);
             Assert.Same(go.transform, rotation.target);
             Assert.True(Mathf.Abs(Mathf.DeltaAngle(go.transform.eulerAngles.y, 45f)) < 1.5f, go.transform.eulerAngles.ToString());
         }

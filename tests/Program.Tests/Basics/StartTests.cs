@@ -20,7 +20,7 @@ namespace Program.Tests
             finally
             {
                 Console.SetOut(console);
-                Engine.Reset();
+                EngineLoop.Reset();
             }
             Assert.Contains("Running the frame loop for 1 s", output.ToString());
             Assert.Contains("Stopped at frame 50", output.ToString());

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): the frame loop (Engine.Reset/Step/Run), message dispatch, coroutines, timers, destroys.
+// Stand-in for the Unity engine (UnityEngine): the frame loop (EngineLoop.Reset/Step/Run), message dispatch, coroutines, timers, destroys.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -6,7 +6,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public static class Engine
+    public static class EngineLoop
     {
         internal static readonly List<GameObject> s_Objects = new List<GameObject>();
         internal static readonly List<Transform> s_Roots = new List<Transform>();

@@ -1,0 +1,7 @@
+using Zenject;
+
+// Base of the program's installers.
+public abstract class JALTALORMonoInstaller : MonoInstaller
+{
+    public abstract override void InstallBindings();
+}

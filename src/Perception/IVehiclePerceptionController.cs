@@ -1,0 +1,7 @@
+namespace Perception
+{
+    public interface IVehiclePerceptionController
+    {
+        bool IsRoofed { get; }
+    }
+}

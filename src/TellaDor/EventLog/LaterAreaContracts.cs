@@ -1,0 +1,82 @@
+using System;
+using TellaDor.Services.EnvironmentService;
+using UnityEngine;
+
+// Contracts that EventHistoryLogger and its factories name, whose services belong to later areas (traffic, environment,
+// passengers, deformable terrains). Written by the infractions issue with only the members those callers use; the
+// areas that implement the services own them and extend them.
+namespace TellaDor.Services
+{
+    public enum TVehicleType { car, emergency }
+    public enum TCrossingEntityType { pedestrian, tornado }
+
+    public interface ITrafficService : IService
+    {
+        event Action OnTrafficCleared;
+        event Action OnCrossingEntityCleared;
+        event Action<TVehicleType> OnVehicledSpawned;
+        event Action<TCrossingEntityType> OnCrossingEntitySpawned;
+        event Action OnSpawnAccident;
+        event Action OnSpawnBrokenCar;
+        event Action<float> OnTrafficIntensityChanged;
+        event Action OnVehicleOvertakingSpawned;
+        event Action OnTrafficJamCreated;
+    }
+
+    public interface IPassengersService : IService
+    {
+        event Action<Passengers.PassengerType> OnUnboardPassengersRequest;
+        event Action<Passengers.PassengerType> OnBoardPassengersRequest;
+        event Action OnReleaseAllPassengersRequests;
+    }
+
+    public interface IDeformableTerrainsOperationsService : IService
+    {
+        ISceneryCargoManager GetCargoManager();
+    }
+}
+
+namespace TellaDor.Services.Passengers
+{
+    public enum PassengerType { Normal, Injured }
+}
+
+namespace TellaDor.Services.EnvironmentService.EnvironmentParams
+{
+    public enum TDaytime { DAY, DUSK, NIGHT, DAWN }
+    public enum TWeather { SUNNY, CLOUDY, RAINY, ICY, HAIL, SNOW }
+    public enum TModifier { AQUAPLANING, DEGRADEDASPHALT, FOG, OIL, ICYADHERENCE }
+    public enum TIntensity { NONE, LOW, MODERATE, HIGH }
+}
+
+namespace TellaDor.Services.EnvironmentService
+{
+    public interface IEnvironmentEvent { }
+
+    public interface IEnvironmentService : IService
+    {
+        event Action<EnvironmentParams.TDaytime> OnDaytime;
+        event Action<EnvironmentParams.TWeather> OnWeather;
+        event Action<EnvironmentParams.TModifier, bool> OnEnvModifier;
+        event Action<EnvironmentParams.TIntensity> OnIntensity;
+    }
+
+    public interface IEnvironmentComponents
+    {
+        GameObject EnvEvents { get; }
+    }
+
+    // The dust cloud of the scenery: announces when it rises (true) or settles (false).
+    public class DustCloudEnvironment : MonoBehaviour, IEnvironmentEvent
+    {
+        public event Action<IEnvironmentEvent, bool> OnEnvEvent;
+        public bool Active { get; private set; }
+
+        public void SetActive(bool active)
+        {
+            if (active == Active) return;
+            Active = active;
+            OnEnvEvent?.Invoke(this, active);
+        }
+    }
+}

@@ -1,0 +1,40 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Zenject;
+
+namespace TellaDor.Services
+{
+    public interface IGameObjectCreationService
+    {
+        GameObject Create(GameObject prefab);
+        void GetEntity(string name, Action<GameObject> onLoaded);
+        void NetCreate(GameObject prefab, Action<GameObject> onSpawned);
+    }
+
+    // Creates scene objects from prefabs through the scene container, so their components get injected. Entities are the
+    // prefabs known by name (given to the scene installer). With no network session, NetCreate spawns locally.
+    public class GameObjectCreationService : IGameObjectCreationService
+    {
+        readonly DiContainer container;
+        readonly Dictionary<string, GameObject> entities = new Dictionary<string, GameObject>();
+
+        public GameObjectCreationService(DiContainer container, List<GameObject> entityPrefabs)
+        {
+            this.container = container;
+            if (entityPrefabs != null) foreach (var p in entityPrefabs) Register(p);
+        }
+
+        public void Register(GameObject prefab) { if (prefab != null) entities[prefab.name] = prefab; }
+
+        public GameObject Create(GameObject prefab) => container.InstantiatePrefab(prefab);
+
+        public void GetEntity(string name, Action<GameObject> onLoaded)
+        {
+            if (name != null && entities.TryGetValue(name, out var prefab)) onLoaded?.Invoke(prefab);
+            else Debug.LogError($"[GameObjectCreation] no entity named '{name}'");
+        }
+
+        public void NetCreate(GameObject prefab, Action<GameObject> onSpawned) => onSpawned?.Invoke(Create(prefab));
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+using System.Collections.Generic;
+
+namespace TellaDor.Services.Infraction
+{
+    // The exercise's infractions: each breach reported by the vehicle's infraction components, counted by id.
+    public interface IInfractionService
+    {
+        void SubscribeAnyInfraction(Action<InfractionEventData> onInfraction);
+        void UnSubscribeAnyInfraction(Action<InfractionEventData> onInfraction);
+        IReadOnlyList<InfractionEventData> Infractions { get; }
+        int Count(int infractionId);
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace TellaDor.Vehicles
+{
+    // A door of the vehicle (bus doors); named by VehicleEventLogFactory's door-toggle handler.
+    public class Door : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,12 @@
+// Stand-in for the Unity engine (UnityEngine): Gizmos, drawn nowhere; colour and matrix are kept as state.
+namespace UnityEngine
+{
+    public static partial class Gizmos
+    {
+        public static Color color { get; set; } = Color.white;
+        public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
+        public static void DrawWireSphere(Vector3 center, float radius) { }
+        public static void DrawWireCube(Vector3 center, Vector3 size) { }
+        public static void DrawLine(Vector3 from, Vector3 to) { }
+    }
+}

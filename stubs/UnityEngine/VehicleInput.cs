@@ -1,0 +1,34 @@
+// Stand-in for the Unity engine (UnityEngine): legacy keyboard Input; keys are pressed and released with Input.SetKey (no device).
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum KeyCode
+    {
+        None, Backspace, Tab, Return, Escape, Space, Delete,
+        Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
+        A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+        UpArrow, DownArrow, RightArrow, LeftArrow, Insert, Home, End, PageUp, PageDown,
+        F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
+        RightShift, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt, Mouse0, Mouse1, Mouse2
+    }
+
+    public static partial class Input
+    {
+        // key -> (held, frame of the last change)
+        static readonly Dictionary<KeyCode, (bool down, int frame)> keys = new Dictionary<KeyCode, (bool, int)>();
+
+        static Input() { EngineLoop.ResetHook += () => keys.Clear(); }
+
+        // The change is seen by the next frame's scripts: GetKeyDown/GetKeyUp are true during that frame only.
+        public static void SetKey(KeyCode key, bool down)
+        {
+            if (GetKey(key) != down) keys[key] = (down, Time.frameCount + 1);
+        }
+
+        public static bool GetKey(KeyCode key) => keys.TryGetValue(key, out var k) && k.down && k.frame <= Time.frameCount;
+        public static bool GetKeyDown(KeyCode key) => keys.TryGetValue(key, out var k) && k.down && k.frame == Time.frameCount;
+        public static bool GetKeyUp(KeyCode key) => keys.TryGetValue(key, out var k) && !k.down && k.frame == Time.frameCount;
+        public static bool anyKey { get { foreach (var k in keys.Values) if (k.down) return true; return false; } }
+    }
+}
