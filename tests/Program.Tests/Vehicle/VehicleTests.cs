@@ -265,6 +265,50 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void WeridCoMForcesTheTorqueConverterAndDisablesTheKeyboard()
+        {
+            var vp = VpVehicle();
+            var input = vp.gameObject.AddComponent<VPStandardInput>();
+            vp.gameObject.AddComponent<WeridCoM>();
+            Assert.False(input.enabled);
+            Assert.Equal(VehiclePhysics.Engine.ClutchType.TorqueConverter, vp.clutch.type);
+            Assert.Equal(1, vp.data.Get(Channel.Input, InputData.AutomaticShift));
+        }
+
+        [Fact]
+        public void VehicleTestSettingsChecksTheSetUpAndAppliesSpeedControl()
+        {
+            var vp = VpVehicle();
+            vp.gearbox.autoShift = true;
+            var input = vp.gameObject.AddComponent<VPStandardInput>();
+            var errors = new System.Collections.Generic.List<string>();
+            Application.LogCallback onLog = (text, stack, type) => { if (type == LogType.Error) errors.Add(text); };
+            Application.logMessageReceived += onLog;
+            var settings = vp.gameObject.AddComponent<VehicleTestSettings>();
+            Application.logMessageReceived -= onLog;
+            Assert.Equal(2, errors.Count);
+            Assert.Contains("Auto-shift", errors[0]);
+            Assert.Contains("VPVehicleToolkit", errors[1]);
+
+            settings.speedInKph = 36f;
+            settings.speedControl = VehicleTestSettings.SpeedControl.Cruise;
+            EngineLoop.Step();
+            Assert.True(vp.speedControl.cruiseControl && !vp.speedControl.speedLimiter);
+            Assert.Equal(10f, vp.speedControl.cruiseSpeed, 4);
+            Assert.Equal(SteeringAids.LimitMode.Custom, vp.steeringAids.limitMode);
+            settings.speedControl = VehicleTestSettings.SpeedControl.Limit;
+            EngineLoop.Step();
+            Assert.True(vp.speedControl.speedLimiter && !vp.speedControl.cruiseControl);
+            Assert.Equal(10f, vp.speedControl.speedLimit, 4);
+            settings.speedControl = VehicleTestSettings.SpeedControl.Disabled;
+            input.disableSteerInput = true;
+            EngineLoop.Step();
+            Assert.False(vp.speedControl.speedLimiter || vp.speedControl.cruiseControl);
+            Assert.Equal(30f, vp.speedControl.speedLimit);
+            Assert.Equal(SteeringAids.LimitMode.Disabled, vp.steeringAids.limitMode);
+        }
+
+        [Fact]
         public void MuteAudioSourceBelowRpmsMutesAParkedEngine()
         {
             var vp = VpVehicle();
