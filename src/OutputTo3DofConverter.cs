@@ -41,9 +41,9 @@ public class OutputTo3DofConverter {
 		// Inverse of To3DofAcceleration: a platform value of 0.5 on every axis gives a zero
 		// vehicle vector.
 		return new Vector3
-                        (-1.0f * MathUtils.Scale(dofAcceleration.y, 0.0f, 1.0f, -1.0f, 1.0f),
+                        (MathUtils.Scale(dofAcceleration.y, 0.0f, 1.0f, -1.0f, 1.0f),
 					    MathUtils.Scale(dofAcceleration.z, 0.0f, 1.0f, -1.0f, 1.0f),
-					    MathUtils.Scale(dofAcceleration.x, 0.0f, 1.0f, -1.0f, 1.0f)
+					    -1.0f * MathUtils.Scale(dofAcceleration.x, 0.0f, 1.0f, -1.0f, 1.0f)
 	           );
 	}
 }

@@ -134,10 +134,6 @@ namespace TellaDor.EventLog {
 			trafficEventFactory.OnEvent += OnEvent;
 		}
 
-		/// <summary>
-		/// Nothing in this class subscribes this handler, so the cargo factory is only created if
-		/// something outside the class calls it.
-		/// </summary>
 		private void OnDeformableTerrainServiceReady(IService service) {
 			sceneryCargoManagerEventFactory = new SceneryCargoManagerEventFactory(deformableTerrainService.GetCargoManager(), jaltalorTimeManager);
 			sceneryCargoManagerEventFactory.OnEvent += OnEvent;

@@ -66,6 +66,15 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void PlatformAccelerationMapsToZeroOneAndBack()
+        {
+            var dof = OutputTo3DofConverter.To3DofAcceleration(new Vector3(0.2f, 0f, 0.4f));
+            Assert.Equal(0.3f, dof.x, 4);
+            var back = OutputTo3DofConverter.ToVehicleAcceleration(dof);
+            Assert.Equal(new[] { 0.2f, 0f, 0.4f }, new[] { back.x, back.y, back.z }.Select(v => (float)Math.Round(v, 4)));
+        }
+
+        [Fact]
         public void SampleDataIsAFlatGridAndResultsRowsKeepOrder()
         {
             var grid = new SampleData<int>(4, 3);
