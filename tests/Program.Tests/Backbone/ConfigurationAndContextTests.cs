@@ -122,6 +122,7 @@ namespace Program.Tests
             Assert.Same(context.CurrentExerciseStatistics, screen.statsScreenData.Stats);
             Assert.Null(screen.exerciseResults);
             Assert.Equal(SessionState.Loading, context.Session);
+            Assert.NotNull(context.GetVariableValue<string>(ContextParamKeys.PARAM_BEGIN_SESSION_TIME));
             Assert.True(scene.Resolve<GUIService>().LoadingScreenShown);
         }
 
@@ -154,6 +155,17 @@ namespace Program.Tests
             Assert.Null(context.GetVariableValue<string>("SessionID"));
             Assert.False(context.GetVariableValue<bool>("ExerciseType"));
             Assert.Equal("EMAIL", auth.Value);
+
+            context.SetVariableValue("SessionID", "S2");
+            context.SetVariableValue("Flag", true);
+            context.CurrentExerciseStatistics = new ResultsRows();
+            var flag = new FsmBool();
+            Fsm(new GetContextBoolVariableAction { variableName = "Flag", variableValue = flag }, new ContextExerciseParamClear(), new SetContextClosingBabelSession());
+            EngineLoop.Step();
+            Assert.True(flag.Value);
+            Assert.Null(context.GetVariableValue<string>("SessionID"));
+            Assert.Null(context.CurrentExerciseStatistics);
+            Assert.Equal(SessionState.Closing, context.Session);
 
             context.CurrentStudent.CPF = "1";
             Fsm(new ContextClear());

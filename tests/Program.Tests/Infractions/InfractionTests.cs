@@ -130,6 +130,7 @@ namespace Program.Tests
                 case "EngineStopedWithElevatedForkInfraction":
                     r = InfractionRig.Start("FORKLIFT"); id = 11;
                     r.Hold(0.1f, r.Key(IgnitionState.On), r.Lift(past ? 0.5f : 0.05f));
+                    Assert.Equal(0, r.Fired(id));
                     r.Hold(0.1f, r.Key(IgnitionState.Off));
                     break;
                 case "EngineStartWithActivatedTransmissionInfraction":
@@ -162,6 +163,7 @@ namespace Program.Tests
             if (!past) return;
             var e = r.Seen.First(x => x.Id == id);
             Assert.Equal(1, e.Count);
+            Assert.InRange(e.Time, 0.001f, Time.time);
             Assert.NotNull(e.LocutionKey);
             Assert.Contains(e, ProjectContext.Instance.Container.Resolve<IContextService>().ExerciseInfractions);
             var log = r.Logged(id).Single();
@@ -191,6 +193,9 @@ namespace Program.Tests
             Assert.Contains(r.Logger.eventHistoryLog, l => l.Id == "999" && l.Body == "Initial Event");
             Assert.Contains(r.Logger.eventHistoryLog, l => l.Id == "7");
             Assert.Contains(r.Logger.eventHistoryLog, l => l is SceneryCargoHistoryLog && l.Id == "263");
+            var watched = r.Infractions.Components.ToList();
+            r.Infractions.OnExerciseEndInScene();
+            Assert.All(watched, c => Assert.False(c.enabled));
         }
 
         // The deformable terrains' cargo manager: a shovel unload logs 263 with the dumper's cargo, clearing logs 272 with 0.

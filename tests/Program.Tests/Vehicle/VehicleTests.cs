@@ -43,11 +43,9 @@ namespace Program.Tests
         // (vehicle, telemetry), then the scene services initialized with the exercise.
         static (SceneContext scene, IVehicleService vehicles) StartScene(string vehicle, bool telemetry = false)
         {
-            ProjectContext.Create(Installer<VehicleGlobalInstaller>());
+            ProjectContext.Create(Installer<GlobalServicesInstaller>(), Installer<VehicleGlobalInstaller>());
             var installers = telemetry ? new IInstaller[] { Installer<VehicleInstaller>(), Installer<TelemetryInstaller>() } : new IInstaller[] { Installer<VehicleInstaller>() };
-            var scene = SceneContext.Create(installers);
-            scene.Container.Bind<IContextService>().To<ContextService>().AsSingle();
-            scene.Run();
+            var scene = SceneContext.Create(installers).Run();
             var service = scene.Resolve<IVehicleService>();
             service.InitializeInScene(Exercise(vehicle));
             return (scene, service);
@@ -73,7 +71,10 @@ namespace Program.Tests
         {
             var (_, service) = StartScene("FORKLIFT");
             bool ready = false;
+            service.FinalizeInScene();
             service.SubscribeVehicleReady(() => ready = true);
+            Assert.False(ready);
+            service.InitializeInScene(Exercise("FORKLIFT"));
             Assert.True(service.IsServiceReady && ready);
             Assert.Equal("Forklift", service.StaticInfo.Name);
             var vehicle = service.MainVehicle;
@@ -210,11 +211,10 @@ namespace Program.Tests
         [Fact]
         public void ReplayTelemetryReadsItsFileAndInterpolatesPerFrame()
         {
-            SimMode.Current = SimulatorMode.Replay;
-            ProjectContext.Create(Installer<VehicleGlobalInstaller>());
-            var scene = SceneContext.Create(Installer<VehicleInstaller>(), Installer<TelemetryInstaller>());
-            scene.Container.Bind<IContextService>().To<ContextService>().AsSingle();
-            scene.Run();
+            var global = Installer<GlobalServicesInstaller>();
+            global.configurationFile = BackboneScene.ConfigWith("SimMode", "Replay");
+            ProjectContext.Create(global, Installer<VehicleGlobalInstaller>());
+            var scene = SceneContext.Create(Installer<VehicleInstaller>(), Installer<TelemetryInstaller>()).Run();
             scene.Resolve<IContextService>().SetVariableValue(ContextParamKeys.PARAM_TELEMETRY_FILE, Path.Combine(AppContext.BaseDirectory, "Vehicle", "replay-telemetry.csv"));
             var replay = scene.Resolve<SceneReplayService>();
             replay.LastReplayIndex = 16;
@@ -387,7 +387,7 @@ namespace Program.Tests
         {
             var (scene, service) = StartScene("TRUCK_TRAILER");
             var wind = new PhysicEnvironment();
-            var factory = new TellaDor.EventLog.VehicleEventLogFactory(new LocalizationService(new ConfigurationService()), service, scene.Resolve<ExerciseTimeManager>(), wind);
+            var factory = new TellaDor.EventLog.VehicleEventLogFactory(scene.Resolve<ILocalizationService>(), service, scene.Resolve<ExerciseTimeManager>(), wind);
             var log = new System.Collections.Generic.List<TellaDor.EventLog.EventHistoryLog>();
             factory.OnEvent += log.Add;
             var trailerCargo = (VehicleDynamics.Cargo)service.LastVehicle.Dynamics.GetInteriorComponent<ICargo>();
