@@ -67,6 +67,8 @@ namespace TellaDor.EventLog
         public event Action<Services.EnvironmentService.EnvironmentParams.TWeather> OnWeather;
         public event Action<Services.EnvironmentService.EnvironmentParams.TModifier, bool> OnEnvModifier;
         public event Action<Services.EnvironmentService.EnvironmentParams.TIntensity> OnIntensity;
+        public event Action<IEnvironmentConfiguration> OnEnvConfiguration;
+        public IEnvironmentConfiguration EnvironmentConfig { get; } = new EnvironmentConfiguration();
         public GameObject EnvEvents => null;
     }
 }

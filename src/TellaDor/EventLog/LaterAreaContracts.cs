@@ -59,6 +59,8 @@ namespace TellaDor.Services.EnvironmentService
         event Action<EnvironmentParams.TWeather> OnWeather;
         event Action<EnvironmentParams.TModifier, bool> OnEnvModifier;
         event Action<EnvironmentParams.TIntensity> OnIntensity;
+        event Action<IEnvironmentConfiguration> OnEnvConfiguration;
+        IEnvironmentConfiguration EnvironmentConfig { get; }
     }
 
     public interface IEnvironmentComponents
