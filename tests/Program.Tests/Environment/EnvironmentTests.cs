@@ -1,0 +1,197 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using HutongGames.PlayMaker;
+using TellaDor.Configuration;
+using TellaDor.EventLog;
+using TellaDor.PlayMaker.Actions;
+using TellaDor.Services;
+using TellaDor.Services.EnvironmentService;
+using TellaDor.Services.EnvironmentService.EnvironmentParams;
+using UnityEngine;
+using VehicleDynamics;
+using Xunit;
+using Zenject;
+
+namespace Program.Tests
+{
+    public class EnvironmentTests : IDisposable
+    {
+        SceneContext scene;
+
+        public EnvironmentTests() => BackboneScene.Reset();
+        public void Dispose() { BackboneScene.Reset(); LayerMask.ResetLayerNames(); }
+
+        static T Make<T>() where T : MonoInstaller => new GameObject(typeof(T).Name).AddComponent<T>();
+        static FsmEvent Ev(string name) => FsmEvent.GetFsmEvent(name);
+
+        // The program's scene (vehicle, environment, history) with the exercise's parameters ("key", "value", ...).
+        EnvironmentSceneService Start(params string[] exercise)
+        {
+            scene = BackboneScene.Start(null, new MonoInstaller[] { Make<VehicleGlobalInstaller>() }, Make<VehicleInstaller>(), Make<EnvironmentInstaller>(), Make<InfractionsInstaller>());
+            var p = scene.Resolve<IConfiguration>().DefaultExercise.Parameters;
+            for (int i = 0; i < exercise.Length; i += 2) p[exercise[i]] = exercise[i + 1];
+            for (int i = 0; i < 10 && !scene.Resolve<IOrchestrator>().IsLoadComplete; i++) EngineLoop.Step();
+            Assert.True(scene.Resolve<IOrchestrator>().IsLoadComplete);
+            return scene.Resolve<EnvironmentSceneService>();
+        }
+
+        [Fact]
+        public void ServiceStartsFromTheExerciseAndRaisesEachRealChange()
+        {
+            var env = Start("DAYTIME", "night", "WEATHER", "RAINY", "WEATHER_INTENSITY", "HIGH", "ENVIRONMENT_MODIFIERS", "FOG, AQUAPLANING");
+            Assert.Same(env, scene.Resolve<IEnvironmentService>());
+            var c = env.EnvironmentConfig;
+            Assert.Equal((TDaytime.NIGHT, TWeather.RAINY, TIntensity.HIGH), (c.CurrentDaytime, c.CurrentWeather, c.CurrentIntensity));
+            Assert.Equal(new[] { TModifier.FOG, TModifier.AQUAPLANING }, c.ModifiersApplied.Select(m => m.Type));
+            var seen = new List<string>();
+            env.OnDaytime += d => seen.Add("D" + d);
+            env.OnWeather += w => seen.Add("W" + w);
+            env.OnIntensity += i => seen.Add("I" + i);
+            env.OnEnvModifier += (m, on) => seen.Add(m + (on ? "+" : "-"));
+            env.OnEnvConfiguration += cfg => seen.Add("C");
+            env.SetWeather(TWeather.SNOW); env.SetWeather(TWeather.SNOW);
+            env.SetModifier(TModifier.FOG, false); env.SetModifier(TModifier.FOG, false); env.SetModifier(TModifier.OIL, true);
+            env.SetDaytime(TDaytime.NIGHT); env.SetDaytime(TDaytime.DAWN); env.SetIntensity(TIntensity.LOW);
+            Assert.Equal(new[] { "WSNOW", "C", "FOG-", "C", "OIL+", "C", "DDAWN", "C", "ILOW", "C" }, seen);
+            Assert.Equal(new[] { typeof(AquaplaningModifier), typeof(OilModifier) }, c.ModifiersApplied.Select(m => m.GetType()));
+        }
+
+        [Fact]
+        public void UnknownExerciseValuesKeepTheDefaults()
+        {
+            var c = Start("DAYTIME", "NOON", "WEATHER", "STORM").EnvironmentConfig;
+            Assert.Equal((TDaytime.DAY, TWeather.SUNNY), (c.CurrentDaytime, c.CurrentWeather));
+        }
+
+        [Fact]
+        public void EnvironmentActionsRunInAnFsmWithTheInjectedService()
+        {
+            var env = Start("VEHICLE_TYPE", "DUMPER", "DAYTIME", "DUSK", "WEATHER", "HAIL", "WEATHER_INTENSITY", "HIGH");
+            FsmBool day = new FsmBool(), weather = new FsmBool(), wiper = new FsmBool(), changed = new FsmBool();
+            var fsm = new GameObject("fsm").AddComponent<PlayMakerFSM>();
+            fsm.AddState("Day", new GetDayTimeLightsNeeded { LightsNeeded = day });
+            fsm.AddState("Weather", new GetWeatherLightsNeeded { LightsNeeded = weather });
+            fsm.AddState("Wiper", new GetWiperNeeded { WiperNeeded = wiper });
+            fsm.AddState("Hail", new CheckWeather { WeathertoCheck = TWeather.HAIL, TransitionEvent = Ev("HAIL") });
+            fsm.AddState("High", new CheckWeatherIntensity { IntensitytoCheck = TIntensity.HIGH, TransitionEvent = Ev("HIGH") });
+            fsm.AddState("Aqua", new CheckAquaplaningModifier { AquaplaningActiveEvent = Ev("AQUA"), AquaplaningDisabledEvent = Ev("DRY") });
+            fsm.AddState("Wait", new OnEnvironmentChange { Change = Ev("CHANGED") }, new GetEnvironmentChange { Change = changed });
+            fsm.AddState("Changed");
+            fsm.AddTransition("Day", "FINISHED", "Weather"); fsm.AddTransition("Weather", "FINISHED", "Wiper"); fsm.AddTransition("Wiper", "FINISHED", "Hail");
+            fsm.AddTransition("Hail", "HAIL", "High"); fsm.AddTransition("High", "HIGH", "Aqua"); fsm.AddTransition("Aqua", "DRY", "Wait");
+            fsm.AddTransition("Wait", "CHANGED", "Changed");
+            EngineLoop.Step();
+
+            Assert.Equal("Wait", fsm.ActiveStateName);
+            Assert.True(day.Value && weather.Value && wiper.Value);
+            Assert.False(changed.Value);
+            env.SetModifier(TModifier.AQUAPLANING, true);
+            Assert.Equal("Changed", fsm.Fsm.LastTransition.ToState);
+            Assert.True(changed.Value);
+            env.SetWeather(TWeather.SUNNY);
+            Assert.Single(fsm.Fsm.EventLog, e => e.Name == "CHANGED");
+        }
+
+        [Fact]
+        public void RoofedVehicleNeedsNoWipersAndFogNeedsLights()
+        {
+            var env = Start("VEHICLE_TYPE", "FORKLIFT", "WEATHER", "RAINY", "ENVIRONMENT_MODIFIERS", "AQUAPLANING");
+            FsmBool day = new FsmBool { Value = true }, weather = new FsmBool(), wiper = new FsmBool { Value = true }, fog = new FsmBool();
+            var fsm = new GameObject("fsm").AddComponent<PlayMakerFSM>();
+            fsm.AddState("Day", new GetDayTimeLightsNeeded { LightsNeeded = day });
+            fsm.AddState("Wiper", new GetWiperNeeded { WiperNeeded = wiper }, new GetWeatherLightsNeeded { LightsNeeded = weather });
+            fsm.AddState("Aqua", new CheckAquaplaningModifier { AquaplaningActiveEvent = Ev("AQUA"), AquaplaningDisabledEvent = Ev("DRY") });
+            fsm.AddState("Snow", new CheckWeather { WeathertoCheck = TWeather.SNOW, TransitionEvent = Ev("SNOW") }, new GetWeatherLightsNeeded { LightsNeeded = fog, everyFrame = true });
+            fsm.AddTransition("Day", "FINISHED", "Wiper"); fsm.AddTransition("Wiper", "FINISHED", "Aqua"); fsm.AddTransition("Aqua", "AQUA", "Snow");
+            EngineLoop.Step();
+
+            Assert.Equal("Snow", fsm.ActiveStateName);
+            Assert.False(fsm.Finished);
+            Assert.False(day.Value || wiper.Value);
+            Assert.True(weather.Value && fog.Value);
+            env.SetWeather(TWeather.SUNNY);
+            EngineLoop.Step();
+            Assert.False(fog.Value);
+            env.SetModifier(TModifier.FOG, true);
+            EngineLoop.Step();
+            Assert.True(fog.Value);
+        }
+
+        [Fact]
+        public void SurfaceLightFollowsDryDaytimeAndMicrosplatFollowsTheWeather()
+        {
+            var light = new GameObject("surface").AddComponent<Light>();
+            light.gameObject.AddComponent<DeformableSurfaceLight>();
+            var env = Start("WEATHER_INTENSITY", "HIGH");
+            Assert.Equal(0f, Shader.GetGlobalFloat("_Global_RainIntensity"));
+            env.SetWeather(TWeather.RAINY);
+            Assert.False(light.enabled);
+            Assert.Equal(1f, Shader.GetGlobalFloat("_Global_RainIntensity"));
+            Assert.Equal(1f, Shader.GetGlobalFloat("_Global_PuddleParams"));
+            env.SetIntensity(TIntensity.LOW);
+            Assert.Equal(1f / 3f, Shader.GetGlobalFloat("_Global_StreamMax"), 4);
+            env.SetWeather(TWeather.SUNNY);
+            Assert.True(light.enabled);
+            Assert.Equal(0f, Shader.GetGlobalFloat("_Global_RainIntensity"));
+            env.SetDaytime(TDaytime.DUSK);
+            Assert.False(light.enabled);
+            env.SetWeather(TWeather.SNOW);
+            Assert.Equal(new Vector4(0f, 3000f, 0f, 0f), Shader.GetGlobalVector("_Global_SnowMinMaxHeight"));
+            Assert.Equal(1f / 3f, Shader.GetGlobalFloat("_Global_SnowParticulateStrength"), 4);
+            Assert.Equal(0f, Shader.GetGlobalFloat("_Global_WindParticulateStrength"));
+            env.DustCloud.SetActive(true);
+            Assert.Equal(1f, Shader.GetGlobalFloat("_Global_WindParticulateStrength"));
+        }
+
+        [Fact]
+        public void TerrainCollidersAreOffWhileTheUserVehicleIsInAHole()
+        {
+            LayerMask.SetLayerName(8, "P_UserVehicle"); LayerMask.SetLayerName(9, "P_Traffic"); LayerMask.SetLayerName(10, "P_GroundTerrain");
+            var terrains = new List<TerrainCollider> { new GameObject("t1").AddComponent<TerrainCollider>(), new GameObject("t2").AddComponent<TerrainCollider>() };
+            var hole = new GameObject("hole");
+            hole.transform.position = new Vector3(0f, 0f, 30f);
+            var trigger = hole.AddComponent<BoxCollider>();
+            trigger.isTrigger = true;
+            trigger.size = new Vector3(6f, 6f, 6f);
+            hole.AddComponent<MicrosplatEnterHole>().tColliders = terrains;
+            var other = new GameObject("other car");
+            other.transform.position = hole.transform.position;
+            other.AddComponent<Rigidbody>();
+            other.AddComponent<BoxCollider>();
+            Start();
+            var car = scene.Resolve<IVehicleService>().MainVehicle.Model3D.transform;
+            var body = new GameObject("body") { layer = 8 };
+            body.transform.SetParent(car, false);
+            body.AddComponent<BoxCollider>().size = new Vector3(2f, 1.5f, 4f);
+            Func<bool> on = () => terrains.All(t => t.enabled);
+            Action<float> at = z => { car.position = new Vector3(0f, 0.5f, z); EngineLoop.Step(); };
+
+            Assert.True(Physics.GetIgnoreLayerCollision(9, 10));
+            at(10f); Assert.True(on());
+            at(30f); Assert.True(terrains.All(t => !t.enabled));
+            at(0f); Assert.True(on());
+            at(30f); Assert.False(on());
+            scene.Resolve<IVehicleSpawnerService>().RequestSpawnAt(new Vector3(0f, 0.5f, 30f), Quaternion.identity);
+            EngineLoop.Run(0.1f);
+            Assert.True(on());
+        }
+
+        [Fact]
+        public void HistoryLogsEachEnvironmentChange()
+        {
+            var env = Start();
+            var history = scene.Resolve<EventHistoryLogger>().eventHistoryLog;
+            int before = history.Count;
+            env.SetDaytime(TDaytime.NIGHT);
+            env.SetWeather(TWeather.RAINY);
+            env.SetModifier(TModifier.FOG, true);
+            env.SetModifier(TModifier.FOG, false);
+            env.DustCloud.SetActive(true);
+            env.SetIntensity(TIntensity.MODERATE);
+            env.SetIntensity(TIntensity.NONE);
+            Assert.Equal(new[] { "225 Time of day: night", "226 Weather: rain", "227 Fog on", "227 Fog off", "227 Dust cloud rising", "228 Intensity: moderate" },
+                history.Skip(before).Select(l => l.Id + " " + l.Body));
+        }
+    }
+}
