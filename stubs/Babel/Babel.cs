@@ -1,10 +1,12 @@
 // Stand-in for the Babel cabin board library (BabelSignal, BabelInput): named signals whose written values the board keeps.
 using System.Collections.Generic;
 
-public class BabelSignal
+public partial class BabelSignal
 {
+    static List<BabelSignal> all;
     public string Name { get; }
-    BabelSignal(string name) { Name = name; }
+    BabelSignal(string name) { Name = name; (all ??= new List<BabelSignal>()).Add(this); }
+    public static List<BabelSignal> GetAllSignals() => new List<BabelSignal>(all);
     public override string ToString() => Name;
 
     public static readonly BabelSignal SessionInfo = new BabelSignal("SessionInfo");
@@ -15,7 +17,7 @@ public class BabelSignal
     public static readonly BabelSignal x4Enabled = new BabelSignal("x4Enabled");
 }
 
-public static class BabelInput
+public static partial class BabelInput
 {
     static readonly Dictionary<BabelSignal, float> values = new Dictionary<BabelSignal, float>();
     static readonly Dictionary<BabelSignal, string> texts = new Dictionary<BabelSignal, string>();
