@@ -17,6 +17,7 @@ public static class Start
         // project installers
         project.AddComponent<GlobalServicesInstaller>();
         project.AddComponent<VehicleGlobalInstaller>();
+        project.AddComponent<InputInstaller>();
         ProjectContext.Create(project.GetComponents<MonoInstaller>());
 
         var scene = new GameObject("SceneContext");

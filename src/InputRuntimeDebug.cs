@@ -94,6 +94,13 @@ public class InputRuntimeDebug : MonoBehaviour
         drawInputDebug = !drawInputDebug;
     }
 
+    void OnGUI()
+    {
+        if (!drawInputDebug) return;
+        DrawWindow(ref scrollPositionAxis, ref axisSearch, axis, axisScreen, "Axis");
+        DrawWindow(ref scrollPositionButtons, ref buttonSearch, buttons, buttonsScreen, "Buttons");
+    }
+
     /// <summary>
     /// Both windows share the setValues toggle, so switching set mode in one window also switches
     /// it in the other.

@@ -1,0 +1,32 @@
+// Stand-in for the Unity engine (UnityEngine): immediate-mode GUI state; nothing is rendered, drawn controls are recorded (GUI.Drawn).
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class GUIStyle
+    {
+        public string name { get; set; } = "";
+        public GUIStyle() { }
+        public GUIStyle(GUIStyle other) { name = other?.name ?? ""; }
+    }
+
+    public class GUISkin
+    {
+        readonly Dictionary<string, GUIStyle> styles = new Dictionary<string, GUIStyle>();
+        public GUIStyle GetStyle(string styleName) => styles.TryGetValue(styleName, out var s) ? s : styles[styleName] = new GUIStyle { name = styleName };
+    }
+
+    public static class GUI
+    {
+        static int frame = -1;
+        static readonly List<string> drawn = new List<string>();
+        public static GUISkin skin { get; set; } = new GUISkin();
+        public static Color color { get; set; } = Color.white;
+        public static Color backgroundColor { get; set; } = Color.white;
+        // The text of each control drawn in the current frame, in order (areas as "[title]").
+        public static IReadOnlyList<string> Drawn { get { Touch(); return drawn; } }
+
+        internal static void Record(string text) { Touch(); drawn.Add(text); }
+        static void Touch() { if (frame != Time.frameCount) { frame = Time.frameCount; drawn.Clear(); } }
+    }
+}
