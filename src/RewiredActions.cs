@@ -15,3 +15,10 @@ public class ActionIdPropertyAttribute : PropertyAttribute
     public Type ActionsType { get; }
     public ActionIdPropertyAttribute(Type actionsType) { ActionsType = actionsType; }
 }
+
+// The action ids that the camera actions read.
+public static class Actions
+{
+    public const int Run = RewiredActions.Run, ZoomCameraHold = RewiredActions.ZoomCameraHold, ZoomCameraX = RewiredActions.ZoomCameraX,
+        ZoomCameraY = RewiredActions.ZoomCameraY, Vertical = RewiredActions.Vertical, Strafe = RewiredActions.Strafe, CameraSpeed = RewiredActions.CameraSpeed;
+}

@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
+using HutongGames.PlayMaker;
 using Rewired;
+using TrainingManager.Signals;
 using TellaDor.Services;
 using TellaDor.Vehicles;
 using UnityEngine;
@@ -15,6 +17,8 @@ namespace Program.Tests
     {
         public InputTests() => BackboneScene.Reset();
         public void Dispose() => BackboneScene.Reset();
+
+        class Held : FsmStateAction { }
 
         static T Installer<T>() where T : MonoInstaller => new GameObject(typeof(T).Name).AddComponent<T>();
 
@@ -146,6 +150,32 @@ namespace Program.Tests
             EngineLoop.Step();
             EngineLoop.Step(0.3f);
             Assert.Null(left.GetComponent<ControllerChecker>());
+        }
+        [Fact]
+        public void FreeCameraFliesAlongItsViewCyclesSpeedAndSwitchesTo2D()
+        {
+            var scene = BackboneScene.Start(null, new MonoInstaller[] { Installer<InputInstaller>() }, Installer<FlyCameraInstaller>());
+            var menu = scene.Resolve<TellaDor.Services.TMRuntimeMenu>();
+            var fsm = new GameObject("camera").AddComponent<PlayMakerFSM>();
+            fsm.AddState("3D", new Fly3DCameraAction { To2DStateEvent = FsmEvent.GetFsmEvent("TO_2D") });
+            fsm.AddState("2D", new Held());
+            fsm.AddTransition("3D", "TO_2D", "2D");
+            EngineLoop.Step();
+            var cam = fsm.transform;
+            Assert.Equal(45f * (1 - 4f * 0.02f), cam.eulerAngles.x, 3);
+
+            Key(KeyCode.W, true, 10);
+            Assert.True(cam.position.z > 0.5f && cam.position.y < 0f);
+            Assert.True(cam.eulerAngles.x < 45f);
+            Key(KeyCode.W, false);
+            for (int i = 0; i < 4; i++) { Key(KeyCode.C, true); Assert.Equal(new[] { "x2", "x4", "x8", "x1" }[i], menu.cameraSpeedLabel); Key(KeyCode.C, false); }
+
+            menu.defaultCameraPosition = new Vector3(0, 100, 0);
+            menu.OnCameraToDefaultButton();
+            EngineLoop.Run(4f);
+            Assert.Equal(100f, cam.position.y, 0);
+            scene.Resolve<SignalBus>().Fire<Camera2DModeSignal>();
+            Assert.Equal("2D", fsm.ActiveStateName);
         }
     }
 }

@@ -1,0 +1,15 @@
+using UnityEngine;
+
+namespace TellaDor.Services.AWSCamera
+{
+    // Contract part for the camera area: the angle clamp that camera actions share.
+    public partial class BaseCameraBehaviourAction
+    {
+        public static float ClampAngle(float angle, float min, float max)
+        {
+            if (angle < -360f) angle += 360f;
+            if (angle > 360f) angle -= 360f;
+            return Mathf.Clamp(angle, min, max);
+        }
+    }
+}
