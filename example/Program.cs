@@ -18,6 +18,7 @@ public static class Start
         project.AddComponent<GlobalServicesInstaller>();
         project.AddComponent<VehicleGlobalInstaller>();
         project.AddComponent<OutputInstaller>();
+        project.AddComponent<InputInstaller>();
         ProjectContext.Create(project.GetComponents<MonoInstaller>());
 
         var scene = new GameObject("SceneContext");
@@ -26,6 +27,7 @@ public static class Start
         scene.AddComponent<VehicleInstaller>(); scene.AddComponent<TelemetryInstaller>();
         scene.AddComponent<EnvironmentInstaller>();
         scene.AddComponent<InfractionsInstaller>();
+        scene.AddComponent<FlyCameraInstaller>();
         SceneContext.Create(scene.GetComponents<MonoInstaller>()).Run();
 
         Debug.Log($"Running the frame loop for {seconds.ToString(CultureInfo.InvariantCulture)} s");
