@@ -24,6 +24,7 @@ public static class Start
         scene.AddComponent<SceneServicesInstaller>();
         scene.AddComponent<VehicleInstaller>(); scene.AddComponent<TelemetryInstaller>();
         scene.AddComponent<InfractionsInstaller>();
+        scene.AddComponent<PerceptionInstaller>();
         SceneContext.Create(scene.GetComponents<MonoInstaller>()).Run();
 
         Debug.Log($"Running the frame loop for {seconds.ToString(CultureInfo.InvariantCulture)} s");

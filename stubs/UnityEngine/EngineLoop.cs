@@ -74,6 +74,7 @@ namespace UnityEngine
                 s_InFixed = true;
                 CallAll(snapshot, "FixedUpdate");
                 PhysicsStep?.Invoke();
+                Physics.SimulateTriggers();
                 s_InFixed = false;
                 RunCoroutines(PhaseFixed);
                 Time.s_InFixedTimeStep = false;

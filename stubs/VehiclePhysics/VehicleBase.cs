@@ -29,6 +29,9 @@ namespace VehiclePhysics
         public void Set(Channel channel, int id, int value) => values[(channel, id)] = value;
     }
 
+    public struct GroundHit { public Collider collider; public Vector3 point; public PhysicMaterial physicMaterial; }
+    public class GroundMaterial { public PhysicMaterial physicMaterial; }
+
     public class VPWheelCollider : MonoBehaviour
     {
         public float radius = 0.4f;
@@ -42,6 +45,9 @@ namespace VehiclePhysics
             public VPWheelCollider wheelCol;
             public bool grounded = true;
             public float angularVelocity;
+            public GroundHit lastGroundHit;
+            public GroundMaterial groundMaterial;
+            public float normalizedLoad;
         }
 
         public DataBus data = new DataBus();
@@ -62,6 +68,19 @@ namespace VehiclePhysics
             var cols = GetComponentsInChildren<VPWheelCollider>();
             wheelState = new WheelState[cols.Length];
             for (int i = 0; i < cols.Length; i++) wheelState[i] = new WheelState { wheelCol = cols[i] };
+        }
+
+        // Each fixed step a wheel finds its ground with a ray down from its centre (radius + 0.3 long) over the colliders
+        // outside the vehicle: the hit's material, and a load of 1 on the ground or 0 in the air.
+        void FixedUpdate()
+        {
+            foreach (var w in wheelState)
+            {
+                if (w.wheelCol == null) continue;
+                bool hit = Physics.Raycast(w.wheelCol.transform.position, -transform.up, w.wheelCol.radius + 0.3f, c => !c.transform.IsChildOf(transform), out var h);
+                w.lastGroundHit = hit ? new GroundHit { collider = h.collider, point = h.point, physicMaterial = h.collider.sharedMaterial } : default;
+                w.normalizedLoad = hit ? 1f : 0f;
+            }
         }
 
         public int GetWheelIndex(int axle, WheelPos position = WheelPos.Default) => axle * 2 + (int)position;

@@ -246,9 +246,8 @@ namespace Perception.Sensor
 
             if (!wheelInContact)
             {
-                // Compares the wheel's world position, not the distance moved: at 10 units or more
-                // from the world origin the cast is skipped.
-                if (currentWheelPosition.magnitude < maxRaycastDistance)
+                // Casts only when the wheel moved less than 10 units since the last frame.
+                if (auxDirection.magnitude < maxRaycastDistance)
                 {
                     // Sweeps from the last frame's position to the current one, so a joint crossed
                     // between two frames can still be found; the radius is the wheel's normalized
@@ -259,8 +258,8 @@ namespace Perception.Sensor
 
                     for (var i = 0; i < hits.Length; i++)
                     {
-                        if (hits[i].collider.material != null &&
-                            hits[i].collider.material.name.Equals(expansionJointPhysicMaterialName))
+                        if (hits[i].collider.sharedMaterial != null &&
+                            hits[i].collider.sharedMaterial.name.Equals(expansionJointPhysicMaterialName))
                         {
                             wheelInContact = true;
                             break;

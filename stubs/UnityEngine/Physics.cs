@@ -1,0 +1,112 @@
+// Stand-in for the Unity engine (UnityEngine): physics queries and trigger messages, answered from the colliders' world bounds.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
+
+    public struct RaycastHit
+    {
+        public Collider collider { get; set; }
+        public Vector3 point { get; set; }
+        public Vector3 normal { get; set; }
+        public float distance { get; set; }
+        public Transform transform => collider != null ? collider.transform : null;
+        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
+    }
+
+    public static class Physics
+    {
+        public const int IgnoreRaycastLayer = 1 << 2, DefaultRaycastLayers = ~IgnoreRaycastLayer, AllLayers = ~0;
+        public static bool queriesHitTriggers { get; set; } = true;
+
+        static IEnumerable<Collider> Colliders(int layerMask, QueryTriggerInteraction q)
+        {
+            bool triggers = q == QueryTriggerInteraction.Collide || (q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
+            foreach (Collider c in EngineLoop.FindAll(typeof(Collider), false))
+                if (c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0 && (triggers || !c.isTrigger)) yield return c;
+        }
+
+        // Sweeps a box of world half extents e from origin along direction: a collider touched at the start gives distance 0
+        // and point zero; otherwise the first contact of the grown bounds, its point the nearest point of the collider.
+        internal static List<RaycastHit> Sweep(Vector3 origin, Vector3 e, Vector3 direction, float maxDistance, IEnumerable<Collider> colliders)
+        {
+            var hits = new List<RaycastHit>();
+            var ray = new Ray(origin, direction);
+            foreach (var c in colliders)
+            {
+                Bounds b = c.bounds, grown = b;
+                grown.Expand(e * 2f);
+                if (grown.Contains(origin)) hits.Add(new RaycastHit { collider = c, distance = 0f, point = Vector3.zero, normal = -ray.direction });
+                else if (grown.IntersectRay(ray, out float t) && t <= maxDistance)
+                    hits.Add(new RaycastHit { collider = c, distance = t, point = b.ClosestPoint(ray.GetPoint(t)), normal = -ray.direction });
+            }
+            hits.Sort((a, b) => a.distance.CompareTo(b.distance));
+            return hits;
+        }
+
+        internal static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, Func<Collider, bool> accept, out RaycastHit hit)
+        {
+            var hits = Sweep(origin, Vector3.zero, direction, maxDistance, Colliders(AllLayers, QueryTriggerInteraction.Ignore).Where(accept));
+            hit = hits.FirstOrDefault();
+            return hits.Count > 0;
+        }
+
+        public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = float.PositiveInfinity,
+            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
+            Sweep(origin, Vector3.one * radius, direction, maxDistance, Colliders(layerMask, queryTriggerInteraction)).ToArray();
+
+        public static int BoxCastNonAlloc(Vector3 center, Vector3 halfExtents, Vector3 direction, RaycastHit[] results, Quaternion orientation,
+            float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction)
+        {
+            Vector3 Abs(Vector3 v) => new Vector3(Math.Abs(v.x), Math.Abs(v.y), Math.Abs(v.z));
+            var e = Abs(orientation * new Vector3(halfExtents.x, 0, 0)) + Abs(orientation * new Vector3(0, halfExtents.y, 0)) + Abs(orientation * new Vector3(0, 0, halfExtents.z));
+            var hits = Sweep(center, e, direction, maxDistance, Colliders(layerMask, queryTriggerInteraction));
+            int n = Math.Min(hits.Count, results.Length);
+            for (int i = 0; i < n; i++) results[i] = hits[i];
+            return n;
+        }
+
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers,
+            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
+            Colliders(layerMask, queryTriggerInteraction).Where(c => c.bounds.SqrDistance(position) <= radius * radius).ToArray();
+
+        // Trigger messages after each physics step: a trigger collider and another one whose bounds start (stop) overlapping,
+        // at least one with a rigidbody and not both on the same one, send OnTriggerEnter (OnTriggerExit) to each other's
+        // objects (and to their rigidbodies' objects).
+        static readonly List<(Collider, Collider)> s_Contacts = new List<(Collider, Collider)>();
+        static Physics() { EngineLoop.ResetHook += () => s_Contacts.Clear(); }
+
+        internal static void SimulateTriggers()
+        {
+            var all = Colliders(AllLayers, QueryTriggerInteraction.Collide).ToList();
+            var now = new List<(Collider, Collider)>();
+            foreach (var a in all)
+                if (a.isTrigger)
+                    foreach (var b in all)
+                    {
+                        if (ReferenceEquals(a, b) || (b.isTrigger && a.GetInstanceID() > b.GetInstanceID())) continue;
+                        Rigidbody ra = a.attachedRigidbody, rb = b.attachedRigidbody;
+                        if ((ra == null && rb == null) || (ra != null && ra == rb) || !a.bounds.Intersects(b.bounds)) continue;
+                        now.Add((a, b));
+                    }
+            foreach (var p in s_Contacts.Except(now).ToList()) { s_Contacts.Remove(p); Send(p, "OnTriggerExit"); }
+            foreach (var p in now.Except(s_Contacts).ToList()) { s_Contacts.Add(p); Send(p, "OnTriggerEnter"); }
+        }
+
+        static void Send((Collider, Collider) p, string message)
+        {
+            void To(Collider self, Collider other)
+            {
+                if (self == null || other == null) return;
+                EngineLoop.SendMessageTo(self.gameObject, message, other);
+                var body = self.attachedRigidbody;
+                if (body != null && body.gameObject != self.gameObject) EngineLoop.SendMessageTo(body.gameObject, message, other);
+            }
+            To(p.Item1, p.Item2);
+            To(p.Item2, p.Item1);
+        }
+    }
+}
