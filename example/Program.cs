@@ -28,6 +28,7 @@ public static class Start
         scene.AddComponent<EnvironmentInstaller>();
         scene.AddComponent<InfractionsInstaller>();
         scene.AddComponent<FlyCameraInstaller>();
+        scene.AddComponent<PerceptionInstaller>();
         SceneContext.Create(scene.GetComponents<MonoInstaller>()).Run();
 
         Debug.Log($"Running the frame loop for {seconds.ToString(CultureInfo.InvariantCulture)} s");
