@@ -77,7 +77,7 @@ namespace VehicleFactory
             return model;
         }
 
-        public GameObject IntantiateExternalCameraPivots() => new GameObject("ExternalCameraPivots");
+        public GameObject IntantiateExternalCameraPivots() => TellaDor.Services.AWSCamera.VehicleCameraPivots.CreateExternalPivots();
     }
 
     // Spawns the user's vehicle and trailers at a pose, and respawns them physics-safe: kinematic for one fixed

@@ -64,6 +64,13 @@ namespace UnityEngine
             return hits.Count > 0;
         }
 
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction)
+        {
+            var hits = Sweep(ray.origin, Vector3.zero, ray.direction, maxDistance, Colliders(layerMask, queryTriggerInteraction));
+            hitInfo = hits.FirstOrDefault();
+            return hits.Count > 0;
+        }
+
         public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = float.PositiveInfinity,
             int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
             Sweep(origin, Vector3.one * radius, direction, maxDistance, Colliders(layerMask, queryTriggerInteraction)).ToArray();

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 
 namespace TellaDor.Services
@@ -7,9 +8,12 @@ namespace TellaDor.Services
     /// </summary>
     public abstract class MonoService : MonoBehaviour, IService
     {
-        public abstract string ServiceName { get; }
+        public virtual string ServiceName => GetType().Name;
         public bool IsServiceReady { get; protected set; }
         public abstract event ServiceReady OnServiceReady;
         public abstract event ServiceInitializationFailed OnServiceFailed;
+
+        // True when another live instance of this service exists (a second copy in the scene).
+        protected bool CheckInstance() => FindObjectsOfType(GetType()).Any(o => o != this);
     }
 }
