@@ -3,6 +3,8 @@ using System.Linq;
 using TellaDor.Services;
 using TellaDor.Services.AWSCamera;
 using TellaDor.Services.Network.Messages;
+using HutongGames.PlayMaker;
+using TrainingManager.Signals;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.Rendering.PostProcessing;
@@ -129,6 +131,45 @@ namespace Program.Tests
             Assert.Equal(new[] { 0f, 0.0333f, 0.0667f }, Gizmos.Spheres.Select(s => (float)System.Math.Round(s.radius, 4)));
             Assert.Equal(new[] { 0f, 1f / 3f, 2f / 3f }, Gizmos.Spheres.Select(s => s.color.a));
             Assert.Equal(1f, Gizmos.Spheres[2].color.g);
+        }
+
+        class Held : FsmStateAction { }
+
+        [Fact]
+        public void TopDownCameraPansByGroundDistanceFollowsTheSliderAndSwitchesTo3D()
+        {
+            BackboneScene.Reset();
+            var fsm = new GameObject("TMCamera").AddComponent<PlayMakerFSM>();
+            var fly = new Fly2DCameraAction { To3DStateEvent = FsmEvent.GetFsmEvent("TO_3D") };
+            fsm.AddState("2D", fly);
+            fsm.AddState("3D", new Held());
+            fsm.AddTransition("2D", "TO_3D", "3D");
+            scene = BackboneScene.Start(null, new MonoInstaller[] { Make<VehicleGlobalInstaller>(), Make<InputInstaller>() },
+                Make<VehicleInstaller>(), Make<EnvironmentInstaller>(), Make<CamerasInstaller>(), Make<FlyCameraInstaller>());
+            EngineLoop.Step();
+            var eye = scene.Resolve<IAWSCameraService>().MainCamera;
+            Input.mousePosition = new Vector3(960, 540, 0);
+            var wall = new GameObject("Wall").AddComponent<BoxCollider>();
+            wall.transform.position = eye.position + eye.forward * 465f;
+            wall.size = new Vector3(2000f, 2000f, 10f);
+
+            // Keyboard strafe: 5 x (mean ray distance / 1150), about 2; the target moves along world X (the view points down).
+            Input.SetKey(KeyCode.D, true);
+            EngineLoop.Step();
+            EngineLoop.Step();
+            Assert.InRange(fly.CamSens.Value, 2f, 2.6f);
+            Assert.True(fsm.transform.position.x > 0.2f);
+            Object.Destroy(wall.gameObject);
+            EngineLoop.Step();
+            EngineLoop.Step();
+            Assert.Equal(1.25f, fly.CamSens.Value, 3);
+            Input.SetKey(KeyCode.D, false);
+
+            scene.Resolve<SignalBus>().Fire(new CameraSliderZoom { Value = 30f });
+            EngineLoop.Run(3f);
+            Assert.Equal(30f, fsm.transform.position.y, 0);
+            scene.Resolve<SignalBus>().Fire<Camera3DModeSignal>();
+            Assert.Equal("3D", fsm.ActiveStateName);
         }
     }
 }

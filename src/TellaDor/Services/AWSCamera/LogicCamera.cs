@@ -97,7 +97,9 @@ namespace TellaDor.Services.AWSCamera
         public ILogicCamera CreateCamera(LogicCameraSetting setting, CamParams camParams)
         {
             var cam = new GameObject("LogicCamera_" + setting.CameraType).AddComponent<LogicCamera>();
-            for (int i = 0; i < setting.Screens; i++)
+            // A one-screen rig is itself the camera.
+            if (setting.Screens == 1) cam.gameObject.AddComponent<Camera>();
+            else for (int i = 0; i < setting.Screens; i++)
             {
                 var c = new GameObject("Camera_" + i).AddComponent<Camera>();
                 c.transform.SetParent(cam.transform, false);
