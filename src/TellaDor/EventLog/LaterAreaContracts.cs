@@ -23,11 +23,21 @@ namespace TellaDor.Services
         event Action OnTrafficJamCreated;
     }
 
-    public interface IPassengersService : IService
+    public interface IPassengersService : ISceneService
     {
         event Action<Passengers.PassengerType> OnUnboardPassengersRequest;
         event Action<Passengers.PassengerType> OnBoardPassengersRequest;
         event Action OnReleaseAllPassengersRequests;
+        event Action<Passengers.PassengerType> OnReleaseUnboardPassengersRequest, OnBoardingStart, OnBoardingCompleted, OnUnboardingStart, OnUnboardingCompleted;
+        event Action OnStartFlow, OnFinishFlow;
+        void ReleaseAllPassengersRequests(bool force = false);
+        void RequestBusStop(Passengers.PassengerType passengerType);
+        void UploadRequested(Passengers.PassengerType passengerType);
+        bool IsStopRequested(Passengers.PassengerType type);
+        bool IsUploadStopRequested(Passengers.PassengerType type);
+        bool AnyRequest();
+        Passengers.BusStopPassengersDescriptor GetSelectedBusStop();
+        void ResetAll();
     }
 
     public interface IDeformableTerrainsOperationsService : IService
@@ -39,6 +49,32 @@ namespace TellaDor.Services
 namespace TellaDor.Services.Passengers
 {
     public enum PassengerType { Normal, Injured }
+
+    // The instructor station's passenger service: the passenger requests it passes on over the network.
+    public interface IPIPassengersService : ISceneService
+    {
+        event Action OnNetReleaseAllPassengersRequests;
+        event Action<PassengerType> OnNetRequestBusStop, OnNetUploadRequested;
+        bool BusSystemAvailable { get; }
+    }
+
+    // A bus stop of the scenery where passengers board and leave.
+    public class BusStopPassengersDescriptor : MonoBehaviour { }
+}
+
+namespace TellaDor.Services.Passengers.Managers
+{
+    // The scene's passenger logic that the passengers service starts and finishes, and the part it drives every frame.
+    public interface IPassengersServiceManager
+    {
+        void Init();
+        void Finish();
+    }
+
+    public interface IPassengersServiceUpdateManager
+    {
+        void OnUpdate();
+    }
 }
 
 namespace TellaDor.Services.EnvironmentService.EnvironmentParams
