@@ -23,6 +23,7 @@ public static class Start
         // scene installers
         scene.AddComponent<SceneServicesInstaller>();
         scene.AddComponent<VehicleInstaller>(); scene.AddComponent<TelemetryInstaller>();
+        scene.AddComponent<NetworkSyncInstaller>();
         scene.AddComponent<PassengersInstaller>();
         scene.AddComponent<InfractionsInstaller>();
         SceneContext.Create(scene.GetComponents<MonoInstaller>()).Run();

@@ -60,6 +60,9 @@ namespace TellaDor.Services.Passengers
 
     // A bus stop of the scenery where passengers board and leave.
     public class BusStopPassengersDescriptor : MonoBehaviour { }
+
+    // A passenger of the scenery (synced over the network with its pose).
+    public class PassengerDescriptor : MonoBehaviour { }
 }
 
 namespace TellaDor.Services.Passengers.Managers
