@@ -26,6 +26,8 @@ public static class Start
         scene.AddComponent<SceneServicesInstaller>();
         scene.AddComponent<VehicleInstaller>(); scene.AddComponent<TelemetryInstaller>();
         scene.AddComponent<EnvironmentInstaller>();
+        scene.AddComponent<NetworkSyncInstaller>();
+        scene.AddComponent<PassengersInstaller>();
         scene.AddComponent<InfractionsInstaller>();
         scene.AddComponent<FlyCameraInstaller>();
         scene.AddComponent<PerceptionInstaller>();
