@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): automatic-layout GUI; controls are recorded (GUI.Drawn), stack rects, and a
-// test presses buttons (Press) and types into text fields (Type).
+// test presses buttons and toggles (Press) and types into text fields and areas (Type).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -47,7 +47,8 @@ namespace UnityEngine
         public static void Label(string text, params GUILayoutOption[] options) => Line(text ?? "");
         public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) => Line(text ?? "");
         public static bool Button(string text, params GUILayoutOption[] options) { Line("[" + text + "]"); return pressed.Remove(text); }
-        public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { Line(text + ": " + value); return value; }
+        public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { Line(text + ": " + value); return pressed.Remove(text) ? !value : value; }
+        public static GUILayoutOption Width(float width) => new GUILayoutOption();
         public static string TextField(string text, params GUILayoutOption[] options) => TextField(text, -1, options);
         public static string TextField(string text, int maxLength, params GUILayoutOption[] options)
         {
@@ -56,6 +57,7 @@ namespace UnityEngine
             Line("<" + text + ">");
             return text;
         }
+        public static string TextArea(string text, params GUILayoutOption[] options) => TextField(text, -1, options);
         public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options)
         {
             Line("slider " + value.ToString("f2", System.Globalization.CultureInfo.InvariantCulture));

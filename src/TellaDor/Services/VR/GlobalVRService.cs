@@ -48,6 +48,7 @@ namespace TellaDor.Services.VR
             _calibratedPositions = new System.Collections.Generic.Dictionary<CalibrableObject.CalibrablePiece, Vector3>();
             _calibratedRotations = new System.Collections.Generic.Dictionary<CalibrableObject.CalibrablePiece, Vector3>();
             _configuration = configuration;
+            ServiceName = "GlobalVRService";
 
             int res;
             // A missing key leaves VR disabled. Any nonzero value enables it.

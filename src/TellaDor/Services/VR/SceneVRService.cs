@@ -55,6 +55,7 @@ namespace TellaDor.Services.VR
 
         public void InitializeInScene(IExerciseConfiguration exerciseConfiguration)
         {
+            ServiceName = "SceneVRService";
             if (globalVrService.IsVR())
             {
                 if (globalVrService.UsesLeapMotion())

@@ -1,0 +1,14 @@
+// Stand-in for the Unity engine (UnityEngine): Resources, the assets of the project's Resources folders, registered by path.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public static class Resources
+    {
+        static readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();
+        static Resources() { EngineLoop.ResetHook += assets.Clear; }
+        // Puts an asset in a Resources folder (path without extension).
+        public static void Add(string path, Object asset) => assets[path] = asset;
+        public static T Load<T>(string path) where T : Object => assets.TryGetValue(path, out var a) ? a as T : null;
+    }
+}
