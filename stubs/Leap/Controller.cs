@@ -11,6 +11,7 @@ namespace Leap
         public static readonly List<Controller> Open = new List<Controller>();
         readonly HashSet<PolicyFlag> policies = new HashSet<PolicyFlag>();
 
+        static Controller() { UnityEngine.EngineLoop.ResetHook += Open.Clear; }
         public Controller() { Open.Add(this); }
         public bool IsConnected => Open.Contains(this);
         public bool IsPolicySet(PolicyFlag policy) => policies.Contains(policy);

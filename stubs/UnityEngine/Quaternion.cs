@@ -72,7 +72,7 @@ namespace UnityEngine
             }
             set { this = Euler(value); }
         }
-        static float Wrap(float a) { a %= 360f; if (a < 0f) a += 360f; if (a >= 360f - 1e-4f) a = 0f; return a; }
+        static float Wrap(float a) { a %= 360f; if (a < 0f) a += 360f; if (a >= 360f - 1e-4f || a == 0f) a = 0f; return a; }
 
         public static Quaternion Normalize(Quaternion q)
         {
