@@ -40,7 +40,6 @@ public class CamerasInstaller : JALTALORMonoInstaller
         if (!Container.HasBinding<IProductService>()) Container.Bind<IProductService>().To<ProductService>().AsSingle();
         if (!Container.HasBinding<ISceneryService>()) Container.Bind<ISceneryService>().To<SceneryService>().AsSingle();
         if (!Container.HasBinding<INetworkMessageService>()) Container.BindInterfacesAndSelfTo<NetworkMessageService>().AsSingle();
-        if (!Container.HasBinding<IGlobalVRService>()) Container.Bind<IGlobalVRService>().To<NoHeadsetVRService>().AsSingle();
         Container.BindInterfacesAndSelfTo<AWSCameraService>().FromMethod(c =>
         {
             var go = new GameObject("AWSCameraService");
@@ -48,15 +47,4 @@ public class CamerasInstaller : JALTALORMonoInstaller
             return c.InstantiateComponent<AWSCameraService>(go);
         }).AsSingle();
     }
-}
-
-// Fallback while no VR service is bound: no headset.
-public class NoHeadsetVRService : IGlobalVRService
-{
-    public string ServiceName => nameof(NoHeadsetVRService);
-    public bool IsServiceReady => true;
-    public event ServiceReady OnServiceReady;
-    public event ServiceInitializationFailed OnServiceFailed;
-    public void GlobalInitialization() => OnServiceReady?.Invoke(this);
-    public bool IsVR() => false;
 }

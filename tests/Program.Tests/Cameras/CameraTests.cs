@@ -25,7 +25,7 @@ namespace Program.Tests
         AWSCameraService Start(string vehicle, System.Action<SceneContext> beforeLoad = null)
         {
             BackboneScene.Reset();
-            scene = BackboneScene.Start(null, new MonoInstaller[] { Make<VehicleGlobalInstaller>() }, Make<VehicleInstaller>(), Make<EnvironmentInstaller>(), Make<CamerasInstaller>());
+            scene = BackboneScene.Start(null, new MonoInstaller[] { Make<VehicleGlobalInstaller>(), Make<VRInstaller>() }, Make<VehicleInstaller>(), Make<EnvironmentInstaller>(), Make<CamerasInstaller>());
             scene.Resolve<TellaDor.Configuration.IConfiguration>().DefaultExercise.Parameters["VEHICLE_TYPE"] = vehicle;
             beforeLoad?.Invoke(scene);
             for (int i = 0; i < 10 && !scene.Resolve<IOrchestrator>().IsLoadComplete; i++) EngineLoop.Step();
@@ -144,7 +144,7 @@ namespace Program.Tests
             fsm.AddState("2D", fly);
             fsm.AddState("3D", new Held());
             fsm.AddTransition("2D", "TO_3D", "3D");
-            scene = BackboneScene.Start(null, new MonoInstaller[] { Make<VehicleGlobalInstaller>(), Make<InputInstaller>() },
+            scene = BackboneScene.Start(null, new MonoInstaller[] { Make<VehicleGlobalInstaller>(), Make<InputInstaller>(), Make<VRInstaller>() },
                 Make<VehicleInstaller>(), Make<EnvironmentInstaller>(), Make<CamerasInstaller>(), Make<FlyCameraInstaller>());
             EngineLoop.Step();
             var eye = scene.Resolve<IAWSCameraService>().MainCamera;
