@@ -29,6 +29,7 @@ public static class Start
         scene.AddComponent<InfractionsInstaller>();
         scene.AddComponent<FlyCameraInstaller>();
         scene.AddComponent<PerceptionInstaller>();
+        scene.AddComponent<TrainingManagerInstaller>();
         SceneContext.Create(scene.GetComponents<MonoInstaller>()).Run();
 
         Debug.Log($"Running the frame loop for {seconds.ToString(CultureInfo.InvariantCulture)} s");

@@ -72,5 +72,6 @@ namespace VehicleDynamics
     {
         SpawnPoint DefaultSpawnPoint { get; }
         SpawnPoint GetSpawnPointByName(string name);
+        TrainingManager.TMSpawnPoint GetTmSpawnPointByName(string name);
     }
 }

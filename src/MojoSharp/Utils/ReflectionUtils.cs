@@ -7,10 +7,10 @@ namespace MojoSharp.Utils
 {
     public static class ReflectionUtils
     {
-        // Concrete subclasses of the type with a public parameterless constructor, from every loaded assembly.
+        // Concrete subclasses of the type, from every loaded assembly.
         public static IEnumerable<Type> GetSubTypesOfType(Type type) =>
             AppDomain.CurrentDomain.GetAssemblies().SelectMany(Types)
-                .Where(t => t.IsClass && !t.IsAbstract && t != type && type.IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null);
+                .Where(t => t.IsClass && !t.IsAbstract && t != type && type.IsAssignableFrom(t));
 
         public static IEnumerable<MethodInfo> GetMethodsWithAttribute<T>(Type type) where T : Attribute =>
             type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static)

@@ -193,9 +193,8 @@ namespace TellaDor.Services.TrainingManager
         public string GetExerciseFolder()
         {
             // Takes the parent directory name of the exercise file. For example,
-            // "C:\\TM\\Ex1\\file.tm" gives "Ex1". The split is on '\\' only, so a path using '/'
-            // returns the whole directory.
-            var path = Path.GetDirectoryName(context.GetVariableValue<string>("TMFilePath")).Split('\\');
+            // "C:\\TM\\Ex1\\file.tm" gives "Ex1".
+            var path = Path.GetDirectoryName(context.GetVariableValue<string>("TMFilePath")).Split('\\', '/');
             var folderName = path.Last();
             return folderName;
         }

@@ -1,0 +1,9 @@
+namespace TellaDor.Services.Tutorials
+{
+    public interface IIsInsideTriggerHelper
+    {
+        bool IsInsideTrigger(string triggerName, string vehicleName);
+    }
+}
+
+namespace TellaDor.Creators.TrainingManager { }
