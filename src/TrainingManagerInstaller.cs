@@ -4,9 +4,10 @@ using TellaDor.Configuration;
 using TellaDor.Services;
 using TellaDor.Services.Locutions;
 using TellaDor.Services.TrainingManager;
+using TellaDor.Services.Tutorials;
 using UnityEngine;
 
-// Scene context: the data bus and the locutions; with TrainingManager_Exercise on, the driving scene's training-manager
+// Scene context: the data bus, the locutions and the inside-trigger test; with TrainingManager_Exercise on, the driving scene's training-manager
 // object (Mojo manager, smart exercise and user vehicle, prefabs, step manager, audio) and its scene service.
 public class TrainingManagerInstaller : JALTALORMonoInstaller
 {
@@ -17,6 +18,7 @@ public class TrainingManagerInstaller : JALTALORMonoInstaller
     {
         if (!Container.HasBinding<IDataBusService>()) Container.BindInterfacesTo<DataBusService>().AsSingle();
         if (!Container.HasBinding<IGlobalLocutionService>()) Container.BindInterfacesTo<GlobalLocutionService>().AsSingle();
+        Container.BindInterfacesTo<IsInsideTriggerHelper>().AsSingle();
         var configuration = Container.TryResolve<IConfiguration>();
         if (configuration == null || !configuration.TryGetValue("TrainingManager_Exercise", out bool on) || !on) return;
         if (trainingManager == null) trainingManager = BuildSceneObject();

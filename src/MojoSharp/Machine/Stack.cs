@@ -42,12 +42,17 @@ namespace MojoSharp.Machine
 
         public void Init() => values = new Dictionary<string, object>();
         public void Destroy() => values = null;
-        public void Set(string name, object value) => values[name] = value;
+        public void Set(string name, object value) { lock (this) values[name] = value; }
 
-        public object Get(string name) =>
-            values.TryGetValue(name, out var v) ? v : throw new KeyNotFoundException($"Mojo variable '{name}' is not set");
+        public object Get(string name)
+        {
+            lock (this) return values.TryGetValue(name, out var v) ? v : throw new KeyNotFoundException($"Mojo variable '{name}' is not set");
+        }
 
-        public List<string> Log() => values == null ? new List<string>() :
-            values.Select(p => p.Key + " = " + Convert.ToString(p.Value, CultureInfo.InvariantCulture)).ToList();
+        public List<string> Log()
+        {
+            lock (this) return values == null ? new List<string>() :
+                values.Select(p => p.Key + " = " + Convert.ToString(p.Value, CultureInfo.InvariantCulture)).ToList();
+        }
     }
 }

@@ -39,6 +39,7 @@ namespace Program.Tests
             tmExercise.Triggers.Add(new TMTrigger { Name = "T1", Position = new Vector3(0, 0, 30), Size = new Vector3(2, 3, 4), HaloType = HaloType.Box });
             tmExercise.Triggers[0].Scripts.Add(new TMScript { Name = "OnEnter" });
             tmExercise.Triggers.Add(new TMTrigger { Name = "T2", Enabled = false });
+            tmExercise.Triggers.Add(new TMTrigger { Name = "DockZone", Position = new Vector3(10, 0, 20), Size = new Vector3(8, 40, 8) });
             tmExercise.UserVehicleScripts.Add(new TMScript { Name = "Speed" });
             tmExercise.RuntimeScripts.Add(new TMScript { Name = "Main" });
             exercise.ExerciseTemplate = new ExerciseTemplate { Id = "TM1", TrainingManagerExercise = tmExercise };
@@ -136,7 +137,7 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void ThreadedScriptRespawnsTheVehicleThroughTheMainThreadAndStopsAtExerciseEnd()
+        public void ThreadedScriptRespawnsTheVehicleTestsTriggersThroughTheMainThreadAndStopsAtExerciseEnd()
         {
             var vehicle = scene.Resolve<IVehicleService>().MainVehicle.Dynamics.VehicleTransform;
             Machine().Run(new ByteCode(I.PushConst, "Dock", I.Call, "UserVehicle", "Respawn"));
@@ -146,6 +147,16 @@ namespace Program.Tests
                 EngineLoop.Step();
             }
             Assert.True(Vector3.Distance(vehicle.Position, new Vector3(10, 0, 20)) < 0.5f);
+
+            var test = Machine();
+            test.Run(new ByteCode(I.PushConst, "DockZone", I.Call, "UserVehicle", "IsInsideTrigger", I.Store, "dock",
+                I.PushConst, "T1", I.Call, "UserVehicle", "IsInsideTrigger", I.Store, "t1"));
+            for (int i = 0; i < 200 && !Vars(test).Contains("t1"); i++)
+            {
+                Thread.Sleep(5);
+                EngineLoop.Step();
+            }
+            Assert.Equal("dock = True; t1 = False", Vars(test));
 
             var looping = Machine();
             looping.Run(new ByteCode(I.Jump, -2));
