@@ -8,6 +8,6 @@ namespace TellaDor
     public interface IExerciseConfiguration
     {
         IDictionary<string, string> Parameters { get; }
-        Configuration.ExerciseTemplate ExerciseTemplate { get; }
+        ExerciseTemplate ExerciseTemplate { get; }
     }
 }

@@ -1,44 +1,57 @@
 using System.Collections.Generic;
+using TrainingManager;
 using UnityEngine;
+
+namespace TellaDor
+{
+    // An exercise of the catalogue (root ExercisesDB); its training-manager part holds what the editor placed.
+    public class ExerciseTemplate
+    {
+        public string Id;
+        public string Name;
+        public TrainingManagerExercise TrainingManagerExercise = new TrainingManagerExercise();
+    }
+}
 
 namespace TrainingManager
 {
-    // The training-manager part of an exercise template (what the driving scene needs of it).
     public class TrainingManagerExercise
     {
         public List<TMSpawnPoint> SpawnPoints = new List<TMSpawnPoint>();
         public List<TMTrigger> Triggers = new List<TMTrigger>();
+        // The Mojo scripts of the user's vehicle and of the exercise itself.
         public List<TMScript> UserVehicleScripts = new List<TMScript>();
         public List<TMScript> RuntimeScripts = new List<TMScript>();
+    }
+
+    // A placed item as the exercise XML keeps it.
+    public class TMItem
+    {
+        public int Id;
+        public string Name;
+        public Vector3 Position;
+        public Vector3 Angle;
+        public Vector3 Scale = Vector3.one;
+    }
+
+    public class TMSpawnPoint : TMItem { }
+
+    public enum HaloType { None, Box, Cylinder }
+
+    // A trigger zone: its box size, halo marker, scripts and whether it starts shown and active.
+    public class TMTrigger : TMItem
+    {
+        public Vector3 Size = new Vector3(15, 15, 15);
+        public List<TMScript> Scripts = new List<TMScript>();
+        public HaloType HaloType;
+        public bool Visible = true;
+        public bool Enabled = true;
     }
 
     public class TMScript
     {
         public string Name;
         public string Code;
-    }
-
-    public class TMSpawnPoint
-    {
-        public int Id;
-        public string Name;
-        public Vector3 Position;
-        public Vector3 Angle;
-    }
-
-    public enum HaloType { None, Box, Cylinder }
-
-    public class TMTrigger
-    {
-        public int Id;
-        public string Name;
-        public Vector3 Position;
-        public Vector3 Angle;
-        public Vector3 Size = new Vector3(15, 15, 15);
-        public List<TMScript> Scripts = new List<TMScript>();
-        public HaloType HaloType;
-        public bool Visible = true;
-        public bool Enabled = true;
     }
 
     public class TMGoal
