@@ -23,11 +23,13 @@ namespace Program.Tests
     // orchestrator with a template holding a spawn point, two triggers and scripts.
     public class TrainingExerciseTests : IDisposable
     {
-        readonly SceneContext scene;
-        readonly TrainingManagerSceneService tm;
-        readonly IDataBusService bus;
+        SceneContext scene;
+        TrainingManagerSceneService tm;
+        IDataBusService bus;
 
-        public TrainingExerciseTests()
+        public TrainingExerciseTests() => Load(true);
+
+        void Load(bool autoStart)
         {
             BackboneScene.Reset();
             scene = BackboneScene.Start(BackboneScene.ConfigWith("TrainingManager_Exercise", "true"),
@@ -44,7 +46,7 @@ namespace Program.Tests
             tmExercise.RuntimeScripts.Add(new TMScript { Name = "Main" });
             exercise.ExerciseTemplate = new ExerciseTemplate { Id = "TM1", TrainingManagerExercise = tmExercise };
             context.SetVariableValue<IExerciseConfiguration>(ContextParamKeys.PARAM_EXERCISE_CONFIGURATION, exercise);
-            context.SetVariableValue("ExerciseType", true);
+            context.SetVariableValue("ExerciseType", autoStart);
             context.SetVariableValue("TMFilePath", Path.Combine(Path.GetTempPath(), "TM", "Ex1", "file.tm"));
             for (int i = 0; i < 10 && !scene.Resolve<IOrchestrator>().IsLoadComplete; i++) EngineLoop.Step();
             tm = scene.Resolve<TrainingManagerSceneService>();
@@ -92,6 +94,16 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ExerciseWaitsWhenNotAutoStartedAndRebootStartsIt()
+        {
+            Load(false);
+            Assert.True(tm.IsServiceReady);
+            Assert.False(tm.SmartExercise.Started);
+            tm.Reboot();
+            Assert.True(tm.SmartExercise.Started);
+        }
+
+        [Fact]
         public void StepsPlaceTheTriggerZonesAndAttachTheTemplateScripts()
         {
             Assert.NotNull(tm.GetStep<TriggerTMStep>());
@@ -121,6 +133,15 @@ namespace Program.Tests
                 I.PushConst, "PositionLights", I.Call, "UserVehicle", "GetValue", I.Store, "lights",
                 I.PushConst, "Nope", I.Call, "UserVehicle", "GetValue", I.Store, "none"));
             Assert.Equal("rpm = 850; lights = True; none = ", Vars(vm));
+        }
+
+        [Fact]
+        public void ScriptDisablesTheControlsAndSetsTheLoadLevel()
+        {
+            var vehicle = scene.Resolve<IVehicleService>().MainVehicle;
+            Machine().RunUnthreaded(new ByteCode(I.PushConst, false, I.Call, "UserVehicle", "Enable", I.PushConst, "0.5", I.Call, "UserVehicle", "ChangeLoadLevel"));
+            Assert.Equal(2, vehicle.GetComponentsInVehicle<VehicleDynamics.Input.BaseInput>().Count(i => !i.enabled));
+            Assert.Equal(1250f, vehicle.Dynamics.GetInteriorComponent<ICargo>().LoadWeight);
         }
 
         [Fact]
