@@ -14,12 +14,13 @@ namespace MojoSharp.Machine
     }
 
     // The VM's instructions by id; they read operands with vm.NextItem(), branch with vm.Jump(offset) and call
-    // the native classes (ClassMethodsSet) by name. Keeps a log of the instructions run.
+    // the native classes (ClassMethodsSet) by name. Keeps a log of the last instructions run.
     public class InstructionSet
     {
         Dictionary<InstructionId, Instruction> instructions;
         ClassMethodsSet classes;
-        readonly List<string> log = new List<string>();
+        readonly Queue<string> log = new Queue<string>();
+        const int LogLength = 256;
 
         public void Init(VirtualMachine vm, Stack stack, VariableSet variables, Context.Context context, MainThreadHelper mainThread)
         {
@@ -56,7 +57,11 @@ namespace MojoSharp.Machine
 
         public Instruction Get(InstructionId id)
         {
-            lock (log) log.Add(id.ToString());
+            lock (log)
+            {
+                if (log.Count == LogLength) log.Dequeue();
+                log.Enqueue(id.ToString());
+            }
             return instructions[id];
         }
 
