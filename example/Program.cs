@@ -34,6 +34,7 @@ public static class Start
         scene.AddComponent<PerceptionInstaller>();
         scene.AddComponent<CamerasInstaller>();
         scene.AddComponent<VRSceneInstaller>();
+        scene.AddComponent<TrainingManagerInstaller>();
         SceneContext.Create(scene.GetComponents<MonoInstaller>()).Run();
 
         Debug.Log($"Running the frame loop for {seconds.ToString(CultureInfo.InvariantCulture)} s");
