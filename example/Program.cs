@@ -26,6 +26,7 @@ public static class Start
         scene.AddComponent<SceneServicesInstaller>();
         scene.AddComponent<VehicleInstaller>(); scene.AddComponent<TelemetryInstaller>();
         scene.AddComponent<EnvironmentInstaller>();
+        scene.AddComponent<TrafficInstaller>();
         scene.AddComponent<InfractionsInstaller>();
         scene.AddComponent<FlyCameraInstaller>();
         scene.AddComponent<PerceptionInstaller>();

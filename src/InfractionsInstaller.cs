@@ -54,6 +54,9 @@ namespace TellaDor.EventLog
         public event Action<TVehicleType> OnVehicledSpawned;
         public event Action<TCrossingEntityType> OnCrossingEntitySpawned;
         public event Action<float> OnTrafficIntensityChanged;
+        public TSMainManager TsMainManager => null;
+        public IEnumerator<float> SpawnTrafficEntity(VehicleFactory.TrafficVehicleInfo.Id id, Vector3 pos, Quaternion rot, int lane, int point, CoroutineResult<TSTrafficAI> output) { yield break; }
+        public void ReleaseTrafficEntity(TSTrafficAI entity) { }
     }
 
     // An environment that never changes (indoor scenes): ready at once, no environment event objects.

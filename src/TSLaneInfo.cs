@@ -29,29 +29,30 @@ public partial class TSLaneInfo
 		Ceiling
 	}
 
+	[Flags]
 	public enum VehicleType
 	{
-		Taxi,
-		Bus,
-		Light,
-		Medium,
-		Heavy,
-		Train,
-		Heavy_Machinery,
-		Pedestrians,
-		BRT_Bus,
-		user_Taxi,
-		user_Bus,
-		user_Light,
-		user_Medium,
-		user_Heavy,
-		user_Train,
-		user_Heavy_Machinery,
-		user_Pedestrians,
-		user_BRT_Bus,
-		Cyclist,
-		user_Cyclist,
-		Railway
+		Taxi = 1 << 0,
+		Bus = 1 << 1,
+		Light = 1 << 2,
+		Medium = 1 << 3,
+		Heavy = 1 << 4,
+		Train = 1 << 5,
+		Heavy_Machinery = 1 << 6,
+		Pedestrians = 1 << 7,
+		BRT_Bus = 1 << 8,
+		user_Taxi = 1 << 9,
+		user_Bus = 1 << 10,
+		user_Light = 1 << 11,
+		user_Medium = 1 << 12,
+		user_Heavy = 1 << 13,
+		user_Train = 1 << 14,
+		user_Heavy_Machinery = 1 << 15,
+		user_Pedestrians = 1 << 16,
+		user_BRT_Bus = 1 << 17,
+		Cyclist = 1 << 18,
+		user_Cyclist = 1 << 19,
+		Railway = 1 << 20
 	}
 
 	[XmlElement("key")]

@@ -21,6 +21,9 @@ namespace TellaDor.Services
         event Action<float> OnTrafficIntensityChanged;
         event Action OnVehicleOvertakingSpawned;
         event Action OnTrafficJamCreated;
+        TSMainManager TsMainManager { get; }
+        System.Collections.Generic.IEnumerator<float> SpawnTrafficEntity(VehicleFactory.TrafficVehicleInfo.Id id, Vector3 pos, Quaternion rot, int laneindex, int pointIndex, CoroutineResult<TSTrafficAI> output);
+        void ReleaseTrafficEntity(TSTrafficAI entity);
     }
 
     public interface IPassengersService : IService

@@ -44,5 +44,9 @@ namespace TellaDor.Services
         }
 
         public string Get(string key) => key != null && texts.TryGetValue(key, out var t) ? t : key;
+
+        Dictionary<Type, ConfigurableSetting> settings = new Dictionary<Type, ConfigurableSetting>();
+        public void AddSetting(ConfigurableSetting setting) { if (setting != null) setting.Write(ref settings); }
+        public T GetSetting<T>() where T : ConfigurableSetting => settings.TryGetValue(typeof(T), out var s) ? (T)s : null;
     }
 }

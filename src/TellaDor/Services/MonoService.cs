@@ -7,7 +7,7 @@ namespace TellaDor.Services
     /// </summary>
     public abstract class MonoService : MonoBehaviour, IService
     {
-        public abstract string ServiceName { get; }
+        public virtual string ServiceName => GetType().Name;
         public bool IsServiceReady { get; protected set; }
         public abstract event ServiceReady OnServiceReady;
         public abstract event ServiceInitializationFailed OnServiceFailed;

@@ -1034,7 +1034,7 @@ namespace TellaDor.Services
             {
                 return Mathf.Infinity;
             }
-            else if (_tsMainManager.lanes != null && (_tsMainManager.lanes[currentLane].vehicleType & TSLaneInfo.VehicleType.Pedestrian) <= 0)
+            else if (_tsMainManager.lanes != null && (_tsMainManager.lanes[currentLane].vehicleType & TSLaneInfo.VehicleType.Pedestrians) <= 0)
             {
                 return _tsMainManager.lanes[currentLane].localizedMaxSpeed;
             }
@@ -2036,7 +2036,7 @@ namespace TellaDor.Services
             distance = GetDistanceByDifficulty(TDifficulty.Easy);
             GetPositionAndRotationInFrontOf(distance, out _targetposition, out _targetrotation, out _pointindex, out _laneindex, -1);
 
-            if (_targetposition.HasValue && _targetrotation.HasValue && _laneindex.HasValue && _pointindex.HasValue && _playerFinder.CurrentDistanceToPoint <= _spawnDistanceMargin && (_tsMainManager.lanes[_laneindex.Value].vehicleType & TSLaneInfo.VehicleType.Pedestrian) <= 0)
+            if (_targetposition.HasValue && _targetrotation.HasValue && _laneindex.HasValue && _pointindex.HasValue && _playerFinder.CurrentDistanceToPoint <= _spawnDistanceMargin && (_tsMainManager.lanes[_laneindex.Value].vehicleType & TSLaneInfo.VehicleType.Pedestrians) <= 0)
             {
                 EnableOvertakingVehicle(_overtakingVehicle);
             }
@@ -2051,7 +2051,7 @@ namespace TellaDor.Services
             distance = GetDistanceByDifficulty(TDifficulty.Easy);
             GetPositionAndRotationInFrontOf(distance, out _targetposition, out _targetrotation, out _pointindex, out _laneindex, -1);
 
-            if (_targetposition.HasValue && _targetrotation.HasValue && _laneindex.HasValue && _pointindex.HasValue && _playerFinder.CurrentDistanceToPoint <= _spawnDistanceMargin && (_tsMainManager.lanes[_laneindex.Value].vehicleType & TSLaneInfo.VehicleType.Pedestrian) <= 0)
+            if (_targetposition.HasValue && _targetrotation.HasValue && _laneindex.HasValue && _pointindex.HasValue && _playerFinder.CurrentDistanceToPoint <= _spawnDistanceMargin && (_tsMainManager.lanes[_laneindex.Value].vehicleType & TSLaneInfo.VehicleType.Pedestrians) <= 0)
             {
                 _trafficVehicleFactoryService.Create(TrafficVehicleInfo.Id.Mixta3CX, OnSlowVehicleSpawn);
             }
@@ -2206,7 +2206,7 @@ namespace TellaDor.Services
                 {
                     GetPositionAndRotationJam();
 
-                    if (_targetposition.HasValue && _targetrotation.HasValue && _pointindex.HasValue && _playerFinder.CurrentDistanceToPoint <= _spawnDistanceMargin && (_tsMainManager.lanes[lane].vehicleType & TSLaneInfo.VehicleType.Pedestrian) <= 0)
+                    if (_targetposition.HasValue && _targetrotation.HasValue && _pointindex.HasValue && _playerFinder.CurrentDistanceToPoint <= _spawnDistanceMargin && (_tsMainManager.lanes[lane].vehicleType & TSLaneInfo.VehicleType.Pedestrians) <= 0)
                     {
                         int entityIndex = TrafficSpawner.GetNextCarFarIndexNotPedestrian();
                         EnableJamVehicle(TrafficSpawner.trafficCars[entityIndex].gameObject);

@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+using System.Xml.Serialization;
+using UnityEngine;
+
+// The lane's members that TSLaneInfo.cs uses but does not declare: the editor's middle points and the lane's first point.
+public partial class TSLaneInfo
+{
+	[XmlIgnore]
+	public List<Vector3> middlePoints;
+
+	public Vector3 StartingPoint => points != null && points.Length > 0 ? points[0].point : Vector3.zero;
+}
