@@ -124,8 +124,8 @@ public class TSNavigation : MonoBehaviour
     }
 }
 
-// An AI car: follows its navigation's points at up to its lane's limit, keeps two points reserved ahead, waits behind
-// points that others hold and at the end of a lane whose light is not green.
+// An AI car: heads for its navigation's point currenPoint at up to its lane's limit, holding it (and the next), waits
+// before points that others hold and at the end of a lane whose light is not green.
 public class TSTrafficAI : MonoBehaviour
 {
     public TSLaneInfo.VehicleType myVehicleType = TSLaneInfo.VehicleType.Light;
@@ -147,13 +147,13 @@ public class TSTrafficAI : MonoBehaviour
         var nav = NavigateToWaypoints;
         if (nav == null || nav.waypoints == null || nav.waypoints.Length == 0) return;
         var car = Car;
-        bool blocked = fullStop || !ReserveAhead(nav);
-        float target = blocked ? 0f : TargetSpeed(nav);
-        car.OnAIUpdate(car.speed < target ? 1f : 0f, car.speed > target + 0.05f ? (blocked ? 1f : 0.3f) : 0f, 0f, false);
+        float stopIn = fullStop ? 0f : StopDistance(nav);
+        float target = Mathf.Min(TargetSpeed(nav), Mathf.Sqrt(2f * car.deceleration * 0.5f * stopIn));
+        car.OnAIUpdate(car.speed < target ? 1f : 0f, car.speed > target + 0.05f ? 1f : 0f, 0f, false);
         float step = car.speed * Time.deltaTime;
         while (step > 0f)
         {
-            if (currenPoint >= nav.waypoints.Length - 1)
+            if (currenPoint >= nav.waypoints.Length)
             {
                 var left = nav.waypoints;
                 if (!nav.NextTrack()) { car.speed = 0f; OnDeadEnd(); break; }
@@ -161,13 +161,13 @@ public class TSTrafficAI : MonoBehaviour
                 currenPoint = 0;
                 continue;
             }
-            Vector3 to = nav.waypoints[currenPoint + 1].point + Side(nav);
+            Vector3 to = nav.waypoints[currenPoint].point + Side(nav);
             Vector3 d = to - transform.position;
-            if (d.sqrMagnitude > 1e-6f) transform.rotation = Quaternion.LookRotation(new Vector3(d.x, 0f, d.z).sqrMagnitude > 1e-6f ? d : transform.forward);
+            if (new Vector3(d.x, 0f, d.z).sqrMagnitude > 1e-6f) transform.rotation = Quaternion.LookRotation(d);
             if (d.magnitude > step) { transform.position += d.normalized * step; break; }
             transform.position = to;
             step -= d.magnitude;
-            nav.Unreserve(nav.waypoints[currenPoint]);
+            if (currenPoint > 0) nav.Unreserve(nav.waypoints[currenPoint - 1]);
             currenPoint++;
         }
         CarSpeed = car.speed * 3.6f;
@@ -175,21 +175,22 @@ public class TSTrafficAI : MonoBehaviour
 
     Vector3 Side(TSNavigation nav)
     {
-        if (lateralOffset == 0f || currenPoint + 1 >= nav.waypoints.Length) return Vector3.zero;
-        Vector3 dir = nav.waypoints[currenPoint + 1].point - nav.waypoints[currenPoint].point;
+        if (lateralOffset == 0f || currenPoint < 1) return Vector3.zero;
+        Vector3 dir = nav.waypoints[currenPoint].point - nav.waypoints[currenPoint - 1].point;
         return Vector3.Cross(Vector3.up, dir).normalized * lateralOffset;
     }
 
-    bool ReserveAhead(TSNavigation nav)
+    // Holds the point it heads to (and the next one when free). The distance it must stop within: 0 when another holds that
+    // point, up to it when another holds the next one or the lane's light is not green at the lane's end, else unlimited.
+    float StopDistance(TSNavigation nav)
     {
-        for (int i = currenPoint; i <= currenPoint + 2 && i < nav.waypoints.Length; i++)
-            if (!nav.Reserve(nav.waypoints[i], this)) return i == currenPoint;
-        if (!nav.travelingOnConector && currenPoint >= nav.waypoints.Length - 2 && nav.lanes != null)
-        {
-            var light = nav.lanes[nav.currentLane].trafficLight;
-            if (light != null && (light.lightState == TSTrafficLight.LightType.Red || light.lightState == TSTrafficLight.LightType.Yellow)) return false;
-        }
-        return true;
+        if (currenPoint >= nav.waypoints.Length) return float.PositiveInfinity;
+        if (!nav.Reserve(nav.waypoints[currenPoint], this)) return 0f;
+        float toPoint = (nav.waypoints[currenPoint].point - transform.position).magnitude;
+        if (currenPoint + 1 < nav.waypoints.Length && !nav.Reserve(nav.waypoints[currenPoint + 1], this)) return toPoint;
+        var light = nav.travelingOnConector || nav.lanes == null ? null : nav.lanes[nav.currentLane].trafficLight;
+        if (currenPoint == nav.waypoints.Length - 1 && light != null && (light.lightState == TSTrafficLight.LightType.Red || light.lightState == TSTrafficLight.LightType.Yellow)) return toPoint;
+        return float.PositiveInfinity;
     }
 }
 
@@ -205,6 +206,9 @@ public class TSTrafficSpawner : MonoBehaviour
     protected bool initialized;
 
     public IEnumerable<TSTrafficAI> TrafficCars => trafficCars;
+
+    // Whether the spawner keeps this active car in its count (and may take it off the road).
+    protected virtual bool Managed(TSTrafficAI car) => true;
 
     public virtual void InitializeMe(List<GameObject> cars)
     {
@@ -241,7 +245,7 @@ public class TSTrafficSpawner : MonoBehaviour
     {
         if (!initialized || manager == null || manager.lanes == null) return;
         Vector3 here = transform.position;
-        var active = trafficCars.Where(c => c != null && c.gameObject.activeSelf).OrderByDescending(c => (c.transform.position - here).sqrMagnitude).ToList();
+        var active = trafficCars.Where(c => c != null && c.gameObject.activeSelf && Managed(c)).OrderByDescending(c => (c.transform.position - here).sqrMagnitude).ToList();
         foreach (var c in active.Where(c => (c.transform.position - here).magnitude > maxDistance).ToList()) { RemoveCar(c); active.Remove(c); }
         while (active.Count > Amount) { RemoveCar(active[0]); active.RemoveAt(0); }
         if (active.Count >= Amount) return;

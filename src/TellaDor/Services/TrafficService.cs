@@ -2039,6 +2039,7 @@ namespace TellaDor.Services
             if (_targetposition.HasValue && _targetrotation.HasValue && _laneindex.HasValue && _pointindex.HasValue && _playerFinder.CurrentDistanceToPoint <= _spawnDistanceMargin && (_tsMainManager.lanes[_laneindex.Value].vehicleType & TSLaneInfo.VehicleType.Pedestrians) <= 0)
             {
                 EnableOvertakingVehicle(_overtakingVehicle);
+                OnVehicleOvertakingSpawned?.Invoke();
             }
             else
             {

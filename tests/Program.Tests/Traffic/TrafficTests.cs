@@ -72,7 +72,7 @@ namespace Program.Tests
             var pedestrian = Prefab("Pedestrian");
             pedestrian.AddComponent<CrossingEntityMovement>().kmhSpeed = 4f;
             var setting = ScriptableObject.CreateInstance<TrafficSetting>();
-            setting.AmountOfCars = 4;
+            setting.AmountOfCars = 8;
             setting.VehiclesIds.Add(new TrafficSetting.AIVehicleProportion { Id = TrafficVehicleInfo.Id.Car, Proportion = 100 });
             setting.EmergencyCars.Add(new TrafficSetting.EmergencyCar { Id = TrafficVehicleInfo.Id.Ambulance });
             setting.CrossingEntities.Add(pedestrian);
@@ -100,8 +100,8 @@ namespace Program.Tests
             Start();
             Assert.True(scene.Resolve<IOrchestrator>().IsLoadComplete);
             Assert.True(traffic.IsServiceReady);
-            Assert.Equal(4, traffic.TrafficSpawner.trafficCars.Length);
-            Assert.Equal(4, GameObject.Find("TrafficCarsContainer").transform.childCount);
+            Assert.Equal(8, traffic.TrafficSpawner.trafficCars.Length);
+            Assert.Equal(8, GameObject.Find("TrafficCarsContainer").transform.childCount);
             Frames(20);
             Assert.Equal(traffic.TrafficSpawner.Amount, Active);
             var car = traffic.TrafficSpawner.trafficCars.First(c => c.gameObject.activeSelf).transform;
@@ -138,10 +138,10 @@ namespace Program.Tests
         {
             Start();
             traffic.TrafficIntensity = 0.66f;
-            Assert.Equal(3, traffic.TrafficSpawner.Amount);
+            Assert.Equal(5, traffic.TrafficSpawner.Amount);
             Assert.Equal("0.66", scene.Resolve<IContextService>().ModifiedExerciseParameteres["TRAFFIC_INTENSITY"]);
             Frames(10);
-            Assert.Equal(3, Active);
+            Assert.Equal(5, Active);
             Assert.Contains("8 Traffic intensity: medium", History);
 
             traffic.TrafficIntensity = 0f;
@@ -180,6 +180,184 @@ namespace Program.Tests
             instructor.connection.Send((short)NetMessageType.TRAFFICLIGHT_REQUEST, null);
             Frames(10);
             Assert.Contains(got, m => m.trafficLightId == 7 && m.lightOn == TSTrafficLight.LightType.Green);
+        }
+        [Fact]
+        public void HazardsAppearAheadOrBehindTheTraineeOnItsLane()
+        {
+            Start();
+            traffic.TrafficIntensity = 0f;
+            traffic.SpawnBrokenCarByDifficulty(TDifficulty.Hard);
+            var broken = GameObject.Find("BrokenCar(Clone)").transform;
+            Assert.Equal(15f, broken.position.z);
+            traffic.SpawnBrokenCarByDifficulty(TDifficulty.Easy);
+            Assert.Equal(50f, broken.position.z);
+
+            vehicle.position = new Vector3(0, 0.5f, 60);
+            Frames(2);
+            traffic.SpawnVehicleByDistance(TrafficVehicleInfo.Id.Ambulance, 10);
+            var ambulance = UnityEngine.Object.FindObjectsOfType<TrafficVehicleType>().Single(t => t.IsEmergencyVehicle());
+            Assert.Equal(50f, ambulance.transform.position.z, 1);
+            Frames(200);
+            Assert.InRange(ambulance.transform.position.z, 53f, 55.2f);
+            traffic.SpawnVehicleByDistance(TrafficVehicleInfo.Id.Ambulance, 400);
+            Assert.Equal((int)NetError.TRAFFIC_ENTITIES, serverGot.Last().ReadMessage<ErrorNetMessage>().error);
+
+            traffic.SpawnCrossingEntityByDifficulty();
+            var walker = GameObject.Find("Pedestrian(Clone)").transform;
+            Assert.True(Vector3.Distance(new Vector3(-1, 0, 0), walker.forward) < 1e-3f);
+            float x = walker.position.x;
+            Frames(50);
+            Assert.True(walker.position.x < x - 0.5f);
+            Assert.Contains("113 Traffic vehicle appeared", History);
+            Assert.Contains("21 Crossing entity: pedestrian", History);
+            Assert.Contains("20 Accident or broken-down car ahead", History);
+        }
+
+        [Fact]
+        public void TrainCrossesWithItsCrossingLightRedAndUnlocksAtTheEndOfItsLane()
+        {
+            Start();
+            traffic.SpawnTrainInLevelCrossing();
+            Frames(2);
+            var train = UnityEngine.Object.FindObjectsOfType<TrafficVehicleType>().Single(t => t.VehicleInfo == TrafficVehicleInfo.Id.Train).gameObject;
+            Assert.Equal(new Vector3(-20, 1, 100), train.transform.position);
+            Assert.Equal(TSTrafficLight.LightType.Red, crossingLight.tsTrafficLight.lightState);
+            traffic.SpawnTrainInLevelCrossing();
+            Frames(2);
+            Assert.Single(UnityEngine.Object.FindObjectsOfType<TrafficVehicleType>(), t => t.VehicleInfo == TrafficVehicleInfo.Id.Train);
+            Frames(600);
+            Assert.False(train.activeSelf);
+            traffic.SpawnTrainInLevelCrossing();
+            Frames(2);
+            Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<TrafficVehicleType>(true).Count(t => t.VehicleInfo == TrafficVehicleInfo.Id.Train));
+        }
+
+        [Fact]
+        public void JamFillsTheLaneAndItsNeighbourAndYieldsToTheSiren()
+        {
+            Start();
+            traffic.TrafficIntensity = 0f;
+            traffic.SpawnVehicleForOvertaking();
+            var crv = UnityEngine.Object.FindObjectsOfType<TrafficVehicleType>().Single(t => t.VehicleInfo == TrafficVehicleInfo.Id.CRV).GetComponent<TSTrafficAI>();
+            Assert.Equal(40f, crv._maxCarSpeed);
+            Assert.Contains("258 Vehicle overtaking", History);
+            traffic.CreateTrafficJam();
+            Frames(40);
+            var jam = UnityEngine.Object.FindObjectsOfType<JALTALORTrafficAI>().Where(c => c.jammed).ToList();
+            Assert.Equal(8, jam.Count);
+            Assert.Equal(new[] { -3.5f, 0f }, jam.Select(c => Mathf.Round(c.transform.position.x * 10) / 10).Distinct().OrderBy(v => v));
+            Assert.Contains("260 Traffic jam ahead", History);
+            Input.SetKey(KeyCode.H, true);
+            Frames(2);
+            Input.SetKey(KeyCode.H, false);
+            Assert.All(jam, c => Assert.True(c.policeEmergency && c.lateralOffset != 0));
+
+        }
+
+        [Fact]
+        public void RouteCarsComeFromThePoolAndGoBackToIt()
+        {
+            Start();
+            var routines = scene.Resolve<ICoroutineService>();
+            var result = new CoroutineResult<TSTrafficAI>();
+            ITrafficService service = traffic;
+            routines.StartCoroutine(this, service.SpawnTrafficEntity(TrafficVehicleInfo.Id.Van, new Vector3(0, 0, 40), Quaternion.identity, 0, 8, result));
+            Frames(3);
+            var van = result.result;
+            Assert.True(van.gameObject.activeSelf);
+            Assert.Equal(TSLaneInfo.VehicleType.Medium, van.myVehicleType);
+            service.ReleaseTrafficEntity(van);
+            Assert.False(van.gameObject.activeSelf);
+            Assert.Equal(new Vector3(0, -1000, 0), van.transform.position);
+            var again = new CoroutineResult<TSTrafficAI>();
+            routines.StartCoroutine(this, service.SpawnTrafficEntity(TrafficVehicleInfo.Id.Van, new Vector3(0, 0, 40), Quaternion.identity, 0, 8, again));
+            Frames(2);
+            Assert.Same(van, again.result);
+        }
+
+        [Fact]
+        public void TraineeLaneIsTrackedWithItsLocalizedLimitLightsAndVehiclesBehind()
+        {
+            var speeds = ScriptableObject.CreateInstance<TrafficSpeedsSetting>();
+            speeds.speeds.Add(new TrafficSpeedsSetting.TrafficSpeeds { id = 50, speed = 30 });
+            Start(speeds: speeds);
+            traffic.TrafficIntensity = 0f;
+            var nodes = new List<int>();
+            var lights = new List<TSTrafficLight>();
+            var behind = new List<VehicleAroundEventsArg>();
+            traffic.NewNodeReached += l => nodes.Add(l.Id * 100 + traffic.PlayerFinder.pointFound);
+            traffic.TrafficLightWatched += lights.Add;
+            traffic.VehicleBehind += behind.Add;
+            lanes.lanes[0].trafficLight = crossingLight.tsTrafficLight;
+            vehicle.position = new Vector3(0, 0.5f, 10);
+            Frames(2);
+            vehicle.position = new Vector3(-3.4f, 0.5f, 10);
+            Frames(2);
+            Assert.Equal(new[] { 2, 102 }, nodes);
+            Assert.Equal(30f, traffic.GetUserLaneSpeed());
+            Assert.Equal(1, traffic.CurrentLaneInfo().Id);
+            Assert.Contains(TSLaneInfo.VehicleType.Medium, traffic.CurrentLaneInfo().AllowedVehicleTypes);
+            vehicle.position = new Vector3(0, 0.5f, 10);
+            Frames(2);
+            Assert.Equal(new[] { crossingLight.tsTrafficLight }, lights);
+
+            lanes.lanes[0].points[0].Reserve(5, traffic.TrafficSpawner.trafficCars[0]);
+            Frames(60);
+            Assert.Equal(10f, behind.Last().Distance);
+            lanes.lanes[0].vehicleType = TSLaneInfo.VehicleType.Pedestrians;
+            Assert.Equal(float.PositiveInfinity, traffic.GetUserLaneSpeed());
+        }
+
+        [Fact]
+        public void LaneDataReadsFromXmlWithItsDefaults()
+        {
+            var lane = (TSLaneInfo)new XmlSerializer(typeof(TSLaneInfo)).Deserialize(new StringReader(
+                "<TSLaneInfo><key>L1</key><VehicleTypeMask>4</VehicleTypeMask><AllPoints><point><position><x>1</x><y>0</y><z>2</z></position></point></AllPoints></TSLaneInfo>"));
+            Assert.Equal("L1", lane.key);
+            Assert.Equal(TSLaneInfo.VehicleType.Light, lane.vehicleType);
+            Assert.Equal(new Vector3(1, 0, 2), lane.StartingPoint);
+            Assert.Equal(2.5f, lane.laneWidth);
+            Assert.Equal(50f, lane.maxSpeed);
+            Assert.Equal(-1, lane.laneLinkLeft);
+            Assert.Equal(75f, lane.maxTotalOcupation);
+        }
+
+        [Fact]
+        public void SuddenBrakeStopsTheCarAtItsStartingPointForItsTimeOnce()
+        {
+            Start();
+            TSTrafficAI car = null;
+            scene.Resolve<ITrafficVehicleFactoryService>().Create(TrafficVehicleInfo.Id.Car, go => car = go.GetComponent<TSTrafficAI>());
+            Frames(1);
+            var zone = new GameObject("BrakeZone");
+            zone.SetActive(false);
+            var trigger = zone.AddComponent<TSEventTriggerSuddenBrake>();
+            trigger.startingPoint.point = 12;
+            trigger.stopTime = 3f;
+            zone.SetActive(true);
+            traffic.TrafficSpawner.AddCarAtPositionWithRotation(car, new Vector3(0, 0, 50), Quaternion.identity, 0, 10);
+            zone.SendMessage("OnTriggerEnter");
+            Frames(60);
+            Assert.False(car.enabled);
+            Assert.Equal(0f, car.GetComponent<TSSimpleCar>().speed);
+            float z = car.transform.position.z;
+            Frames(120);
+            Assert.True(car.enabled);
+            Assert.True(car.transform.position.z > z);
+        }
+
+        [Fact]
+        public void LightSetTurnsItsChildLightsOffAndOn()
+        {
+            var set = new GameObject("Set");
+            var lights = new[] { new GameObject("A").AddComponent<Light>(), new GameObject("B").AddComponent<Light>() };
+            foreach (var l in lights) l.transform.SetParent(set.transform);
+            var controller = set.AddComponent<LightSetController>();
+            controller.SendMessage("Reset");
+            controller.TurnOff();
+            Assert.All(lights, l => Assert.False(l.enabled));
+            controller.TurnOn();
+            Assert.All(lights, l => Assert.True(l.enabled));
         }
     }
 }

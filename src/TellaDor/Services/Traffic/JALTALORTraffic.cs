@@ -80,6 +80,9 @@ public class JALTALORTrafficSpawner : TSTrafficSpawner
         return best;
     }
 
+    // Jam cars stay where the jam put them.
+    protected override bool Managed(TSTrafficAI car) => !(car is JALTALORTrafficAI ai && ai.jammed);
+
     protected override void Update()
     {
         base.Update();
@@ -106,6 +109,8 @@ public class JALTALORTrafficPlayerFinder : MonoBehaviour
     public event Action<LaneChangedEventArgs> ForcedLaneUpdating;
 
     public void Initialize(TSMainManager manager) => this.manager = manager;
+
+    void Awake() => Find();
 
     public void VehicleRespawn()
     {
