@@ -29,6 +29,7 @@ public static class Start
         scene.AddComponent<EnvironmentInstaller>();
         scene.AddComponent<NetworkSyncInstaller>();
         scene.AddComponent<PassengersInstaller>();
+        scene.AddComponent<TrafficInstaller>();
         scene.AddComponent<InfractionsInstaller>();
         scene.AddComponent<FlyCameraInstaller>();
         scene.AddComponent<PerceptionInstaller>();

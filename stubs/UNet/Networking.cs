@@ -41,11 +41,13 @@ namespace UnityEngine.Networking
         public short msgType;
         public NetworkConnection conn;
         public NetworkReader reader;
+        internal byte[] data;
 
+        // Each read deserializes the received bytes afresh, so several handlers may read one message.
         public TMsg ReadMessage<TMsg>() where TMsg : MessageBase, new()
         {
             var msg = new TMsg();
-            msg.Deserialize(reader);
+            msg.Deserialize(data != null ? new NetworkReader(data) : reader);
             return msg;
         }
     }
@@ -57,6 +59,7 @@ namespace UnityEngine.Networking
         internal NetworkConnection peer;
         internal readonly Dictionary<short, NetworkMessageDelegate> handlers;
         public int connectionId { get; } = ++lastId;
+        public bool isConnected => peer != null;
 
         internal NetworkConnection(Dictionary<short, NetworkMessageDelegate> handlers) { this.handlers = handlers; }
 
@@ -72,7 +75,7 @@ namespace UnityEngine.Networking
         internal void Receive(short msgType, byte[] data)
         {
             if (handlers.TryGetValue(msgType, out var handler))
-                handler(new NetworkMessage { msgType = msgType, conn = this, reader = new NetworkReader(data) });
+                handler(new NetworkMessage { msgType = msgType, conn = this, reader = new NetworkReader(data), data = data });
             else
                 Debug.LogError("Unknown message ID " + msgType + " connId:" + connectionId);
         }

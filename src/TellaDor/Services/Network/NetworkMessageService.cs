@@ -1,52 +1,72 @@
 using System;
 using System.Collections.Generic;
+using TellaDor.Configuration;
 using TellaDor.Services.Network;
 using TellaDor.Services.Network.Messages;
+using UnityEngine;
 using UnityEngine.Networking;
+using Zenject;
 
 namespace TellaDor.Services
 {
     // The program's network message ids (UNet message types above the library's own).
-    public enum NetMessageType : short { DEFORMABLEMESH_INITIALSTATUS = 100, VEHICLE_CAMERA_PIVOTS = 101 }
+    public enum NetMessageType : short { DEFORMABLEMESH_INITIALSTATUS = 100, VEHICLE_CAMERA_PIVOTS = 101, TRAFFICLIGHT_INFO, TRAFFICLIGHT_REQUEST, NET_ERROR }
+
+    // Errors a station reports to the instructor (e.g. a refused traffic change).
+    public enum NetError { TRAFFIC = 1, TRAFFIC_ENTITIES }
 
     public interface INetworkMessageService
     {
         void ServerSendMessageToClient(NetworkConnection conn, NetMessageType type, MessageBase msg);
         NetworkMessageID RegisterClientMessageHandler<T>(NetMessageType type, Action<BaseNetMessage> handler) where T : BaseNetMessage, new();
         void UnRegisterClientMessageHandler(NetworkMessageID id);
+        void RegisterServerMessageHandler(NetMessageType type, NetworkMessageDelegate handler);
         void RegisterServerBroadcastOthers<T>(NetMessageType type) where T : BaseNetMessage, new();
+        void ClientSendMessageToServer(NetMessageType type);
         void ClientSendMessageToServer(NetMessageType type, BaseNetMessage msg);
+        void ClientSendErrorMessage(NetError error);
     }
 
-    // Sends the program's messages over the UNet connections.
+    // Sends the program's messages over the UNet connections. Its client is the station's link to the server: set by
+    // whoever links the station, else connected (again, when the link is down) to the configured Network_ServerIP and
+    // Network_Port (this machine by default) when it first has to send.
     public class NetworkMessageService : INetworkMessageService
     {
+        [InjectOptional] IConfiguration configuration;
+        NetworkClient client;
+        readonly List<NetworkMessageID> clientHandlers = new List<NetworkMessageID>();
+
         public void ServerSendMessageToClient(NetworkConnection conn, NetMessageType type, MessageBase msg) => conn.Send((short)type, msg);
 
-        // The station's client (null while not linked); the handlers registered by type are kept and served through it.
-        readonly List<NetworkMessageID> clientHandlers = new List<NetworkMessageID>();
-        NetworkClient client;
         public NetworkClient Client
         {
-            get => client;
-            set { client = value; foreach (var h in clientHandlers) Listen(h); }
+            get
+            {
+                if (client != null && client.connection.isConnected) return client;
+                client = new NetworkClient();
+                ListenAll();
+                client.Connect(configuration?.GetValue("Network_ServerIP") ?? "127.0.0.1",
+                    configuration != null && configuration.TryGetValue("Network_Port", out int port) ? port : 7777);
+                return client;
+            }
+            set { client = value; ListenAll(); }
         }
 
-        void Listen(NetworkMessageID id) => client?.RegisterHandler((short)id.Type, m =>
-        {
-            var msg = id.Read(m);
-            foreach (var h in clientHandlers.ToArray()) if (h.Type == id.Type) h.Handler(msg);
-        });
+        void ListenAll() { foreach (var t in new HashSet<NetMessageType>(clientHandlers.ConvertAll(h => h.Type))) Listen(t); }
+
+        void Listen(NetMessageType type) => client?.RegisterHandler((short)type, m => { foreach (var h in clientHandlers.FindAll(h => h.Type == type)) h.Handler(m); });
 
         public NetworkMessageID RegisterClientMessageHandler<T>(NetMessageType type, Action<BaseNetMessage> handler) where T : BaseNetMessage, new()
         {
-            var id = new NetworkMessageID(type, handler, m => m.ReadMessage<T>());
+            var id = new NetworkMessageID(type, m => handler(m.ReadMessage<T>()));
             clientHandlers.Add(id);
-            Listen(id);
+            if (Client.connection.isConnected) Listen(type);
             return id;
         }
 
         public void UnRegisterClientMessageHandler(NetworkMessageID id) => clientHandlers.Remove(id);
+
+        public void RegisterServerMessageHandler(NetMessageType type, NetworkMessageDelegate handler) => NetworkServer.RegisterHandler((short)type, handler);
 
         // The server hands each message of this type on to every other connected station.
         public void RegisterServerBroadcastOthers<T>(NetMessageType type) where T : BaseNetMessage, new() =>
@@ -56,7 +76,15 @@ namespace TellaDor.Services
                 foreach (var c in NetworkServer.connections.ToArray()) if (c != m.conn) c.Send((short)type, msg);
             });
 
-        public void ClientSendMessageToServer(NetMessageType type, BaseNetMessage msg) => client?.connection?.Send((short)type, msg);
+        public void ClientSendMessageToServer(NetMessageType type) => ClientSendMessageToServer(type, null);
+
+        public void ClientSendMessageToServer(NetMessageType type, BaseNetMessage msg) => Client.connection.Send((short)type, msg);
+
+        public void ClientSendErrorMessage(NetError error)
+        {
+            Debug.LogWarning("[Network] error " + error);
+            ClientSendMessageToServer(NetMessageType.NET_ERROR, new ErrorNetMessage { error = (int)error });
+        }
     }
 }
 
@@ -66,15 +94,46 @@ namespace TellaDor.Services.Network
     public class NetworkMessageID
     {
         public readonly NetMessageType Type;
-        internal readonly Action<BaseNetMessage> Handler;
-        internal readonly Func<NetworkMessage, BaseNetMessage> Read;
-        internal NetworkMessageID(NetMessageType type, Action<BaseNetMessage> handler, Func<NetworkMessage, BaseNetMessage> read) { Type = type; Handler = handler; Read = read; }
+        internal readonly Action<NetworkMessage> Handler;
+        internal NetworkMessageID(NetMessageType type, Action<NetworkMessage> handler) { Type = type; Handler = handler; }
     }
 }
 
 namespace TellaDor.Services.Network.Messages
 {
     public class BaseNetMessage : MessageBase { }
+
+    public class ErrorNetMessage : BaseNetMessage
+    {
+        public int error;
+        public override void Serialize(NetworkWriter writer) => writer.Write(error);
+        public override void Deserialize(NetworkReader reader) => error = reader.ReadInt32();
+    }
+
+    // One traffic light's state: id, light on, seconds left in it, barrier angle (degrees about x).
+    public class TrafficLightNetMessage : BaseNetMessage
+    {
+        public int trafficLightId;
+        public TSTrafficLight.LightType lightOn;
+        public int timer;
+        public int rotX;
+
+        public override void Serialize(NetworkWriter writer)
+        {
+            writer.Write(trafficLightId);
+            writer.Write((int)lightOn);
+            writer.Write(timer);
+            writer.Write(rotX);
+        }
+
+        public override void Deserialize(NetworkReader reader)
+        {
+            trafficLightId = reader.ReadInt32();
+            lightOn = (TSTrafficLight.LightType)reader.ReadInt32();
+            timer = reader.ReadInt32();
+            rotX = reader.ReadInt32();
+        }
+    }
 
     // A networked object's id.
     public class NetIdentityNetMessage : BaseNetMessage
