@@ -19,6 +19,7 @@ public static class Start
         project.AddComponent<VehicleGlobalInstaller>();
         project.AddComponent<OutputInstaller>();
         project.AddComponent<InputInstaller>();
+        project.AddComponent<TrainingManagerEditorGlobalInstaller>();
         ProjectContext.Create(project.GetComponents<MonoInstaller>());
 
         var scene = new GameObject("SceneContext");
@@ -29,6 +30,7 @@ public static class Start
         scene.AddComponent<InfractionsInstaller>();
         scene.AddComponent<FlyCameraInstaller>();
         scene.AddComponent<PerceptionInstaller>();
+        scene.AddComponent<TrainingManagerEditorInstaller>();
         SceneContext.Create(scene.GetComponents<MonoInstaller>()).Run();
 
         Debug.Log($"Running the frame loop for {seconds.ToString(CultureInfo.InvariantCulture)} s");

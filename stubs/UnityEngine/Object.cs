@@ -147,6 +147,7 @@ namespace UnityEngine
                 if (c is Transform || c.m_Destroyed) continue;
                 var nc = (Component)CreateRaw(c.GetType());
                 go.Attach(nc);
+                if (nc is MonoBehaviour mb) EngineLoop.RegisterBehaviour(mb);
                 map[c] = nc;
                 pairs.Add(new KeyValuePair<Component, Component>(c, nc));
             }

@@ -334,9 +334,7 @@ namespace TellaDor.Services.TrainingManager
                 if (ObjectUtil.IsNotNull(assetController))
                 {
                     assetController.Restore(assets[i]);
-                    // Log-sim assets are registered with the assets manager here, while CreateItem
-                    // puts new ones in the log-sim manager.
-                    tmGlobalService.TMAssetsManager.AddObject(newObject);
+                    tmGlobalService.TMLogSimAssetsManager.AddObject(newObject);
                     newObject.AddComponent<ShowOptionsPanelOnClick>();
                     InstantiateDescriptors(newObject);
                     var specialComponents = newObject.GetComponentInChildren<TMSpecialComponents>();

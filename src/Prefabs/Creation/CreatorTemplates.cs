@@ -1,0 +1,16 @@
+using TellaDor.SimulatorModes;
+using UnityEngine;
+
+namespace Prefabs.Creation
+{
+    public interface IModeTemplate { void ApplyTemplate(Mode mode); }
+
+    // Applies the mode's template of each descriptor on an object.
+    public static class CreatorTemplates
+    {
+        public static void Instantiate(GameObject go, Mode mode)
+        {
+            foreach (var t in go.GetComponents<IModeTemplate>()) t.ApplyTemplate(mode);
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace TMCommand
+{
+    // An undoable edit of the training-manager editor.
+    public interface ITMCommand
+    {
+        void Execute();
+        void Undo();
+        void Clear();
+    }
+}

@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+
+namespace TMCommand
+{
+    // The editor's undo/redo history. A new command drops the undone ones (Clear lets them free what they hold).
+    public class TMCommandHistory
+    {
+        readonly Stack<ITMCommand> done = new Stack<ITMCommand>();
+        readonly Stack<ITMCommand> undone = new Stack<ITMCommand>();
+
+        public void Execute(ITMCommand command)
+        {
+            command.Execute();
+            done.Push(command);
+            while (undone.Count > 0) undone.Pop().Clear();
+        }
+
+        public bool Undo()
+        {
+            if (done.Count == 0) return false;
+            var c = done.Pop();
+            c.Undo();
+            undone.Push(c);
+            return true;
+        }
+
+        public bool Redo()
+        {
+            if (undone.Count == 0) return false;
+            var c = undone.Pop();
+            c.Execute();
+            done.Push(c);
+            return true;
+        }
+    }
+}

@@ -1,0 +1,73 @@
+using System.IO;
+using TellaDor.Configuration;
+using TrainingManager;
+using UnityEngine;
+
+namespace TellaDor.Services.TrainingManager
+{
+    public interface ITrainingManagerEditorGlobalService
+    {
+        ExerciseTemplate Exercise { get; }
+        TMItemsManager<TMSpawnPoint> TMSpawnPointsManager { get; }
+        TMItemsManager<TMTrigger> TMTriggersManager { get; }
+        TMAssetsManager<TMAsset> TMAssetsManager { get; }
+        TMAssetsManager<TMLogSimAsset> TMLogSimAssetsManager { get; }
+        TMPalletsManager TMPalletsManager { get; }
+        void SaveExercise();
+    }
+
+    // The exercise being edited in the training manager, taken from the exercise catalogue file (plain XML) and saved back to it.
+    public class TrainingManagerEditorGlobalService : IGlobalService, ITrainingManagerEditorGlobalService
+    {
+        readonly IConfiguration configuration;
+        ExerciseTemplateDB catalogue;
+        string catalogueFile;
+
+        public TrainingManagerEditorGlobalService(IConfiguration configuration)
+        {
+            this.configuration = configuration;
+            TMSpawnPointsManager = new TMItemsManager<TMSpawnPoint>(() => Exercise.TrainingManagerExercise.SpawnPoints);
+            TMTriggersManager = new TMItemsManager<TMTrigger>(() => Exercise.TrainingManagerExercise.Triggers);
+            TMAssetsManager = new TMAssetsManager<TMAsset>(() => Exercise.TrainingManagerExercise.Assets);
+            TMLogSimAssetsManager = new TMAssetsManager<TMLogSimAsset>(() => Exercise.TrainingManagerExercise.LogSimAssets);
+            TMPalletsManager = new TMPalletsManager(() => Exercise.TrainingManagerExercise.Pallets);
+        }
+
+        public string ServiceName => "TrainingManagerEditorGlobalService";
+        public bool IsServiceReady { get; private set; }
+        public event ServiceReady OnServiceReady;
+        public event ServiceInitializationFailed OnServiceFailed;
+
+        public ExerciseTemplate Exercise { get; private set; }
+        public TMItemsManager<TMSpawnPoint> TMSpawnPointsManager { get; }
+        public TMItemsManager<TMTrigger> TMTriggersManager { get; }
+        public TMAssetsManager<TMAsset> TMAssetsManager { get; }
+        public TMAssetsManager<TMLogSimAsset> TMLogSimAssetsManager { get; }
+        public TMPalletsManager TMPalletsManager { get; }
+
+        public void GlobalInitialization()
+        {
+            catalogueFile = Path.Combine(Application.streamingAssetsPath, configuration.GetValue("TrainingManager_ExercisesFile") ?? "TrainingManager/Exercises.xml");
+            string id = configuration.GetValue("TrainingManager_ExerciseId") ?? "TM_1";
+            try
+            {
+                catalogue = File.Exists(catalogueFile) ? ExerciseTemplateDB.LoadExerciseTemplateFile(catalogueFile, true) : new ExerciseTemplateDB();
+            }
+            catch (System.Exception e)
+            {
+                OnServiceFailed?.Invoke(this, FatalErrors.InstallationError, ErrorSeverity.Critical, "Exercise catalogue unreadable: " + e.Message);
+                return;
+            }
+            Exercise = catalogue.GetTemplate(id);
+            if (Exercise == null) catalogue.AddTemplate(Exercise = new ExerciseTemplate { Id = id, Name = id });
+            IsServiceReady = true;
+            OnServiceReady?.Invoke(this);
+        }
+
+        public void SaveExercise()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(catalogueFile));
+            ExerciseTemplateDB.SaveExerciseTemplateFile(catalogue, catalogueFile);
+        }
+    }
+}

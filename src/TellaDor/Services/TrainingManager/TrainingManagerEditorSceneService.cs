@@ -1,0 +1,36 @@
+using TMCommand;
+using UnityEngine;
+using Zenject;
+
+namespace TellaDor.Services.TrainingManager
+{
+    public interface ITrainingManagerEditorSceneService
+    {
+        GameObject CreateItem(GameObject prefab, TMItemType type, Vector3 position, Quaternion rotation);
+        TMCommandHistory Commands { get; }
+    }
+
+    // The training-manager editor scene: rebuilt from the edited exercise when the scene loads; items are placed through it.
+    public class TrainingManagerEditorSceneService : MonoService, ISceneService, ITrainingManagerEditorSceneService
+    {
+        [Inject] ItemCreatorManager itemCreator;
+
+        public override string ServiceName => "TrainingManagerEditorSceneService";
+        public override event ServiceReady OnServiceReady;
+        public override event ServiceInitializationFailed OnServiceFailed;
+        public TMCommandHistory Commands { get; } = new TMCommandHistory();
+
+        public void InitializeInScene(IExerciseConfiguration exerciseConfiguration)
+        {
+            itemCreator.Restore();
+            IsServiceReady = true;
+            OnServiceReady?.Invoke(this);
+        }
+
+        public GameObject CreateItem(GameObject prefab, TMItemType type, Vector3 position, Quaternion rotation) =>
+            itemCreator.CreateItem(prefab, type, position, rotation);
+
+        public void FinalizeInScene() { }
+        public void OnExerciseEndInScene() { }
+    }
+}

@@ -1,0 +1,4 @@
+namespace TellaDor.SimulatorModes
+{
+    public enum Mode { Simulation, TrainingManager }
+}

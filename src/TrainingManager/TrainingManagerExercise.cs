@@ -1,0 +1,42 @@
+using System.Collections.Generic;
+using TrainingManager;
+using UnityEngine;
+
+namespace TellaDor
+{
+    // An exercise of the catalogue (root ExercisesDB); its training-manager part holds what the editor placed.
+    public class ExerciseTemplate
+    {
+        public string Id;
+        public string Name;
+        public TrainingManagerExercise TrainingManagerExercise = new TrainingManagerExercise();
+    }
+}
+
+namespace TrainingManager
+{
+    public class TrainingManagerExercise
+    {
+        public List<TMSpawnPoint> SpawnPoints = new List<TMSpawnPoint>();
+        public List<TMTrigger> Triggers = new List<TMTrigger>();
+        public List<TMAsset> Assets = new List<TMAsset>();
+        public List<TMLogSimAsset> LogSimAssets = new List<TMLogSimAsset>();
+        public List<TMPallet> Pallets = new List<TMPallet>();
+    }
+
+    // A placed item as the exercise XML keeps it.
+    public class TMItem
+    {
+        public int Id;
+        public string Name;
+        public Vector3 Position;
+        public Vector3 Angle;
+        public Vector3 Scale = Vector3.one;
+    }
+
+    public class TMSpawnPoint : TMItem { }
+    public class TMTrigger : TMItem { }
+    public class TMPallet : TMItem { public bool Enabled; }
+    public class TMAsset : TMItem { public string Prefab; public string Guid; }
+    public class TMLogSimAsset : TMAsset { }
+}

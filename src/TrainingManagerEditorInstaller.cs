@@ -1,0 +1,51 @@
+using TellaDor.Configuration;
+using TellaDor.Services.TrainingManager;
+using UnityEngine;
+
+// Project context, training-manager mode: the edited exercise and its item managers; always the instructor-vehicle options.
+public class TrainingManagerEditorGlobalInstaller : JALTALORMonoInstaller
+{
+    public override void InstallBindings()
+    {
+        var c = Container.TryResolve<IConfiguration>();
+        string Value(string key, string fallback) => c?.GetValue(key) ?? fallback;
+        Container.Bind<IConfigInstructor>().FromInstance(new ConfigInstructor(Value("Instructor_Vehicle", "Truck"),
+            Value("Instructor_Transmission", "MANUAL"), Value("Instructor_Billboard", "NONE")));
+        if (SimMode.IsTrainingManagerMode()) Container.BindInterfacesTo<TrainingManagerEditorGlobalService>().AsSingle();
+    }
+}
+
+// Scene context of the training-manager editor: the item creator (with the prefabs the scene gives it) and the editor scene service.
+public class TrainingManagerEditorInstaller : JALTALORMonoInstaller
+{
+    public SpawnPointController spawnPointPrefab;
+    public TriggerController triggerPrefab;
+    public GameObject palletPrefab;
+    public AssetController assetsPanelPrefab;
+    public IndicationController indicationsPanelPrefab;
+    public LogSimAssetController logSimAssetsPanelPrefab;
+
+    Transform prefabs;
+
+    // A default prefab, kept under an inactive holder as the scene's assets are: its copies are active.
+    T Prefab<T>(string name) where T : Component
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(prefabs);
+        return go.AddComponent<T>();
+    }
+
+    public override void InstallBindings()
+    {
+        if (!SimMode.IsTrainingManagerMode()) return;
+        var holder = new GameObject("TrainingManagerEditorPrefabs");
+        holder.SetActive(false);
+        prefabs = holder.transform;
+        var creator = Prefab<ItemCreatorManager>("ItemCreatorManager");
+        creator.Assign(spawnPointPrefab ?? Prefab<SpawnPointController>("SpawnPoint"), triggerPrefab ?? Prefab<TriggerController>("Trigger"),
+            palletPrefab ?? Prefab<TMPalletController>("Pallet").gameObject, assetsPanelPrefab ?? Prefab<AssetController>("AssetOptions"),
+            indicationsPanelPrefab ?? Prefab<IndicationController>("IndicationOptions"), logSimAssetsPanelPrefab ?? Prefab<LogSimAssetController>("LogSimAssetOptions"));
+        Container.Bind<ItemCreatorManager>().FromComponentInNewPrefab(creator.gameObject).AsSingle().NonLazy();
+        Container.BindInterfacesTo<TrainingManagerEditorSceneService>().FromNewComponentOnNewGameObject().AsSingle();
+    }
+}
