@@ -30,7 +30,7 @@ public static class Start
         scene.AddComponent<InfractionsInstaller>();
         scene.AddComponent<FlyCameraInstaller>();
         scene.AddComponent<PerceptionInstaller>();
-        scene.AddComponent<TrainingManagerEditorInstaller>();
+        scene.AddComponent<TrainingManagerEditorInstaller>(); scene.AddComponent<CircuitLinesInstaller>();
         SceneContext.Create(scene.GetComponents<MonoInstaller>()).Run();
 
         Debug.Log($"Running the frame loop for {seconds.ToString(CultureInfo.InvariantCulture)} s");

@@ -57,6 +57,13 @@ namespace UnityEngine
             return hits;
         }
 
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
+        {
+            var hits = Sweep(origin, Vector3.zero, direction, maxDistance, Colliders(layerMask, QueryTriggerInteraction.UseGlobal));
+            hitInfo = hits.FirstOrDefault();
+            return hits.Count > 0;
+        }
+
         internal static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, Func<Collider, bool> accept, out RaycastHit hit)
         {
             var hits = Sweep(origin, Vector3.zero, direction, maxDistance, Colliders(AllLayers, QueryTriggerInteraction.Ignore).Where(accept));

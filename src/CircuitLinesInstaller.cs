@@ -1,0 +1,54 @@
+using System;
+using TellaDor.Configuration;
+using RouteCreator;
+using TellaDor.Services.TrainingManager;
+using TMPro;
+using UnityEngine;
+using Zenject;
+
+// Scene context: circuit lines (the editor's manager in training-manager mode; the lines, nodes, renderers and distance labels).
+public class CircuitLinesInstaller : JALTALORMonoInstaller
+{
+    [Serializable]
+    public class CircuitLineSettings
+    {
+        public Material TMModeMaterial = new Material { name = "CircuitLineTM" };
+        public Material SimModeMaterial = new Material { name = "CircuitLineSim" };
+        public float defaultLineWidth = 0.5f;
+        public float lineHeightInSimMode = 0.05f;
+        public CircuitLineRenderer circuitLineRenderer;
+    }
+
+    public CircuitLineSettings settings = new CircuitLineSettings();
+    public DistanceToNextNodeCanvas distanceCanvasPrefab;
+
+    public override void InstallBindings()
+    {
+        var holder = new GameObject("CircuitLinePrefabs");
+        holder.SetActive(false);
+        if (settings.circuitLineRenderer == null)
+        {
+            var go = new GameObject("Circuit_LineRenderer");
+            go.transform.SetParent(holder.transform);
+            var r = go.AddComponent<CircuitLineRenderer>();
+            r._unityEngineLineRender = go.AddComponent<LineRenderer>();
+            r._meshCollider = go.AddComponent<MeshCollider>();
+            settings.circuitLineRenderer = r;
+        }
+        if (distanceCanvasPrefab == null)
+        {
+            var go = new GameObject("DistanceToNextNode");
+            go.transform.SetParent(holder.transform);
+            distanceCanvasPrefab = go.AddComponent<DistanceToNextNodeCanvas>();
+            distanceCanvasPrefab._distanceTextField = go.AddComponent<TextMeshProUGUI>();
+        }
+        Container.BindInstance(settings);
+        Container.BindFactory<Vector3, CircuitLineController, CircuitLineController.Factory>();
+        Container.BindFactory<Vector3, int, int, TmCircuitLineNode, TmCircuitLineNode.Factory>().FromNewComponentOnNewGameObject();
+        Container.BindFactory<CircuitLineRenderer, CircuitLineRenderer.CircuitLineRendererFactory>().FromComponentInNewPrefab(settings.circuitLineRenderer);
+        Container.BindFactory<DistanceToNextNodeCanvas, DistanceToNextNodeCanvas.DistanceToNextNodeCanvasFactory>().FromComponentInNewPrefab(distanceCanvasPrefab);
+        Container.BindFactory<EditCircuitLinesCanvas, EditCircuitLinesCanvas.EditCircuitLinesCanvasFactory>();
+        if (SimMode.IsTrainingManagerMode())
+            Container.Bind<TrainingManagerEditorCircuitLinesManager>().FromNewComponentOnNewGameObject().AsSingle();
+    }
+}

@@ -1,0 +1,73 @@
+using System;
+using System.IO;
+using System.Linq;
+using RouteCreator;
+using TellaDor.Services.TrainingManager;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+using Zenject;
+
+namespace Program.Tests
+{
+    public class CircuitLineTests : IDisposable
+    {
+        public CircuitLineTests() => BackboneScene.Reset();
+        public void Dispose() { BackboneScene.Reset(); TellaDor.Configuration.SimMode.Current = TellaDor.SimulatorModes.SimulatorMode.Simulation; }
+
+        [Fact]
+        public void LineIsDrawnOnTheGroundClickedForANewNodeColouredSavedAndLoaded()
+        {
+            var ground = new GameObject("Ground").AddComponent<BoxCollider>();
+            ground.center = new Vector3(0, -0.5f, 0);
+            ground.size = new Vector3(200, 1, 200);
+            var scene = BackboneScene.Start(BackboneScene.ConfigWith("SimMode", "TrainingManager"), new GameObject("CL").AddComponent<CircuitLinesInstaller>());
+            var lines = scene.Resolve<TrainingManagerEditorCircuitLinesManager>();
+            var line = lines.StartLine(new Vector3(0, 5, 0));
+            lines.AddNode(new Vector3(10, 5, 0));
+            lines.AddNode(new Vector3(20, 5, 10));
+            lines.CloseLine();
+            EngineLoop.Step();
+
+            var data = line.lineData;
+            Assert.True(line._isClosed);
+            Assert.All(data.floorPoints, p => Assert.Equal(0f, p.y, 3));
+            Assert.Equal("tmCircuitLineNode_1_fromLine_" + data.Id, data.nodes[1].name);
+            Assert.Equal("10.0 m", data.nodes[0].DistanceCanvas._distanceTextField.text);
+            Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<DistanceToNextNodeCanvas>(), c => c.transform.parent == null);
+            var renderer = lines._lineRenderers[data.Id];
+            var lr = renderer._unityEngineLineRender;
+            Assert.Equal((data.floorPoints.Count, 0.5f, Color.red), (lr.positionCount, lr.startWidth, lr.material.color));
+            Assert.Equal(2 * data.floorPoints.Count, renderer._meshCollider.sharedMesh.vertices.Length);
+
+            ExecuteEvents.ExecuteClick(renderer.gameObject, new PointerEventData { pointerPressRaycast = new RaycastResult { worldPosition = new Vector3(5, 0, 0.2f) } });
+            Assert.Equal(4, data.nodes.nodeCount);
+            Assert.False(data.nodes[1].IsPartOfLineRenderPath);
+            Assert.Equal(4, data.controlPath.Length);
+            Assert.Equal(3, data.lineRendererPath.Length);
+            lines.DeleteNode(data.nodes[1]);
+            Assert.Equal(3, data.nodes.nodeCount);
+
+            var preview = new GameObject("Preview");
+            preview.SetActive(false);
+            var p = preview.AddComponent<ColorPreview>();
+            p.colorPicker = preview.AddComponent<ColorPickerTM>();
+            p.alphaSlider = preview.AddComponent<Slider>();
+            scene.Container.InjectGameObject(preview);
+            preview.SetActive(true);
+            EngineLoop.Step();
+            Assert.Equal((new Vector3(0, 1, 1), 1f), (p.colorPicker.HSV, p.alphaSlider.value));
+            p.colorPicker.Pick(new Color(0, 0, 1, 0.4f));
+            Assert.Equal(new Color(0, 0, 1, 0.4f), lr.material.color);
+
+            var file = Path.GetTempFileName();
+            lines.Save(file);
+            lines.Load(file);
+            var loaded = lines.Lines.Last();
+            Assert.Equal((3, data.floorPoints.Count, true), (loaded.lineData.nodes.nodeCount, loaded.lineData.floorPoints.Count, loaded._isClosed));
+            Assert.Equal(new Color(0, 0, 1, 0.4f), loaded.lineData.LineColor);
+            Assert.Equal(new Vector3(20, 5, 10), loaded.lineData.nodes[2].transform.position);
+        }
+    }
+}
