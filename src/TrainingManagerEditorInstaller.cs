@@ -1,6 +1,7 @@
 using TellaDor.Configuration;
 using TellaDor.Services.TrainingManager;
 using UnityEngine;
+using Zenject;
 
 // Project context, training-manager mode: the edited exercise and its item managers; always the instructor-vehicle options.
 public class TrainingManagerEditorGlobalInstaller : JALTALORMonoInstaller
@@ -11,7 +12,7 @@ public class TrainingManagerEditorGlobalInstaller : JALTALORMonoInstaller
         string Value(string key, string fallback) => c?.GetValue(key) ?? fallback;
         Container.Bind<IConfigInstructor>().FromInstance(new ConfigInstructor(Value("Instructor_Vehicle", "Truck"),
             Value("Instructor_Transmission", "MANUAL"), Value("Instructor_Billboard", "NONE")));
-        if (SimMode.IsTrainingManagerMode()) Container.BindInterfacesTo<TrainingManagerEditorGlobalService>().AsSingle();
+        if (SimMode.IsTrainingManagerMode()) Container.BindInterfacesAndSelfTo<TrainingManagerEditorGlobalService>().AsSingle();
     }
 }
 
@@ -46,6 +47,9 @@ public class TrainingManagerEditorInstaller : JALTALORMonoInstaller
             palletPrefab ?? Prefab<TMPalletController>("Pallet").gameObject, assetsPanelPrefab ?? Prefab<AssetController>("AssetOptions"),
             indicationsPanelPrefab ?? Prefab<IndicationController>("IndicationOptions"), logSimAssetsPanelPrefab ?? Prefab<LogSimAssetController>("LogSimAssetOptions"));
         Container.Bind<ItemCreatorManager>().FromComponentInNewPrefab(creator.gameObject).AsSingle().NonLazy();
+        Container.BindFactory<RouteCreator.RouteCreatorManager, RouteCreatorManager.Factory>().WithId("userVehicle").FromNewComponentOnNewGameObject();
+        Container.BindFactory<RouteCreator.RouteCreatorManager, RouteCreatorManager.Factory>().WithId("traffic").FromNewComponentOnNewGameObject();
+        Container.Bind<RouteCreatorManager>().FromNewComponentOnNewGameObject().AsSingle();
         Container.BindInterfacesTo<TrainingManagerEditorSceneService>().FromNewComponentOnNewGameObject().AsSingle();
     }
 }

@@ -1,17 +1,5 @@
 using System.Collections.Generic;
-using TrainingManager;
 using UnityEngine;
-
-namespace TellaDor
-{
-    // An exercise of the catalogue (root ExercisesDB); its training-manager part holds what the editor placed.
-    public class ExerciseTemplate
-    {
-        public string Id;
-        public string Name;
-        public TrainingManagerExercise TrainingManagerExercise = new TrainingManagerExercise();
-    }
-}
 
 namespace TrainingManager
 {
@@ -22,6 +10,7 @@ namespace TrainingManager
         public List<TMAsset> Assets = new List<TMAsset>();
         public List<TMLogSimAsset> LogSimAssets = new List<TMLogSimAsset>();
         public List<TMPallet> Pallets = new List<TMPallet>();
+        public TellaDor.Services.TrainingManager.Routes Routes = new TellaDor.Services.TrainingManager.Routes();
     }
 
     // A placed item as the exercise XML keeps it.

@@ -133,5 +133,41 @@ namespace Program.Tests
             Assert.Equal((TransmissionType.AUTOMATIC, InstructorBillboard.SENAT), (instructor.ProductInstVehicleTransmission, instructor.ProductInstVehicleBillboard));
             Assert.Throws<ArgumentException>(() => new ConfigInstructor("Truck", "manual", "ST"));
         }
+    
+
+        [Fact]
+        public void RouteCreatorStoresUserAndTrafficRoutesInTheExerciseWithUniqueTrafficNames()
+        {
+            var saved = new ExerciseTemplate { Id = "EX1" };
+            var old = new RouteCreator.Route();
+            old.info.name = "X";
+            old.points.AddRange(new[] { Vector3.zero, new Vector3(0, 0, 30) });
+            saved.TrainingManagerExercise.Routes.traffic.Add(old);
+            var scene = Editor(Catalogue(saved));
+            var routes = ProjectContext.Instance.Resolve<ITrainingManagerEditorGlobalService>().Exercise.TrainingManagerExercise.Routes;
+            var creator = scene.Resolve<RouteCreatorManager>();
+            RouteCreator.RouteCreatorManager Editing() => UnityEngine.Object.FindObjectsOfType<RouteCreator.RouteCreatorManager>().Single(m => m.Editing);
+            var shown = UnityEngine.Object.FindObjectsOfType<RouteCreator.RouteCreatorManager>().Single(m => m.Route.info.name == "X");
+            Assert.Equal(2, shown.Visor.positionCount);
+
+            creator.CreateUserVehicleRoute();
+            var user = Editing();
+            user.AddPoint(new Vector3(1, 0, 1));
+            Assert.False(user.CompleteRoute());
+            user.AddPoint(new Vector3(9, 0, 1));
+            Assert.True(user.CompleteRoute());
+            Assert.Equal(2, routes.userVehicle.points.Count);
+
+            creator.CreateTrafficRoute(new[] { VehicleFactory.TrafficVehicleInfo.Id.Bus, VehicleFactory.TrafficVehicleInfo.Id.Truck });
+            var traffic = Editing();
+            traffic.Editor.Name = "X";
+            traffic.AddPoint(Vector3.zero); traffic.AddPoint(Vector3.one);
+            traffic.CompleteRoute();
+            Assert.Equal(new[] { 3, 2 }, routes.traffic[1].info.vehicleType);
+            Assert.Equal(15, creator.Validate());
+            traffic.Editor.Delete();
+            Assert.Single(routes.traffic);
+            Assert.Equal(0, creator.Validate());
+        }
     }
 }

@@ -44,6 +44,7 @@ namespace TellaDor.Services.TrainingManager
         public TMAssetsManager<TMAsset> TMAssetsManager { get; }
         public TMAssetsManager<TMLogSimAsset> TMLogSimAssetsManager { get; }
         public TMPalletsManager TMPalletsManager { get; }
+        public RouteCreatorManager TMRouteCreatorManager { get; set; }
 
         public void GlobalInitialization()
         {

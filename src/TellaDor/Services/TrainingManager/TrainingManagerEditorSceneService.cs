@@ -14,6 +14,7 @@ namespace TellaDor.Services.TrainingManager
     public class TrainingManagerEditorSceneService : MonoService, ISceneService, ITrainingManagerEditorSceneService
     {
         [Inject] ItemCreatorManager itemCreator;
+        [Inject(Optional = true)] RouteCreatorManager routeCreator;
 
         public override string ServiceName => "TrainingManagerEditorSceneService";
         public override event ServiceReady OnServiceReady;
@@ -23,6 +24,7 @@ namespace TellaDor.Services.TrainingManager
         public void InitializeInScene(IExerciseConfiguration exerciseConfiguration)
         {
             itemCreator.Restore();
+            routeCreator?.InitializeInScene();
             IsServiceReady = true;
             OnServiceReady?.Invoke(this);
         }
@@ -30,7 +32,7 @@ namespace TellaDor.Services.TrainingManager
         public GameObject CreateItem(GameObject prefab, TMItemType type, Vector3 position, Quaternion rotation) =>
             itemCreator.CreateItem(prefab, type, position, rotation);
 
-        public void FinalizeInScene() { }
+        public void FinalizeInScene() => routeCreator?.FinalizeInScene();
         public void OnExerciseEndInScene() { }
     }
 }

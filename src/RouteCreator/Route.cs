@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace RouteCreator
+{
+    public class RouteInfo
+    {
+        public string name = "";
+        public int[] vehicleType = new int[0];
+        public int loopType;
+        public float speed;
+        public int amount = 1;
+        public float frecuency;
+    }
+
+    // A route of the exercise (the user vehicle's or a traffic one): its settings and the points it passes.
+    public class Route
+    {
+        public RouteInfo info = new RouteInfo();
+        public List<Vector3> points = new List<Vector3>();
+        public bool HasPoints => points.Count > 0;
+        public void Clear() => points.Clear();
+    }
+
+    public interface IRouteEditor
+    {
+        string Name { get; set; }
+        int[] VehicleType { get; set; }
+        int LoopType { get; set; }
+        float Speed { get; set; }
+        int Amount { get; set; }
+        float Frecuency { get; set; }
+        void Edit();
+        void Delete();
+    }
+
+    // Edits one route in the editor: while editable, clicked points join it; completed, it is shown by a line (the visor).
+    public class RouteCreatorManager : MonoBehaviour
+    {
+        public Route Route { get; private set; }
+        public IRouteEditor Editor { get; private set; }
+        public bool Editing { get; private set; }
+        public LineRenderer Visor { get; private set; }
+        public event Action<Route> onRouteCompleted;
+
+        public void Initialize(Route route, IRouteEditor editor)
+        {
+            Route = route ?? new Route();
+            Editor = editor;
+        }
+
+        public void CreateRoute()
+        {
+            Route.Clear();
+            RebuildWithEditableLanes();
+        }
+
+        public void AddPoint(Vector3 point) { if (Editing) Route.points.Add(point); }
+
+        // A route needs at least two points to be completed.
+        public bool CompleteRoute()
+        {
+            if (!Editing || Route.points.Count < 2) return false;
+            RebuildWithRouteVisor();
+            onRouteCompleted?.Invoke(Route);
+            return true;
+        }
+
+        public void RebuildWithEditableLanes()
+        {
+            Editing = true;
+            if (Visor != null) Visor.gameObject.SetActive(false);
+        }
+
+        public void RebuildWithRouteVisor()
+        {
+            Editing = false;
+            if (Visor == null) Visor = new GameObject(name + "_Visor").AddComponent<LineRenderer>();
+            Visor.transform.SetParent(transform, false);
+            Visor.gameObject.SetActive(Route.HasPoints);
+            Visor.positionCount = Route.points.Count;
+            Visor.SetPositions(Route.points.ToArray());
+        }
+
+        public void RemoveRoot()
+        {
+            Editing = false;
+            Route.Clear();
+            if (Visor != null) Destroy(Visor.gameObject);
+            Visor = null;
+        }
+
+        public void Dispose()
+        {
+            RemoveRoot();
+            Destroy(gameObject);
+        }
+    }
+}
