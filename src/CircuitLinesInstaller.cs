@@ -6,7 +6,8 @@ using TMPro;
 using UnityEngine;
 using Zenject;
 
-// Scene context: circuit lines (the editor's manager in training-manager mode; the lines, nodes, renderers and distance labels).
+// Scene context: circuit lines (the editor's manager, which also loads the exercise's lines for the driver; the lines, nodes,
+// renderers and distance labels). In simulation the line renderer is spawned as the entity named like settings.circuitLineRenderer.
 public class CircuitLinesInstaller : JALTALORMonoInstaller
 {
     [Serializable]
@@ -33,6 +34,7 @@ public class CircuitLinesInstaller : JALTALORMonoInstaller
             var r = go.AddComponent<CircuitLineRenderer>();
             r._unityEngineLineRender = go.AddComponent<LineRenderer>();
             r._meshCollider = go.AddComponent<MeshCollider>();
+            go.AddComponent<UnityEngine.Networking.NetworkIdentity>();
             settings.circuitLineRenderer = r;
         }
         if (distanceCanvasPrefab == null)
@@ -48,7 +50,6 @@ public class CircuitLinesInstaller : JALTALORMonoInstaller
         Container.BindFactory<CircuitLineRenderer, CircuitLineRenderer.CircuitLineRendererFactory>().FromComponentInNewPrefab(settings.circuitLineRenderer);
         Container.BindFactory<DistanceToNextNodeCanvas, DistanceToNextNodeCanvas.DistanceToNextNodeCanvasFactory>().FromComponentInNewPrefab(distanceCanvasPrefab);
         Container.BindFactory<EditCircuitLinesCanvas, EditCircuitLinesCanvas.EditCircuitLinesCanvasFactory>();
-        if (SimMode.IsTrainingManagerMode())
-            Container.Bind<TrainingManagerEditorCircuitLinesManager>().FromNewComponentOnNewGameObject().AsSingle();
+        Container.Bind<TrainingManagerEditorCircuitLinesManager>().FromNewComponentOnNewGameObject().AsSingle();
     }
 }

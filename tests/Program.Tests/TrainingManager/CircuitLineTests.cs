@@ -68,6 +68,19 @@ namespace Program.Tests
             Assert.Equal((3, data.floorPoints.Count, true), (loaded.lineData.nodes.nodeCount, loaded.lineData.floorPoints.Count, loaded._isClosed));
             Assert.Equal(new Color(0, 0, 1, 0.4f), loaded.lineData.LineColor);
             Assert.Equal(new Vector3(20, 5, 10), loaded.lineData.nodes[2].transform.position);
+
+            // The driver's scene loads the saved lines and spawns each renderer over the network, raised over the ground.
+            BackboneScene.Reset();
+            var installer = new GameObject("CL").AddComponent<CircuitLinesInstaller>();
+            scene = BackboneScene.Start(BackboneScene.ConfigWith("SimMode", "Simulation"), installer);
+            ((TellaDor.Services.GameObjectCreationService)scene.Resolve<TellaDor.Services.IGameObjectCreationService>()).Register(installer.settings.circuitLineRenderer.gameObject);
+            lines = scene.Resolve<TrainingManagerEditorCircuitLinesManager>();
+            lines.Load(file);
+            var shown = Assert.Single(UnityEngine.Object.FindObjectsOfType<CircuitLineRenderer>());
+            var sim = shown._unityEngineLineRender;
+            Assert.Equal(0.05f, sim.GetPosition(0).y, 3);
+            Assert.Equal(("CircuitLineSim", new Color(0, 0, 1, 0.4f)), (sim.material.name, sim.material.color));
+            Assert.Contains(lines.Lines, l => l.networkId == shown.GetComponent<UnityEngine.Networking.NetworkIdentity>().netId);
         }
     }
 }
