@@ -19,6 +19,7 @@ public static class Start
         project.AddComponent<VehicleGlobalInstaller>();
         project.AddComponent<OutputInstaller>();
         project.AddComponent<InputInstaller>();
+        project.AddComponent<VRInstaller>();
         project.AddComponent<TrainingManagerEditorGlobalInstaller>();
         ProjectContext.Create(project.GetComponents<MonoInstaller>());
 
@@ -27,9 +28,13 @@ public static class Start
         scene.AddComponent<SceneServicesInstaller>();
         scene.AddComponent<VehicleInstaller>(); scene.AddComponent<TelemetryInstaller>();
         scene.AddComponent<EnvironmentInstaller>();
+        scene.AddComponent<NetworkSyncInstaller>();
+        scene.AddComponent<PassengersInstaller>();
         scene.AddComponent<InfractionsInstaller>();
         scene.AddComponent<FlyCameraInstaller>();
         scene.AddComponent<PerceptionInstaller>();
+        scene.AddComponent<CamerasInstaller>();
+        scene.AddComponent<VRSceneInstaller>();
         scene.AddComponent<TrainingManagerEditorInstaller>(); scene.AddComponent<CircuitLinesInstaller>();
         SceneContext.Create(scene.GetComponents<MonoInstaller>()).Run();
 

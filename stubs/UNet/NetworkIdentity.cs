@@ -1,4 +1,4 @@
-// Stand-in for Unity's networking library (UNet, UnityEngine.Networking): object identities with their network ids, and the client's lookup of a local object by id.
+// Stand-in for Unity's networking library (UNet, UnityEngine.Networking): network ids of object identities, and the client's lookup of a local object by id.
 using System.Linq;
 
 namespace UnityEngine.Networking
@@ -13,16 +13,6 @@ namespace UnityEngine.Networking
         public override bool Equals(object o) => o is NetworkInstanceId i && i.Value == Value;
         public override int GetHashCode() => (int)Value;
         public override string ToString() => Value.ToString();
-    }
-
-    // Each identity gets a new id when it wakes (as the server's spawn gives one); a copy of another station's object is given that id.
-    [DisallowMultipleComponent]
-    public class NetworkIdentity : MonoBehaviour
-    {
-        static uint s_Last;
-        public NetworkInstanceId netId;
-        public bool isServer, isClient, hasAuthority;
-        void Awake() { if (netId.Value == 0) netId = ++s_Last; }
     }
 
     public static class ClientScene

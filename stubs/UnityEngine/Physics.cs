@@ -57,17 +57,20 @@ namespace UnityEngine
             return hits;
         }
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
-        {
-            var hits = Sweep(origin, Vector3.zero, direction, maxDistance, Colliders(layerMask, QueryTriggerInteraction.UseGlobal));
-            hitInfo = hits.FirstOrDefault();
-            return hits.Count > 0;
-        }
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) =>
+            Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask, QueryTriggerInteraction.UseGlobal);
 
         internal static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, Func<Collider, bool> accept, out RaycastHit hit)
         {
             var hits = Sweep(origin, Vector3.zero, direction, maxDistance, Colliders(AllLayers, QueryTriggerInteraction.Ignore).Where(accept));
             hit = hits.FirstOrDefault();
+            return hits.Count > 0;
+        }
+
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction)
+        {
+            var hits = Sweep(ray.origin, Vector3.zero, ray.direction, maxDistance, Colliders(layerMask, queryTriggerInteraction));
+            hitInfo = hits.FirstOrDefault();
             return hits.Count > 0;
         }
 
