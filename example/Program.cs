@@ -20,6 +20,7 @@ public static class Start
         project.AddComponent<OutputInstaller>();
         project.AddComponent<InputInstaller>();
         project.AddComponent<VRInstaller>();
+        project.AddComponent<TrainingManagerEditorGlobalInstaller>();
         ProjectContext.Create(project.GetComponents<MonoInstaller>());
 
         var scene = new GameObject("SceneContext");
@@ -36,6 +37,7 @@ public static class Start
         scene.AddComponent<CamerasInstaller>();
         scene.AddComponent<VRSceneInstaller>();
         scene.AddComponent<TrainingManagerInstaller>();
+        scene.AddComponent<TrainingManagerEditorInstaller>(); scene.AddComponent<CircuitLinesInstaller>();
         SceneContext.Create(scene.GetComponents<MonoInstaller>()).Run();
 
         Debug.Log($"Running the frame loop for {seconds.ToString(CultureInfo.InvariantCulture)} s");

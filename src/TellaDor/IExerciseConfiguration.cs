@@ -8,6 +8,6 @@ namespace TellaDor
     public interface IExerciseConfiguration
     {
         IDictionary<string, string> Parameters { get; }
-        ExerciseTemplate ExerciseTemplate { get; }
+        Configuration.ExerciseTemplate ExerciseTemplate { get; }
     }
 }

@@ -1,17 +1,5 @@
 using System.Collections.Generic;
-using TrainingManager;
 using UnityEngine;
-
-namespace TellaDor
-{
-    // An exercise of the catalogue (root ExercisesDB); its training-manager part holds what the editor placed.
-    public class ExerciseTemplate
-    {
-        public string Id;
-        public string Name;
-        public TrainingManagerExercise TrainingManagerExercise = new TrainingManagerExercise();
-    }
-}
 
 namespace TrainingManager
 {
@@ -22,6 +10,10 @@ namespace TrainingManager
         // The Mojo scripts of the user's vehicle and of the exercise itself.
         public List<TMScript> UserVehicleScripts = new List<TMScript>();
         public List<TMScript> RuntimeScripts = new List<TMScript>();
+        public List<TMAsset> Assets = new List<TMAsset>();
+        public List<TMLogSimAsset> LogSimAssets = new List<TMLogSimAsset>();
+        public List<TMPallet> Pallets = new List<TMPallet>();
+        public TellaDor.Services.TrainingManager.Routes Routes = new TellaDor.Services.TrainingManager.Routes();
     }
 
     // A placed item as the exercise XML keeps it.
@@ -62,4 +54,7 @@ namespace TrainingManager
 
     [System.Serializable]
     public class TMLogSimPallets { }
+    public class TMPallet : TMItem { public bool Enabled; }
+    public class TMAsset : TMItem { public string Prefab; public string Guid; }
+    public class TMLogSimAsset : TMAsset { }
 }

@@ -58,7 +58,7 @@ namespace VehicleFactory
             var body = go.AddComponent<BoxCollider>();
             body.size = size;
             body.center = new Vector3(0f, size.y * 0.5f, 0f);
-            if (id == TrafficVehicleInfo.Id.Train) new GameObject("Wagons").AddComponent<MaterialDescriptor>().transform.SetParent(go.transform, false);
+            if (id == TrafficVehicleInfo.Id.Train) new GameObject("Wagons").AddComponent<TellaDor.Graphics.MaterialDescriptor>().transform.SetParent(go.transform, false);
             return go;
         }
     }

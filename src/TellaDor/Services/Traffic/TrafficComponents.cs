@@ -79,21 +79,6 @@ namespace TellaDor.Graphics
     }
 }
 
-public enum Mode { Simulation, Editor }
-
-// Turns a template object (as the editor shows it: see-through, no collisions) into a simulation object or back.
-public static class CreatorTemplates
-{
-    public static void Instantiate(GameObject go, Mode mode)
-    {
-        if (go == null) return;
-        foreach (var c in go.GetComponentsInChildren<Collider>(true)) c.enabled = mode == Mode.Simulation;
-        foreach (var m in go.GetComponentsInChildren<MaterialDescriptor>(true)) m.transparent = mode != Mode.Simulation;
-    }
-}
-
-// A model part whose materials the templates switch between see-through (editor) and opaque (simulation).
-public class MaterialDescriptor : MonoBehaviour { public bool transparent = true; }
 
 // A level crossing of the scenery: the railway lane that crosses (-1: none); its traffic lights are its children.
 public class LevelCrossingDescriptor : MonoBehaviour { public int lane = -1; }
