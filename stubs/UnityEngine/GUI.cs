@@ -6,6 +6,7 @@ namespace UnityEngine
     public class GUIStyle
     {
         public string name { get; set; } = "";
+        public int fontSize { get; set; }
         public GUIStyle() { }
         public GUIStyle(GUIStyle other) { name = other?.name ?? ""; }
     }
@@ -29,6 +30,7 @@ namespace UnityEngine
         // text fields as "<text>", toggles as "text: value".
         public static IReadOnlyList<string> Drawn { get { Touch(); return drawn; } }
 
+        public static void Label(Rect position, string text, GUIStyle style) => Record(text ?? "");
         internal static void Record(string text) { Touch(); drawn.Add(text); }
         internal static void Touch() { if (frame != Time.frameCount) { frame = Time.frameCount; drawn.Clear(); GUILayout.NewFrame(); } }
 

@@ -32,6 +32,7 @@ namespace UnityEngine
     {
         Color[] pending;
 
+        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
             Allocate(width, height, textureFormat == TextureFormat.ARGB32 || textureFormat == TextureFormat.RGBA32 || textureFormat == TextureFormat.Alpha8);
