@@ -165,5 +165,27 @@ namespace Program.Tests
             Act(d, DebugUtils.ActionType.MOVE_FAKE_PARTICLE_TO_LOWEST_POSITION_ON_SAMPLE, 2, 1);
             Assert.Equal(3f + Mathf.Sqrt(0.36f - 0.25f), GameObject.Find("Sphere").transform.position.y, 4);
         }
+        [Fact]
+        public void SetHeightWaitsForErodeWhileCutAllDigsEverySample()
+        {
+            var d = Scene();
+            d.PrintVolumeInformation = true;
+            d.PrintUpdateTime = 0.05f;
+            EngineLoop.Step();
+            var t = d.Terrain;
+            d.Height = 4f;
+            Act(d, DebugUtils.ActionType.SET_HEIGHT, 1, 1);
+            EngineLoop.Run(0.2f);
+            Assert.Equal(4f, t.GetHeight(1, 1));
+            Act(d, DebugUtils.ActionType.ERODE, 1, 1);
+            Assert.True(t.GetHeight(1, 1) < 4f && t.GetHeight(1, 0) > 2f);
+            Act(d, DebugUtils.ActionType.CUT_ALL, 0, 0);
+            EngineLoop.Run(0.1f);
+            Assert.Equal(16, manager.Emitter.ActiveParticles);
+            Assert.Equal(34f * 0.25f, LastVolumeLog()[2], 3);
+            d.drawDiscreteMesh = d.DrawCurrentSample = d.drawBoundingBox = d.drawMaximumBoundingBox = true;
+            foreach (DebugUtils.DiscreteDrawMode m in Enum.GetValues(typeof(DebugUtils.DiscreteDrawMode))) { d.discreteDrawMode = m; Gizmos.RepaintSceneView(); }
+            Assert.DoesNotContain(logs, l => l.Contains("Exception"));
+        }
     }
 }
