@@ -19,7 +19,7 @@ namespace TellaDor.Services.DeformableTerrains
         public void Add(Vector3 position, float volume) => Particles.Add(new SoilParticle(position, volume));
     }
 
-    // The live soil particles (the Obi emitter's part): the first ActiveParticles entries are alive.
+    // The terrain's live soil particles, in the order they were emitted.
     public class ParticleEmitter
     {
         readonly List<SoilParticle> particles = new List<SoilParticle>();
