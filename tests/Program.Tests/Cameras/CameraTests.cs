@@ -74,7 +74,7 @@ namespace Program.Tests
             Assert.Equal(at, cams.MainCamera.position);
 
             cams.OnBreathalyerLevel(BreathalyzerLevel.HIGH);
-            cams.OnNextTirednessLevel(true);
+            cams.OnTirednessLevel(TirednessLevel.LOW);
             cams.OnNextTirednessLevel(true);
             cams.OnNextBreathalyerLevel(false);
             main.Volume.profile.TryGetSettings(out ChromaticAberration ca);

@@ -131,6 +131,7 @@ namespace Program.Tests
             Assert.Equal(1f, Shader.GetGlobalFloat("_Global_PuddleParams"));
             env.SetIntensity(TIntensity.LOW);
             Assert.Equal(1f / 3f, Shader.GetGlobalFloat("_Global_StreamMax"), 4);
+            Assert.Equal(1f / 3f, Shader.GetGlobalFloat("_Global_PuddleParams"), 4);
             env.SetWeather(TWeather.SUNNY);
             Assert.True(light.enabled);
             Assert.Equal(0f, Shader.GetGlobalFloat("_Global_RainIntensity"));
@@ -161,9 +162,13 @@ namespace Program.Tests
             other.AddComponent<BoxCollider>();
             Start();
             var car = scene.Resolve<IVehicleService>().MainVehicle.Model3D.transform;
-            var body = new GameObject("body") { layer = 8 };
-            body.transform.SetParent(car, false);
-            body.AddComponent<BoxCollider>().size = new Vector3(2f, 1.5f, 4f);
+            foreach (var (name, z, l) in new[] { ("body", 0f, 4f), ("boom", 4f, 1f) })
+            {
+                var b = new GameObject(name) { layer = 8 };
+                b.transform.SetParent(car, false);
+                b.transform.localPosition = new Vector3(0f, 0f, z);
+                b.AddComponent<BoxCollider>().size = new Vector3(2f, 1.5f, l);
+            }
             Func<bool> on = () => terrains.All(t => t.enabled);
             Action<float> at = z => { car.position = new Vector3(0f, 0.5f, z); EngineLoop.Step(); };
 
@@ -172,6 +177,7 @@ namespace Program.Tests
             at(30f); Assert.True(terrains.All(t => !t.enabled));
             at(0f); Assert.True(on());
             at(30f); Assert.False(on());
+            at(26f); at(24f); Assert.False(on()); // the boom is still in the hole
             scene.Resolve<IVehicleSpawnerService>().RequestSpawnAt(new Vector3(0f, 0.5f, 30f), Quaternion.identity);
             EngineLoop.Run(0.1f);
             Assert.True(on());

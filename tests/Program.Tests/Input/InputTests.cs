@@ -136,8 +136,8 @@ namespace Program.Tests
 
             var l = SteamVR_Controller.Connect(SteamVR_Controller.DeviceRelation.Leftmost);
             var r = SteamVR_Controller.Connect(SteamVR_Controller.DeviceRelation.Rightmost);
-            l.SetPress(EVRButtonId.k_EButton_Axis1, true);
-            r.SetPress(EVRButtonId.k_EButton_A, true);
+            l.SetPress(EVRButtonId.k_EButton_A, true);
+            r.SetPress(EVRButtonId.k_EButton_Axis1, true);
             EngineLoop.Step();
             Assert.True(checker.triggerPressed && checker.AorXPressed && checker.AorXPressedDown);
             Assert.False(checker.touchpadPressed || checker.appmenuPressed || checker.BorYPressed);
