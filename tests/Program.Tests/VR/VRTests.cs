@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using AwesomeTechnologies.VegetationSystem;
 using FENVENIA.PerformanceDebugger.VR;
 using FENVENIA.PerformanceDebugger.Windows;
@@ -39,25 +38,6 @@ namespace Program.Tests
             Directory.Delete(root, true);
         }
 
-        // The camera area's service as the VR scene service sees it: the main camera only.
-        public class CameraService : DispatchProxy
-        {
-            public Transform Main;
-            protected override object Invoke(MethodInfo m, object[] args) =>
-                m.Name == "get_MainCamera" ? Main : m.ReturnType.IsValueType && m.ReturnType != typeof(void) ? Activator.CreateInstance(m.ReturnType) : null;
-        }
-
-        class CameraInstaller : MonoInstaller
-        {
-            public Transform main;
-            public override void InstallBindings()
-            {
-                var s = DispatchProxy.Create<IAWSCameraService, CameraService>();
-                ((CameraService)(object)s).Main = main;
-                Container.Bind<IAWSCameraService>().FromInstance(s);
-            }
-        }
-
         static GameObject Go(string name, Transform parent = null)
         {
             var g = new GameObject(name);
@@ -77,9 +57,9 @@ namespace Program.Tests
             EngineLoop.Run(seconds);
         }
 
-        // The start's contexts with the VR installers (after the camera's); a headset is plugged in and the VR prefabs
-        // (base stations, Leap rig) are in Resources.
-        (SceneContext scene, Transform camera) Start(params string[] config)
+        // The start's contexts with the VR installers (after the vehicle's and the camera's); a headset is plugged in and the
+        // VR prefabs (base stations, Leap rig) are in Resources.
+        (SceneContext scene, IAWSCameraService cams) Start(params string[] config)
         {
             var camera = Go("Camera_0").AddComponent<Camera>().transform;
             camera.position = Vector3.up;
@@ -89,11 +69,9 @@ namespace Program.Tests
             rig.fingerIndex = Go("Index", rig.transform).transform;
             Resources.Add("LeapRig", rig.gameObject);
             XRDevice.headsetConnected = true;
-            var cameras = Go("Cameras").AddComponent<CameraInstaller>();
-            cameras.main = camera;
-            var scene = BackboneScene.Start(BackboneScene.ConfigWith(config), new MonoInstaller[] { Go("VR").AddComponent<VRInstaller>() },
-                cameras, Go("VRScene").AddComponent<VRSceneInstaller>());
-            return (scene, camera);
+            var scene = BackboneScene.Start(BackboneScene.ConfigWith(config), new MonoInstaller[] { Go("VG").AddComponent<VehicleGlobalInstaller>(), Go("VR").AddComponent<VRInstaller>() },
+                Go("V").AddComponent<VehicleInstaller>(), Go("E").AddComponent<EnvironmentInstaller>(), Go("C").AddComponent<CamerasInstaller>(), Go("VRScene").AddComponent<VRSceneInstaller>());
+            return (scene, scene.Resolve<IAWSCameraService>());
         }
 
         (CalibrableObject wheel, Transform controller, SteamVR_Controller.Device device) Cockpit(SceneContext scene)
@@ -146,8 +124,9 @@ namespace Program.Tests
         public void SceneVRServicePlacesTheLeapRigLoadsTheVehicleCalibrationAndWaitsForTheRecenterPopup()
         {
             File.WriteAllLines(Temp("FORKLIFT_calibration.vrc"), new[] { "0;1;2;3;0;90;0" });
-            var (scene, camera) = Start("Configuration_Uses_VR", "1", "Configuration_Uses_LeapMotion", "1", "Configuration_Autocalibrate_VR", "1");
+            var (scene, cams) = Start("Configuration_Uses_VR", "1", "Configuration_Uses_LeapMotion", "1", "Configuration_Autocalibrate_VR", "1");
             EngineLoop.Run(1f);
+            var camera = cams.MainCamera;
             var sceneVr = scene.Resolve<ISceneVRService>();
             var orchestrator = scene.Resolve<Orchestrator>();
             var gui = scene.Resolve<GUIService>();
