@@ -41,6 +41,10 @@ namespace Program.Tests
             Assert.IsType<MappedInputService>(input);
             Assert.Single(loader.Ready, s => s is IInputService);
             Assert.Contains(input, loader.Ready);
+            int readies = 0;
+            input.OnServiceReady += s => readies++;
+            ((MappedInputService)input).decoratedService.GlobalInitialization();
+            Assert.Equal(0, readies);
             var wheel = ReInput.controllers.ConnectJoystick("Wheel");
             int sirens = 0;
             input.SubscribeButtonPressed(e => sirens += e.ActionId == RewiredActions.Siren && e.Button ? 1 : 0, RewiredActions.Siren);
