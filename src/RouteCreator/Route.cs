@@ -19,9 +19,20 @@ namespace RouteCreator
     {
         public RouteInfo info = new RouteInfo();
         public List<Vector3> points = new List<Vector3>();
+        // The traffic lane and lane point under each point (-1: none), for spawning traffic on it.
+        public List<int> laneIds = new List<int>(), pointIds = new List<int>();
         public bool HasPoints => points.Count > 0;
-        public void Clear() => points.Clear();
+        public void Clear() { points.Clear(); laneIds.Clear(); pointIds.Clear(); }
+        public void AddPoint(Vector3 position, int laneId, int pointId) { points.Add(position); laneIds.Add(laneId); pointIds.Add(pointId); }
+        public RoutePoint this[int i] => new RoutePoint { position = points[i], laneId = i < laneIds.Count ? laneIds[i] : -1, pointId = i < pointIds.Count ? pointIds[i] : -1 };
+        // Heading from the first point toward the second.
+        public Quaternion InitialRotation() => points.Count > 1 ? Quaternion.LookRotation(points[1] - points[0]) : Quaternion.identity;
     }
+
+    public struct RoutePoint { public Vector3 position; public int laneId, pointId; }
+
+    // How a traffic route's vehicle ends: left stopped, replaced by a new one at the start, or released.
+    public static class LoopType { public const int nothing = 0, loop = 1, destroywhenfinish = 2; }
 
     public interface IRouteEditor
     {

@@ -4,6 +4,7 @@ namespace TellaDor.Services.Locutions
 {
     public interface IGlobalLocutionService
     {
+        void Play(string locutionKey);
         void ClearLocutions();
         void Stop();
     }
