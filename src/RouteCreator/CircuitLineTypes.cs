@@ -27,10 +27,7 @@ namespace RouteCreator
         Transform[] LineRendererPath { get; }
     }
 
-    public partial class FreeRouteNode : MonoBehaviour
-    {
-        public class Settings { }
-    }
+    public partial class FreeRouteNode : MonoBehaviour { }
 
     // A circuit line as saved (root CircuitLineData): id, look, the nodes' settings and the line projected on the ground.
     public class TmCircuitLine

@@ -14,6 +14,7 @@ namespace TrainingManager
         public List<TMLogSimAsset> LogSimAssets = new List<TMLogSimAsset>();
         public List<TMPallet> Pallets = new List<TMPallet>();
         public TellaDor.Services.TrainingManager.Routes Routes = new TellaDor.Services.TrainingManager.Routes();
+        public List<RouteCreator.FreeRouteController> FreeRoutes = new List<RouteCreator.FreeRouteController>();
     }
 
     // A placed item as the exercise XML keeps it.
@@ -44,6 +45,7 @@ namespace TrainingManager
     {
         public string Name;
         public string Code;
+        public string MethodName, FileName, Folder;
     }
 
     public class TMGoal

@@ -8,7 +8,7 @@ namespace VehicleFactory
     // The traffic's vehicle models: their ids, lane vehicle type and size (width, height, length).
     public static class TrafficVehicleInfo
     {
-        public enum Id { Car, Van, Truck, Bus, Ambulance, Police, FireTruck, Train, CRV, Mixta3CX }
+        public enum Id { Car, Van, Truck, Bus, Ambulance, Police, FireTruck, Train, CRV, Mixta3CX, Bus_BRT }
 
         public static bool IsEmergency(Id id) => id == Id.Ambulance || id == Id.Police || id == Id.FireTruck;
 

@@ -16,9 +16,10 @@ namespace UnityEngine
     public class Mesh : Object
     {
         public Vector3[] vertices { get; set; } = new Vector3[0];
+        public Bounds bounds { get { if (vertices.Length == 0) return new Bounds(); var b = new Bounds(vertices[0], Vector3.zero); foreach (var v in vertices) b.Encapsulate(v); return b; } }
     }
 
-    public class Renderer : Component
+    public partial class Renderer : Component
     {
         Material m_Material;
         bool m_Instanced;
@@ -41,6 +42,7 @@ namespace UnityEngine
         public Vector3 GetPosition(int index) => m_Positions[index];
 
         // The line as a flat strip: each point widened sideways (on the ground plane) by half the start width.
+        public void BakeMesh(Mesh mesh, Camera camera, bool useTransform) => BakeMesh(mesh, camera);
         public void BakeMesh(Mesh mesh, Camera camera)
         {
             var p = m_Positions;

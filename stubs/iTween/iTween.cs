@@ -69,9 +69,12 @@ public static class iTween
     public static float[] PathPartialPercents(Transform[] path, Vector3[] along) => Percents(PathPartialLengths(path, along));
     static float[] Percents(float[] l) { float s = l.Sum(); return l.Select(x => s > 0f ? x / s : 0f).ToArray(); }
 
-    public static Vector3 PointOnPath(Transform[] path, float percent)
+    public static float getPartialPathLength(Vector3[] path, float percent) => Mathf.Clamp01(percent) * Length(Curve(path));
+    public static bool nearlyEqualFloats(float a, float b, float epsilon) => Mathf.Abs(a - b) <= epsilon;
+    public static Vector3 PointOnPath(Transform[] path, float percent) => PointOnPath(Pos(path), percent);
+    public static Vector3 PointOnPath(Vector3[] path, float percent)
     {
-        var c = Curve(Pos(path));
+        var c = Curve(path);
         float goal = Mathf.Clamp01(percent) * Length(c), run = 0f;
         for (int i = 1; i < c.Count; i++)
         {

@@ -17,7 +17,7 @@ namespace TellaDor.Services.TrainingManager
     }
 
     // The exercise being edited in the training manager, taken from the exercise catalogue file (plain XML) and saved back to it.
-    public class TrainingManagerEditorGlobalService : IGlobalService, ITrainingManagerEditorGlobalService
+    public partial class TrainingManagerEditorGlobalService : IGlobalService, ITrainingManagerEditorGlobalService
     {
         readonly IConfiguration configuration;
         ExerciseTemplateDB catalogue;

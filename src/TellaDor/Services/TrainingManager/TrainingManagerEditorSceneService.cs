@@ -8,6 +8,8 @@ namespace TellaDor.Services.TrainingManager
     {
         GameObject CreateItem(GameObject prefab, TMItemType type, Vector3 position, Quaternion rotation);
         TMCommandHistory Commands { get; }
+        Component ItemOptionsPanel { get; }
+        bool IsItemSelected();
     }
 
     // The training-manager editor scene: rebuilt from the edited exercise when the scene loads; items are placed through it.
@@ -20,6 +22,9 @@ namespace TellaDor.Services.TrainingManager
         public override event ServiceReady OnServiceReady;
         public override event ServiceInitializationFailed OnServiceFailed;
         public TMCommandHistory Commands { get; } = new TMCommandHistory();
+        // The options panel of the selected item (none: nothing selected).
+        public Component ItemOptionsPanel { get; set; }
+        public bool IsItemSelected() => ItemOptionsPanel != null;
 
         public void InitializeInScene(IExerciseConfiguration exerciseConfiguration)
         {

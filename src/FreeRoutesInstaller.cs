@@ -1,0 +1,56 @@
+using System;
+using System.Collections.Generic;
+using RouteCreator;
+using TellaDor.Services.TrainingManager;
+using UnityEngine;
+using VehicleFactory;
+using Zenject;
+
+// Scene context (training-manager editor): free routes — the manager, routes, nodes, drawn lines, the confirm dialog and
+// the entity choices (option id -> prefab name and kind), default route settings and the random vehicle lists.
+public class FreeRoutesInstaller : JALTALORMonoInstaller
+{
+    [Serializable]
+    public class RouteDefaultSettings
+    {
+        public string baseName = "FreeRoute";
+        public AssetType FreeRouteEntityType = AssetType.pedrestrian;
+    }
+
+    public class TrafficVehicleEntity
+    {
+        public TrafficVehicleInfo.Id Id;
+        public ModelPrefab Model3DPrefab = new ModelPrefab();
+        public class ModelPrefab { public string assetNameInBundle; }
+    }
+
+    public class VehicleEntities { public List<TrafficVehicleEntity> trafficVehicles = new List<TrafficVehicleEntity>(); }
+
+    [Serializable]
+    public class FreeRouteSettings
+    {
+        public Dictionary<string, Tuple<string, AssetType>> characterOptions = new Dictionary<string, Tuple<string, AssetType>>
+        {
+            { "Pedestrian", Tuple.Create("NPC_Pedestrian_PF", AssetType.pedrestrian) },
+            { "Ball", Tuple.Create("Ball_PF", AssetType.ball) },
+            { "Dog", Tuple.Create("Dog_PF", AssetType.animal) },
+            { TrafficVehicleInfo.Id.Car.ToString(), Tuple.Create("Car_TM", AssetType.vehicle) },
+        };
+        public RouteDefaultSettings routeDefaultSettings = new RouteDefaultSettings();
+        public GameObject chaseArrowIndication;
+        public List<TrafficVehicleInfo.Id> trucks = new List<TrafficVehicleInfo.Id>(), trucksAndCars = new List<TrafficVehicleInfo.Id>(), cars = new List<TrafficVehicleInfo.Id>();
+        public VehicleEntities vehicleEntities = new VehicleEntities();
+    }
+
+    public FreeRouteSettings settings = new FreeRouteSettings();
+
+    public override void InstallBindings()
+    {
+        Container.BindInstance(settings);
+        if (!Container.HasBinding<TMRuntimeDialog>()) Container.Bind<TMRuntimeDialog>().AsSingle();
+        Container.BindFactory<Vector3, FreeRouteController, FreeRouteController.FreeRouteFactory>();
+        Container.BindFactory<Vector3, int, int, FreeRouteNode, FreeRouteNode.Factory>().FromNewComponentOnNewGameObject();
+        Container.BindFactory<FreeRouteLineRenderer, FreeRouteLineRenderer.FreeRouteLineRendererFactory>().FromNewComponentOnNewGameObject();
+        Container.BindInterfacesAndSelfTo<TrainingManagerEditorFreeRouteManager>().FromNewComponentOnNewGameObject().AsSingle();
+    }
+}
