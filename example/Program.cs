@@ -37,7 +37,7 @@ public static class Start
         scene.AddComponent<CamerasInstaller>();
         scene.AddComponent<VRSceneInstaller>();
         scene.AddComponent<TrainingManagerInstaller>();
-        scene.AddComponent<TrainingManagerEditorInstaller>(); scene.AddComponent<CircuitLinesInstaller>();
+        scene.AddComponent<TrainingManagerEditorInstaller>(); scene.AddComponent<CircuitLinesInstaller>(); scene.AddComponent<FreeRoutesInstaller>();
         SceneContext.Create(scene.GetComponents<MonoInstaller>()).Run();
 
         Debug.Log($"Running the frame loop for {seconds.ToString(CultureInfo.InvariantCulture)} s");

@@ -51,6 +51,9 @@ public class FreeRoutesInstaller : JALTALORMonoInstaller
         Container.BindFactory<Vector3, FreeRouteController, FreeRouteController.FreeRouteFactory>();
         Container.BindFactory<Vector3, int, int, FreeRouteNode, FreeRouteNode.Factory>().FromNewComponentOnNewGameObject();
         Container.BindFactory<FreeRouteLineRenderer, FreeRouteLineRenderer.FreeRouteLineRendererFactory>().FromNewComponentOnNewGameObject();
-        Container.BindInterfacesAndSelfTo<TrainingManagerEditorFreeRouteManager>().FromNewComponentOnNewGameObject().AsSingle();
+        // The editor's manager only in training-manager mode; elsewhere the routes are kept by the runtime manager.
+        if (TellaDor.Configuration.SimMode.IsTrainingManagerMode())
+            Container.BindInterfacesAndSelfTo<TrainingManagerEditorFreeRouteManager>().FromNewComponentOnNewGameObject().AsSingle();
+        else Container.Bind<FreeRouteRuntimeManager>().AsSingle();
     }
 }

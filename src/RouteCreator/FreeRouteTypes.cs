@@ -20,7 +20,7 @@ namespace RouteCreator
     public partial class FreeRouteNode : INodeType
     {
         bool isPart = true;
-        public Vector3 NodePos { get => transform.position; set => transform.position = value; }
+        public Vector3 NodePos { get; set; }
         public int Id { get; set; }
         public int RouteId { get; private set; }
         public bool IsPasiveNode { get; set; }
@@ -30,7 +30,7 @@ namespace RouteCreator
         public bool Clickable { get; private set; } = true;
         public Transform Transform => transform;
         public event Action OnNodeToRendererPathEvent;
-        [Inject] void Construct(Vector3 pos, int nodeId, int routeId) { NodePos = pos; Id = nodeId; RouteId = routeId; name = "tmFreeRouteNode_" + nodeId + "_fromRoute_" + routeId; }
+        [Inject] void Construct(Vector3 pos, int nodeId, int routeId) { NodePos = transform.position = pos; Id = nodeId; RouteId = routeId; name = "tmFreeRouteNode_" + nodeId + "_fromRoute_" + routeId; }
         public bool IsPartOfLineRenderPath
         {
             get => isPart;
@@ -59,7 +59,8 @@ namespace RouteCreator
         }
         public void SetNodeUITransform() { }
         public void SetNodeSprites() { }
-        public void MoveUp() => transform.position = NodePos + Vector3.up * 0.1f;
+        public float UIHeight { get; private set; }
+        public void MoveUp() => UIHeight = 0.1f;
         public void SizeSet() => transform.localScale = Vector3.one;
         public void SetNodeUIClickable(bool on) => Clickable = on;
 
@@ -167,6 +168,7 @@ namespace RouteCreator
         void Awake()
         {
             _unityEngineLineRender = gameObject.GetComponent<LineRenderer>() ?? gameObject.AddComponent<LineRenderer>();
+            if (_unityEngineLineRender.sharedMaterial == null) _unityEngineLineRender.sharedMaterial = new Material { name = "FreeRouteLine" };
             _meshCollider = gameObject.GetComponent<MeshCollider>() ?? gameObject.AddComponent<MeshCollider>();
         }
         public class FreeRouteLineRendererFactory : Factory<FreeRouteLineRenderer> { }

@@ -1,0 +1,110 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using MojoSharp.Parseator.Report;
+using RouteCreator;
+using TellaDor.Configuration;
+using TellaDor.Services;
+using TellaDor.Services.TrainingManager;
+using UnityEngine;
+using Xunit;
+using Zenject;
+
+namespace Program.Tests
+{
+    // The TM editor with free routes over a ground on the "P_Ground" layer and a pedestrian entity.
+    public class FreeRouteTests : IDisposable
+    {
+        SceneContext scene;
+        TrainingManagerEditorFreeRouteManager fr;
+
+        public FreeRouteTests()
+        {
+            BackboneScene.Reset();
+            LayerMask.SetLayerName(8, "P_Ground");
+            var ground = new GameObject("Ground");
+            ground.layer = 8;
+            var box = ground.AddComponent<BoxCollider>();
+            box.center = new Vector3(0, -0.5f, 0);
+            box.size = new Vector3(400, 1, 400);
+            var config = BackboneScene.ConfigWith("SimMode", "TrainingManager", "TrainingManager_ExerciseId", "FR1",
+                "TrainingManager_ExercisesFile", Path.Combine(Path.GetTempPath(), "fr-" + Guid.NewGuid().ToString("N") + ".xml"));
+            scene = BackboneScene.Start(config, new MonoInstaller[] { new GameObject("G").AddComponent<TrainingManagerEditorGlobalInstaller>() },
+                new GameObject("E").AddComponent<TrainingManagerEditorInstaller>(), new GameObject("F").AddComponent<FreeRoutesInstaller>());
+            EngineLoop.Run(0.1f);
+            ((GameObjectCreationService)scene.Resolve<IGameObjectCreationService>()).Register(new GameObject("NPC_Pedestrian_PF"));
+            fr = scene.Resolve<TrainingManagerEditorFreeRouteManager>();
+        }
+
+        public void Dispose() { BackboneScene.Reset(); LayerMask.ResetLayerNames(); SimMode.Current = TellaDor.SimulatorModes.SimulatorMode.Simulation; }
+
+        FreeRouteController Route(params Vector3[] nodes)
+        {
+            fr.CreateFreeRoute(nodes[0]);
+            var route = fr._freeRoutes.Last();
+            foreach (var n in nodes.Skip(1)) fr.CreateFreeRouteNode(route, n);
+            return route;
+        }
+
+        [Fact]
+        public void RouteIsCreatedClosedPlayedToItsEndAndDeletedOnConfirm()
+        {
+            var route = Route(new Vector3(0, 3, 0));
+            var dialog = scene.Resolve<TMRuntimeDialog>();
+            fr.CreateFreeRouteNodeOnClick = false;
+            Assert.True(fr.CreateFreeRouteNodeOnClick && dialog.IsOpen);
+            dialog.Close();
+            fr.CreateFreeRouteNode(route, new Vector3(20, 3, 0));
+            var body = route.character.transform;
+            Assert.Equal(new Vector3(-2.5f, 0, 0), body.position);
+            Assert.Equal(90f, body.eulerAngles.y, 1);
+            fr.CreateFreeRouteNodeOnClick = false;
+            Assert.True(route.isClosed);
+            Assert.All(route.floorPath, p => Assert.Equal(0f, p.y, 3));
+            fr.SetRouteLineRendererEnabled(route, false);
+            Assert.Equal(0.2f, fr._lineRenderers[route.routeData.id]._unityEngineLineRender.material.color.a, 3);
+
+            fr._selectedNode = route.routeData.nodes[0];
+            fr.SetForceSpeedBool(route, true);
+            fr.SetForcedSpeed(route, 5f);
+            route.Play();
+            EngineLoop.Run(1f, 0.05f);
+            Assert.True(route.IsPlaying);
+            Assert.InRange(body.position.x, 3f, 7f);
+            EngineLoop.Run(4f, 0.05f);
+            Assert.False(route.IsPlaying);
+            Assert.Equal(20f, body.position.x, 0);
+
+            fr.DeleteFreeRoute(route);
+            Assert.True(dialog.IsOpen);
+            dialog.Confirm();
+            Assert.Empty(fr._freeRoutes);
+            Assert.True(body == null);
+        }
+
+        [Fact]
+        public void ValidationRefusesDuplicateNamesAndOnHitScriptsThatDoNotParseAndRoutesSaveAsXml()
+        {
+            var a = Route(Vector3.zero, new Vector3(10, 0, 0));
+            var b = Route(new Vector3(0, 0, 20), new Vector3(10, 0, 20));
+            Assert.NotEqual(a.routeData.name, b.routeData.name);
+            Assert.Equal(0, fr.Validate());
+            fr.SetRouteName(b, a.routeData.name);
+            Assert.Equal(14, fr.Validate());
+            fr.SetRouteName(b, "B");
+            fr.UpdateMojoScriptsInManager(b, "if speed < 5 then Horn.Play() end");
+            Assert.Equal(0, fr.Validate());
+            fr.UpdateMojoScriptsInManager(b, "if speed < then Horn.Play( end");
+            Assert.Equal((23, "B"), (fr.Validate(), fr.FirstWrongItem()));
+            Assert.Empty(ParseReporter.Report("x = 1 + y; while not (x == 3) do Car.Stop(x, \"a\") end").GetAllErrors());
+
+            var sb = new System.Text.StringBuilder();
+            using (var w = XmlWriter.Create(sb)) { w.WriteStartElement("Route"); b.WriteXml(w); w.WriteEndElement(); }
+            var loaded = new FreeRouteController();
+            using (var r = XmlReader.Create(new StringReader(sb.ToString()))) { r.MoveToContent(); loaded.ReadXml(r); }
+            Assert.Equal(("B", 2), (loaded.routeData.name, loaded.routeData.nodeSettingsSerializable.Count));
+            Assert.Equal(new Vector3(10, 0, 20), loaded.routeData.nodeSettingsSerializable[1].NodePos);
+        }
+    }
+}
