@@ -75,6 +75,16 @@ namespace Program.Tests
             EngineLoop.Run(4f, 0.05f);
             Assert.False(route.IsPlaying);
             Assert.Equal(20f, body.position.x, 0);
+            fr.SetLoop(route, true);
+            route.Play();
+            EngineLoop.Run(5f, 0.05f);
+            route.Stop();
+            float x = body.position.x;
+            EngineLoop.Run(1f, 0.05f);
+            Assert.Equal((x, false), (body.position.x, route.IsPlaying));
+            route.Resume();
+            EngineLoop.Run(1f, 0.05f);
+            Assert.True(route.IsPlaying && body.position.x != x);
 
             fr.DeleteFreeRoute(route);
             Assert.True(dialog.IsOpen);

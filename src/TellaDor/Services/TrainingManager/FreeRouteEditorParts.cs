@@ -57,6 +57,12 @@ namespace TellaDor.Services.TrainingManager
         public string ExercisePath => System.IO.Path.Combine(System.IO.Path.GetDirectoryName(catalogueFile ?? "") ?? "", Exercise?.Id ?? "");
         public System.Collections.Generic.List<string> ScriptsToRemove { get; } = new System.Collections.Generic.List<string>();
         public void AddScriptToRemove(string fileName) { if (!ScriptsToRemove.Contains(fileName)) ScriptsToRemove.Add(fileName); }
+        // On save, the script files of deleted routes go.
+        void RemoveQueuedScripts()
+        {
+            foreach (var f in ScriptsToRemove) System.IO.File.Delete(MojoSharp.IO.FileIO.PathTo(System.IO.Path.GetFileName(ExercisePath), f));
+            ScriptsToRemove.Clear();
+        }
     }
 }
 

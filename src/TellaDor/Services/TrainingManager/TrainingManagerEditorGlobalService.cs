@@ -69,6 +69,7 @@ namespace TellaDor.Services.TrainingManager
         {
             Directory.CreateDirectory(Path.GetDirectoryName(catalogueFile));
             ExerciseTemplateDB.SaveExerciseTemplateFile(catalogue, catalogueFile);
+            RemoveQueuedScripts();
         }
     }
 }
