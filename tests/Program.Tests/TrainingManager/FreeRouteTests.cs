@@ -85,12 +85,21 @@ namespace Program.Tests
             route.Resume();
             EngineLoop.Run(1f, 0.05f);
             Assert.True(route.IsPlaying && body.position.x != x);
+            fr.SetExtraEntitySeconds(route, 1f);
+            fr.SetExtraEntity(route, true);
+            Assert.Equal(4, route.extraChars.Length);
+            route.Play();
+            EngineLoop.Run(2.5f, 0.05f);
+            Assert.Equal(2, route.extraChars.Count(c => c.gameObject.activeSelf));
+            Assert.True(fr.isRouteExtraChar(route.extraChars[0].gameObject));
 
+            var followers = route.extraChars.Select(c => c.gameObject).ToArray();
             fr.DeleteFreeRoute(route);
             Assert.True(dialog.IsOpen);
             dialog.Confirm();
             Assert.Empty(fr._freeRoutes);
-            Assert.True(body == null);
+            EngineLoop.Step();
+            Assert.True(body == null && followers.All(f => f == null));
         }
 
         [Fact]
