@@ -67,7 +67,21 @@ namespace RouteCreator
             RebuildWithEditableLanes();
         }
 
-        public void AddPoint(Vector3 point) { if (Editing) Route.points.Add(point); }
+        // A clicked point is tied to the nearest traffic lane point of the scene (none: lane -1), where traffic spawns.
+        public void AddPoint(Vector3 point)
+        {
+            if (!Editing) return;
+            int lane = -1, index = -1;
+            float best = float.MaxValue;
+            var lanes = FindObjectOfType<TSMainManager>()?.lanes;
+            for (int l = 0; lanes != null && l < lanes.Length; l++)
+                for (int p = 0; lanes[l].points != null && p < lanes[l].points.Length; p++)
+                {
+                    float d = (lanes[l].points[p].point - point).sqrMagnitude;
+                    if (d < best) { best = d; lane = l; index = p; }
+                }
+            Route.AddPoint(point, lane, index);
+        }
 
         // A route needs at least two points to be completed.
         public bool CompleteRoute()
