@@ -19,9 +19,20 @@ namespace RouteCreator
     {
         public RouteInfo info = new RouteInfo();
         public List<Vector3> points = new List<Vector3>();
+        // The traffic lane and lane point under each point (-1: none), for spawning traffic on it.
+        public List<int> laneIds = new List<int>(), pointIds = new List<int>();
         public bool HasPoints => points.Count > 0;
-        public void Clear() => points.Clear();
+        public void Clear() { points.Clear(); laneIds.Clear(); pointIds.Clear(); }
+        public void AddPoint(Vector3 position, int laneId, int pointId) { points.Add(position); laneIds.Add(laneId); pointIds.Add(pointId); }
+        public RoutePoint this[int i] => new RoutePoint { position = points[i], laneId = i < laneIds.Count ? laneIds[i] : -1, pointId = i < pointIds.Count ? pointIds[i] : -1 };
+        // Heading from the first point toward the second.
+        public Quaternion InitialRotation() => points.Count > 1 ? Quaternion.LookRotation(points[1] - points[0]) : Quaternion.identity;
     }
+
+    public struct RoutePoint { public Vector3 position; public int laneId, pointId; }
+
+    // How a traffic route's vehicle ends: left stopped, replaced by a new one at the start, or released.
+    public static class LoopType { public const int nothing = 0, loop = 1, destroywhenfinish = 2; }
 
     public interface IRouteEditor
     {
@@ -56,7 +67,21 @@ namespace RouteCreator
             RebuildWithEditableLanes();
         }
 
-        public void AddPoint(Vector3 point) { if (Editing) Route.points.Add(point); }
+        // A clicked point is tied to the nearest traffic lane point of the scene (none: lane -1), where traffic spawns.
+        public void AddPoint(Vector3 point)
+        {
+            if (!Editing) return;
+            int lane = -1, index = -1;
+            float best = float.MaxValue;
+            var lanes = FindObjectOfType<TSMainManager>()?.lanes;
+            for (int l = 0; lanes != null && l < lanes.Length; l++)
+                for (int p = 0; lanes[l].points != null && p < lanes[l].points.Length; p++)
+                {
+                    float d = (lanes[l].points[p].point - point).sqrMagnitude;
+                    if (d < best) { best = d; lane = l; index = p; }
+                }
+            Route.AddPoint(point, lane, index);
+        }
 
         // A route needs at least two points to be completed.
         public bool CompleteRoute()
