@@ -149,7 +149,9 @@ namespace Program.Tests
             d.NumberOfParticlesToGenerate = 3;
             Act(d, DebugUtils.ActionType.CREATE_PARTICLES, 3, 3);
             Assert.Equal(5, manager.Emitter.ActiveParticles);
-            Assert.True(Vector3.Distance(new Vector3(1.5f, 2.5f, 1.5f), manager.Emitter.Particles[4].Position) < 1e-5f);
+            var column = manager.Emitter.Particles.Skip(2).Select(p => p.Position).ToList();
+            Assert.All(column, p => Assert.True(Mathf.Abs(p.x - 1.5f) < 1e-5f && Mathf.Abs(p.z - 1.5f) < 1e-5f));
+            Assert.True(column[0].y < column[1].y && column[1].y < column[2].y);
         }
 
         [Fact]
