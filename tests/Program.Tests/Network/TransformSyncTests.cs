@@ -57,12 +57,15 @@ namespace Program.Tests
         {
             var (sim, pi) = Spawn(Prefab<VehicleMeshDescriptor>("Truck"));
             float simAt(float t) => 10f * t;
+            float x = 0; int moved = 0;
             for (float t = 0; t < 2f; t += 0.02f)
             {
                 sim.transform.position = new Vector3(simAt(t), 0, 0);
                 EngineLoop.Step(0.02f);
+                if (pi.transform.position.x != x) moved++;
+                x = pi.transform.position.x;
             }
-            float x = pi.transform.position.x;
+            Assert.True(moved > 60, "moves every frame between the 10 Hz snapshots: " + moved);
             Assert.InRange(x, simAt(2f) - 10f * 0.6f, simAt(2f) - 10f * 0.2f);
 
             sim.transform.position = new Vector3(500, 0, 0);

@@ -90,6 +90,9 @@ namespace Program.Tests
             d.IsHeightNormalized = true;
             Act(d, DebugUtils.ActionType.SET_HEIGHT_OFFSET, 1, 1);
             Assert.Equal("Height: 1,1 -> 5 / Normalized -> 0.5", GUI.Drawn[0]);
+            Input.SetKey(KeyCode.UpArrow, false);
+            foreach (var k in new[] { KeyCode.LeftArrow, KeyCode.DownArrow }) { Input.SetKey(k, true); EngineLoop.Step(); Input.SetKey(k, false); }
+            Assert.Equal((0, 0), (d.CurrentSampleX, d.CurrentSampleZ));
         }
 
         [Fact]

@@ -33,12 +33,14 @@ namespace Program.Tests
             Application.logMessageReceived += onLog;
             try
             {
-                var bucket = new GameObject("Bucket");
-                bucket.AddComponent<BoxCollider>();
-                bucket.AddComponent<ObiParticleCounter>();
                 var bed = new GameObject("Truck bed");
                 bed.AddComponent<BoxCollider>().isTrigger = true;
                 bed.AddComponent<ObiParticleCounter>();
+                EngineLoop.Step();
+                Assert.Empty(errors);
+                var bucket = new GameObject("Bucket");
+                bucket.AddComponent<BoxCollider>();
+                bucket.AddComponent<ObiParticleCounter>();
                 EngineLoop.Step();
                 Assert.NotNull(bucket.GetComponent<Obi.ObiCollider>());
             }

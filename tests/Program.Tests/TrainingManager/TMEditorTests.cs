@@ -64,6 +64,7 @@ namespace Program.Tests
             Assert.Same(record, panel.GetComponent<AssetController>().Record);
             ExecuteEvents.ExecuteClick(item, new PointerEventData());
             Assert.False(panel.gameObject.activeSelf);
+            Assert.Equal("Crate_2", tm.CreateItem(crate, TMItemType.Asset, Vector3.zero, Quaternion.identity).name);
         }
 
         [Fact]
