@@ -20,7 +20,6 @@ namespace Zenject
 
     public interface IInitializable { void Initialize(); }
     public interface ITickable { void Tick(); }
-    public interface ILateTickable { void LateTick(); }
     public interface IFixedTickable { void FixedTick(); }
 
     public class ZenjectException : Exception

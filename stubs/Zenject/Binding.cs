@@ -52,7 +52,6 @@ namespace Zenject
             Info.Concrete = concrete;
             return this;
         }
-        public ConcreteBinder ToSelf() => this;
         public ConcreteBinder FromNew() { Info.Kind = CreationKind.New; return this; }
         public ConcreteBinder FromInstance(object instance)
         {
@@ -76,7 +75,6 @@ namespace Zenject
             return this;
         }
         public ConcreteBinder AsSingle() { Info.Scope = ScopeTypes.Single; return this; }
-        public ConcreteBinder AsTransient() { Info.Scope = ScopeTypes.Transient; return this; }
         public ConcreteBinder AsCached() { Info.Scope = ScopeTypes.Cached; return this; }
         public ConcreteBinder WithId(object id) { Info.Id = id; return this; }
         public ConcreteBinder WithArguments(params object[] args)
@@ -85,7 +83,6 @@ namespace Zenject
             return this;
         }
         public ConcreteBinder NonLazy() { Info.NonLazy = true; return this; }
-        public ConcreteBinder Lazy() { Info.NonLazy = false; return this; }
     }
 
     public struct TypedArg

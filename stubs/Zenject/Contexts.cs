@@ -13,7 +13,6 @@ namespace Zenject
         public List<IInstaller> Installers { get; } = new List<IInstaller>();
         public bool IsRunning { get; private set; }
         List<ITickable> tickables = new List<ITickable>();
-        List<ILateTickable> lateTickables = new List<ILateTickable>();
         List<IFixedTickable> fixedTickables = new List<IFixedTickable>();
         List<IDisposable> disposables = new List<IDisposable>();
         ZenjectTicker ticker;
@@ -26,7 +25,7 @@ namespace Zenject
         }
 
         // Installs, resolves NonLazy bindings, injects the scene objects (scene context only), calls Initialize on
-        // every bound IInitializable and starts ticking ITickable/ILateTickable/IFixedTickable each engine frame.
+        // every bound IInitializable and starts ticking ITickable/IFixedTickable each engine frame.
         protected void Start(bool injectScene)
         {
             if (IsRunning) throw new ZenjectException($"{GetType().Name} is already running.");
@@ -42,7 +41,6 @@ namespace Zenject
                 if (mb != null && !DiContainer.WasInjected(mb)) Container.Inject(mb);
             disposables = Container.LocalAll(typeof(IDisposable), null).Cast<IDisposable>().Distinct().ToList();
             tickables = Container.LocalAll(typeof(ITickable), null).Cast<ITickable>().Distinct().ToList();
-            lateTickables = Container.LocalAll(typeof(ILateTickable), null).Cast<ILateTickable>().Distinct().ToList();
             fixedTickables = Container.LocalAll(typeof(IFixedTickable), null).Cast<IFixedTickable>().Distinct().ToList();
             foreach (var i in Container.LocalAll(typeof(IInitializable), null).Cast<IInitializable>().Distinct().ToList()) i.Initialize();
             var go = new GameObject("ZenjectTicker");
@@ -57,7 +55,6 @@ namespace Zenject
         public T Resolve<T>() => Container.Resolve<T>();
 
         internal void Tick() { foreach (var t in tickables.ToList()) t.Tick(); }
-        internal void LateTick() { foreach (var t in lateTickables.ToList()) t.LateTick(); }
         internal void FixedTick() { foreach (var t in fixedTickables.ToList()) t.FixedTick(); }
 
         public virtual void Dispose()
@@ -72,7 +69,7 @@ namespace Zenject
             }
             var list = disposables;
             disposables = new List<IDisposable>();
-            tickables.Clear(); lateTickables.Clear(); fixedTickables.Clear();
+            tickables.Clear(); fixedTickables.Clear();
             for (int i = list.Count - 1; i >= 0; i--) list[i].Dispose();
         }
     }
@@ -84,7 +81,6 @@ namespace Zenject
         static ProjectContext instance;
         ProjectContext(IEnumerable<IInstaller> installers) : base(null, installers) { }
 
-        public static bool HasInstance => instance != null;
         public static ProjectContext Instance => instance ?? Create();
 
         public static ProjectContext Create(params IInstaller[] installers)
@@ -123,13 +119,12 @@ namespace Zenject
         }
     }
 
-    // Hidden frame hook: the engine calls its Update/LateUpdate/FixedUpdate, which tick the owning context; destroying it
+    // Hidden frame hook: the engine calls its Update/FixedUpdate, which tick the owning context; destroying it
     // (EngineLoop.Reset, a scene load for a scene context) disposes the context.
     public class ZenjectTicker : MonoBehaviour
     {
         internal ZenjectContext Context;
         void Update() => Context?.Tick();
-        void LateUpdate() => Context?.LateTick();
         void FixedUpdate() => Context?.FixedTick();
         void OnDestroy()
         {

@@ -47,39 +47,19 @@ namespace Zenject
             bindings.Add(info);
             return new ConcreteBinder(info);
         }
-        public ConcreteBinder Rebind<TContract>() { Unbind<TContract>(); return Bind<TContract>(); }
         public ConcreteBinder BindInterfacesTo<T>() => BindInterfacesTo(typeof(T));
         public ConcreteBinder BindInterfacesTo(Type concrete) => Bind(concrete.GetInterfaces()).To(concrete);
         public ConcreteBinder BindInterfacesAndSelfTo<T>() => BindInterfacesAndSelfTo(typeof(T));
         public ConcreteBinder BindInterfacesAndSelfTo(Type concrete) => Bind(concrete.GetInterfaces().Concat(new[] { concrete }).ToArray()).To(concrete);
         public ConcreteBinder BindInstance<T>(T instance) => Bind(typeof(T)).FromInstance(instance);
-        public bool Unbind<TContract>() => UnbindId<TContract>(null);
-        public bool UnbindId<TContract>(object id)
-        {
-            bool any = false;
-            foreach (var b in bindings.Where(b => b.Matches(typeof(TContract), id)).ToList())
-            {
-                b.Contracts.Remove(typeof(TContract));
-                if (b.Contracts.Count == 0) bindings.Remove(b);
-                any = true;
-            }
-            return any;
-        }
         public bool HasBinding<TContract>() => HasBinding(typeof(TContract), null);
-        public bool HasBindingId<TContract>(object id) => HasBinding(typeof(TContract), id);
         public bool HasBinding(Type contract, object id = null) => bindings.Any(b => b.Matches(contract, id)) || (Parent != null && Parent.HasBinding(contract, id));
 
         // ---- resolution ----
         public T Resolve<T>() => (T)Resolve(typeof(T));
         public object Resolve(Type contract) => Resolve(contract, null, false, null);
-        public T ResolveId<T>(object id) => (T)Resolve(typeof(T), id, false, null);
-        public object ResolveId(Type contract, object id) => Resolve(contract, id, false, null);
         public T TryResolve<T>() => (T)(Resolve(typeof(T), null, true, null) ?? default(T));
-        public object TryResolve(Type contract) => Resolve(contract, null, true, null);
-        public T TryResolveId<T>(object id) => (T)(Resolve(typeof(T), id, true, null) ?? default(T));
         public List<T> ResolveAll<T>() => ResolveAll(typeof(T), null).Cast<T>().ToList();
-        public List<T> ResolveIdAll<T>(object id) => ResolveAll(typeof(T), id).Cast<T>().ToList();
-        public IList ResolveAll(Type contract) => ResolveAll(contract, null).ToList();
 
         List<object> ResolveAll(Type contract, object id)
         {
@@ -226,8 +206,7 @@ namespace Zenject
         }
 
         // ---- member injection ----
-        public void Inject(object injectable) => Inject(injectable, Enumerable.Empty<object>());
-        public void Inject(object injectable, IEnumerable<object> extraArgs) => InjectMembers(injectable, Typed(extraArgs));
+        public void Inject(object injectable) => InjectMembers(injectable, new List<TypedArg>());
 
         internal void InjectMembers(object o, List<TypedArg> args)
         {
@@ -276,10 +255,6 @@ namespace Zenject
             InjectMembers(c, Typed(extraArgs));
             return c;
         }
-        public T InstantiateComponentOnNewGameObject<T>(params object[] extraArgs) where T : Component =>
-            (T)InstantiateComponentOnNewGameObject(typeof(T), null, Typed(extraArgs));
-        public T InstantiateComponentOnNewGameObject<T>(string gameObjectName, params object[] extraArgs) where T : Component =>
-            (T)InstantiateComponentOnNewGameObject(typeof(T), gameObjectName, Typed(extraArgs));
 
         // The object is created inactive, injected, then activated, so Awake/OnEnable see injected members.
         internal Component InstantiateComponentOnNewGameObject(Type type, string name, List<TypedArg> args, Action<object> register = null)
@@ -293,18 +268,13 @@ namespace Zenject
             return c;
         }
 
-        public GameObject InstantiatePrefab(UObject prefab) => InstantiatePrefab(prefab, null);
-        public GameObject InstantiatePrefab(UObject prefab, Transform parent)
+        public GameObject InstantiatePrefab(UObject prefab)
         {
-            var go = InstantiateInactive(prefab, parent, out bool active);
+            var go = InstantiateInactive(prefab, null, out bool active);
             InjectGameObject(go);
             go.SetActive(active);
             return go;
         }
-        public T InstantiatePrefabForComponent<T>(UObject prefab, params object[] extraArgs) =>
-            (T)InstantiatePrefabForComponent(typeof(T), prefab, null, Typed(extraArgs));
-        public T InstantiatePrefabForComponent<T>(UObject prefab, Transform parent, params object[] extraArgs) =>
-            (T)InstantiatePrefabForComponent(typeof(T), prefab, parent, Typed(extraArgs));
 
         internal object InstantiatePrefabForComponent(Type type, UObject prefab, Transform parent, List<TypedArg> args, Action<object> register = null)
         {

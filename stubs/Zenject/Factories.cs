@@ -6,15 +6,9 @@ using UObject = UnityEngine.Object;
 
 namespace Zenject
 {
-    public interface IFactory { }
-    public interface IFactory<TValue> : IFactory { TValue Create(); }
-    public interface IFactory<TP1, TValue> : IFactory { TValue Create(TP1 p1); }
-    public interface IFactory<TP1, TP2, TValue> : IFactory { TValue Create(TP1 p1, TP2 p2); }
-    public interface IFactory<TP1, TP2, TP3, TValue> : IFactory { TValue Create(TP1 p1, TP2 p2, TP3 p3); }
-
     // Create(..) passes its arguments as typed extra args. Without a BindFactory binding it makes a new plain object
     // (constructor injection) or, for a component type, a new GameObject carrying the component.
-    public abstract class PlaceholderFactoryBase<TValue> : IFactory
+    public abstract class PlaceholderFactoryBase<TValue>
     {
         [Inject] protected DiContainer Container { get; set; }
         internal Func<DiContainer, List<TypedArg>, object> Creator;
@@ -31,18 +25,15 @@ namespace Zenject
         protected static TypedArg A<T>(T v) => new TypedArg(typeof(T), v);
     }
 
-    public class PlaceholderFactory<TValue> : PlaceholderFactoryBase<TValue>, IFactory<TValue>
+    public class PlaceholderFactory<TValue> : PlaceholderFactoryBase<TValue>
     { public virtual TValue Create() => CreateInternal(); }
-    public class PlaceholderFactory<TP1, TValue> : PlaceholderFactoryBase<TValue>, IFactory<TP1, TValue>
+    public class PlaceholderFactory<TP1, TValue> : PlaceholderFactoryBase<TValue>
     { public virtual TValue Create(TP1 p1) => CreateInternal(A(p1)); }
-    public class PlaceholderFactory<TP1, TP2, TValue> : PlaceholderFactoryBase<TValue>, IFactory<TP1, TP2, TValue>
-    { public virtual TValue Create(TP1 p1, TP2 p2) => CreateInternal(A(p1), A(p2)); }
-    public class PlaceholderFactory<TP1, TP2, TP3, TValue> : PlaceholderFactoryBase<TValue>, IFactory<TP1, TP2, TP3, TValue>
+    public class PlaceholderFactory<TP1, TP2, TP3, TValue> : PlaceholderFactoryBase<TValue>
     { public virtual TValue Create(TP1 p1, TP2 p2, TP3 p3) => CreateInternal(A(p1), A(p2), A(p3)); }
 
     public class Factory<TValue> : PlaceholderFactory<TValue> { }
     public class Factory<TP1, TValue> : PlaceholderFactory<TP1, TValue> { }
-    public class Factory<TP1, TP2, TValue> : PlaceholderFactory<TP1, TP2, TValue> { }
     public class Factory<TP1, TP2, TP3, TValue> : PlaceholderFactory<TP1, TP2, TP3, TValue> { }
 
     // Returned by Container.BindFactory: how the factory's products are made, and the factory binding's id.
@@ -56,7 +47,6 @@ namespace Zenject
             info.OnCreated = f => ((PlaceholderFactoryBase<TValue>)f).Creator = creator;
         }
         public FactoryBinder<TValue> WithId(object id) { factoryInfo.Id = id; return this; }
-        public FactoryBinder<TValue> FromNew() { creator = null; return this; }
         public FactoryBinder<TValue> FromNewComponentOnNewGameObject()
         {
             creator = (c, a) => c.InstantiateComponentOnNewGameObject(typeof(TValue), null, a);
@@ -67,12 +57,6 @@ namespace Zenject
             creator = (c, a) => c.InstantiatePrefabForComponent(typeof(TValue), prefab, null, a);
             return this;
         }
-        public FactoryBinder<TValue> FromMethod(Func<DiContainer, TValue> method)
-        {
-            creator = (c, a) => method(c);
-            return this;
-        }
-        public FactoryBinder<TValue> NonLazy() { factoryInfo.NonLazy = true; return this; }
     }
 
     public static class FactoryExtensions
@@ -80,8 +64,6 @@ namespace Zenject
         public static FactoryBinder<TValue> BindFactory<TValue, TFactory>(this DiContainer container) where TFactory : PlaceholderFactoryBase<TValue> =>
             Bind<TValue>(container, typeof(TFactory));
         public static FactoryBinder<TValue> BindFactory<TP1, TValue, TFactory>(this DiContainer container) where TFactory : PlaceholderFactoryBase<TValue> =>
-            Bind<TValue>(container, typeof(TFactory));
-        public static FactoryBinder<TValue> BindFactory<TP1, TP2, TValue, TFactory>(this DiContainer container) where TFactory : PlaceholderFactoryBase<TValue> =>
             Bind<TValue>(container, typeof(TFactory));
         public static FactoryBinder<TValue> BindFactory<TP1, TP2, TP3, TValue, TFactory>(this DiContainer container) where TFactory : PlaceholderFactoryBase<TValue> =>
             Bind<TValue>(container, typeof(TFactory));

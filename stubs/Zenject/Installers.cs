@@ -14,17 +14,9 @@ namespace Zenject
         public abstract void InstallBindings();
     }
 
-    public abstract class Installer : InstallerBase { }
-
     public abstract class Installer<TDerived> : InstallerBase where TDerived : Installer<TDerived>
     {
         public static void Install(DiContainer container) => container.Instantiate<TDerived>().InstallBindings();
-    }
-
-    public abstract class Installer<TParam1, TDerived> : InstallerBase where TDerived : Installer<TParam1, TDerived>
-    {
-        public static void Install(DiContainer container, TParam1 p1) =>
-            ((TDerived)container.Instantiate(typeof(TDerived), new System.Collections.Generic.List<TypedArg> { new TypedArg(typeof(TParam1), p1) })).InstallBindings();
     }
 
     public class MonoInstallerBase : MonoBehaviour, IInstaller

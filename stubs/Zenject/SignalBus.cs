@@ -8,10 +8,7 @@ namespace Zenject
     public class SignalDeclaration
     {
         public Type SignalType { get; }
-        public bool SubscriberRequired { get; private set; }
         public SignalDeclaration(Type signalType) { SignalType = signalType; }
-        public SignalDeclaration RequireSubscriber() { SubscriberRequired = true; return this; }
-        public SignalDeclaration OptionalSubscriber() { SubscriberRequired = false; return this; }
     }
 
     public class SignalBus : IDisposable
@@ -39,34 +36,18 @@ namespace Zenject
         SignalBus Require(Type t, out SignalDeclaration d) =>
             Owner(t, out d) ?? throw new ZenjectException($"Signal '{DiContainer.Name(t)}' was not declared: call Container.DeclareSignal<{DiContainer.Name(t)}>() in an installer.");
 
-        public bool IsSignalDeclared<TSignal>() => Owner(typeof(TSignal), out _) != null;
-
-        public void Fire<TSignal>() => Fire(typeof(TSignal), Activator.CreateInstance<TSignal>(), true);
-        public void Fire<TSignal>(TSignal signal) => Fire(typeof(TSignal), signal, true);
-        public void Fire(object signal) => Fire(signal.GetType(), signal, true);
-        public void TryFire<TSignal>() { if (IsSignalDeclared<TSignal>()) Fire<TSignal>(); }
-        public void TryFire<TSignal>(TSignal signal) => Fire(typeof(TSignal), signal, false);
-        public void TryFire(object signal) => Fire(signal.GetType(), signal, false);
-
-        void Fire(Type t, object signal, bool required)
+        public void Fire<TSignal>() => Fire(Activator.CreateInstance<TSignal>());
+        public void Fire<TSignal>(TSignal signal)
         {
-            var owner = required ? Require(t, out var d) : Owner(t, out d);
-            if (owner == null) return;
-            owner.subscriptions.TryGetValue(t, out var subs);
-            if (d.SubscriberRequired && (subs == null || subs.Count == 0))
-                throw new ZenjectException($"Signal '{DiContainer.Name(t)}' was fired with no subscribers, but it requires one.");
-            if (subs == null) return;
+            var t = typeof(TSignal);
+            if (!Require(t, out _).subscriptions.TryGetValue(t, out var subs)) return;
             foreach (var s in subs.ToList()) s.Value(signal);
         }
 
         public void Subscribe<TSignal>(Action<TSignal> callback) => Add(typeof(TSignal), callback, o => callback((TSignal)o));
         public void Subscribe<TSignal>(Action callback) => Add(typeof(TSignal), callback, o => callback());
-        public void Subscribe(Type signalType, Action<object> callback) => Add(signalType, callback, callback);
         public void Unsubscribe<TSignal>(Action<TSignal> callback) => Remove(typeof(TSignal), callback, true);
         public void Unsubscribe<TSignal>(Action callback) => Remove(typeof(TSignal), callback, true);
-        public void Unsubscribe(Type signalType, Action<object> callback) => Remove(signalType, callback, true);
-        public void TryUnsubscribe<TSignal>(Action<TSignal> callback) => Remove(typeof(TSignal), callback, false);
-        public void TryUnsubscribe<TSignal>(Action callback) => Remove(typeof(TSignal), callback, false);
 
         void Add(Type t, Delegate key, Action<object> invoke)
         {
