@@ -22,7 +22,6 @@ namespace Rewired
         public int id { get; internal set; }
         public string name { get; internal set; }
         public ControllerType type { get; internal set; }
-        public bool isConnected { get; internal set; } = true;
         public virtual float GetElementValue(int index) => values.TryGetValue(index, out var v) ? v : 0f;
         public void SetButton(int index, bool pressed) => values[index] = pressed ? 1f : 0f;
         public void SetAxis(int index, float value) => values[index] = Mathf.Clamp(value, -1f, 1f);
@@ -59,7 +58,6 @@ namespace Rewired
         public ControllerType controllerType { get; internal set; }
         public string controllerName { get; internal set; }
         public bool enabled { get; set; } = true;
-        public IEnumerable<ActionElementMap> AllMaps => elements;
 
         internal bool Fits(Controller c) => c.type == controllerType && (controllerName == null || controllerName == c.name);
 

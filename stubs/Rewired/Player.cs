@@ -13,7 +13,6 @@ namespace Rewired
     {
         public Player player;
         public int actionId;
-        public InputActionEventType eventType;
         public string actionName => ReInput.mapping.GetAction(actionId)?.name;
         public bool GetButton() => player.GetButton(actionId);
         public float GetAxis() => player.GetAxis(actionId);
@@ -36,19 +35,12 @@ namespace Rewired
         {
             internal readonly List<Controller> assigned = new List<Controller>();
             public MapHelper maps { get; } = new MapHelper();
-            public IEnumerable<Controller> Controllers => assigned;
-            public void AddController(Controller controller, bool removeFromOtherPlayers)
-            {
-                if (removeFromOtherPlayers) foreach (var p in ReInput.players.AllPlayers) p.controllers.assigned.Remove(controller);
-                if (!assigned.Contains(controller)) assigned.Add(controller);
-            }
-            public void RemoveController(Controller controller) => assigned.Remove(controller);
+            internal void Add(Controller controller) { if (!assigned.Contains(controller)) assigned.Add(controller); }
         }
 
         public class MapHelper
         {
             internal readonly List<ControllerMap> list = new List<ControllerMap>();
-            public IEnumerable<ControllerMap> GetAllMaps() => list;
             public void SetMapsEnabled(bool state, string categoryName) { foreach (var m in list) if (m.categoryName == categoryName) m.enabled = state; }
             public void SetMapsEnabled(bool state, ControllerType controllerType) { foreach (var m in list) if (m.controllerType == controllerType) m.enabled = state; }
         }
@@ -59,7 +51,7 @@ namespace Rewired
             return states.TryGetValue(actionId, out var s) ? s : new State();
         }
 
-        // The value of an action: the largest in magnitude over the enabled maps of the connected controllers.
+        // The value of an action: the largest in magnitude over the enabled maps of the assigned controllers.
         internal void Sample(double now, double dt)
         {
             foreach (var a in ReInput.mapping.Actions)
@@ -67,13 +59,12 @@ namespace Rewired
                 if (!states.TryGetValue(a.id, out var s)) states[a.id] = s = new State();
                 float v = 0f;
                 foreach (var c in controllers.assigned)
-                    if (c.isConnected)
-                        foreach (var m in controllers.maps.list)
-                            if (m.enabled && m.Fits(c))
-                            {
-                                float x = m.Value(c, a.id);
-                                if (Mathf.Abs(x) > Mathf.Abs(v)) v = x;
-                            }
+                    foreach (var m in controllers.maps.list)
+                        if (m.enabled && m.Fits(c))
+                        {
+                            float x = m.Value(c, a.id);
+                            if (Mathf.Abs(x) > Mathf.Abs(v)) v = x;
+                        }
                 bool was = Pressed(s.value);
                 s.prev = s.value;
                 s.value = v;
@@ -92,14 +83,13 @@ namespace Rewired
                     || (l.type == InputActionEventType.ButtonJustPressed && Pressed(s.value) && !Pressed(s.prev))
                     || (l.type == InputActionEventType.ButtonJustReleased && !Pressed(s.value) && Pressed(s.prev))
                     || (l.type == InputActionEventType.AxisActiveOrJustInactive && (s.value != 0f || s.prev != 0f));
-                if (fire) l.callback(new InputActionEventData { player = this, actionId = l.actionId, eventType = l.type });
+                if (fire) l.callback(new InputActionEventData { player = this, actionId = l.actionId });
             }
         }
 
         static bool Pressed(float v) => Mathf.Abs(v) >= 0.5f;
 
         public float GetAxis(int actionId) => Get(actionId).value;
-        public float GetAxis(string actionName) => GetAxis(ReInput.mapping.GetActionId(actionName));
         public bool GetButton(int actionId) => Pressed(Get(actionId).value);
         public bool GetButtonDown(int actionId) { var s = Get(actionId); return Pressed(s.value) && !Pressed(s.prev); }
         public bool GetButtonUp(int actionId) { var s = Get(actionId); return !Pressed(s.value) && Pressed(s.prev); }

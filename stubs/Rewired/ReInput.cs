@@ -42,9 +42,7 @@ namespace Rewired
         public class PlayerHelper
         {
             internal readonly List<Player> list = new List<Player>();
-            public IList<Player> AllPlayers => list;
             public Player GetPlayer(string name) => list.FirstOrDefault(p => p.name == name);
-            public Player GetPlayer(int id) => list.FirstOrDefault(p => p.id == id);
         }
 
         public class MappingHelper
@@ -59,22 +57,16 @@ namespace Rewired
         public class ControllerHelper
         {
             internal readonly List<Controller> list = new List<Controller>();
-            public IEnumerable<Controller> Controllers => list;
-            public Keyboard Keyboard => list.OfType<Keyboard>().FirstOrDefault();
-            public IEnumerable<Joystick> Joysticks => list.OfType<Joystick>();
             public CustomController GetCustomController(string name) => list.OfType<CustomController>().FirstOrDefault(c => c.name == name);
-            public Joystick GetJoystick(string name) => Joysticks.FirstOrDefault(c => c.name == name);
 
             // A device is plugged in: it joins the players whose data names its controller.
             public Joystick ConnectJoystick(string name)
             {
-                var j = GetJoystick(name) ?? Add(new Joystick(), name, ControllerType.Joystick);
-                j.isConnected = true;
+                var j = list.OfType<Joystick>().FirstOrDefault(c => c.name == name) ?? Add(new Joystick(), name, ControllerType.Joystick);
                 foreach (var p in players.list)
-                    if (p.controllers.maps.list.Any(m => m.Fits(j))) p.controllers.AddController(j, false);
+                    if (p.controllers.maps.list.Any(m => m.Fits(j))) p.controllers.Add(j);
                 return j;
             }
-            public void DisconnectJoystick(string name) { var j = GetJoystick(name); if (j != null) j.isConnected = false; }
 
             internal T Add<T>(T c, string name, ControllerType type) where T : Controller
             {
@@ -118,10 +110,10 @@ namespace Rewired
                         });
                     p.controllers.maps.list.Add(m);
                 }
-                if (p.controllers.maps.list.Any(m => m.Fits(keyboard))) p.controllers.AddController(keyboard, false);
+                if (p.controllers.maps.list.Any(m => m.Fits(keyboard))) p.controllers.Add(keyboard);
             }
             foreach (var c in root.Elements("CustomController"))
-                players.GetPlayer((string)c.Attribute("player"))?.controllers.AddController(controllers.GetCustomController((string)c.Attribute("name")), false);
+                players.GetPlayer((string)c.Attribute("player"))?.controllers.Add(controllers.GetCustomController((string)c.Attribute("name")));
             isReady = true;
         }
     }
