@@ -49,16 +49,11 @@ namespace HutongGames.PlayMaker
         public MonoBehaviour Owner { get; set; }
         GameObject go;
         public GameObject GameObject { get => go != null ? go : Owner != null ? Owner.gameObject : null; set => go = value; }
-        public FsmVariables Variables { get; } = new FsmVariables();
-        public FsmState[] States => states.ToArray();
-        public List<FsmTransition> GlobalTransitions { get; } = new List<FsmTransition>();
         public string StartState { get; set; }
         public FsmState ActiveState { get; private set; }
         public string ActiveStateName => ActiveState?.Name ?? "";
         public bool Started { get; private set; }
         public bool Finished { get; private set; }
-        public FsmEvent LastEvent { get; private set; }
-        public string LastEventName => LastEvent?.Name;
         public List<FsmEvent> EventLog { get; } = new List<FsmEvent>();
         public FsmTransition LastTransition { get; private set; }
 
@@ -77,9 +72,6 @@ namespace HutongGames.PlayMaker
         public void AddTransition(string fromState, string eventName, string toState) =>
             (GetState(fromState) ?? throw new ArgumentException("no state " + fromState)).Transitions.Add(new FsmTransition { FsmEvent = FsmEvent.GetFsmEvent(eventName), ToState = toState });
 
-        public void AddGlobalTransition(string eventName, string toState) =>
-            GlobalTransitions.Add(new FsmTransition { FsmEvent = FsmEvent.GetFsmEvent(eventName), ToState = toState });
-
         public void Start()
         {
             if (Started) return;
@@ -96,15 +88,11 @@ namespace HutongGames.PlayMaker
             EnterState(target);
         }
 
-        public void Event(string eventName) { if (!string.IsNullOrEmpty(eventName)) Event(FsmEvent.GetFsmEvent(eventName)); }
-
         public void Event(FsmEvent fsmEvent)
         {
             if (fsmEvent == null) return;
-            LastEvent = fsmEvent;
             EventLog.Add(fsmEvent);
-            var t = ActiveState?.Transitions.FirstOrDefault(x => x.EventName == fsmEvent.Name)
-                    ?? GlobalTransitions.FirstOrDefault(x => x.EventName == fsmEvent.Name);
+            var t = ActiveState?.Transitions.FirstOrDefault(x => x.EventName == fsmEvent.Name);
             ExitState();
             if (t == null) return;
             LastTransition = t;
@@ -113,11 +101,7 @@ namespace HutongGames.PlayMaker
 
         public void Stop() => ExitState();
 
-        public void Update() => Run(a => a.OnUpdate(), true);
-        public void LateUpdate() => Run(a => a.OnLateUpdate(), false);
-        public void FixedUpdate() => Run(a => a.OnFixedUpdate(), false);
-
-        void Run(Action<FsmStateAction> step, bool checkFinished)
+        public void Update()
         {
             if (!Started) Start();
             var s = ActiveState;
@@ -126,10 +110,10 @@ namespace HutongGames.PlayMaker
             foreach (var a in s.Actions)
             {
                 if (!a.Enabled || a.Finished) continue;
-                step(a);
+                a.OnUpdate();
                 if (r != run) return;
             }
-            if (checkFinished) CheckFinished(s, r);
+            CheckFinished(s, r);
         }
 
         void EnterState(FsmState s)
@@ -176,17 +160,10 @@ namespace HutongGames.PlayMaker
             a.Initialized = true;
             a.Fsm = this;
             a.State = s;
-            for (var t = a.GetType(); t != null && t != typeof(FsmStateAction); t = t.BaseType)
-                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if (!typeof(NamedVariable).IsAssignableFrom(f.FieldType) || f.FieldType.IsAbstract) continue;
-                    var v = (NamedVariable)f.GetValue(a);
-                    if (v == null) { if (f.IsPublic) f.SetValue(a, v = (NamedVariable)Activator.CreateInstance(f.FieldType)); else continue; v.IsNone = true; }
-                    if (!v.UseVariable || string.IsNullOrEmpty(v.Name)) continue;
-                    var shared = Variables.FindVariable(v.Name);
-                    if (shared == null) Variables.Add(v);
-                    else if (f.FieldType.IsInstanceOfType(shared)) f.SetValue(a, shared);
-                }
+            // An unset public variable field gets an empty variable, as the editor would have given it.
+            foreach (var f in a.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+                if (typeof(NamedVariable).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract && f.GetValue(a) == null)
+                    f.SetValue(a, Activator.CreateInstance(f.FieldType));
             PlayMakerFSM.ActionPreprocessor?.Invoke(a);
             a.Awake();
         }

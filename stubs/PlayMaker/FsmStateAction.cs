@@ -19,8 +19,6 @@ namespace HutongGames.PlayMaker
         public virtual void Awake() { }
         public virtual void OnEnter() { }
         public virtual void OnUpdate() { }
-        public virtual void OnLateUpdate() { }
-        public virtual void OnFixedUpdate() { }
         public virtual void OnExit() { }
 
         public void Finish() { Finished = true; Active = false; }
