@@ -9,7 +9,7 @@ namespace UnityEngine.Networking
 
     public class MsgType
     {
-        public const short Connect = 32, Disconnect = 33;
+        public const short Connect = 32;
     }
 
     public abstract class MessageBase
@@ -38,16 +38,14 @@ namespace UnityEngine.Networking
 
     public class NetworkMessage
     {
-        public short msgType;
         public NetworkConnection conn;
-        public NetworkReader reader;
         internal byte[] data;
 
         // Each read deserializes the received bytes afresh, so several handlers may read one message.
         public TMsg ReadMessage<TMsg>() where TMsg : MessageBase, new()
         {
             var msg = new TMsg();
-            msg.Deserialize(data != null ? new NetworkReader(data) : reader);
+            msg.Deserialize(new NetworkReader(data));
             return msg;
         }
     }
@@ -75,7 +73,7 @@ namespace UnityEngine.Networking
         internal void Receive(short msgType, byte[] data)
         {
             if (handlers.TryGetValue(msgType, out var handler))
-                handler(new NetworkMessage { msgType = msgType, conn = this, reader = new NetworkReader(data), data = data });
+                handler(new NetworkMessage { conn = this, data = data });
             else
                 Debug.LogError("Unknown message ID " + msgType + " connId:" + connectionId);
         }

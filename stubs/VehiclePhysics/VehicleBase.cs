@@ -14,8 +14,7 @@ namespace VehiclePhysics
 
     public static class VehicleData
     {
-        public const int Speed = 0, EngineRpm = 1, EngineStalled = 2, EngineWorking = 3, EngineState = 4, EngineLoad = 5,
-            GearboxGear = 6, GearboxMode = 7, GearboxShifting = 8, Fuel = 9, AbsEngaged = 10, TcsEngaged = 11;
+        public const int Speed = 0, EngineRpm = 1, EngineState = 4, GearboxGear = 6, GearboxMode = 7, Fuel = 9;
     }
 
     public enum WheelPos { Default = 0, Left = 0, Right = 1 }
@@ -43,7 +42,6 @@ namespace VehiclePhysics
         public class WheelState
         {
             public VPWheelCollider wheelCol;
-            public bool grounded = true;
             public float angularVelocity;
             public GroundHit lastGroundHit;
             public GroundMaterial groundMaterial;
@@ -105,14 +103,12 @@ namespace VehiclePhysics
         {
             if (vehicleEnabled) OnDisableVehicle();
             vehicleEnabled = false;
-            OnDisableComponent();
         }
 
         void Update() { if (vehicle != null) UpdateVehicle(); }
         void FixedUpdate() { if (vehicle != null) FixedUpdateVehicle(); }
 
         public virtual void OnEnableComponent() { }
-        public virtual void OnDisableComponent() { }
         public virtual void OnEnableVehicle() { }
         public virtual void OnDisableVehicle() { }
         public virtual void UpdateVehicle() { }
