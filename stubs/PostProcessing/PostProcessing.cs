@@ -6,9 +6,8 @@ namespace UnityEngine.Rendering.PostProcessing
 {
     public class FloatParameter
     {
-        public bool overrideState;
         public float value;
-        public void Override(float x) { overrideState = true; value = x; }
+        public void Override(float x) => value = x;
     }
 
     public abstract class PostProcessEffectSettings : ScriptableObject

@@ -4,11 +4,11 @@ using UnityEngine;
 
 namespace Valve.VR
 {
-    public enum EVRButtonId { k_EButton_System = 0, k_EButton_ApplicationMenu = 1, k_EButton_Grip = 2, k_EButton_A = 7, k_EButton_Axis0 = 32, k_EButton_Axis1 = 33 }
+    public enum EVRButtonId { k_EButton_ApplicationMenu = 1, k_EButton_A = 7, k_EButton_Axis0 = 32, k_EButton_Axis1 = 33 }
 
     public static class SteamVR_Controller
     {
-        public enum DeviceRelation { First, Leftmost, Rightmost, FarthestLeft, FarthestRight }
+        public enum DeviceRelation { Leftmost, Rightmost }
 
         public class Device
         {
@@ -34,7 +34,6 @@ namespace Valve.VR
             relations[relation] = (int)d.index;
             return d;
         }
-        public static void Disconnect(DeviceRelation relation) => relations.Remove(relation);
 
         public static int GetDeviceIndex(DeviceRelation relation) => relations.TryGetValue(relation, out var i) ? i : -1;
         public static Device Input(int deviceIndex) => deviceIndex >= 0 && deviceIndex < devices.Count ? devices[deviceIndex] : null;

@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace Valve.VR
 {
-    public enum ETrackingUniverseOrigin { TrackingUniverseSeated = 0, TrackingUniverseStanding = 1, TrackingUniverseRawAndUncalibrated = 2 }
+    public enum ETrackingUniverseOrigin { TrackingUniverseSeated = 0, TrackingUniverseStanding = 1 }
 }
 
 public class SteamVR_Render : MonoBehaviour
