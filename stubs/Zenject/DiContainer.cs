@@ -142,8 +142,8 @@ namespace Zenject
             switch (b.Kind)
             {
                 case CreationKind.Method: return b.Method(this);
-                case CreationKind.Prefab: return InstantiatePrefabForComponent(concrete, b.Prefab, null, args, register);
-                case CreationKind.NewGameObject: return InstantiateComponentOnNewGameObject(concrete, null, args, register);
+                case CreationKind.Prefab: return InstantiatePrefabForComponent(concrete, b.Prefab, args, register);
+                case CreationKind.NewGameObject: return InstantiateComponentOnNewGameObject(concrete, args, register);
             }
             if (typeof(Component).IsAssignableFrom(concrete))
                 throw new ZenjectException($"'{Name(concrete)}' is a component: bind it FromComponentInNewPrefab, FromNewComponentOnNewGameObject or FromInstance.");
@@ -257,9 +257,9 @@ namespace Zenject
         }
 
         // The object is created inactive, injected, then activated, so Awake/OnEnable see injected members.
-        internal Component InstantiateComponentOnNewGameObject(Type type, string name, List<TypedArg> args, Action<object> register = null)
+        internal Component InstantiateComponentOnNewGameObject(Type type, List<TypedArg> args, Action<object> register = null)
         {
-            var go = new GameObject(name ?? type.Name);
+            var go = new GameObject(type.Name);
             go.SetActive(false);
             var c = go.AddComponent(type);
             register?.Invoke(c);
@@ -270,22 +270,17 @@ namespace Zenject
 
         public GameObject InstantiatePrefab(UObject prefab)
         {
-            var go = InstantiateInactive(prefab, null, out bool active);
+            var go = InstantiateInactive(prefab, out bool active);
             InjectGameObject(go);
             go.SetActive(active);
             return go;
         }
 
-        internal object InstantiatePrefabForComponent(Type type, UObject prefab, Transform parent, List<TypedArg> args, Action<object> register = null)
+        internal object InstantiatePrefabForComponent(Type type, UObject prefab, List<TypedArg> args, Action<object> register = null)
         {
-            if (prefab == null)
-            {
-                // Stand-in choice: no prefab given, so a new GameObject with just the component stands in for it.
-                var c = InstantiateComponentOnNewGameObject(type, null, args, register);
-                if (parent != null) c.transform.SetParent(parent, false);
-                return c;
-            }
-            var go = InstantiateInactive(prefab, parent, out bool active);
+            // Stand-in choice: no prefab given, so a new GameObject with just the component stands in for it.
+            if (prefab == null) return InstantiateComponentOnNewGameObject(type, args, register);
+            var go = InstantiateInactive(prefab, out bool active);
             var all = go.GetComponentsInChildren<Component>(true);
             var target = all.FirstOrDefault(type.IsInstanceOfType);
             if (target == null)
@@ -301,17 +296,14 @@ namespace Zenject
             return target;
         }
 
-        static GameObject InstantiateInactive(UObject prefab, Transform parent, out bool active)
+        static GameObject InstantiateInactive(UObject prefab, out bool active)
         {
             var src = prefab as GameObject ?? (prefab as Component)?.gameObject;
             if (src == null) throw new ZenjectException($"Cannot instantiate prefab '{(prefab == null ? "null" : prefab.name)}': it is not a GameObject or component.");
             active = src.activeSelf;
             src.SetActive(false);
-            GameObject go;
-            try { go = UObject.Instantiate(src); }
+            try { return UObject.Instantiate(src); }
             finally { src.SetActive(active); }
-            if (parent != null) go.transform.SetParent(parent, false);
-            return go;
         }
 
         // ---- context support ----

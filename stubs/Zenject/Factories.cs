@@ -19,7 +19,7 @@ namespace Zenject
             var list = new List<TypedArg>(args);
             if (Creator != null) return (TValue)Creator(Container, list);
             if (typeof(Component).IsAssignableFrom(typeof(TValue)))
-                return (TValue)(object)Container.InstantiateComponentOnNewGameObject(typeof(TValue), null, list);
+                return (TValue)(object)Container.InstantiateComponentOnNewGameObject(typeof(TValue), list);
             return (TValue)Container.Instantiate(typeof(TValue), list);
         }
         protected static TypedArg A<T>(T v) => new TypedArg(typeof(T), v);
@@ -49,12 +49,12 @@ namespace Zenject
         public FactoryBinder<TValue> WithId(object id) { factoryInfo.Id = id; return this; }
         public FactoryBinder<TValue> FromNewComponentOnNewGameObject()
         {
-            creator = (c, a) => c.InstantiateComponentOnNewGameObject(typeof(TValue), null, a);
+            creator = (c, a) => c.InstantiateComponentOnNewGameObject(typeof(TValue), a);
             return this;
         }
         public FactoryBinder<TValue> FromComponentInNewPrefab(UObject prefab)
         {
-            creator = (c, a) => c.InstantiatePrefabForComponent(typeof(TValue), prefab, null, a);
+            creator = (c, a) => c.InstantiatePrefabForComponent(typeof(TValue), prefab, a);
             return this;
         }
     }
