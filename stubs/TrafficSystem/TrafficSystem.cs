@@ -57,7 +57,7 @@ public class TSSimpleCar : MonoBehaviour
 public class TSNavigation : MonoBehaviour
 {
     public TSPoints[] waypoints, lastWaypoints;
-    public bool wasTravelingOnConnector, travelingOnConector, starting, calculations = true;
+    public bool wasTravelingOnConnector, travelingOnConector, starting;
     public int lastLane, lastLaneIndex, currentLane, selectedConnector = -1;
     public TSLaneConnector lastSelectedConnector;
     public Vector3 RelativeWaypointPosition, RelativeWaypointPositionOnCar;
@@ -67,7 +67,7 @@ public class TSNavigation : MonoBehaviour
     readonly List<TSPoints> reserved = new List<TSPoints>();
 
     int Id => GetInstanceID();
-    public void EnableCalculations(bool enable) => calculations = enable;
+    public void EnableCalculations(bool enable) { }
 
     // Chooses the connector taken at the end of the current lane (straight ahead first).
     public void AddNextTrackToPath()

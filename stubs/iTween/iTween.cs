@@ -53,7 +53,7 @@ public static class iTween
     public static Vector3[] getPathPoints(Transform[] path) => Curve(Pos(path)).ToArray();
     public static float PathLength(Transform[] path) => Length(Curve(Pos(path)));
     public static float PathLength(Vector3[] path) => Length(Curve(path));
-    public static float PathStraightRouteLength(Transform[] path) { var p = Pos(path); float s = 0f; for (int i = 1; i < p.Length; i++) s += Vector3.Distance(p[i - 1], p[i]); return s; }
+    public static float PathStraightRouteLength(Transform[] path) => Length(Pos(path));
     public static float getPartialPathLength(Transform[] path, Vector3 point) => LengthTo(Curve(Pos(path)), point);
     public static float getPathPointPercent(Vector3[] path, Vector3 point) { var c = Curve(path); return LengthTo(c, point) / Length(c); }
     public static float getPathPointPercent(Transform[] path, Vector3 point) => getPathPointPercent(Pos(path), point);
