@@ -14,17 +14,7 @@ namespace VehicleDynamics
         protected float Pedal(int id) => Mathf.Clamp01(Read(Channel.Input, id) / 10000f);
 
         // The moving part of a machine: a child transform (of the vehicle or of another part), created if missing.
-        protected Transform Part(string name, Transform parent = null)
-        {
-            parent = parent != null ? parent : transform;
-            var t = parent.Find(name);
-            if (t == null)
-            {
-                t = new GameObject(name).transform;
-                t.SetParent(parent, false);
-            }
-            return t;
-        }
+        protected Transform Part(string name, Transform parent = null) => TransformUtils.AddTransformTo(parent != null ? parent : transform, name);
     }
 
     public class VehicleEngine : VehicleComponent, IEngine
