@@ -6,7 +6,7 @@ namespace VehicleDynamics
     public enum IgnitionState { Off, On, Ignite }
     public enum GearboxAutomaticGear { M, P, R, N, D, L }
 
-    public interface IEngine { bool IsWorking(); float Rpm { get; } }
+    public interface IEngine { bool IsWorking(); }
     public interface IGearbox { int Gear(); bool IsAutomatic(); GearboxAutomaticGear GetAutomaticMode(); }
     public interface IFork { float Lift { get; } }
     public interface ILifter { float LiftValue { get; } float NormalizedLiftValue { get; } float MassLoaded { get; } }

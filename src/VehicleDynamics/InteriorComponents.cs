@@ -20,7 +20,6 @@ namespace VehicleDynamics
     public class VehicleEngine : VehicleComponent, IEngine
     {
         public bool IsWorking() => Read(Channel.Vehicle, VehicleData.EngineState) > 0;
-        public float Rpm => Read(Channel.Vehicle, VehicleData.EngineRpm) / 1000f;
     }
 
     public class VehicleGearbox : VehicleComponent, IGearbox

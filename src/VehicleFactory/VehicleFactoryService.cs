@@ -160,7 +160,6 @@ namespace VehicleFactory
 
         public SpawnPoint DefaultSpawnPoint => points.FirstOrDefault() ?? new SpawnPoint { Name = "Origin" };
         public SpawnPoint GetSpawnPointByName(string name) => points.FirstOrDefault(p => p.Name == name);
-        public void Add(SpawnPoint point) => points.Add(point);
         [InjectOptional] IContextService context;
         public TrainingManager.TMSpawnPoint GetTmSpawnPointByName(string name) => context?.CurrentExerciseConfiguration?.ExerciseTemplate?.TrainingManagerExercise.SpawnPoints.FirstOrDefault(p => p.Name == name);
     }

@@ -39,8 +39,6 @@ namespace TellaDor.Services
         readonly List<Routine> routines = new List<Routine>();
         Routine current;
 
-        public int Count => routines.Count;
-
         public IEnumerator<float> StartCoroutine(object owner, IEnumerator<float> routine)
         {
             var r = new Routine { Owner = owner, Body = routine, Done = routine == null };

@@ -42,12 +42,5 @@ namespace VehicleDynamics.Breakdown
         {
             if (active.Remove(breakdown) && active.Count == 0) OnRepairedAll?.Invoke();
         }
-
-        public void RepairAll()
-        {
-            if (active.Count == 0) return;
-            active.Clear();
-            OnRepairedAll?.Invoke();
-        }
     }
 }
