@@ -27,10 +27,10 @@ namespace Perception
         readonly List<PrioritySignalStimulus> signals = new List<PrioritySignalStimulus>();
         readonly List<TrafficReservedNodeStimulus> nodes = new List<TrafficReservedNodeStimulus>();
         readonly List<TrafficVehicleStimulus> traffic = new List<TrafficVehicleStimulus>();
+        readonly Dictionary<MultiTag, Vector3> nearest = new Dictionary<MultiTag, Vector3>();
         Vector3 size;
         bool running;
-
-        public SensorBase[] Sensors => new SensorBase[] { expansionJoint, laneDeparture, parking, powerLine, priority, radar };
+        SensorBase[] sensors;
 
         public void Init(IVehicleService vehicles)
         {
@@ -42,6 +42,7 @@ namespace Perception
             powerLine.Init(sight);
             priority.Init(signals, nodes, traffic);
             radar.Init(ahead);
+            sensors = new SensorBase[] { expansionJoint, laneDeparture, parking, powerLine, priority, radar };
             running = true;
         }
 
@@ -49,21 +50,20 @@ namespace Perception
         {
             if (!running) return;
             Perceive();
-            foreach (var sensor in Sensors) sensor.Update();
+            foreach (var sensor in sensors) sensor.Update();
         }
 
         public void FinalizeInScene()
         {
             if (!running) return;
             running = false;
-            foreach (var sensor in Sensors) sensor.FinalizeInScene();
+            foreach (var sensor in sensors) sensor.FinalizeInScene();
         }
 
         void Perceive()
         {
-            sight.Clear(); ahead.Clear(); signals.Clear(); nodes.Clear(); traffic.Clear();
+            sight.Clear(); ahead.Clear(); signals.Clear(); nodes.Clear(); traffic.Clear(); nearest.Clear();
             Vector3 p = transform.position;
-            var nearest = new Dictionary<MultiTag, Vector3>();
             foreach (var c in Physics.OverlapSphere(p, sightRange))
             {
                 var entity = c.GetComponentInParent<MultiTag>();
