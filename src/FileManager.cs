@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 // File access for program data. Relative paths (Windows or Unix separators) are looked up in the working directory,
@@ -19,6 +20,17 @@ public static class FileManager
 
     public static bool existFile(string path) => File.Exists(Resolve(path));
     public static string[] readFile(string path) => File.ReadAllLines(Resolve(path));
+
+    // The "key=value" lines of a data file (lines starting with '#' are comments): the key trimmed, the value as written.
+    public static IEnumerable<(string key, string value)> ReadKeyValueLines(string path)
+    {
+        foreach (var line in File.ReadAllLines(path))
+        {
+            int eq = line.IndexOf('=');
+            if (eq <= 0 || line.StartsWith("#")) continue;
+            yield return (line.Substring(0, eq).Trim(), line.Substring(eq + 1));
+        }
+    }
 }
 
 namespace VehicleDynamics.Diagnostics

@@ -17,12 +17,7 @@ namespace TellaDor.Services
             Language = configuration.GetValue("Language") ?? "en";
             FilePath = Path.Combine(AppContext.BaseDirectory, "Data", $"Localization.{Language}.txt");
             if (!File.Exists(FilePath)) return;
-            foreach (var line in File.ReadAllLines(FilePath))
-            {
-                int eq = line.IndexOf('=');
-                if (eq <= 0 || line.StartsWith("#")) continue;
-                texts[line.Substring(0, eq).Trim()] = line.Substring(eq + 1).Trim().Replace("\\n", "\n");
-            }
+            foreach (var (key, text) in FileManager.ReadKeyValueLines(FilePath)) texts[key] = text.Trim().Replace("\\n", "\n");
         }
 
         public string ServiceName => "LocalizationService";

@@ -61,12 +61,10 @@ namespace TellaDor.Services.Infraction
         static Dictionary<string, (int, InfractionCategory, string)> ReadCatalog(string file)
         {
             var result = new Dictionary<string, (int, InfractionCategory, string)>();
-            foreach (var line in File.ReadAllLines(file))
+            foreach (var (name, entry) in FileManager.ReadKeyValueLines(file))
             {
-                int eq = line.IndexOf('=');
-                if (eq <= 0 || line.StartsWith("#")) continue;
-                var f = line.Substring(eq + 1).Split(';');
-                result[line.Substring(0, eq).Trim()] = (int.Parse(f[0].Trim()), (InfractionCategory)Enum.Parse(typeof(InfractionCategory), f[1].Trim()), f[2].Trim());
+                var f = entry.Split(';');
+                result[name] = (int.Parse(f[0].Trim()), (InfractionCategory)Enum.Parse(typeof(InfractionCategory), f[1].Trim()), f[2].Trim());
             }
             return result;
         }
