@@ -26,7 +26,7 @@ namespace VehicleDynamics
 
         public void SetLoadPercentage(float percentage) => SetLoad(Capacity * percentage, loadCenter);
 
-        Vector3 Size => GetComponentInParent<VehicleModel>()?.size ?? Vector3.one;
+        Vector3 Size => Model?.size ?? Vector3.one;
         static LoadPosition Of(float offset, float extent) =>
             offset < -extent / 6f ? LoadPosition.Inferior : offset > extent / 6f ? LoadPosition.Superior : LoadPosition.Middle;
 

@@ -8,8 +8,10 @@ namespace VehicleDynamics
     public abstract class VehicleComponent : MonoBehaviour
     {
         VehicleBase vehicleBase;
+        VehicleModel model;
         protected VehicleBase Vehicle => vehicleBase != null ? vehicleBase : (vehicleBase = GetComponentInParent<VehicleBase>());
-        protected VehiclePartsInfo Info => GetComponentInParent<VehicleModel>()?.Parts;
+        protected VehicleModel Model => model != null ? model : (model = GetComponentInParent<VehicleModel>());
+        protected VehiclePartsInfo Info => Model?.Parts;
         protected int Read(Channel channel, int id) => Vehicle != null ? Vehicle.data.Get(channel, id) : 0;
         protected float Pedal(int id) => Mathf.Clamp01(Read(Channel.Input, id) / 10000f);
 
@@ -95,7 +97,7 @@ namespace VehicleDynamics
         public float LiftValue => Part("Forks").localPosition.y;
         public float Lift => LiftValue;
         public float NormalizedLiftValue => Mathf.Clamp01(LiftValue / (Info?.SerializedSettings.maxLift ?? 3f));
-        public float MassLoaded => GetComponentInParent<VehicleModel>()?.GetInteriorComponent<ICargo>()?.LoadWeight ?? 0f;
+        public float MassLoaded => Model?.GetInteriorComponent<ICargo>()?.LoadWeight ?? 0f;
     }
 
     // Dump body: position 0..1 from the "DumpBody" child's tilt (local x rotation) over maxAngle degrees.
