@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 
 namespace TellaDor.Services.Infraction
 {
@@ -8,7 +7,5 @@ namespace TellaDor.Services.Infraction
     {
         void SubscribeAnyInfraction(Action<InfractionEventData> onInfraction);
         void UnSubscribeAnyInfraction(Action<InfractionEventData> onInfraction);
-        IReadOnlyList<InfractionEventData> Infractions { get; }
-        int Count(int infractionId);
     }
 }

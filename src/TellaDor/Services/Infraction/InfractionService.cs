@@ -23,7 +23,6 @@ namespace TellaDor.Services.Infraction
         readonly List<Action<InfractionEventData>> subscribers = new List<Action<InfractionEventData>>();
         readonly List<InfractionMonobehaviour> components = new List<InfractionMonobehaviour>();
         readonly Dictionary<int, int> counts = new Dictionary<int, int>();
-        readonly List<InfractionEventData> infractions = new List<InfractionEventData>();
         Dictionary<string, (int id, InfractionCategory category, string key)> catalog;
 
         public string ServiceName => nameof(InfractionService);
@@ -31,9 +30,7 @@ namespace TellaDor.Services.Infraction
         public event ServiceReady OnServiceReady;
         public event ServiceInitializationFailed OnServiceFailed;
 
-        public IReadOnlyList<InfractionEventData> Infractions => infractions;
         public IReadOnlyList<InfractionMonobehaviour> Components => components;
-        public int Count(int infractionId) => counts.TryGetValue(infractionId, out int n) ? n : 0;
 
         public void SubscribeAnyInfraction(Action<InfractionEventData> onInfraction)
         {
@@ -51,7 +48,6 @@ namespace TellaDor.Services.Infraction
                 return;
             }
             counts.Clear();
-            infractions.Clear();
             if (context != null) context.ExerciseInfractions = new List<InfractionEventData>();
             vehicleService.SubscribeVehicleReady(OnVehicleReady);
             IsServiceReady = true;
@@ -88,7 +84,7 @@ namespace TellaDor.Services.Infraction
 
         void OnInfraction(InfractionMonobehaviour source)
         {
-            counts[source.infractionId] = Count(source.infractionId) + 1;
+            counts[source.infractionId] = counts.TryGetValue(source.infractionId, out int n) ? n + 1 : 1;
             var data = new InfractionEventData
             {
                 Id = source.infractionId,
@@ -97,7 +93,6 @@ namespace TellaDor.Services.Infraction
                 Count = counts[source.infractionId],
                 LocutionKey = source.locutionKey
             };
-            infractions.Add(data);
             if (context != null) (context.ExerciseInfractions ?? (context.ExerciseInfractions = new List<InfractionEventData>())).Add(data);
             Debug.Log($"[InfractionService] {source.GetType().Name} (id {data.Id}, {data.Category}) #{data.Count} at {data.Time:F1} s");
             foreach (var s in subscribers.ToList()) s(data);
