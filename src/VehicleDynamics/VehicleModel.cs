@@ -16,8 +16,10 @@ namespace VehicleDynamics
         public bool roofed;
         const float BrakingDeceleration = 0.8f * 9.81f;
 
-        VehicleBase Base => GetComponent<VehicleBase>();
-        Rigidbody Body => GetComponent<Rigidbody>();
+        VehicleBase vehicleBase;
+        Rigidbody body;
+        VehicleBase Base => vehicleBase != null ? vehicleBase : (vehicleBase = GetComponent<VehicleBase>());
+        Rigidbody Body => body != null ? body : (body = GetComponent<Rigidbody>());
 
         public IVehicle Dynamics => this;
         public GameObject Model3D => gameObject;
