@@ -6,7 +6,8 @@ namespace VehicleDynamics.Input
     // A source of driver input for the vehicle: while enabled it writes the pedals, steer and key to the data bus.
     public abstract class BaseInput : MonoBehaviour
     {
-        protected VehicleBase Vehicle => GetComponentInParent<VehicleBase>();
+        VehicleBase vehicle;
+        protected VehicleBase Vehicle => vehicle != null ? vehicle : (vehicle = GetComponentInParent<VehicleBase>());
 
         protected void Write(int id, float normalized) => Vehicle?.data.Set(Channel.Input, id, Mathf.RoundToInt(normalized * 10000f));
 
