@@ -31,16 +31,8 @@ namespace TellaDor.Services
         event Action<Passengers.PassengerType> OnUnboardPassengersRequest;
         event Action<Passengers.PassengerType> OnBoardPassengersRequest;
         event Action OnReleaseAllPassengersRequests;
-        event Action<Passengers.PassengerType> OnReleaseUnboardPassengersRequest, OnBoardingStart, OnBoardingCompleted, OnUnboardingStart, OnUnboardingCompleted;
-        event Action OnStartFlow, OnFinishFlow;
-        void ReleaseAllPassengersRequests(bool force = false);
-        void RequestBusStop(Passengers.PassengerType passengerType);
-        void UploadRequested(Passengers.PassengerType passengerType);
-        bool IsStopRequested(Passengers.PassengerType type);
-        bool IsUploadStopRequested(Passengers.PassengerType type);
         bool AnyRequest();
         Passengers.BusStopPassengersDescriptor GetSelectedBusStop();
-        void ResetAll();
     }
 
     public interface IDeformableTerrainsOperationsService : IService
@@ -53,11 +45,9 @@ namespace TellaDor.Services.Passengers
 {
     public enum PassengerType { Normal, Injured }
 
-    // The instructor station's passenger service: the passenger requests it passes on over the network.
+    // The instructor station's passenger service.
     public interface IPIPassengersService : ISceneService
     {
-        event Action OnNetReleaseAllPassengersRequests;
-        event Action<PassengerType> OnNetRequestBusStop, OnNetUploadRequested;
         bool BusSystemAvailable { get; }
     }
 
