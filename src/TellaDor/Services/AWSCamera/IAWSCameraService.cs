@@ -11,24 +11,13 @@ namespace TellaDor.Services
         ILogicCamera MainLogicCamera { get; }
         GameObject CurrentPivot { get; }
         event CameraPivotChanged OnCameraPivotChanged;
-        event LogicCameraCreated OnCameraCreated;
         event CeilingChanged OnCeilingChanged;
-        void EnableCameras(bool enable);
         void EnablePassengerCamera(bool enable);
-        void EnableCamerasWithLayer(bool enable, string layer);
-        void CreateDrivingCamera(LogicCameraSetting setting, CamParams camParams);
-        void CreatePassengerCamera(LogicCameraSetting setting, CamParams camParams);
         Pivot FirstPivot(PIVOT_TYPE pType);
-        Pivot NextPivot(PIVOT_TYPE pType);
-        void ChangeBehaviour(CAMERA_BEHAVIOUR behaviour, GameObject target, Pivot pivot);
-        void ChangeBehaviour(LogicCamera cam, CAMERA_BEHAVIOUR behaviour, GameObject target, Pivot pivot);
-        void ChangeBehaviour(LogicCamera cam, CAMERA_BEHAVIOUR behaviour, GameObject target, Pivot pivot, PIVOT_TYPE pivotType);
-        void ChangeBehaviour(ICameraBehaviourData behaviourData, GameObject target, Pivot pivot);
         void SetDrivingCamera();
         void SetCamera(PIVOT_TYPE pivotType);
         void SetCamera(PIVOT_TYPE pivotType, int position);
         void ChangeToCameraAndPivot(int posCamera, PIVOT_TYPE pivotType);
-        void RequestConfiguration();
         void OnBreathalyerLevel(BreathalyzerLevel level);
         void OnTirednessLevel(TirednessLevel level);
         void OnNextTirednessLevel(bool nextLevel);

@@ -15,13 +15,11 @@ namespace TellaDor.Services.TrainingManager
     // The editor's confirm dialog: one open at a time; Confirm/Cancel press its buttons.
     public class TMRuntimeDialog
     {
-        public string Title { get; private set; }
-        public string Subtitle { get; private set; }
         public bool IsOpen { get; private set; }
         Action confirm, cancel;
         public void ShowDialog(string title, string subtitle, string content, Action confirm, Action cancel)
         {
-            Title = title; Subtitle = subtitle; this.confirm = confirm; this.cancel = cancel; IsOpen = true;
+            this.confirm = confirm; this.cancel = cancel; IsOpen = true;
         }
         public void Close() => IsOpen = false;
         public void Confirm() { var a = confirm; Close(); a?.Invoke(); }
@@ -73,7 +71,6 @@ namespace MojoSharp.SmartObjects
     {
         public GameObject ParentObject { get; set; }
         public MojoSharp.Machine.VirtualMachine Machine { get; set; }
-        public bool ThreadFinished { get; private set; }
-        public void FinishThread() { if (Machine != null) Machine.FinishThread = true; ThreadFinished = true; }
+        public void FinishThread() { if (Machine != null) Machine.FinishThread = true; }
     }
 }
