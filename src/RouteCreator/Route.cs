@@ -71,15 +71,11 @@ namespace RouteCreator
         public void AddPoint(Vector3 point)
         {
             if (!Editing) return;
-            int lane = -1, index = -1;
-            float best = float.MaxValue;
+            int lane = -1, index = -1, connector = -1;
+            float best = float.PositiveInfinity;
             var lanes = FindObjectOfType<TSMainManager>()?.lanes;
             for (int l = 0; lanes != null && l < lanes.Length; l++)
-                for (int p = 0; lanes[l].points != null && p < lanes[l].points.Length; p++)
-                {
-                    float d = (lanes[l].points[p].point - point).sqrMagnitude;
-                    if (d < best) { best = d; lane = l; index = p; }
-                }
+                JALTALORTrafficPlayerFinder.Nearest(lanes[l].points, point, ref best, ref index, ref lane, ref connector, l, -1);
             Route.AddPoint(point, lane, index);
         }
 

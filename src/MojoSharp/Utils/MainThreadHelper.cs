@@ -50,6 +50,6 @@ namespace MojoSharp.Utils
 
     public static class ListExtensions
     {
-        public static void RemoveAllNulls<T>(this List<T> list) where T : class => list.RemoveAll(i => i == null || i is UnityEngine.Object o && o == null);
+        public static void RemoveAllNulls<T>(this List<T> list) where T : class => list.RemoveAll(i => i.IsNull());
     }
 }

@@ -58,10 +58,16 @@ public class JALTALORTrafficSpawner : TSTrafficSpawner
         var vehicle = emergency.FirstOrDefault();
         if (vehicle == null) return null;
         emergency.RemoveAt(0);
+        Park(vehicle, EmergencyVehicleParent);
+        return vehicle;
+    }
+
+    // Frees the vehicle's lane points, hides it and puts it back under its pool (if any).
+    static void Park(GameObject vehicle, Transform pool)
+    {
         vehicle.GetComponent<TSTrafficAI>()?.NavigateToWaypoints?.UnreserveAll(true, false);
         vehicle.SetActive(false);
-        if (EmergencyVehicleParent != null) TransformUtils.AddChildAndResetItsLocalPositionAndRotation(EmergencyVehicleParent, vehicle.transform);
-        return vehicle;
+        if (pool != null) TransformUtils.AddChildAndResetItsLocalPositionAndRotation(pool, vehicle.transform);
     }
 
     public void AddOvertakingVehicleToSpawned(GameObject vehicle, GameObject pool) { overtaking.RemoveAll(o => o.vehicle == vehicle); overtaking.Add((vehicle, pool)); }
@@ -89,10 +95,7 @@ public class JALTALORTrafficSpawner : TSTrafficSpawner
         foreach (var o in overtaking.Where(o => o.vehicle == null || !o.vehicle.activeSelf || (o.vehicle.transform.position - transform.position).magnitude > maxDistance).ToList())
         {
             overtaking.Remove(o);
-            if (o.vehicle == null) continue;
-            o.vehicle.GetComponent<TSTrafficAI>()?.NavigateToWaypoints?.UnreserveAll(true, false);
-            o.vehicle.SetActive(false);
-            if (o.pool != null) TransformUtils.AddChildAndResetItsLocalPositionAndRotation(o.pool.transform, o.vehicle.transform);
+            if (o.vehicle != null) Park(o.vehicle, o.pool != null ? o.pool.transform : null);
         }
     }
 }
@@ -151,7 +154,8 @@ public class JALTALORTrafficPlayerFinder : MonoBehaviour
         LaneDirection = connector >= 0 ? manager.lanes[lane].connectors[connector].direction : TSLaneConnector.Direction.Straight
     };
 
-    static void Nearest(TSPoints[] points, Vector3 here, ref float best, ref int point, ref int lane, ref int connector, int l, int c)
+    // The point of points (lane l, connector c: -1 for the lane itself) nearer to here than best, if any, becomes the best.
+    internal static void Nearest(TSPoints[] points, Vector3 here, ref float best, ref int point, ref int lane, ref int connector, int l, int c)
     {
         if (points == null) return;
         for (int p = 0; p < points.Length; p++)
