@@ -39,7 +39,7 @@ public class CamerasInstaller : JALTALORMonoInstaller
         Container.Bind<IGlobalCameraService>().To<GlobalCameraService>().AsSingle();
         if (!Container.HasBinding<IProductService>()) Container.Bind<IProductService>().To<ProductService>().AsSingle();
         if (!Container.HasBinding<ISceneryService>()) Container.Bind<ISceneryService>().To<SceneryService>().AsSingle();
-        if (!Container.HasBinding<INetworkMessageService>()) Container.BindInterfacesAndSelfTo<NetworkMessageService>().AsSingle();
+        NetworkSyncInstaller.BindMessageService(Container);
         Container.BindInterfacesAndSelfTo<AWSCameraService>().FromMethod(c =>
         {
             var go = new GameObject("AWSCameraService");

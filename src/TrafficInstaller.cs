@@ -19,7 +19,7 @@ public class TrafficInstaller : JALTALORMonoInstaller
         foreach (var s in settings)
             if (s is TrafficSpeedsSetting) localization?.AddSetting(s);
             else configuration?.AddSetting(s);
-        if (!Container.HasBinding<INetworkMessageService>()) Container.BindInterfacesTo<NetworkMessageService>().AsSingle();
+        NetworkSyncInstaller.BindMessageService(Container);
         if (!Container.HasBinding<IGlobalSceneryService>()) Container.Bind<IGlobalSceneryService>().To<GlobalSceneryService>().AsSingle();
         Container.BindInterfacesTo<TrafficVehicleFactoryService>().AsSingle();
         Container.BindFactory<EncapsulateColliderUtility, TrafficService.ColliderFactory>();
