@@ -37,8 +37,8 @@ public class CamerasInstaller : JALTALORMonoInstaller
         Container.Bind<PivotHandler>().AsSingle();
         Container.BindInterfacesAndSelfTo<SpecialScreenService>().AsSingle();
         Container.Bind<IGlobalCameraService>().To<GlobalCameraService>().AsSingle();
-        if (!Container.HasBinding<IProductService>()) Container.Bind<IProductService>().To<ProductService>().AsSingle();
-        if (!Container.HasBinding<ISceneryService>()) Container.Bind<ISceneryService>().To<SceneryService>().AsSingle();
+        Container.Bind<IProductService>().To<ProductService>().AsSingle();
+        Container.Bind<ISceneryService>().To<SceneryService>().AsSingle();
         NetworkSyncInstaller.BindMessageService(Container);
         Container.BindInterfacesAndSelfTo<AWSCameraService>().FromMethod(c =>
         {

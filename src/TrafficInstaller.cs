@@ -20,7 +20,7 @@ public class TrafficInstaller : JALTALORMonoInstaller
             if (s is TrafficSpeedsSetting) localization?.AddSetting(s);
             else configuration?.AddSetting(s);
         NetworkSyncInstaller.BindMessageService(Container);
-        if (!Container.HasBinding<IGlobalSceneryService>()) Container.Bind<IGlobalSceneryService>().To<GlobalSceneryService>().AsSingle();
+        Container.Bind<IGlobalSceneryService>().To<GlobalSceneryService>().AsSingle();
         Container.BindInterfacesTo<TrafficVehicleFactoryService>().AsSingle();
         Container.BindFactory<EncapsulateColliderUtility, TrafficService.ColliderFactory>();
         Container.BindFactory<JALTALORTrafficPlayerFinder, TrafficService.PlayerFinderFactory>();
