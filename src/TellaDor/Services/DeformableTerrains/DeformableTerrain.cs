@@ -158,7 +158,11 @@ namespace TellaDor.Services.DeformableTerrains
         }
 
         public bool GetSampleStatus(int x, int z, SampleStatus flag) => (status[x, z] & flag) != 0;
-        public void SetStatus(int x, int z, SampleStatus flag, bool value) => status[x, z] = value ? status[x, z] | flag : status[x, z] & ~flag;
+        public void SetStatus(int x, int z, SampleStatus flag, bool value)
+        {
+            status[x, z] = value ? status[x, z] | flag : status[x, z] & ~flag;
+            activeArea = null;
+        }
 
         // Share of the maximum height that cuts have taken from the sample so far.
         public float GetAccumulatedCutPercentage(int x, int z) => Mathf.Clamp01(accumulatedCut[x, z] / MaxHeight);
@@ -212,14 +216,18 @@ namespace TellaDor.Services.DeformableTerrains
         {
             foreach (var (nx, nz) in new[] { (x, z), (x - 1, z), (x + 1, z), (x, z - 1), (x, z + 1) })
                 if (InGrid(nx, nz)) status[nx, nz] |= SampleStatus.NeedsErosionCheck;
+            activeArea = null;
         }
 
-        // Samples waiting for an erosion check, as a rectangle (min above max when there are none).
+        // Samples waiting for an erosion check, as a rectangle (min above max when there are none); found again only after
+        // the flags change, as the debug view reads it for every sample.
         public int ActiveAreaMinX => ActiveArea().Item1;
         public int ActiveAreaMinZ => ActiveArea().Item2;
         public int ActiveAreaMaxX => ActiveArea().Item3;
         public int ActiveAreaMaxZ => ActiveArea().Item4;
-        (int, int, int, int) ActiveArea()
+        (int, int, int, int)? activeArea;
+        (int, int, int, int) ActiveArea() => activeArea ??= FindActiveArea();
+        (int, int, int, int) FindActiveArea()
         {
             int minX = NumSamplesX, minZ = NumSamplesZ, maxX = -1, maxZ = -1;
             for (int x = 0; x < NumSamplesX; x++)
