@@ -19,8 +19,8 @@ public class TrafficInstaller : JALTALORMonoInstaller
         foreach (var s in settings)
             if (s is TrafficSpeedsSetting) localization?.AddSetting(s);
             else configuration?.AddSetting(s);
-        if (!Container.HasBinding<INetworkMessageService>()) Container.BindInterfacesTo<NetworkMessageService>().AsSingle();
-        if (!Container.HasBinding<IGlobalSceneryService>()) Container.Bind<IGlobalSceneryService>().To<GlobalSceneryService>().AsSingle();
+        NetworkSyncInstaller.BindMessageService(Container);
+        Container.Bind<IGlobalSceneryService>().To<GlobalSceneryService>().AsSingle();
         Container.BindInterfacesTo<TrafficVehicleFactoryService>().AsSingle();
         Container.BindFactory<EncapsulateColliderUtility, TrafficService.ColliderFactory>();
         Container.BindFactory<JALTALORTrafficPlayerFinder, TrafficService.PlayerFinderFactory>();
