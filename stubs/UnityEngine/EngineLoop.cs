@@ -41,8 +41,6 @@ namespace UnityEngine
             s_FixedCount = 0; s_EndCount = 0; s_InFixed = false; s_QuitDelivered = false;
             Time.ResetClock();
             Debug.unityLogger.logHandler = defaultLogHandler;
-            Debug.unityLogger.logEnabled = true;
-            Debug.unityLogger.filterLogType = LogType.Log;
             Application.ResetState();
             SceneManagement.SceneManager.ResetState();
             ResetHook?.Invoke();

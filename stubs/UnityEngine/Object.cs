@@ -183,8 +183,8 @@ namespace UnityEngine
         static bool IsSerialized(FieldInfo f)
         {
             if (f.IsStatic || f.IsInitOnly || f.IsLiteral || (f.Attributes & FieldAttributes.NotSerialized) != 0) return false;
-            if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), true) || f.IsDefined(typeof(SerializeReference), true))) return false;
-            return CanSerialize(f.FieldType, false) || f.IsDefined(typeof(SerializeReference), true);
+            if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), true))) return false;
+            return CanSerialize(f.FieldType, false);
         }
 #pragma warning restore SYSLIB0050
 
