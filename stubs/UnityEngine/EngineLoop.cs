@@ -18,7 +18,7 @@ namespace UnityEngine
         static readonly Dictionary<Type, Dictionary<string, MethodInfo>> s_MethodCache = new Dictionary<Type, Dictionary<string, MethodInfo>>();
         static readonly Dictionary<Type, int> s_OrderCache = new Dictionary<Type, int>();
         static int s_FixedCount, s_EndCount;
-        static bool s_InFixed, s_QuitDelivered;
+        static bool s_InFixed;
         const int PhaseUpdate = 0, PhaseFixed = 1, PhaseEnd = 2;
 
         class InvokeEntry { public MonoBehaviour owner; public string method; public double due; public float rate; }
@@ -38,10 +38,9 @@ namespace UnityEngine
             foreach (var so in s_Scriptables.ToArray()) SafeDestroy(so);
             s_Objects.Clear(); s_Roots.Clear(); s_Behaviours.Clear(); s_Scriptables.Clear();
             s_Coroutines.Clear(); s_Invokes.Clear(); s_PendingDestroy.Clear();
-            s_FixedCount = 0; s_EndCount = 0; s_InFixed = false; s_QuitDelivered = false;
+            s_FixedCount = 0; s_EndCount = 0; s_InFixed = false;
             Time.ResetClock();
             Debug.unityLogger.logHandler = defaultLogHandler;
-            Application.ResetState();
             SceneManagement.SceneManager.ResetState();
             ResetHook?.Invoke();
         }
@@ -85,12 +84,6 @@ namespace UnityEngine
             s_EndCount++;
             RunCoroutines(PhaseEnd);
             ProcessDestroys();
-            if (Application.quitRequested && !s_QuitDelivered)
-            {
-                s_QuitDelivered = true;
-                foreach (var b in Ordered()) if (!b.m_Destroyed) Send(b, "OnApplicationQuit");
-                Application.RaiseQuitting();
-            }
             s_Behaviours.RemoveAll(b => b.m_Destroyed);
             s_Objects.RemoveAll(g => g.m_Destroyed);
         }

@@ -46,7 +46,6 @@ namespace UnityEngine.SceneManagement
                 foreach (var go in EngineLoop.GetRootGameObjects()) if (!go.m_DontDestroyOnLoad) Object.DestroyImmediate(go);
                 sceneUnloaded?.Invoke(old);
                 s_Name = sceneName;
-                Time.MarkLevelLoad();
             }
             var s = GetActiveScene();
             sceneLoaded?.Invoke(s, mode);

@@ -3,7 +3,7 @@ namespace UnityEngine
 {
     public struct SoftJointLimit
     {
-        public float limit, bounciness, contactDistance;
+        public float limit;
     }
 
     public partial class ConfigurableJoint : Component
