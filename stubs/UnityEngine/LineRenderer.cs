@@ -19,7 +19,7 @@ namespace UnityEngine
         public Bounds bounds { get { if (vertices.Length == 0) return new Bounds(); var b = new Bounds(vertices[0], Vector3.zero); foreach (var v in vertices) b.Encapsulate(v); return b; } }
     }
 
-    public partial class Renderer : Component
+    public class Renderer : Component
     {
         Material m_Material;
         bool m_Instanced;
@@ -28,6 +28,16 @@ namespace UnityEngine
         {
             get { if (m_Material != null && !m_Instanced) { m_Material = new Material(m_Material); m_Instanced = true; } return m_Material; }
             set => sharedMaterial = value;
+        }
+        // The mesh's bounds (of its MeshFilter), placed at the object.
+        public Bounds bounds
+        {
+            get
+            {
+                var f = GetComponent<MeshFilter>();
+                var b = f != null ? f.mesh.bounds : new Bounds(Vector3.zero, Vector3.one);
+                return new Bounds(transform.position + b.center, b.size);
+            }
         }
     }
 

@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine (UnityEngine): legacy keyboard Input; keys are pressed and released with Input.SetKey (no device).
+// Stand-in for the Unity engine (UnityEngine): legacy Input; keys are pressed and released with Input.SetKey and the mouse position
+// is set directly (no device); no mouse button is ever released.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -13,12 +14,16 @@ namespace UnityEngine
         RightShift, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt, Mouse0, Mouse1, Mouse2
     }
 
-    public static partial class Input
+    public static class Input
     {
         // key -> (held, frame of the last change)
         static readonly Dictionary<KeyCode, (bool down, int frame)> keys = new Dictionary<KeyCode, (bool, int)>();
+        static Vector3 s_Mouse;
 
-        static Input() { EngineLoop.ResetHook += () => keys.Clear(); }
+        static Input() { EngineLoop.ResetHook += () => { keys.Clear(); s_Mouse = Vector3.zero; }; }
+
+        public static Vector3 mousePosition { get => s_Mouse; set => s_Mouse = value; }
+        public static bool GetMouseButtonUp(int button) => false;
 
         // The change is seen by the next frame's scripts: GetKeyDown/GetKeyUp are true during that frame only.
         public static void SetKey(KeyCode key, bool down)
@@ -29,6 +34,5 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) => keys.TryGetValue(key, out var k) && k.down && k.frame <= Time.frameCount;
         public static bool GetKeyDown(KeyCode key) => keys.TryGetValue(key, out var k) && k.down && k.frame == Time.frameCount;
         public static bool GetKeyUp(KeyCode key) => keys.TryGetValue(key, out var k) && !k.down && k.frame == Time.frameCount;
-        public static bool anyKey { get { foreach (var k in keys.Values) if (k.down) return true; return false; } }
     }
 }
