@@ -44,7 +44,6 @@ namespace UnityEngine
         public bool activeSelf => m_ActiveSelf;
         public bool activeInHierarchy => m_ActiveInHierarchy;
         [Obsolete] public bool active { get => activeInHierarchy; set => SetActive(value); }
-        public bool isStatic { get; set; }
         public string tag { get => m_Tag; set => m_Tag = string.IsNullOrEmpty(value) ? "Untagged" : value; }
         public bool CompareTag(string tag) => m_Tag == tag;
         public int layer
@@ -208,17 +207,10 @@ namespace UnityEngine
             foreach (var go in EngineLoop.LiveGameObjects()) if (go.m_ActiveInHierarchy && go.name == name) return go;
             return null;
         }
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
         public static GameObject FindGameObjectWithTag(string tag)
         {
             foreach (var go in EngineLoop.LiveGameObjects()) if (go.m_ActiveInHierarchy && go.m_Tag == tag) return go;
             return null;
-        }
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            var l = new List<GameObject>();
-            foreach (var go in EngineLoop.LiveGameObjects()) if (go.m_ActiveInHierarchy && go.m_Tag == tag) l.Add(go);
-            return l.ToArray();
         }
 
         public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);

@@ -19,18 +19,11 @@ namespace UnityEngine
         public int value { get => m_Mask; set => m_Mask = value; }
         public static implicit operator int(LayerMask m) => m.m_Mask;
         public static implicit operator LayerMask(int i) => new LayerMask { m_Mask = i };
-        public static string LayerToName(int layer) => layer < 0 || layer > 31 ? "" : s_Names[layer] ?? "";
         public static int NameToLayer(string layerName)
         {
             if (string.IsNullOrEmpty(layerName)) return -1;
             for (int i = 0; i < 32; i++) if (s_Names[i] == layerName) return i;
             return -1;
-        }
-        public static int GetMask(params string[] layerNames)
-        {
-            int m = 0;
-            foreach (var n in layerNames) { int l = NameToLayer(n); if (l >= 0) m |= 1 << l; }
-            return m;
         }
         public override string ToString() => m_Mask.ToString();
     }

@@ -8,7 +8,6 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         internal bool m_Awoken, m_Started, m_OnEnabled;
-        public bool useGUILayout { get; set; } = true;
 
         internal override void OnActivated()
         {
@@ -60,18 +59,12 @@ namespace UnityEngine
             if (c != null) c.m_MethodName = methodName;
             return c;
         }
-        [Obsolete] public Coroutine StartCoroutine_Auto(IEnumerator routine) => StartCoroutine(routine);
         public void StopCoroutine(IEnumerator routine) => EngineLoop.StopCoroutines(this, c => c.m_Root == routine);
         public void StopCoroutine(Coroutine routine) { if (routine != null) EngineLoop.StopCoroutines(this, c => c == routine); }
         public void StopCoroutine(string methodName) => EngineLoop.StopCoroutines(this, c => c.m_MethodName == methodName);
         public void StopAllCoroutines() => EngineLoop.StopCoroutines(this, null);
 
         public void Invoke(string methodName, float time) => EngineLoop.AddInvoke(this, methodName, time, -1f);
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
-        {
-            if (repeatRate <= 0.00001f && repeatRate != 0f) throw new UnityException("Invoke repeat rate has to be larger than 0.00001F");
-            EngineLoop.AddInvoke(this, methodName, time, repeatRate);
-        }
         public void CancelInvoke() => EngineLoop.CancelInvokes(this, null);
         public void CancelInvoke(string methodName) => EngineLoop.CancelInvokes(this, methodName);
         public bool IsInvoking() => EngineLoop.IsInvoking(this, null);
@@ -170,7 +163,6 @@ namespace UnityEngine
         public bool isDone { get; internal set; } = true;
         public float progress => isDone ? 1f : 0f;
         public int priority { get; set; }
-        public bool allowSceneActivation { get; set; } = true;
         public event Action<AsyncOperation> completed;
         internal void Complete() { isDone = true; completed?.Invoke(this); }
     }

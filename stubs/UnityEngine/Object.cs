@@ -24,7 +24,6 @@ namespace UnityEngine
         string m_Name = "";
         internal bool m_Destroyed, m_DontDestroyOnLoad;
 
-        public HideFlags hideFlags { get; set; }
         public string name
         {
             get { if (this is Component c) return c.m_GameObject?.m_Name; return m_Name; }
@@ -74,8 +73,6 @@ namespace UnityEngine
             foreach (var o in EngineLoop.FindAll(type, includeInactive)) return o;
             return null;
         }
-        public static T FindFirstObjectByType<T>() where T : Object => FindObjectOfType<T>();
-        public static T FindAnyObjectByType<T>() where T : Object => FindObjectOfType<T>();
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType<T>(false);
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object
         {

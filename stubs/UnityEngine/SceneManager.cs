@@ -12,10 +12,6 @@ namespace UnityEngine.SceneManagement
         internal int m_Handle;
         public string name { get => m_Name; set => SceneManager.s_Name = m_Name = value; }
         public string path => "Assets/Scenes/" + m_Name + ".unity";
-        public int buildIndex => SceneManager.BuildIndexOf(m_Name);
-        public bool isLoaded => true;
-        public bool IsValid() => m_Name != null;
-        public int rootCount => EngineLoop.GetRootGameObjects().Length;
         public GameObject[] GetRootGameObjects() => EngineLoop.GetRootGameObjects();
         public int handle => m_Handle;
         public override string ToString() => m_Name;
@@ -28,13 +24,8 @@ namespace UnityEngine.SceneManagement
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
         public static event Action<Scene> sceneUnloaded;
         public static event Action<Scene, Scene> activeSceneChanged;
-        public static int sceneCount => 1;
-        public static int sceneCountInBuildSettings => buildScenes.Count;
         internal static int BuildIndexOf(string n) => buildScenes.IndexOf(n);
         public static Scene GetActiveScene() => new Scene { m_Name = s_Name, m_Handle = 1 };
-        public static void SetActiveSceneName(string name) { s_Name = name; }
-        public static bool SetActiveScene(Scene scene) { s_Name = scene.m_Name; return true; }
-        public static Scene GetSceneAt(int index) => GetActiveScene();
 
         public static void LoadScene(int sceneBuildIndex) => LoadScene(sceneBuildIndex >= 0 && sceneBuildIndex < buildScenes.Count ? buildScenes[sceneBuildIndex] : "Scene" + sceneBuildIndex);
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);

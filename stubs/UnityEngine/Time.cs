@@ -13,7 +13,6 @@ namespace UnityEngine
         public static float deltaTime => s_InFixedTimeStep ? s_FixedDelta * s_Scale : s_Delta;
         public static float unscaledDeltaTime => s_UnscaledDelta;
         public static float unscaledTime => (float)s_Unscaled;
-        public static float fixedDeltaTime { get => s_FixedDelta; set => s_FixedDelta = value > 0.0001f ? value : 0.0001f; }
         public static float timeScale
         {
             get => s_Scale;
