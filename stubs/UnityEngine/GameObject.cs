@@ -207,11 +207,6 @@ namespace UnityEngine
             foreach (var go in EngineLoop.LiveGameObjects()) if (go.m_ActiveInHierarchy && go.name == name) return go;
             return null;
         }
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            foreach (var go in EngineLoop.LiveGameObjects()) if (go.m_ActiveInHierarchy && go.m_Tag == tag) return go;
-            return null;
-        }
 
         public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
         public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
