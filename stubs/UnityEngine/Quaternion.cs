@@ -113,8 +113,6 @@ namespace UnityEngine
             xa = xa.normalized;
             return FromAxes(xa, Vector3.Cross(z, xa), z);
         }
-        public void SetLookRotation(Vector3 view, Vector3 up) { this = LookRotation(view, up); }
-        public void SetLookRotation(Vector3 view) { this = LookRotation(view); }
 
         public static Quaternion FromToRotation(Vector3 from, Vector3 to)
         {

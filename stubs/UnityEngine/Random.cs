@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): Random with a settable seed.
+// Stand-in for the Unity engine (UnityEngine): Random.
 using System;
 
 namespace UnityEngine
@@ -6,8 +6,6 @@ namespace UnityEngine
     public static class Random
     {
         static System.Random s_Rng = new System.Random();
-        public static void InitState(int seed) { s_Rng = new System.Random(seed); }
-        [Obsolete] public static int seed { set => InitState(value); }
         public static float value => (float)s_Rng.NextDouble();
         public static float Range(float min, float max) => min + (max - min) * (float)s_Rng.NextDouble();
         public static int Range(int min, int max) => max <= min ? min : s_Rng.Next(min, max);
@@ -16,7 +14,5 @@ namespace UnityEngine
             get { float z = Range(-1f, 1f), a = Range(0f, 2f * Mathf.PI), r = Mathf.Sqrt(1f - z * z); return new Vector3(r * Mathf.Cos(a), r * Mathf.Sin(a), z); }
         }
         public static Quaternion rotation => Quaternion.Normalize(new Quaternion(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f)));
-        public static Color ColorHSV() => Color.HSVToRGB(value, value, value);
-        public static Color ColorHSV(float hueMin, float hueMax, float satMin = 0f, float satMax = 1f, float valMin = 0f, float valMax = 1f) => Color.HSVToRGB(Range(hueMin, hueMax), Range(satMin, satMax), Range(valMin, valMax));
     }
 }

@@ -24,7 +24,6 @@ namespace UnityEngine.SceneManagement
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
         public static event Action<Scene> sceneUnloaded;
         public static event Action<Scene, Scene> activeSceneChanged;
-        internal static int BuildIndexOf(string n) => buildScenes.IndexOf(n);
         public static Scene GetActiveScene() => new Scene { m_Name = s_Name, m_Handle = 1 };
 
         public static void LoadScene(int sceneBuildIndex) => LoadScene(sceneBuildIndex >= 0 && sceneBuildIndex < buildScenes.Count ? buildScenes[sceneBuildIndex] : "Scene" + sceneBuildIndex);
@@ -42,9 +41,6 @@ namespace UnityEngine.SceneManagement
             sceneLoaded?.Invoke(s, mode);
             if (mode == LoadSceneMode.Single) activeSceneChanged?.Invoke(old, s);
         }
-        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { LoadScene(sceneName, mode); var op = new AsyncOperation(); op.Complete(); return op; }
-        public static AsyncOperation LoadSceneAsync(int index) { LoadScene(index); var op = new AsyncOperation(); op.Complete(); return op; }
         internal static void ResetState() { s_Name = "SampleScene"; }
     }
 }

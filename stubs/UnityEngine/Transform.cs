@@ -68,12 +68,6 @@ namespace UnityEngine
             if (p != null) p.m_Children.Add(this); else EngineLoop.AddRoot(this);
         }
 
-        List<Transform> Siblings => m_Parent != null ? m_Parent.m_Children : EngineLoop.s_Roots;
-        public void SetSiblingIndex(int index)
-        {
-            var l = Siblings; l.Remove(this);
-            l.Insert(Math.Max(0, Math.Min(index, l.Count)), this);
-        }
 
         static float Div(float a, float b) => b == 0f ? 0f : a / b;
 
@@ -118,21 +112,6 @@ namespace UnityEngine
         public Vector3 InverseTransformPoint(float x, float y, float z) => InverseTransformPoint(new Vector3(x, y, z));
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
         public Vector3 TransformDirection(float x, float y, float z) => TransformDirection(new Vector3(x, y, z));
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-        public Vector3 InverseTransformDirection(float x, float y, float z) => InverseTransformDirection(new Vector3(x, y, z));
-        public Vector3 TransformVector(Vector3 v)
-        {
-            Vector3 w = m_LocalRotation * Vector3.Scale(m_LocalScale, v);
-            return m_Parent == null ? w : m_Parent.TransformVector(w);
-        }
-        public Vector3 TransformVector(float x, float y, float z) => TransformVector(new Vector3(x, y, z));
-        public Vector3 InverseTransformVector(Vector3 v)
-        {
-            Vector3 q = m_Parent == null ? v : m_Parent.InverseTransformVector(v);
-            Vector3 w = Quaternion.Inverse(m_LocalRotation) * q;
-            return new Vector3(Div(w.x, m_LocalScale.x), Div(w.y, m_LocalScale.y), Div(w.z, m_LocalScale.z));
-        }
-        public Vector3 InverseTransformVector(float x, float y, float z) => InverseTransformVector(new Vector3(x, y, z));
 
         public void SetPositionAndRotation(Vector3 p, Quaternion r) { rotation = r; position = p; }
 
