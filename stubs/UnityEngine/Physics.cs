@@ -21,7 +21,6 @@ namespace UnityEngine
     public static class Physics
     {
         public const int IgnoreRaycastLayer = 1 << 2, DefaultRaycastLayers = ~IgnoreRaycastLayer, AllLayers = ~0;
-        public static bool queriesHitTriggers { get; set; } = true;
         static readonly bool[,] ignored = new bool[32, 32];
 
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
@@ -34,7 +33,7 @@ namespace UnityEngine
 
         static IEnumerable<Collider> Colliders(int layerMask, QueryTriggerInteraction q)
         {
-            bool triggers = q == QueryTriggerInteraction.Collide || (q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
+            bool triggers = q != QueryTriggerInteraction.Ignore; // the global setting (queriesHitTriggers) is Unity's default: hit
             foreach (Collider c in EngineLoop.FindAll(typeof(Collider), false))
                 if (c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0 && (triggers || !c.isTrigger)) yield return c;
         }
