@@ -7,9 +7,6 @@ using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
-    [Flags]
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
-
     public class UnityException : Exception
     {
         public UnityException() { }
@@ -24,7 +21,6 @@ namespace UnityEngine
         string m_Name = "";
         internal bool m_Destroyed, m_DontDestroyOnLoad;
 
-        public HideFlags hideFlags { get; set; }
         public string name
         {
             get { if (this is Component c) return c.m_GameObject?.m_Name; return m_Name; }
@@ -74,8 +70,6 @@ namespace UnityEngine
             foreach (var o in EngineLoop.FindAll(type, includeInactive)) return o;
             return null;
         }
-        public static T FindFirstObjectByType<T>() where T : Object => FindObjectOfType<T>();
-        public static T FindAnyObjectByType<T>() where T : Object => FindObjectOfType<T>();
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType<T>(false);
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object
         {
@@ -183,8 +177,8 @@ namespace UnityEngine
         static bool IsSerialized(FieldInfo f)
         {
             if (f.IsStatic || f.IsInitOnly || f.IsLiteral || (f.Attributes & FieldAttributes.NotSerialized) != 0) return false;
-            if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), true) || f.IsDefined(typeof(SerializeReference), true))) return false;
-            return CanSerialize(f.FieldType, false) || f.IsDefined(typeof(SerializeReference), true);
+            if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), true))) return false;
+            return CanSerialize(f.FieldType, false);
         }
 #pragma warning restore SYSLIB0050
 
