@@ -11,13 +11,14 @@ namespace Perception
 {
     // Runs the perception sensors on the user's vehicle: every frame it sees the tagged entities (MultiTag) within
     // sightRange, rebuilds the stimulus sets the sensors were given at Init (sight, radar ahead, priority signals,
-    // reserved nodes, traffic vehicles), then updates each sensor.
+    // reserved nodes, traffic vehicles), then updates each sensor. The parking sweep starts at the vehicle's back, so it leaves
+    // out the user's vehicle layer.
     public class VehiclePerception : MonoBehaviour
     {
         public float sightRange = 50f, radarMargin = 0.5f;
         public ExpansionJointSensor expansionJoint = new ExpansionJointSensor { maxDistance = 5f };
         public LaneDepartureWarningSensor laneDeparture = new LaneDepartureWarningSensor();
-        public ParkingSensor parking = new ParkingSensor { layerMask = Physics.DefaultRaycastLayers };
+        public ParkingSensor parking = new ParkingSensor { layerMask = Physics.DefaultRaycastLayers & ~(1 << LayerMask.NameToLayer("P_UserVehicle")) };
         public PowerLineSensor powerLine = new PowerLineSensor { maxDistance = 20f };
         public PrioritySensor priority = new PrioritySensor();
         public ProximityRadarSensor radar = new ProximityRadarSensor();

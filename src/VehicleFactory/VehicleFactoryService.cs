@@ -21,9 +21,10 @@ namespace VehicleFactory
         IUserVehicleFactory UserVehicleFactory { get; }
     }
 
-    // Builds a vehicle GameObject from its database entry: rigidbody, VP controller, one wheel collider per side
-    // and axle, the vehicle model, breakdowns, and each named part (a component type of the program or of the
-    // vehicle physics). The components are injected before the vehicle becomes active.
+    // Builds a vehicle GameObject from its database entry, on the user's vehicle layer: rigidbody, a body collider of the
+    // vehicle's size standing on the wheels' centres, VP controller, one wheel collider per side and axle, the vehicle model,
+    // breakdowns, and each named part (a component type of the program or of the vehicle physics). The components are
+    // injected before the vehicle becomes active.
     public class VehicleFactoryService : IVehicleFactoryService, IUserVehicleFactory
     {
         [Inject] DiContainer container;
@@ -46,8 +47,12 @@ namespace VehicleFactory
             go.SetActive(false);
             go.transform.position = position;
             go.transform.rotation = rotation;
+            go.layer = LayerMask.NameToLayer("P_UserVehicle");
             go.AddComponent<Rigidbody>().mass = parts.Mass;
             var size = parts.SizeVector;
+            var body = go.AddComponent<BoxCollider>();
+            body.center = new Vector3(0f, size.y * 0.5f, 0f);
+            body.size = size;
             for (int axle = 0; axle < parts.Axles; axle++)
                 for (int side = 0; side < 2; side++)
                 {

@@ -39,7 +39,8 @@ namespace UnityEngine
         }
 
         // Sweeps a box of world half extents e from origin along direction: a collider touched at the start gives distance 0
-        // and point zero; otherwise the first contact of the grown bounds, its point the nearest point of the collider.
+        // and point zero (a ray, of no extents, doesn't see a collider it starts in); otherwise the first contact of the grown
+        // bounds, its point the nearest point of the collider.
         internal static List<RaycastHit> Sweep(Vector3 origin, Vector3 e, Vector3 direction, float maxDistance, IEnumerable<Collider> colliders)
         {
             var hits = new List<RaycastHit>();
@@ -48,7 +49,7 @@ namespace UnityEngine
             {
                 Bounds b = c.bounds, grown = b;
                 grown.Expand(e * 2f);
-                if (grown.Contains(origin)) hits.Add(new RaycastHit { collider = c, distance = 0f, point = Vector3.zero, normal = -ray.direction });
+                if (grown.Contains(origin)) { if (e != Vector3.zero) hits.Add(new RaycastHit { collider = c, distance = 0f, point = Vector3.zero, normal = -ray.direction }); }
                 else if (grown.IntersectRay(ray, out float t) && t <= maxDistance)
                     hits.Add(new RaycastHit { collider = c, distance = t, point = b.ClosestPoint(ray.GetPoint(t)), normal = -ray.direction });
             }

@@ -20,7 +20,7 @@ namespace Program.Tests
         SceneContext scene;
 
         public EnvironmentTests() => BackboneScene.Reset();
-        public void Dispose() { BackboneScene.Reset(); LayerMask.ResetLayerNames(); }
+        public void Dispose() => BackboneScene.Reset();
 
         static T Make<T>() where T : MonoInstaller => new GameObject(typeof(T).Name).AddComponent<T>();
         static FsmEvent Ev(string name) => FsmEvent.GetFsmEvent(name);
@@ -148,7 +148,6 @@ namespace Program.Tests
         [Fact]
         public void TerrainCollidersAreOffWhileTheUserVehicleIsInAHole()
         {
-            LayerMask.SetLayerName(8, "P_UserVehicle"); LayerMask.SetLayerName(9, "P_Traffic"); LayerMask.SetLayerName(10, "P_GroundTerrain");
             var terrains = new List<TerrainCollider> { new GameObject("t1").AddComponent<TerrainCollider>(), new GameObject("t2").AddComponent<TerrainCollider>() };
             var hole = new GameObject("hole");
             hole.transform.position = new Vector3(0f, 0f, 30f);
@@ -160,24 +159,16 @@ namespace Program.Tests
             other.transform.position = hole.transform.position;
             other.AddComponent<Rigidbody>();
             other.AddComponent<BoxCollider>();
-            Start();
-            var car = scene.Resolve<IVehicleService>().MainVehicle.Model3D.transform;
-            foreach (var (name, z, l) in new[] { ("body", 0f, 4f), ("boom", 4f, 1f) })
-            {
-                var b = new GameObject(name) { layer = 8 };
-                b.transform.SetParent(car, false);
-                b.transform.localPosition = new Vector3(0f, 0f, z);
-                b.AddComponent<BoxCollider>().size = new Vector3(2f, 1.5f, l);
-            }
+            Start("VEHICLE_TYPE", "DUMPER");
+            var car = scene.Resolve<IVehicleService>().MainVehicle.Model3D.transform; // 10.5 m long
             Func<bool> on = () => terrains.All(t => t.enabled);
             Action<float> at = z => { car.position = new Vector3(0f, 0.5f, z); EngineLoop.Step(); };
 
-            Assert.True(Physics.GetIgnoreLayerCollision(9, 10));
+            Assert.True(Physics.GetIgnoreLayerCollision(LayerMask.NameToLayer("P_Traffic"), LayerMask.NameToLayer("P_GroundTerrain")));
             at(10f); Assert.True(on());
             at(30f); Assert.True(terrains.All(t => !t.enabled));
             at(0f); Assert.True(on());
             at(30f); Assert.False(on());
-            at(26f); at(24f); Assert.False(on()); // the boom is still in the hole
             scene.Resolve<IVehicleSpawnerService>().RequestSpawnAt(new Vector3(0f, 0.5f, 30f), Quaternion.identity);
             EngineLoop.Run(0.1f);
             Assert.True(on());

@@ -25,7 +25,6 @@ namespace Program.Tests
         public SensorTests()
         {
             BackboneScene.Reset();
-            LayerMask.SetLayerName(8, "P_Ground");
             var scene = BackboneScene.Start(null, new MonoInstaller[] { Make<VehicleGlobalInstaller>() }, Make<VehicleInstaller>(), Make<PerceptionInstaller>());
             for (int i = 0; i < 10 && !scene.Resolve<IOrchestrator>().IsLoadComplete; i++) EngineLoop.Step();
             perception = scene.Resolve<IPerceptionService>().Perception;
@@ -36,7 +35,6 @@ namespace Program.Tests
 
         public void Dispose()
         {
-            LayerMask.ResetLayerNames();
             BackboneScene.Reset();
         }
 

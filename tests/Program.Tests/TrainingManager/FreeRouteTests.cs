@@ -22,7 +22,6 @@ namespace Program.Tests
         public FreeRouteTests()
         {
             BackboneScene.Reset();
-            LayerMask.SetLayerName(8, "P_Ground");
             var ground = new GameObject("Ground");
             ground.layer = 8;
             var box = ground.AddComponent<BoxCollider>();
@@ -37,7 +36,7 @@ namespace Program.Tests
             fr = scene.Resolve<TrainingManagerEditorFreeRouteManager>();
         }
 
-        public void Dispose() { BackboneScene.Reset(); LayerMask.ResetLayerNames(); SimMode.Current = TellaDor.SimulatorModes.SimulatorMode.Simulation; }
+        public void Dispose() { BackboneScene.Reset(); SimMode.Current = TellaDor.SimulatorModes.SimulatorMode.Simulation; }
 
         FreeRouteController Route(params Vector3[] nodes)
         {
