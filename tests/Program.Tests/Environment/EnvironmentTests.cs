@@ -60,8 +60,9 @@ namespace Program.Tests
         [Fact]
         public void UnknownExerciseValuesKeepTheDefaults()
         {
-            var c = Start("DAYTIME", "NOON", "WEATHER", "STORM").EnvironmentConfig;
+            var c = Start("DAYTIME", "NOON", "WEATHER", "STORM", "ENVIRONMENT_MODIFIERS", "SMOG, OIL").EnvironmentConfig;
             Assert.Equal((TDaytime.DAY, TWeather.SUNNY), (c.CurrentDaytime, c.CurrentWeather));
+            Assert.Equal(new[] { TModifier.OIL }, c.ModifiersApplied.Select(m => m.Type));
         }
 
         [Fact]
@@ -123,12 +124,12 @@ namespace Program.Tests
         {
             var light = new GameObject("surface").AddComponent<Light>();
             light.gameObject.AddComponent<DeformableSurfaceLight>();
-            var env = Start("WEATHER_INTENSITY", "HIGH");
-            Assert.Equal(0f, Shader.GetGlobalFloat("_Global_RainIntensity"));
-            env.SetWeather(TWeather.RAINY);
+            var env = Start("DAYTIME", "NIGHT", "WEATHER", "RAINY", "WEATHER_INTENSITY", "HIGH");
             Assert.False(light.enabled);
             Assert.Equal(1f, Shader.GetGlobalFloat("_Global_RainIntensity"));
             Assert.Equal(1f, Shader.GetGlobalFloat("_Global_PuddleParams"));
+            env.SetDaytime(TDaytime.DAY);
+            Assert.False(light.enabled);
             env.SetIntensity(TIntensity.LOW);
             Assert.Equal(1f / 3f, Shader.GetGlobalFloat("_Global_StreamMax"), 4);
             Assert.Equal(1f / 3f, Shader.GetGlobalFloat("_Global_PuddleParams"), 4);

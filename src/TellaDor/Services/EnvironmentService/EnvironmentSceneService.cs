@@ -52,8 +52,9 @@ namespace TellaDor.Services.EnvironmentService
     public static class WeatherType { public const TWeather Dry = TWeather.SUNNY; }
 
     // The scene's environment: daytime, weather, its intensity and the modifiers, first from the exercise (DAYTIME, WEATHER,
-    // WEATHER_INTENSITY, ENVIRONMENT_MODIFIERS comma list, DUST_CLOUD), then changed by the instructor through the setters.
-    // Each change raises its own event and OnEnvConfiguration, and sets MicroSplat's rain, snow and particulate values.
+    // WEATHER_INTENSITY, ENVIRONMENT_MODIFIERS comma list, DUST_CLOUD; an unknown value is ignored with a warning), then changed
+    // by the instructor through the setters. The exercise's environment and each change raise OnEnvConfiguration (a change also
+    // its own event) and set MicroSplat's rain, snow and particulate values.
     public class EnvironmentSceneService : IEnvironmentService, IEnvironmentComponents, ISceneService
     {
         readonly EnvironmentConfiguration config = new EnvironmentConfiguration();
@@ -83,13 +84,13 @@ namespace TellaDor.Services.EnvironmentService
             config.CurrentIntensity = Param(p, "WEATHER_INTENSITY", TIntensity.NONE);
             config.Modifiers.Clear();
             if (p.TryGetValue("ENVIRONMENT_MODIFIERS", out var list))
-                foreach (var m in list.Split(',').Where(s => s.Trim().Length > 0)) SetModifierQuietly(Parse(m, TModifier.FOG), true);
+                foreach (var m in list.Split(',').Where(s => s.Trim().Length > 0)) if (TryParse(m, out TModifier modifier)) SetModifierQuietly(modifier, true);
             EnvEvents = new GameObject("EnvEvents");
             DustCloud = new GameObject("DustCloud").AddComponent<DustCloudEnvironment>();
             DustCloud.transform.SetParent(EnvEvents.transform, false);
             DustCloud.SetActive(p.TryGetValue("DUST_CLOUD", out var dust) && (dust == "1" || dust.Equals("true", StringComparison.OrdinalIgnoreCase)));
             DustCloud.OnEnvEvent += OnDustCloud;
-            UpdateSurfaces();
+            Changed();
             Debug.Log($"[Environment] {config.CurrentDaytime}, {config.CurrentWeather} ({config.CurrentIntensity}), modifiers: {string.Join(",", config.Modifiers.Select(m => m.Type))}");
             IsServiceReady = true;
             OnServiceReady?.Invoke(this);
@@ -155,13 +156,13 @@ namespace TellaDor.Services.EnvironmentService
         }
 
         static T Param<T>(IDictionary<string, string> p, string key, T fallback) where T : struct =>
-            p.TryGetValue(key, out var v) ? Parse(v, fallback) : fallback;
+            p.TryGetValue(key, out var v) && TryParse(v, out T r) ? r : fallback;
 
-        static T Parse<T>(string value, T fallback) where T : struct
+        static bool TryParse<T>(string value, out T r) where T : struct
         {
-            if (Enum.TryParse(value.Trim(), true, out T r) && Enum.IsDefined(typeof(T), r)) return r;
-            Debug.LogWarning($"[Environment] unknown {typeof(T).Name} '{value}', {fallback} kept");
-            return fallback;
+            if (Enum.TryParse(value.Trim(), true, out r) && Enum.IsDefined(typeof(T), r)) return true;
+            Debug.LogWarning($"[Environment] unknown {typeof(T).Name} '{value}' ignored");
+            return false;
         }
 
         public void OnExerciseEndInScene() { }
