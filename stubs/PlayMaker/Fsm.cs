@@ -93,8 +93,8 @@ namespace HutongGames.PlayMaker
             if (fsmEvent == null) return;
             EventLog.Add(fsmEvent);
             var t = ActiveState?.Transitions.FirstOrDefault(x => x.EventName == fsmEvent.Name);
-            ExitState();
             if (t == null) return;
+            ExitState();
             LastTransition = t;
             EnterState(GetState(t.ToState) ?? throw new InvalidOperationException("FSM '" + Name + "' has no state '" + t.ToState + "'"));
         }
@@ -105,7 +105,7 @@ namespace HutongGames.PlayMaker
         {
             if (!Started) Start();
             var s = ActiveState;
-            if (s == null) return;
+            if (s == null || s.Finished) return;
             int r = run;
             foreach (var a in s.Actions)
             {

@@ -69,7 +69,7 @@ namespace Program.Tests
         public void EnvironmentActionsRunInAnFsmWithTheInjectedService()
         {
             var env = Start("VEHICLE_TYPE", "DUMPER", "DAYTIME", "DUSK", "WEATHER", "HAIL", "WEATHER_INTENSITY", "HIGH");
-            FsmBool day = new FsmBool(), weather = new FsmBool(), wiper = new FsmBool(), changed = new FsmBool();
+            FsmBool day = new FsmBool(), weather = new FsmBool(), wiper = new FsmBool(), changed = new FsmBool(), again = new FsmBool();
             var fsm = new GameObject("fsm").AddComponent<PlayMakerFSM>();
             fsm.AddState("Day", new GetDayTimeLightsNeeded { LightsNeeded = day });
             fsm.AddState("Weather", new GetWeatherLightsNeeded { LightsNeeded = weather });
@@ -78,7 +78,7 @@ namespace Program.Tests
             fsm.AddState("High", new CheckWeatherIntensity { IntensitytoCheck = TIntensity.HIGH, TransitionEvent = Ev("HIGH") });
             fsm.AddState("Aqua", new CheckAquaplaningModifier { AquaplaningActiveEvent = Ev("AQUA"), AquaplaningDisabledEvent = Ev("DRY") });
             fsm.AddState("Wait", new OnEnvironmentChange { Change = Ev("CHANGED") }, new GetEnvironmentChange { Change = changed });
-            fsm.AddState("Changed");
+            fsm.AddState("Changed", new OnEnvironmentChange { Change = Ev("AGAIN") }, new GetEnvironmentChange { Change = again });
             fsm.AddTransition("Day", "FINISHED", "Weather"); fsm.AddTransition("Weather", "FINISHED", "Wiper"); fsm.AddTransition("Wiper", "FINISHED", "Hail");
             fsm.AddTransition("Hail", "HAIL", "High"); fsm.AddTransition("High", "HIGH", "Aqua"); fsm.AddTransition("Aqua", "DRY", "Wait");
             fsm.AddTransition("Wait", "CHANGED", "Changed");
@@ -91,7 +91,11 @@ namespace Program.Tests
             Assert.Equal("Changed", fsm.Fsm.LastTransition.ToState);
             Assert.True(changed.Value);
             env.SetWeather(TWeather.SUNNY);
+            env.SetDaytime(TDaytime.NIGHT);
             Assert.Single(fsm.Fsm.EventLog, e => e.Name == "CHANGED");
+            // AGAIN has no transition: the state stays, its actions still subscribed
+            Assert.Equal(("Changed", 2), (fsm.ActiveStateName, fsm.Fsm.EventLog.Count(e => e.Name == "AGAIN")));
+            Assert.True(again.Value);
         }
 
         [Fact]
