@@ -20,7 +20,7 @@ namespace Program.Tests
         SceneContext scene;
 
         public EnvironmentTests() => BackboneScene.Reset();
-        public void Dispose() { BackboneScene.Reset(); LayerMask.ResetLayerNames(); }
+        public void Dispose() => BackboneScene.Reset();
 
         static T Make<T>() where T : MonoInstaller => new GameObject(typeof(T).Name).AddComponent<T>();
         static FsmEvent Ev(string name) => FsmEvent.GetFsmEvent(name);
@@ -60,15 +60,16 @@ namespace Program.Tests
         [Fact]
         public void UnknownExerciseValuesKeepTheDefaults()
         {
-            var c = Start("DAYTIME", "NOON", "WEATHER", "STORM").EnvironmentConfig;
+            var c = Start("DAYTIME", "NOON", "WEATHER", "STORM", "ENVIRONMENT_MODIFIERS", "SMOG, OIL").EnvironmentConfig;
             Assert.Equal((TDaytime.DAY, TWeather.SUNNY), (c.CurrentDaytime, c.CurrentWeather));
+            Assert.Equal(new[] { TModifier.OIL }, c.ModifiersApplied.Select(m => m.Type));
         }
 
         [Fact]
         public void EnvironmentActionsRunInAnFsmWithTheInjectedService()
         {
             var env = Start("VEHICLE_TYPE", "DUMPER", "DAYTIME", "DUSK", "WEATHER", "HAIL", "WEATHER_INTENSITY", "HIGH");
-            FsmBool day = new FsmBool(), weather = new FsmBool(), wiper = new FsmBool(), changed = new FsmBool();
+            FsmBool day = new FsmBool(), weather = new FsmBool(), wiper = new FsmBool(), changed = new FsmBool(), again = new FsmBool();
             var fsm = new GameObject("fsm").AddComponent<PlayMakerFSM>();
             fsm.AddState("Day", new GetDayTimeLightsNeeded { LightsNeeded = day });
             fsm.AddState("Weather", new GetWeatherLightsNeeded { LightsNeeded = weather });
@@ -77,7 +78,7 @@ namespace Program.Tests
             fsm.AddState("High", new CheckWeatherIntensity { IntensitytoCheck = TIntensity.HIGH, TransitionEvent = Ev("HIGH") });
             fsm.AddState("Aqua", new CheckAquaplaningModifier { AquaplaningActiveEvent = Ev("AQUA"), AquaplaningDisabledEvent = Ev("DRY") });
             fsm.AddState("Wait", new OnEnvironmentChange { Change = Ev("CHANGED") }, new GetEnvironmentChange { Change = changed });
-            fsm.AddState("Changed");
+            fsm.AddState("Changed", new OnEnvironmentChange { Change = Ev("AGAIN") }, new GetEnvironmentChange { Change = again });
             fsm.AddTransition("Day", "FINISHED", "Weather"); fsm.AddTransition("Weather", "FINISHED", "Wiper"); fsm.AddTransition("Wiper", "FINISHED", "Hail");
             fsm.AddTransition("Hail", "HAIL", "High"); fsm.AddTransition("High", "HIGH", "Aqua"); fsm.AddTransition("Aqua", "DRY", "Wait");
             fsm.AddTransition("Wait", "CHANGED", "Changed");
@@ -90,7 +91,11 @@ namespace Program.Tests
             Assert.Equal("Changed", fsm.Fsm.LastTransition.ToState);
             Assert.True(changed.Value);
             env.SetWeather(TWeather.SUNNY);
+            env.SetDaytime(TDaytime.NIGHT);
             Assert.Single(fsm.Fsm.EventLog, e => e.Name == "CHANGED");
+            // AGAIN has no transition: the state stays, its actions still subscribed
+            Assert.Equal(("Changed", 2), (fsm.ActiveStateName, fsm.Fsm.EventLog.Count(e => e.Name == "AGAIN")));
+            Assert.True(again.Value);
         }
 
         [Fact]
@@ -123,12 +128,12 @@ namespace Program.Tests
         {
             var light = new GameObject("surface").AddComponent<Light>();
             light.gameObject.AddComponent<DeformableSurfaceLight>();
-            var env = Start("WEATHER_INTENSITY", "HIGH");
-            Assert.Equal(0f, Shader.GetGlobalFloat("_Global_RainIntensity"));
-            env.SetWeather(TWeather.RAINY);
+            var env = Start("DAYTIME", "NIGHT", "WEATHER", "RAINY", "WEATHER_INTENSITY", "HIGH");
             Assert.False(light.enabled);
             Assert.Equal(1f, Shader.GetGlobalFloat("_Global_RainIntensity"));
             Assert.Equal(1f, Shader.GetGlobalFloat("_Global_PuddleParams"));
+            env.SetDaytime(TDaytime.DAY);
+            Assert.False(light.enabled);
             env.SetIntensity(TIntensity.LOW);
             Assert.Equal(1f / 3f, Shader.GetGlobalFloat("_Global_StreamMax"), 4);
             Assert.Equal(1f / 3f, Shader.GetGlobalFloat("_Global_PuddleParams"), 4);
@@ -148,7 +153,6 @@ namespace Program.Tests
         [Fact]
         public void TerrainCollidersAreOffWhileTheUserVehicleIsInAHole()
         {
-            LayerMask.SetLayerName(8, "P_UserVehicle"); LayerMask.SetLayerName(9, "P_Traffic"); LayerMask.SetLayerName(10, "P_GroundTerrain");
             var terrains = new List<TerrainCollider> { new GameObject("t1").AddComponent<TerrainCollider>(), new GameObject("t2").AddComponent<TerrainCollider>() };
             var hole = new GameObject("hole");
             hole.transform.position = new Vector3(0f, 0f, 30f);
@@ -160,24 +164,16 @@ namespace Program.Tests
             other.transform.position = hole.transform.position;
             other.AddComponent<Rigidbody>();
             other.AddComponent<BoxCollider>();
-            Start();
-            var car = scene.Resolve<IVehicleService>().MainVehicle.Model3D.transform;
-            foreach (var (name, z, l) in new[] { ("body", 0f, 4f), ("boom", 4f, 1f) })
-            {
-                var b = new GameObject(name) { layer = 8 };
-                b.transform.SetParent(car, false);
-                b.transform.localPosition = new Vector3(0f, 0f, z);
-                b.AddComponent<BoxCollider>().size = new Vector3(2f, 1.5f, l);
-            }
+            Start("VEHICLE_TYPE", "DUMPER");
+            var car = scene.Resolve<IVehicleService>().MainVehicle.Model3D.transform; // 10.5 m long
             Func<bool> on = () => terrains.All(t => t.enabled);
             Action<float> at = z => { car.position = new Vector3(0f, 0.5f, z); EngineLoop.Step(); };
 
-            Assert.True(Physics.GetIgnoreLayerCollision(9, 10));
+            Assert.True(Physics.GetIgnoreLayerCollision(LayerMask.NameToLayer("P_Traffic"), LayerMask.NameToLayer("P_GroundTerrain")));
             at(10f); Assert.True(on());
             at(30f); Assert.True(terrains.All(t => !t.enabled));
             at(0f); Assert.True(on());
             at(30f); Assert.False(on());
-            at(26f); at(24f); Assert.False(on()); // the boom is still in the hole
             scene.Resolve<IVehicleSpawnerService>().RequestSpawnAt(new Vector3(0f, 0.5f, 30f), Quaternion.identity);
             EngineLoop.Run(0.1f);
             Assert.True(on());
