@@ -1,4 +1,5 @@
 using TellaDor.Configuration;
+using TellaDor.Services;
 using TellaDor.Services.TrainingManager;
 using UnityEngine;
 using Zenject;
@@ -43,8 +44,11 @@ public class TrainingManagerEditorInstaller : JALTALORMonoInstaller
         holder.SetActive(false);
         prefabs = holder.transform;
         var creator = Prefab<ItemCreatorManager>("ItemCreatorManager");
+        var pallet = palletPrefab ?? Prefab<TMPalletController>("Pallet").gameObject;
+        // The pallet is placed by its name, so it is an entity of the object-creation service.
+        Container.BindInstance(pallet).WithId(GameObjectCreationService.Entity);
         creator.Assign(spawnPointPrefab ?? Prefab<SpawnPointController>("SpawnPoint"), triggerPrefab ?? Prefab<TriggerController>("Trigger"),
-            palletPrefab ?? Prefab<TMPalletController>("Pallet").gameObject, assetsPanelPrefab ?? Prefab<AssetController>("AssetOptions"),
+            pallet, assetsPanelPrefab ?? Prefab<AssetController>("AssetOptions"),
             indicationsPanelPrefab ?? Prefab<IndicationController>("IndicationOptions"), logSimAssetsPanelPrefab ?? Prefab<LogSimAssetController>("LogSimAssetOptions"));
         Container.Bind<ItemCreatorManager>().FromComponentInNewPrefab(creator.gameObject).AsSingle().NonLazy();
         Container.BindFactory<RouteCreator.RouteCreatorManager, RouteCreatorManager.Factory>().WithId("userVehicle").FromNewComponentOnNewGameObject();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Zenject;
 
@@ -13,16 +14,18 @@ namespace TellaDor.Services
     }
 
     // Creates scene objects from prefabs through the scene container, so their components get injected. Entities are the
-    // prefabs known by name (given to the scene installer). With no network session, NetCreate spawns locally.
+    // prefabs known by name: given to the scene installer, or bound with the id Entity by the installers that build their
+    // default prefabs. With no network session, NetCreate spawns locally.
     public class GameObjectCreationService : IGameObjectCreationService
     {
+        public const string Entity = "Entity";
         readonly DiContainer container;
         readonly Dictionary<string, GameObject> entities = new Dictionary<string, GameObject>();
 
-        public GameObjectCreationService(DiContainer container, List<GameObject> entityPrefabs)
+        public GameObjectCreationService(DiContainer container, List<GameObject> entityPrefabs, [Inject(Id = Entity, Optional = true)] List<GameObject> installed)
         {
             this.container = container;
-            if (entityPrefabs != null) foreach (var p in entityPrefabs) Register(p);
+            foreach (var p in (installed ?? new List<GameObject>()).Concat(entityPrefabs ?? new List<GameObject>())) Register(p);
         }
 
         public void Register(GameObject prefab) { if (prefab != null) entities[prefab.name] = prefab; }

@@ -65,6 +65,9 @@ namespace Program.Tests
             ExecuteEvents.ExecuteClick(item, new PointerEventData());
             Assert.False(panel.gameObject.activeSelf);
             Assert.Equal("Crate_2", tm.CreateItem(crate, TMItemType.Asset, Vector3.zero, Quaternion.identity).name);
+
+            var pallet = tm.CreateItem(scene.Resolve<ItemCreatorManager>().GetPrefab(TMItemType.Pallet), TMItemType.Pallet, new Vector3(6, 0, 6), Quaternion.identity);
+            Assert.Equal(("Pallet_1", new Vector3(6, 0, 6)), (pallet.name, global.Exercise.TrainingManagerExercise.Pallets.Single().Position));
         }
 
         [Fact]
