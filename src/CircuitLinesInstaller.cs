@@ -44,12 +44,14 @@ public class CircuitLinesInstaller : JALTALORMonoInstaller
             distanceCanvasPrefab = go.AddComponent<DistanceToNextNodeCanvas>();
             distanceCanvasPrefab._distanceTextField = go.AddComponent<TextMeshProUGUI>();
         }
+        // In simulation the line renderer is spawned by its name.
+        Container.BindInstance(settings.circuitLineRenderer.gameObject).WithId(TellaDor.Services.GameObjectCreationService.Entity);
         Container.BindInstance(settings);
         Container.BindFactory<Vector3, CircuitLineController, CircuitLineController.Factory>();
         Container.BindFactory<Vector3, int, int, TmCircuitLineNode, TmCircuitLineNode.Factory>().FromNewComponentOnNewGameObject();
         Container.BindFactory<CircuitLineRenderer, CircuitLineRenderer.CircuitLineRendererFactory>().FromComponentInNewPrefab(settings.circuitLineRenderer);
         Container.BindFactory<DistanceToNextNodeCanvas, DistanceToNextNodeCanvas.DistanceToNextNodeCanvasFactory>().FromComponentInNewPrefab(distanceCanvasPrefab);
         Container.BindFactory<EditCircuitLinesCanvas, EditCircuitLinesCanvas.EditCircuitLinesCanvasFactory>();
-        Container.Bind<TrainingManagerEditorCircuitLinesManager>().FromNewComponentOnNewGameObject().AsSingle();
+        Container.BindInterfacesAndSelfTo<TrainingManagerEditorCircuitLinesManager>().FromNewComponentOnNewGameObject().AsSingle();
     }
 }

@@ -15,6 +15,7 @@ namespace TrainingManager
         public List<TMPallet> Pallets = new List<TMPallet>();
         public TellaDor.Services.TrainingManager.Routes Routes = new TellaDor.Services.TrainingManager.Routes();
         public List<RouteCreator.FreeRouteController> FreeRoutes = new List<RouteCreator.FreeRouteController>();
+        public List<RouteCreator.CircuitLineController> CircuitLines = new List<RouteCreator.CircuitLineController>();
     }
 
     // A placed item as the exercise XML keeps it.

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using RouteCreator;
+using TellaDor.Configuration;
 using TellaDor.Services.TrainingManager;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -19,10 +20,11 @@ namespace Program.Tests
         [Fact]
         public void LineIsDrawnOnTheGroundClickedForANewNodeColouredSavedAndLoaded()
         {
+            var catalogue = Path.Combine(Path.GetTempPath(), "cl-" + Guid.NewGuid().ToString("N") + ".xml");
+            var scene = Editor(catalogue, "CL1", new GameObject("CL").AddComponent<CircuitLinesInstaller>());
             var ground = new GameObject("Ground").AddComponent<BoxCollider>();
             ground.center = new Vector3(0, -0.5f, 0);
             ground.size = new Vector3(200, 1, 200);
-            var scene = BackboneScene.Start(BackboneScene.ConfigWith("SimMode", "TrainingManager"), new GameObject("CL").AddComponent<CircuitLinesInstaller>());
             var lines = scene.Resolve<TrainingManagerEditorCircuitLinesManager>();
             var line = lines.StartLine(new Vector3(0, 5, 0));
             lines.AddNode(new Vector3(10, 5, 0));
@@ -61,26 +63,44 @@ namespace Program.Tests
             p.colorPicker.Pick(new Color(0, 0, 1, 0.4f));
             Assert.Equal(new Color(0, 0, 1, 0.4f), lr.material.color);
 
-            var file = Path.GetTempFileName();
-            lines.Save(file);
-            lines.Load(file);
-            var loaded = lines.Lines.Last();
+            // The exercise keeps the lines: reopened in the editor they are rebuilt as saved.
+            ProjectContext.Instance.Resolve<ITrainingManagerEditorGlobalService>().SaveExercise();
+            lines = Editor(catalogue, "CL1", new GameObject("CL").AddComponent<CircuitLinesInstaller>()).Resolve<TrainingManagerEditorCircuitLinesManager>();
+            var loaded = lines.Lines.Single();
             Assert.Equal((3, data.floorPoints.Count, true), (loaded.lineData.nodes.nodeCount, loaded.lineData.floorPoints.Count, loaded._isClosed));
             Assert.Equal(new Color(0, 0, 1, 0.4f), loaded.lineData.LineColor);
             Assert.Equal(new Vector3(20, 5, 10), loaded.lineData.nodes[2].transform.position);
 
-            // The driver's scene loads the saved lines and spawns each renderer over the network, raised over the ground.
-            BackboneScene.Reset();
-            var installer = new GameObject("CL").AddComponent<CircuitLinesInstaller>();
-            scene = BackboneScene.Start(BackboneScene.ConfigWith("SimMode", "Simulation"), installer);
-            ((TellaDor.Services.GameObjectCreationService)scene.Resolve<TellaDor.Services.IGameObjectCreationService>()).Register(installer.settings.circuitLineRenderer.gameObject);
+            // The driving scene loads the exercise's lines and spawns each renderer over the network, raised over the ground.
+            scene = DrivingScene(catalogue, "CL1", new GameObject("CL").AddComponent<CircuitLinesInstaller>());
             lines = scene.Resolve<TrainingManagerEditorCircuitLinesManager>();
-            lines.Load(file);
             var shown = Assert.Single(UnityEngine.Object.FindObjectsOfType<CircuitLineRenderer>());
             var sim = shown._unityEngineLineRender;
             Assert.Equal(0.05f, sim.GetPosition(0).y, 3);
             Assert.Equal(("CircuitLineSim", new Color(0, 0, 1, 0.4f)), (sim.material.name, sim.material.color));
-            Assert.Contains(lines.Lines, l => l.networkId == shown.GetComponent<UnityEngine.Networking.NetworkIdentity>().netId);
+            Assert.Equal(shown.GetComponent<UnityEngine.Networking.NetworkIdentity>().netId, lines.Lines.Single().networkId);
+        }
+
+        // The editor in training-manager mode on the exercise of the catalogue file, loaded.
+        internal static SceneContext Editor(string catalogue, string exerciseId, params MonoInstaller[] installers)
+        {
+            BackboneScene.Reset();
+            var config = BackboneScene.ConfigWith("SimMode", "TrainingManager", "TrainingManager_ExercisesFile", catalogue, "TrainingManager_ExerciseId", exerciseId);
+            var scene = BackboneScene.Start(config, new MonoInstaller[] { new GameObject("G").AddComponent<TrainingManagerEditorGlobalInstaller>() }, installers);
+            EngineLoop.Run(0.1f);
+            return scene;
+        }
+
+        // The driving scene of the catalogue's exercise, as the menu opens it.
+        internal static SceneContext DrivingScene(string catalogue, string exerciseId, params MonoInstaller[] installers)
+        {
+            BackboneScene.Reset();
+            var scene = BackboneScene.Start(BackboneScene.ConfigWith("SimMode", "Simulation"), installers);
+            var exercise = (ExerciseConfiguration)scene.Resolve<IConfiguration>().DefaultExercise;
+            exercise.ExerciseTemplate = ExerciseTemplateDB.LoadExerciseTemplateFile(catalogue, true).GetTemplate(exerciseId);
+            scene.Resolve<TellaDor.Services.IContextService>().SetVariableValue<TellaDor.IExerciseConfiguration>(ContextParamKeys.PARAM_EXERCISE_CONFIGURATION, exercise);
+            EngineLoop.Run(0.1f);
+            return scene;
         }
     }
 }

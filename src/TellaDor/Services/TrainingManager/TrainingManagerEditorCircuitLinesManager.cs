@@ -1,25 +1,26 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Xml.Serialization;
 using RouteCreator;
 using UnityEngine;
 using Zenject;
 
 namespace TellaDor.Services.TrainingManager
 {
-    // The circuit lines of the editor: start one at a ground point, add nodes, close it, insert or delete nodes, colour it;
-    // the lines are saved and loaded as XML.
-    public class TrainingManagerEditorCircuitLinesManager : MonoBehaviour
+    // The circuit lines of the editor: start one at a ground point, add nodes, close it, insert or delete nodes, colour it.
+    // The lines are the exercise's (saved with it as XML): the edited one in the editor, the driven one in the driving scene.
+    public class TrainingManagerEditorCircuitLinesManager : MonoService, ISceneService
     {
         [Inject] CircuitLineController.Factory lineFactory;
         [Inject] DistanceToNextNodeCanvas.DistanceToNextNodeCanvasFactory canvasFactory;
         [Inject] DiContainer container;
+        [InjectOptional] ITrainingManagerEditorGlobalService editorGlobal;
         public int groundLayerMask = ~0;
         public TmCircuitLineNode _selectedNode { get; set; }
         public Dictionary<int, CircuitLineRenderer> _lineRenderers = new Dictionary<int, CircuitLineRenderer>();
         public Camera _cam;
-        public readonly List<CircuitLineController> Lines = new List<CircuitLineController>();
+        public List<CircuitLineController> Lines { get; private set; } = new List<CircuitLineController>();
+        public override event ServiceReady OnServiceReady;
+        public override event ServiceInitializationFailed OnServiceFailed { add { } remove { } }
         DistanceToNextNodeCanvas cursorCanvas;
         CircuitLineController editing;
 
@@ -87,26 +88,26 @@ namespace TellaDor.Services.TrainingManager
             if (_lineRenderers.TryGetValue(line.lineData.Id, out var r)) r._unityEngineLineRender.material.color = c;
         }
 
-        public void Save(string file)
+        // Rebuilds the exercise's saved lines: their nodes from the settings, their ground line from the saved points; each is
+        // drawn as its mode draws it (a clickable line in the editor, a networked raised line for the driver).
+        public void InitializeInScene(IExerciseConfiguration exerciseConfiguration)
         {
-            using (var w = File.Create(file)) new XmlSerializer(typeof(List<CircuitLineController>)).Serialize(w, Lines);
-        }
-
-        // Rebuilds the saved lines: their nodes from the settings, their ground line from the saved points.
-        public void Load(string file)
-        {
-            List<CircuitLineController> loaded;
-            using (var r = File.OpenRead(file)) loaded = (List<CircuitLineController>)new XmlSerializer(typeof(List<CircuitLineController>)).Deserialize(r);
-            foreach (var line in loaded)
+            var exercise = editorGlobal != null ? editorGlobal.Exercise : exerciseConfiguration?.ExerciseTemplate;
+            if (exercise != null) Lines = exercise.TrainingManagerExercise.CircuitLines;
+            foreach (var line in Lines)
             {
                 container.Inject(line);
                 line.Initialize();
                 line._isRouteSetFromSerialized = true;
                 line.EditionStatus = true;
                 foreach (var s in line.lineData.NodeSettings.ToList()) line.InitializeCircuitLineNode(s.NodePos, s.Id, line.lineData.Id, s);
-                Lines.Add(line);
                 line.EditionStatus = false;
             }
+            IsServiceReady = true;
+            OnServiceReady?.Invoke(this);
         }
+
+        public void FinalizeInScene() { }
+        public void OnExerciseEndInScene() { }
     }
 }
