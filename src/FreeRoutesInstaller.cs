@@ -46,6 +46,15 @@ public class FreeRoutesInstaller : JALTALORMonoInstaller
 
     public override void InstallBindings()
     {
+        // Missing art: each entity and the chase arrow is a blank placeholder, an entity known by its name.
+        var holder = new GameObject("FreeRoutePrefabs");
+        holder.SetActive(false);
+        foreach (var option in settings.characterOptions.Values) Placeholder(holder, option.Item1).AddComponent<TransformSync>();
+        if (settings.chaseArrowIndication == null)
+        {
+            settings.chaseArrowIndication = Placeholder(holder, "ChaseArrow");
+            settings.chaseArrowIndication.AddComponent<ChasedFreeRouteArrow>();
+        }
         Container.BindInstance(settings);
         if (!Container.HasBinding<TMRuntimeDialog>()) Container.Bind<TMRuntimeDialog>().AsSingle();
         Container.BindFactory<Vector3, FreeRouteController, FreeRouteController.FreeRouteFactory>();
@@ -54,6 +63,17 @@ public class FreeRoutesInstaller : JALTALORMonoInstaller
         // The editor's manager only in training-manager mode; elsewhere the routes are kept by the runtime manager.
         if (TellaDor.Configuration.SimMode.IsTrainingManagerMode())
             Container.BindInterfacesAndSelfTo<TrainingManagerEditorFreeRouteManager>().FromNewComponentOnNewGameObject().AsSingle();
-        else Container.Bind<FreeRouteRuntimeManager>().AsSingle();
+        else Container.BindInterfacesAndSelfTo<FreeRouteRuntimeManager>().AsSingle();
+    }
+
+    GameObject Placeholder(GameObject holder, string name)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(holder.transform);
+        go.AddComponent<MeshFilter>();
+        go.AddComponent<MeshRenderer>();
+        go.AddComponent<UnityEngine.Networking.NetworkIdentity>();
+        Container.BindInstance(go).WithId(TellaDor.Services.GameObjectCreationService.Entity);
+        return go;
     }
 }

@@ -174,13 +174,68 @@ namespace RouteCreator
         public class FreeRouteLineRendererFactory : Factory<FreeRouteLineRenderer> { }
     }
 
-    // The simulation-side keeper of the free routes: ground mask, parked entities and arrow-to-entity network ids.
-    public class FreeRouteRuntimeManager
+    // The driving scene's keeper of the free routes: it rebuilds the exercise's routes as saved (nodes, entity, followers, the
+    // arrow over a chased entity), plays them and moves them each frame; it keeps the ground mask, the pool of hidden
+    // entities and the arrow-to-entity network ids.
+    public class FreeRouteRuntimeManager : ISceneService, ITickable
     {
+        [Inject] DiContainer container;
         public int groundLayerMask = ~0;
-        public readonly List<Transform> disabledEntities = new List<Transform>();
+        Transform pool;
         public Dictionary<NetworkInstanceId, NetworkInstanceId> netIdsSync = new Dictionary<NetworkInstanceId, NetworkInstanceId>();
-        public void AddToDisabledEntitiesPool(Transform t) { t.gameObject.SetActive(false); disabledEntities.Add(t); }
+        public List<FreeRouteController> Routes { get; private set; } = new List<FreeRouteController>();
+
+        public string ServiceName => nameof(FreeRouteRuntimeManager);
+        public bool IsServiceReady { get; private set; }
+        public event ServiceReady OnServiceReady;
+        public event ServiceInitializationFailed OnServiceFailed { add { } remove { } }
+
+        public void InitializeInScene(TellaDor.IExerciseConfiguration exerciseConfiguration)
+        {
+            if (exerciseConfiguration?.ExerciseTemplate != null) Routes = exerciseConfiguration.ExerciseTemplate.TrainingManagerExercise.FreeRoutes;
+            foreach (var route in Routes)
+            {
+                container.Inject(route);
+                route.Initialize();
+                route.EditionStatus = true;
+                foreach (var s in route.routeData.nodeSettingsSerializable) route.InitializeFreeRouteNode(s.NodePos, s.Id, s.BelongingRouteId, s);
+                route.isRouteSetFromSerialized = true;
+                route.InstantiateByName(route.routeData.prefab);
+                route.EditionStatus = false;
+                route.SetCharacterInitPosAndRot();
+                if (route.routeData.extraEntities)
+                {
+                    route.extraChars = new FreeRouteCharacter[route.NumOfExtraEntitiesNeeded()];
+                    route.ExtraCharactersInstiate();
+                }
+                route.Play();
+                if (route.routeData.chased) route.SetChasedGizmosActive(true);
+            }
+            IsServiceReady = true;
+            OnServiceReady?.Invoke(this);
+        }
+
+        public void Tick()
+        {
+            foreach (var route in Routes)
+                if (route.IsPlaying) route.Update();
+                else if (route.extraCharsNeedUpdate) route.ExtraCharsOnrouteStopUpdate();
+        }
+
+        public void FinalizeInScene() { }
+        public void OnExerciseEndInScene() { }
+
+        // A hidden entity waits under the inactive pool; shown again, it is taken out of it (FreeRouteController.SetCharacterVisible).
+        public void AddToDisabledEntitiesPool(Transform t)
+        {
+            if (pool == null)
+            {
+                pool = new GameObject("FreeRouteHiddenEntities").transform;
+                pool.gameObject.SetActive(false);
+            }
+            t.SetParent(pool);
+        }
+
         public void SyncSpecificArrowHierarchyOnSpawn(NetworkInstanceId arrowId, NetworkInstanceId characterId) => netIdsSync[arrowId] = characterId;
     }
 

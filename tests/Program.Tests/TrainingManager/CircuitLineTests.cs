@@ -86,7 +86,9 @@ namespace Program.Tests
         {
             BackboneScene.Reset();
             var config = BackboneScene.ConfigWith("SimMode", "TrainingManager", "TrainingManager_ExercisesFile", catalogue, "TrainingManager_ExerciseId", exerciseId);
-            var scene = BackboneScene.Start(config, new MonoInstaller[] { new GameObject("G").AddComponent<TrainingManagerEditorGlobalInstaller>() }, installers);
+            var project = new GameObject("G");
+            var scene = BackboneScene.Start(config, new MonoInstaller[] { project.AddComponent<TrainingManagerEditorGlobalInstaller>(),
+                project.AddComponent<VehicleGlobalInstaller>(), project.AddComponent<VRInstaller>() }, installers);
             EngineLoop.Run(0.1f);
             return scene;
         }

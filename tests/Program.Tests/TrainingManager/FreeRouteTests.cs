@@ -13,27 +13,30 @@ using Zenject;
 
 namespace Program.Tests
 {
-    // The TM editor with free routes over a ground on the "P_Ground" layer and a pedestrian entity.
+    // The TM editor with free routes (and the driver's camera) over a ground on the "P_Ground" layer.
     public class FreeRouteTests : IDisposable
     {
         SceneContext scene;
         TrainingManagerEditorFreeRouteManager fr;
+        readonly string catalogue = Path.Combine(Path.GetTempPath(), "fr-" + Guid.NewGuid().ToString("N") + ".xml");
 
         public FreeRouteTests()
         {
-            BackboneScene.Reset();
             LayerMask.SetLayerName(8, "P_Ground");
+            OpenEditor();
             var ground = new GameObject("Ground");
             ground.layer = 8;
             var box = ground.AddComponent<BoxCollider>();
             box.center = new Vector3(0, -0.5f, 0);
             box.size = new Vector3(400, 1, 400);
-            var config = BackboneScene.ConfigWith("SimMode", "TrainingManager", "TrainingManager_ExerciseId", "FR1",
-                "TrainingManager_ExercisesFile", Path.Combine(Path.GetTempPath(), "fr-" + Guid.NewGuid().ToString("N") + ".xml"));
-            scene = BackboneScene.Start(config, new MonoInstaller[] { new GameObject("G").AddComponent<TrainingManagerEditorGlobalInstaller>() },
-                new GameObject("E").AddComponent<TrainingManagerEditorInstaller>(), new GameObject("F").AddComponent<FreeRoutesInstaller>());
-            EngineLoop.Run(0.1f);
-            ((GameObjectCreationService)scene.Resolve<IGameObjectCreationService>()).Register(new GameObject("NPC_Pedestrian_PF"));
+        }
+
+        static T Make<T>() where T : MonoInstaller => new GameObject(typeof(T).Name).AddComponent<T>();
+
+        void OpenEditor()
+        {
+            scene = CircuitLineTests.Editor(catalogue, "FR1", Make<VehicleInstaller>(), Make<EnvironmentInstaller>(), Make<CamerasInstaller>(),
+                Make<TrainingManagerEditorInstaller>(), Make<FreeRoutesInstaller>());
             fr = scene.Resolve<TrainingManagerEditorFreeRouteManager>();
         }
 
@@ -100,6 +103,36 @@ namespace Program.Tests
             Assert.Empty(fr._freeRoutes);
             EngineLoop.Step();
             Assert.True(body == null && followers.All(f => f == null));
+        }
+
+        [Fact]
+        public void SavedRouteIsRebuiltInTheEditorAndPlayedWithItsArrowInTheDrivingScene()
+        {
+            var route = Route(Vector3.zero, new Vector3(20, 0, 0));
+            fr.CreateFreeRouteNodeOnClick = false;
+            fr._selectedNode = route.routeData.nodes[0];
+            fr.SetForceSpeedBool(route, true);
+            fr.SetForcedSpeed(route, 5f);
+            fr.SetChased(route, true);
+            var start = route.character.transform.position;
+            ProjectContext.Instance.Resolve<ITrainingManagerEditorGlobalService>().SaveExercise();
+
+            OpenEditor();
+            var reopened = Assert.Single(fr._freeRoutes);
+            Assert.Equal((2, true), (reopened.routeData.nodes.NodeCount, reopened.isClosed));
+            Assert.Equal(start, reopened.character.transform.position);
+
+            scene = CircuitLineTests.DrivingScene(catalogue, "FR1", Make<FreeRoutesInstaller>());
+            var runtime = scene.Resolve<FreeRouteRuntimeManager>();
+            var driven = Assert.Single(runtime.Routes);
+            EngineLoop.Run(1f, 0.05f);
+            var body = driven.character.transform;
+            Assert.True(driven.IsPlaying && body.gameObject.activeInHierarchy);
+            Assert.InRange(body.position.x, 3f, 7f);
+            var arrow = body.GetComponentInChildren<ChasedFreeRouteArrow>();
+            Assert.Equal(driven.character.netId, runtime.netIdsSync[arrow.netId]);
+            EngineLoop.Run(4f, 0.05f);
+            Assert.Equal((false, 20f), (driven.IsPlaying, body.position.x));
         }
 
         [Fact]

@@ -17,6 +17,7 @@ namespace TellaDor.Services.TrainingManager
     {
         [Inject] ItemCreatorManager itemCreator;
         [Inject(Optional = true)] RouteCreatorManager routeCreator;
+        [Inject(Optional = true)] TrainingManagerEditorFreeRouteManager freeRoutes;
 
         public override string ServiceName => "TrainingManagerEditorSceneService";
         public override event ServiceReady OnServiceReady;
@@ -30,6 +31,7 @@ namespace TellaDor.Services.TrainingManager
         {
             itemCreator.Restore();
             routeCreator?.InitializeInScene();
+            freeRoutes?.InitializeInScene();
             IsServiceReady = true;
             OnServiceReady?.Invoke(this);
         }
