@@ -6,8 +6,9 @@ using UnityEngine;
 using VehicleFactory;
 using Zenject;
 
-// Scene context (training-manager editor): free routes — the manager, routes, nodes, drawn lines, the confirm dialog and
-// the entity choices (option id -> prefab name and kind), default route settings and the random vehicle lists.
+// Scene context: free routes — the manager (the editor's, or the driving scene's runtime manager), routes, nodes, drawn
+// lines, the confirm dialog and the entity choices (option id -> prefab name and kind), default route settings and the
+// random vehicle lists.
 public class FreeRoutesInstaller : JALTALORMonoInstaller
 {
     [Serializable]

@@ -5,7 +5,6 @@ using System.Xml;
 using MojoSharp.Parseator.Report;
 using RouteCreator;
 using TellaDor.Configuration;
-using TellaDor.Services;
 using TellaDor.Services.TrainingManager;
 using UnityEngine;
 using Xunit;
