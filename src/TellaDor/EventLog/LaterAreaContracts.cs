@@ -2,9 +2,8 @@ using System;
 using TellaDor.Services.EnvironmentService;
 using UnityEngine;
 
-// Contracts that EventHistoryLogger and its factories name, whose services belong to later areas (traffic, environment,
-// passengers, deformable terrains). Written by the infractions issue with only the members those callers use; the
-// areas that implement the services own them and extend them.
+// Contracts that EventHistoryLogger and its factories name: the traffic, environment, passengers and deformable-terrain
+// services.
 namespace TellaDor.Services
 {
     public enum TVehicleType { car, emergency }

@@ -8,7 +8,6 @@ namespace TellaDor.Services.PhysicEnvironmentService
 
 namespace TellaDor.Services
 {
-    // Written by the vehicle issue for VehicleEventLogFactory; the environment issue owns and extends it.
     public interface IPhysicEnvironmentService
     {
         WindDirection WindDirection { get; }
