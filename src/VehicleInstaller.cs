@@ -3,14 +3,22 @@ using TellaDor.Configuration;
 using TellaDor.Services;
 using TellaDor.Services.Telemetry;
 using TellaDor.Vehicles;
+using TellaDor.Signals;
 using VehicleFactory;
+using Zenject;
 
-// Scene context: the user's vehicle (service, factory, spawner, spawn points), the exercise clock and, in replay
-// mode, the replay frame counter.
+// Scene context: the user's vehicle (service, factory, spawner, spawn points, its spawn and zone signals), the exercise
+// clock and, in replay mode, the replay frame counter.
 public class VehicleInstaller : JALTALORMonoInstaller
 {
     public override void InstallBindings()
     {
+        if (!Container.HasBinding<SignalBus>()) SignalBusInstaller.Install(Container);
+        Container.DeclareSignal<StartSpawnSignal>();
+        Container.DeclareSignal<EndSpawnSignal>();
+        Container.DeclareSignal<SpawnRequestedSignalByTransform>();
+        Container.DeclareSignal<SpawnRequestedSignalByVectorQuaternion>();
+        Container.DeclareSignal<VehicleEnterInZone>();
         Container.BindInterfacesTo<SpawnPointService>().AsSingle();
         Container.BindInterfacesTo<VehicleFactoryService>().AsSingle();
         Container.BindInterfacesTo<VehicleSpawnerService>().FromNewComponentOnNewGameObject().AsSingle();

@@ -8,21 +8,16 @@ namespace Program.Tests
 {
     public class SignalsTests
     {
+        public SignalsTests() => BackboneScene.Reset();
+
+        // The signals are declared by the installers that own them: the scene's base installer (GUI control), the vehicle
+        // installer (spawn, zone) and the telemetry installer (replay).
         [Fact]
         public void SignalsCarryTheirPayloadToSubscribers()
         {
-            var container = new DiContainer();
-            SignalBusInstaller.Install(container);
-            container.DeclareSignal<EndSpawnSignal>();
-            container.DeclareSignal<StartSpawnSignal>();
-            container.DeclareSignal<ErrorGUIControlSignal>();
-            container.DeclareSignal<ExitGUIControlSignal>();
-            container.DeclareSignal<PauseReplaySignal>();
-            container.DeclareSignal<PlayReplaySignal>();
-            container.DeclareSignal<SpawnRequestedSignalByTransform>();
-            container.DeclareSignal<SpawnRequestedSignalByVectorQuaternion>();
-            container.DeclareSignal<VehicleEnterInZone>();
-            var bus = container.Resolve<SignalBus>();
+            var scene = BackboneScene.Start(null, new MonoInstaller[] { new GameObject("G").AddComponent<VehicleGlobalInstaller>() },
+                new GameObject("V").AddComponent<VehicleInstaller>(), new GameObject("T").AddComponent<TelemetryInstaller>());
+            var bus = scene.Resolve<SignalBus>();
             var got = new List<object>();
             bus.Subscribe<EndSpawnSignal>(s => got.Add(s));
             bus.Subscribe<StartSpawnSignal>(s => got.Add(s));
