@@ -3,7 +3,7 @@ using TellaDor.Services.TrainingManager;
 using UnityEngine;
 using Zenject;
 
-// Project context, training-manager mode: the edited exercise and its item managers; always the instructor-vehicle options.
+// Project context: the training manager's exercise and its item managers, and the instructor-vehicle options.
 public class TrainingManagerEditorGlobalInstaller : JALTALORMonoInstaller
 {
     public override void InstallBindings()
@@ -12,7 +12,7 @@ public class TrainingManagerEditorGlobalInstaller : JALTALORMonoInstaller
         string Value(string key, string fallback) => c?.GetValue(key) ?? fallback;
         Container.Bind<IConfigInstructor>().FromInstance(new ConfigInstructor(Value("Instructor_Vehicle", "Truck"),
             Value("Instructor_Transmission", "MANUAL"), Value("Instructor_Billboard", "NONE")));
-        if (SimMode.IsTrainingManagerMode()) Container.BindInterfacesAndSelfTo<TrainingManagerEditorGlobalService>().AsSingle();
+        Container.BindInterfacesAndSelfTo<TrainingManagerEditorGlobalService>().AsSingle();
     }
 }
 

@@ -1,15 +1,7 @@
-// Interfaces that the context actions name and whose services belong to later areas.
+// Namespaces and an interface that the program's files name.
 namespace TellaDor.Services.Interop
 {
     public interface IInterOpResult { }
-}
-
-namespace TellaDor.Services.TrainingManager
-{
-    public interface ITrainingManagerGlobalService
-    {
-        void Clear();
-    }
 }
 
 namespace TellaDor.Util { }

@@ -53,12 +53,6 @@ namespace Program.Tests
             Assert.True(standard.gameObject.activeSelf);
         }
 
-        class TrainingManagerProbe : ITrainingManagerGlobalService
-        {
-            public int Cleared;
-            public void Clear() => Cleared++;
-        }
-
         static PlayMakerFSM Fsm(params FsmStateAction[] actions)
         {
             var fsm = new GameObject("fsm").AddComponent<PlayMakerFSM>();
@@ -129,9 +123,12 @@ namespace Program.Tests
         [Fact]
         public void ClearingActionsKeepOrDropWhatTheyShould()
         {
-            var scene = BackboneScene.Start(BackboneScene.ConfigWith("AuthenticationType", "EMAIL"));
-            var tm = new TrainingManagerProbe();
-            scene.Container.Bind<ITrainingManagerGlobalService>().FromInstance(tm);
+            var scene = BackboneScene.Start(BackboneScene.ConfigWith("AuthenticationType", "EMAIL"),
+                new MonoInstaller[] { new GameObject("TM").AddComponent<TrainingManagerEditorGlobalInstaller>() }, new MonoInstaller[0]);
+            EngineLoop.Step();
+            var tm = scene.Resolve<TrainingManagerEditorGlobalService>();
+            tm.Exercise.Name = "edited";
+            tm.AddScriptToRemove("route_1.mojo");
             var context = scene.Resolve<IContextService>();
             context.SetVariableValue("SessionID", "S1");
             context.SetVariableValue("ExerciseType", true);
@@ -147,7 +144,8 @@ namespace Program.Tests
             EngineLoop.Step();
 
             Assert.True(fsm.Finished);
-            Assert.Equal(1, tm.Cleared);
+            Assert.Equal("TM_1", tm.Exercise.Name);
+            Assert.Empty(tm.ScriptsToRemove);
             Assert.Equal(0, stats.Count);
             Assert.Null(context.CurrentExerciseStatistics);
             Assert.Null(context.ExerciseInfractions);

@@ -5,6 +5,11 @@ using UnityEngine;
 
 namespace TellaDor.Services.TrainingManager
 {
+    public interface ITrainingManagerGlobalService
+    {
+        void Clear();
+    }
+
     public interface ITrainingManagerEditorGlobalService
     {
         ExerciseTemplate Exercise { get; }
@@ -16,8 +21,9 @@ namespace TellaDor.Services.TrainingManager
         void SaveExercise();
     }
 
-    // The exercise being edited in the training manager, taken from the exercise catalogue file (plain XML) and saved back to it.
-    public partial class TrainingManagerEditorGlobalService : IGlobalService, ITrainingManagerEditorGlobalService
+    // The training manager's exercise (the one edited in training-manager mode), taken from the exercise catalogue file (plain
+    // XML) and saved back to it.
+    public partial class TrainingManagerEditorGlobalService : IGlobalService, ITrainingManagerEditorGlobalService, ITrainingManagerGlobalService
     {
         readonly IConfiguration configuration;
         ExerciseTemplateDB catalogue;
@@ -48,21 +54,33 @@ namespace TellaDor.Services.TrainingManager
 
         public void GlobalInitialization()
         {
-            catalogueFile = Path.Combine(Application.streamingAssetsPath, configuration.GetValue("TrainingManager_ExercisesFile") ?? "TrainingManager/Exercises.xml");
-            string id = configuration.GetValue("TrainingManager_ExerciseId") ?? "TM_1";
             try
             {
-                catalogue = File.Exists(catalogueFile) ? ExerciseTemplateDB.LoadExerciseTemplateFile(catalogueFile, true) : new ExerciseTemplateDB();
+                Load();
             }
             catch (System.Exception e)
             {
                 OnServiceFailed?.Invoke(this, FatalErrors.InstallationError, ErrorSeverity.Critical, "Exercise catalogue unreadable: " + e.Message);
                 return;
             }
-            Exercise = catalogue.GetTemplate(id);
-            if (Exercise == null) catalogue.AddTemplate(Exercise = new ExerciseTemplate { Id = id, Name = id });
             IsServiceReady = true;
             OnServiceReady?.Invoke(this);
+        }
+
+        void Load()
+        {
+            catalogueFile = Path.Combine(Application.streamingAssetsPath, configuration.GetValue("TrainingManager_ExercisesFile") ?? "TrainingManager/Exercises.xml");
+            string id = configuration.GetValue("TrainingManager_ExerciseId") ?? "TM_1";
+            catalogue = File.Exists(catalogueFile) ? ExerciseTemplateDB.LoadExerciseTemplateFile(catalogueFile, true) : new ExerciseTemplateDB();
+            Exercise = catalogue.GetTemplate(id);
+            if (Exercise == null) catalogue.AddTemplate(Exercise = new ExerciseTemplate { Id = id, Name = id });
+        }
+
+        // The exercise is left: its unsaved edits go (it is read again from the catalogue) with the script removals they queued.
+        public void Clear()
+        {
+            ScriptsToRemove.Clear();
+            Load();
         }
 
         public void SaveExercise()
