@@ -99,7 +99,8 @@ namespace Perception
         VehiclePerception Perception { get; }
     }
 
-    // Puts the perception on the user's vehicle once it is ready (then reports ready) and finalizes it with the scene.
+    // Puts the perception on the user's vehicle once it is ready (then reports ready; failed if the vehicle failed) and finalizes
+    // it with the scene.
     public class PerceptionService : IPerceptionService
     {
         [Inject] IVehicleService vehicles;
@@ -110,7 +111,8 @@ namespace Perception
         public event ServiceReady OnServiceReady;
         public event ServiceInitializationFailed OnServiceFailed;
 
-        public void InitializeInScene(IExerciseConfiguration exerciseConfiguration) => vehicles.SubscribeVehicleReady(OnVehicleReady);
+        public void InitializeInScene(IExerciseConfiguration exerciseConfiguration) =>
+            vehicles.SubscribeVehicleReady(OnVehicleReady, reason => OnServiceFailed?.Invoke(this, FatalErrors.InstallationError, ErrorSeverity.Critical, "No vehicle: " + reason));
 
         void OnVehicleReady()
         {

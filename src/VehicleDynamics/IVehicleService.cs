@@ -14,7 +14,8 @@ namespace VehicleDynamics
         VehicleStaticInfo StaticInfo { get; }
         bool IsSpawning { get; }
         event Action OnCompletedSpawn;
-        void SubscribeVehicleReady(Action onReady);
+        // onReady once the vehicle is ready; onFailed with the reason if the vehicle service failed.
+        void SubscribeVehicleReady(Action onReady, Action<string> onFailed = null);
     }
 
     public interface IUserVehicle

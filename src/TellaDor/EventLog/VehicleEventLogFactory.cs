@@ -21,6 +21,7 @@ namespace TellaDor.EventLog
 		private ILocalizationService localization;
 		private IInfractionService infractionService;
 		private IFuelTank fuelTank;
+		private IBreakdownController breakdownController;
 		private ExerciseTimeManager _jaltalorTimeManager;
 
 		public VehicleEventLogFactory(ILocalizationService localization, IVehicleService vehicleService, ExerciseTimeManager jaltalorTimeManager, IPhysicEnvironmentService physicEnvironment)
@@ -49,7 +50,8 @@ namespace TellaDor.EventLog
 			}
 			// MainVehicle must already be available here, since Init runs from the constructor and
 			// dereferences it without a null check.
-			vehicleService.MainVehicle.BreakdownController.OnRepairedAll += OnRepairedAll;
+			breakdownController = vehicleService.MainVehicle.BreakdownController;
+			breakdownController.OnRepairedAll += OnRepairedAll;
 
 			vehicleService.OnCompletedSpawn += OnCompletedSpawn;
 
@@ -79,7 +81,7 @@ namespace TellaDor.EventLog
 			{
 				fuelTank.OnReserve -= OnReserve;
 			}
-			vehicleService.MainVehicle.BreakdownController.OnRepairedAll -= OnRepairedAll;
+			breakdownController.OnRepairedAll -= OnRepairedAll;
 		}
 
 		private void OnChangeWindDirection(WindDirection direction)

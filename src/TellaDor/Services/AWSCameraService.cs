@@ -494,8 +494,8 @@ namespace TellaDor.Services {
         /// throws until InitializeInScene runs again.
         /// </summary>
         public virtual void FinalizeInScene() {
-            behaviourByType.Clear();
-            settingsByType.Clear();
+            behaviourByType?.Clear();
+            settingsByType?.Clear();
 
             behaviourByType = null;
             settingsByType = null;

@@ -13,7 +13,8 @@ namespace TellaDor.Vehicles
     // The user's vehicle for the exercise: on scene start it looks up the chosen vehicle in the database (explicit
     // MenuKey, else the exercise's or the context's VEHICLE_TYPE, else the configuration's VehicleMenuKey, else the
     // first one),
-    // has the spawner build it at the default spawn point, and reports ready once it exists.
+    // has the spawner build it at the default spawn point, and reports ready once it exists (or failed, to the services
+    // waiting for it too, when the database lacks it).
     public class VehicleService : IVehicleService
     {
         public const string ContextKey = "VEHICLE_TYPE", ConfigurationKey = "VehicleMenuKey";
@@ -26,6 +27,8 @@ namespace TellaDor.Vehicles
 
         IUserVehicle[] vehicles = new IUserVehicle[0];
         readonly List<Action> readyCallbacks = new List<Action>();
+        readonly List<Action<string>> failedCallbacks = new List<Action<string>>();
+        string failure;
 
         public string MenuKey { get; set; }
         public string ServiceName => nameof(VehicleService);
@@ -46,7 +49,10 @@ namespace TellaDor.Vehicles
             StaticInfo = key != null ? database.GetByMenuKey(key) : database.Vehicles.FirstOrDefault();
             if (StaticInfo == null)
             {
-                OnServiceFailed?.Invoke(this, FatalErrors.InstallationError, ErrorSeverity.Critical, $"Vehicle '{key}' is not in the vehicle database");
+                failure = $"Vehicle '{key}' is not in the vehicle database";
+                OnServiceFailed?.Invoke(this, FatalErrors.InstallationError, ErrorSeverity.Critical, failure);
+                foreach (var callback in failedCallbacks.ToList()) callback(failure);
+                failedCallbacks.Clear();
                 return;
             }
             spawner.OnSpawned += OnSpawned;
@@ -75,14 +81,20 @@ namespace TellaDor.Vehicles
                 OnServiceReady?.Invoke(this);
                 foreach (var callback in readyCallbacks.ToList()) callback();
                 readyCallbacks.Clear();
+                failedCallbacks.Clear();
             }
             OnCompletedSpawn?.Invoke();
         }
 
-        public void SubscribeVehicleReady(Action onReady)
+        public void SubscribeVehicleReady(Action onReady, Action<string> onFailed = null)
         {
             if (IsServiceReady) onReady();
-            else readyCallbacks.Add(onReady);
+            else if (failure != null) onFailed?.Invoke(failure);
+            else
+            {
+                readyCallbacks.Add(onReady);
+                if (onFailed != null) failedCallbacks.Add(onFailed);
+            }
         }
 
         public void FinalizeInScene()

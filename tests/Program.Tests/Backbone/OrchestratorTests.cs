@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using TellaDor;
 using TellaDor.EventLog;
@@ -76,6 +77,37 @@ namespace Program.Tests
             Assert.Equal(1, slow.Finalized);
         }
     
+        static T Make<T>() where T : MonoInstaller => new GameObject(typeof(T).Name).AddComponent<T>();
+
+        // The configuration's exercise names the vehicle. Without it in the database, the services that need it fail with the
+        // vehicle service and the load completes with the failures; ending the scene (FinalizeScene, then the context goes)
+        // logs no error either way.
+        [Theory]
+        [InlineData("FORKLIFT", new string[0])]
+        [InlineData("SUBMARINE", new[] { "VehicleService", "TelemetryService", "PerceptionService", "AWSCameraService" })]
+        public void TheLoadCompletesWithTheFailedVehicleAndItsDependentsAndTheSceneEndsCleanly(string vehicle, string[] failed)
+        {
+            var config = BackboneScene.ConfigWith();
+            File.WriteAllText(config, File.ReadAllText(config).Replace(">FORKLIFT<", ">" + vehicle + "<"));
+            var scene = BackboneScene.Start(config, new MonoInstaller[] { Make<VehicleGlobalInstaller>(), Make<VRInstaller>() }, Make<VehicleInstaller>(),
+                Make<TelemetryInstaller>(), Make<PerceptionInstaller>(), Make<EnvironmentInstaller>(), Make<InfractionsInstaller>(), Make<CamerasInstaller>());
+            var orchestrator = scene.Resolve<Orchestrator>();
+            EngineLoop.Run(0.2f);
+            Assert.True(orchestrator.IsLoadComplete);
+            Assert.Equal(failed, orchestrator.Loader.Failed.Select(s => s.ServiceName));
+
+            var errors = new List<string>();
+            Application.LogCallback onLog = (message, _, type) => { if (type != LogType.Log && type != LogType.Warning) errors.Add(message); };
+            Application.logMessageReceived += onLog;
+            try
+            {
+                orchestrator.FinalizeScene();
+                scene.Dispose();
+            }
+            finally { Application.logMessageReceived -= onLog; }
+            Assert.Empty(errors);
+        }
+
         [Fact]
         public void OrchestratorEventFactoryLogsTheInitialEventOnLoadComplete()
         {

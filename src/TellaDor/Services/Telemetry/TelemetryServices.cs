@@ -65,7 +65,7 @@ namespace TellaDor.Services.Telemetry
                 vehicleBase = vehicleService.MainVehicle.GetComponentInVehicle<VehicleBase>();
                 IsServiceReady = true;
                 OnServiceReady?.Invoke(this);
-            });
+            }, reason => OnServiceFailed?.Invoke(this, FatalErrors.InstallationError, ErrorSeverity.Critical, "No vehicle: " + reason));
         }
 
         public void FinalizeInScene()
