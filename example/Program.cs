@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.IO;
 using UnityEngine;
 using Zenject;
 
@@ -11,6 +12,7 @@ public static class Start
     {
         float seconds = args.Length > 0 ? float.Parse(args[0], CultureInfo.InvariantCulture) : 5f;
         Application.SetDataRoot(AppContext.BaseDirectory);
+        Directory.SetCurrentDirectory(AppContext.BaseDirectory); // the player runs in its own folder
         EngineLoop.Reset();
 
         var project = new GameObject("ProjectContext");
@@ -38,11 +40,14 @@ public static class Start
         scene.AddComponent<VRSceneInstaller>();
         scene.AddComponent<TrainingManagerInstaller>();
         scene.AddComponent<TrainingManagerEditorInstaller>(); scene.AddComponent<CircuitLinesInstaller>(); scene.AddComponent<FreeRoutesInstaller>();
-        SceneContext.Create(scene.GetComponents<MonoInstaller>()).Run();
+        var sceneContext = SceneContext.Create(scene.GetComponents<MonoInstaller>()).Run();
 
         Debug.Log($"Running the frame loop for {seconds.ToString(CultureInfo.InvariantCulture)} s");
         EngineLoop.Run(seconds);
         Debug.Log($"Stopped at frame {Time.frameCount}, t={Time.time:F2} s");
+        // Quitting: the engine ends the scene's context, then the project's.
+        sceneContext.Dispose();
+        ProjectContext.Reset();
         return 0;
     }
 }

@@ -24,7 +24,7 @@ namespace Program.Tests
             }
             Assert.Contains("Running the frame loop for 1 s", output.ToString());
             Assert.Contains("Stopped at frame 50", output.ToString());
-            Assert.Matches(@"VehicleService ready[\s\S]*load complete: \d+ services ready, 0 failed", output.ToString());
+            Assert.Matches(@"VehicleService ready[\s\S]*load complete: \d+ services ready, 0 failed[\s\S]*Stopped at[\s\S]*finalizing scene", output.ToString());
         }
     }
 }
