@@ -6,8 +6,9 @@ using UnityEngine;
 
 namespace TellaDor.Log
 {
-    // Installs the program's log handler: the file log (Log_ToFile) or the tag formatter. At the end the file log is moved to
-    // Temp/<HWID>_*.smklog, the HWID taken from the context (Simulator_HWID), else the configuration, else the machine name.
+    // Installs the program's log handler: the file log (Log_ToFile) or the tag formatter, and makes the Temp folder beside the
+    // data folder, where the program saves its files. At the end the file log is moved to Temp/<HWID>_*.smklog, the HWID taken
+    // from the context (Simulator_HWID), else the configuration, else the machine name.
     public class LogService : IGlobalService, IDisposable
     {
         readonly IConfiguration configuration;
@@ -34,6 +35,7 @@ namespace TellaDor.Log
             previous = Debug.unityLogger.logHandler;
             configuration.TryGetValue("Log_ToFile", out bool toFile);
             Handler = toFile ? new FileLogHandler { HWID = HWID } : new MyLogHandler();
+            Directory.CreateDirectory(Application.dataPath + "/../Temp");
             Debug.Log(toFile ? "[Log] logging to " + FileLogHandler.TempLogPath() : "[Log] logging to the console");
             IsServiceReady = true;
             OnServiceReady?.Invoke(this);
@@ -45,7 +47,6 @@ namespace TellaDor.Log
             if (Handler is FileLogHandler file)
             {
                 file.HWID = HWID;
-                Directory.CreateDirectory("Temp");
                 file.Close();
             }
             Debug.unityLogger.logHandler = previous;

@@ -56,11 +56,12 @@ namespace Program.Tests
             Directory.CreateDirectory(dir);
             var cwd = Directory.GetCurrentDirectory();
             var config = BackboneScene.ConfigWith("Log_ToFile", "true", "Simulator_HWID", "PC1");
-            var data = Application.persistentDataPath;
+            var (persistent, data) = (Application.persistentDataPath, Application.dataPath);
             Directory.SetCurrentDirectory(dir);
             try
             {
                 Application.persistentDataPath = dir;
+                Application.dataPath = dir + "/Data";
                 BackboneScene.Start(config);
                 Debug.LogWarning("hello");
                 Assert.Single(Directory.GetFiles(Path.Combine(dir, "logs"), "simuplatform_*.tmplog"));
@@ -72,7 +73,7 @@ namespace Program.Tests
             finally
             {
                 Directory.SetCurrentDirectory(cwd);
-                Application.persistentDataPath = data;
+                (Application.persistentDataPath, Application.dataPath) = (persistent, data);
             }
         }
 

@@ -23,11 +23,12 @@ namespace Program.Tests
         readonly string root = Path.Combine(Path.GetTempPath(), "vr-" + Guid.NewGuid().ToString("N"));
         readonly string dataPath = Application.dataPath;
         string Temp(string file) => Path.Combine(root, "Temp", file);
+        // A file that an earlier session left in Temp.
+        string Earlier(string file) => Path.Combine(Directory.CreateDirectory(Path.Combine(root, "Temp")).FullName, file);
 
         public VRTests()
         {
             BackboneScene.Reset();
-            Directory.CreateDirectory(Path.Combine(root, "Temp"));
             Application.dataPath = root + "/Data";
         }
 
@@ -123,7 +124,7 @@ namespace Program.Tests
         [Fact]
         public void SceneVRServicePlacesTheLeapRigLoadsTheVehicleCalibrationAndWaitsForTheRecenterPopup()
         {
-            File.WriteAllLines(Temp("FORKLIFT_calibration.vrc"), new[] { "0;1;2;3;0;90;0" });
+            File.WriteAllLines(Earlier("FORKLIFT_calibration.vrc"), new[] { "0;1;2;3;0;90;0" });
             var (scene, cams) = Start("Configuration_Uses_VR", "1", "Configuration_Uses_LeapMotion", "1", "Configuration_Autocalibrate_VR", "1");
             EngineLoop.Run(1f);
             var camera = cams.MainCamera;
@@ -160,7 +161,7 @@ namespace Program.Tests
         [Fact]
         public void InGameCalibrationDragsThePieceHonouringLocksSavesOnReleaseAndTogglesRestorePoints()
         {
-            File.WriteAllLines(Temp("FORKLIFT_calibration.vrc"), new[] { "0;0;1;0;0;0;0" });
+            File.WriteAllLines(Earlier("FORKLIFT_calibration.vrc"), new[] { "0;0;1;0;0;0;0" });
             var (scene, _) = Start("Configuration_Uses_VR", "1");
             EngineLoop.Run(1f);
             var (wheel, controller, device) = Cockpit(scene);
