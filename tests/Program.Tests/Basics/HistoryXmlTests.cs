@@ -8,10 +8,7 @@ namespace Program.Tests
 {
     public class HistoryXmlTests
     {
-        class Words : ILocalizationService
-        {
-            public string Get(string key) => key == "INF_FORKS" ? "Driving with raised forks" : key;
-        }
+        public HistoryXmlTests() => BackboneScene.Reset();
 
         static string Xml<T>(T entry)
         {
@@ -35,8 +32,8 @@ namespace Program.Tests
         [Fact]
         public void InfractionEntriesFormatAndSerializeByCategory()
         {
-            var data = new InfractionEventData { Id = 5, Time = 3725, Category = InfractionCategory.INFRACTION_SECURITY, Count = 2, LocutionKey = "INF_FORKS" };
-            var security = new SecurityHistoryLog(data, new Words());
+            var data = new InfractionEventData { Id = 5, Time = 3725, Category = InfractionCategory.INFRACTION_SECURITY, Count = 2, LocutionKey = "infraction_driving_fork_raised" };
+            var security = new SecurityHistoryLog(data, BackboneScene.Start(null).Resolve<ILocalizationService>());
             Assert.Equal("005", security.InfractionErrorId);
             Assert.Equal("02:05", security.InfractionTime);
             Assert.Equal("INFRACTION_SECURITY", security.InfractionErrorCategory);
@@ -45,7 +42,7 @@ namespace Program.Tests
             var xml = Xml(security);
             Assert.Contains("<SECURITY_ERROR_ID>005</SECURITY_ERROR_ID>", xml);
             Assert.Contains("<SECURITY_ERROR_TIME>02:05</SECURITY_ERROR_TIME>", xml);
-            Assert.Contains("<SECURITY_ERROR_BODY>Driving with raised forks</SECURITY_ERROR_BODY>", xml);
+            Assert.Contains("<SECURITY_ERROR_BODY>Driving with the forks raised</SECURITY_ERROR_BODY>", xml);
             Assert.DoesNotContain("INFRACTION_SECURITY", xml);
 
             var efficiency = Xml(new EfficiencyHistoryLog(data));
