@@ -100,7 +100,8 @@ namespace Perception
         VehiclePerception Perception { get; }
     }
 
-    // Puts the perception on the user's vehicle once it is ready (then reports ready) and finalizes it with the scene.
+    // Puts the perception on the user's vehicle once it is ready (then reports ready; failed if the vehicle failed) and finalizes
+    // it with the scene.
     public class PerceptionService : IPerceptionService
     {
         [Inject] IVehicleService vehicles;
@@ -111,7 +112,8 @@ namespace Perception
         public event ServiceReady OnServiceReady;
         public event ServiceInitializationFailed OnServiceFailed;
 
-        public void InitializeInScene(IExerciseConfiguration exerciseConfiguration) => vehicles.SubscribeVehicleReady(OnVehicleReady);
+        public void InitializeInScene(IExerciseConfiguration exerciseConfiguration) =>
+            vehicles.SubscribeVehicleReady(OnVehicleReady, reason => OnServiceFailed?.Invoke(this, FatalErrors.InstallationError, ErrorSeverity.Critical, "No vehicle: " + reason));
 
         void OnVehicleReady()
         {
