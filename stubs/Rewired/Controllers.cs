@@ -33,6 +33,12 @@ namespace Rewired
         public override float GetElementValue(int index) => Input.GetKey((KeyCode)index) ? 1f : 0f;
     }
 
+    // The mouse's axes (element 0 horizontal, 1 vertical) are the engine's mouse movement.
+    public class Mouse : Controller
+    {
+        public override float GetElementValue(int index) => index < 2 ? Input.GetAxis(index == 0 ? "Mouse X" : "Mouse Y") : 0f;
+    }
+
     public class Joystick : Controller { }
 
     // A controller whose elements the program writes itself, usually from ReInput.InputSourceUpdateEvent.

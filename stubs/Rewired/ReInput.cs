@@ -88,7 +88,7 @@ namespace Rewired
                     id = (int)a.Attribute("id"), name = (string)a.Attribute("name"), categoryId = (int?)a.Attribute("category") ?? 0,
                     type = (string)a.Attribute("type") == "Axis" ? InputActionType.Axis : InputActionType.Button
                 });
-            var keyboard = controllers.Add(new Keyboard(), "Keyboard", ControllerType.Keyboard);
+            var devices = new Controller[] { controllers.Add(new Keyboard(), "Keyboard", ControllerType.Keyboard), controllers.Add(new Mouse(), "Mouse", ControllerType.Mouse) };
             foreach (var c in root.Elements("CustomController")) controllers.Add(new CustomController(), (string)c.Attribute("name"), ControllerType.Custom);
             foreach (var pe in root.Elements("Player"))
             {
@@ -110,7 +110,8 @@ namespace Rewired
                         });
                     p.controllers.maps.list.Add(m);
                 }
-                if (p.controllers.maps.list.Any(m => m.Fits(keyboard))) p.controllers.Add(keyboard);
+                foreach (var device in devices)
+                    if (p.controllers.maps.list.Any(m => m.Fits(device))) p.controllers.Add(device);
             }
             foreach (var c in root.Elements("CustomController"))
                 players.GetPlayer((string)c.Attribute("player"))?.controllers.Add(controllers.GetCustomController((string)c.Attribute("name")));

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): legacy Input; keys are pressed and released with Input.SetKey and the mouse position
-// is set directly (no device); no mouse button is ever released.
+// is set directly (no device), its change being the mouse movement; no mouse button is ever released.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -18,11 +18,30 @@ namespace UnityEngine
     {
         // key -> (held, frame of the last change)
         static readonly Dictionary<KeyCode, (bool down, int frame)> keys = new Dictionary<KeyCode, (bool, int)>();
-        static Vector3 s_Mouse;
+        static Vector3 s_Mouse, s_Moved;
+        static int s_MovedFrame = -1;
 
-        static Input() { EngineLoop.ResetHook += () => { keys.Clear(); s_Mouse = Vector3.zero; }; }
+        static Input() { EngineLoop.ResetHook += () => { keys.Clear(); s_Mouse = s_Moved = Vector3.zero; s_MovedFrame = -1; }; }
 
-        public static Vector3 mousePosition { get => s_Mouse; set => s_Mouse = value; }
+        // A move is seen by the next frame's scripts as the mouse movement of that frame, as key changes are.
+        public static Vector3 mousePosition
+        {
+            get => s_Mouse;
+            set
+            {
+                if (s_MovedFrame != Time.frameCount + 1) s_Moved = Vector3.zero;
+                s_Moved += value - s_Mouse;
+                s_MovedFrame = Time.frameCount + 1;
+                s_Mouse = value;
+            }
+        }
+
+        // The engine's mouse axes, "Mouse X" and "Mouse Y": the frame's movement in pixels times the default sensitivity, 0.1.
+        public static float GetAxis(string axisName)
+        {
+            var moved = s_MovedFrame == Time.frameCount ? s_Moved * 0.1f : Vector3.zero;
+            return axisName == "Mouse X" ? moved.x : axisName == "Mouse Y" ? moved.y : 0f;
+        }
         public static bool GetMouseButtonUp(int button) => false;
 
         // The change is seen by the next frame's scripts: GetKeyDown/GetKeyUp are true during that frame only.

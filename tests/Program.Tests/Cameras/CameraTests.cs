@@ -168,6 +168,12 @@ namespace Program.Tests
             scene.Resolve<SignalBus>().Fire(new CameraSliderZoom { Value = 30f });
             EngineLoop.Run(3f);
             Assert.Equal(30f, fsm.transform.position.y, 0);
+            // Dragging with the right button held pans against the mouse: 40 px right a frame for 5 frames at the fallback 0.25.
+            float x = fsm.transform.position.x;
+            Input.SetKey(KeyCode.Mouse1, true);
+            for (int i = 0; i < 5; i++) { Input.mousePosition += new Vector3(40, 0, 0); EngineLoop.Step(); }
+            EngineLoop.Run(3f);
+            Assert.Equal(x - 5f, fsm.transform.position.x, 1);
             scene.Resolve<SignalBus>().Fire<Camera3DModeSignal>();
             Assert.Equal("3D", fsm.ActiveStateName);
         }

@@ -172,6 +172,14 @@ namespace Program.Tests
             Assert.True(cam.position.z > 0.5f && cam.position.y < 0f);
             Assert.True(cam.eulerAngles.x < 45f);
             Key(KeyCode.W, false);
+            // Mouse look with the right button held: 50 px right a frame for 10 frames turns the view 10 x 5 x 0.25 degrees.
+            Input.mousePosition += new Vector3(50, 0, 0);
+            EngineLoop.Step();
+            Assert.Equal(0f, cam.eulerAngles.y, 3);
+            Input.SetKey(KeyCode.Mouse1, true);
+            for (int i = 0; i < 10; i++) { Input.mousePosition += new Vector3(50, 0, 0); EngineLoop.Step(); }
+            EngineLoop.Run(2f);
+            Assert.Equal(12.5f, cam.eulerAngles.y, 1);
             for (int i = 0; i < 4; i++) { Key(KeyCode.C, true); Assert.Equal(new[] { "x2", "x4", "x8", "x1" }[i], menu.cameraSpeedLabel); Key(KeyCode.C, false); }
 
             menu.defaultCameraPosition = new Vector3(0, 100, 0);
