@@ -51,6 +51,15 @@ namespace Program.Tests
             for (int i = 0; i < frames; i++) EngineLoop.Step();
         }
 
+        // The user shows or hides the performance debugger with its key.
+        static void ToggleDebugger()
+        {
+            Input.SetKey(KeyCode.F11, true);
+            EngineLoop.Step();
+            Input.SetKey(KeyCode.F11, false);
+            EngineLoop.Step();
+        }
+
         static void Hold(SteamVR_Controller.Device d, EVRButtonId b, bool down, float seconds = 0.1f)
         {
             d.SetPress(b, down);
@@ -69,7 +78,7 @@ namespace Program.Tests
             rig.fingerIndex = Go("Index", rig.transform).transform;
             Resources.Add("LeapRig", rig.gameObject);
             XRDevice.headsetConnected = true;
-            var scene = BackboneScene.Start(BackboneScene.ConfigWith(config), new MonoInstaller[] { Go("VG").AddComponent<VehicleGlobalInstaller>(), Go("VR").AddComponent<VRInstaller>() },
+            var scene = BackboneScene.Start(BackboneScene.ConfigWith(config), new MonoInstaller[] { Go("VG").AddComponent<VehicleGlobalInstaller>(), Go("I").AddComponent<InputInstaller>(), Go("VR").AddComponent<VRInstaller>() },
                 Go("V").AddComponent<VehicleInstaller>(), Go("E").AddComponent<EnvironmentInstaller>(), Go("C").AddComponent<CamerasInstaller>(), Go("VRScene").AddComponent<VRSceneInstaller>());
             return (scene, scene.Resolve<IAWSCameraService>());
         }
@@ -195,8 +204,7 @@ namespace Program.Tests
             EngineLoop.Run(1f);
             var (wheel, controller, device) = Cockpit(scene);
             wheel.transform.localPosition = Vector3.up;
-            var debugger = scene.Resolve<PerformanceDebuggerManager>();
-            debugger.Show();
+            ToggleDebugger();
             Click("VR Calibration", 2);
             var stations = GameObject.Find("TrackedDevices(Clone)");
             Assert.True(stations.activeSelf);
@@ -235,7 +243,7 @@ namespace Program.Tests
             var settings = Go("Settings").AddComponent<VRCalibrationSettings>();
             settings.nameAdditionToFile = "_truck";
             settings.calibrableObjects = new[] { wheel };
-            scene.Resolve<PerformanceDebuggerManager>().Show();
+            ToggleDebugger();
             Click("VR Calibration", 2);
             EngineLoop.Run(0.5f);
             Click("Calibrate Steering Wheel", 2);
@@ -254,7 +262,8 @@ namespace Program.Tests
             var other = Go("Camera_1", Go("Rig").transform).AddComponent<Camera>();
             other.targetDisplay = 1;
             EngineLoop.Step();
-            scene.Resolve<PerformanceDebuggerManager>().Show();
+            Assert.DoesNotContain("[Cameras]", GUI.Drawn);
+            ToggleDebugger();
 
             Click("Cameras", 2);
             Assert.Contains(".Camera_0.D0", GUI.Drawn);
@@ -297,6 +306,9 @@ namespace Program.Tests
             GUILayout.Type(1, "abc");
             Click("Allow Manual Offset");
             Assert.Equal((1f, 0.12f, true), (warping.deviceOffsetYAxis, warping.deviceOffsetZAxis, warping.allowManualDeviceOffset));
+            ToggleDebugger();
+            Assert.DoesNotContain("[Cameras]", GUI.Drawn);
+            Assert.DoesNotContain("[Next Camera]", GUI.Drawn);
         }
 
         [Fact]
@@ -310,7 +322,7 @@ namespace Program.Tests
             body.mass = 3;
             body.gameObject.AddComponent<VehicleBase>();
             EngineLoop.Step();
-            scene.Resolve<PerformanceDebuggerManager>().Show();
+            ToggleDebugger();
 
             Click("Vegetation", 2);
             Assert.Contains("VegetationDistance: 80", GUI.Drawn);

@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
+using Rewired;
 using UnityEngine;
 using Zenject;
 
 namespace FENVENIA.PerformanceDebugger.Windows
 {
-    // The performance debugger overlay: hidden (disabled) until shown; while shown, a toolbar opens and closes its windows,
-    // each injected by the scene's container. Hiding closes them.
+    // The performance debugger overlay: hidden (disabled) until shown; the PerformanceDebugger input action shows or hides it,
+    // as the input debug panel is toggled. While shown, a toolbar opens and closes its windows, each injected by the scene's
+    // container. Hiding closes them.
     public class PerformanceDebuggerManager : MonoBehaviour
     {
         static readonly (string name, Type type)[] windows =
@@ -17,10 +19,25 @@ namespace FENVENIA.PerformanceDebugger.Windows
         };
 
         [Inject] DiContainer container;
+        [Inject(Id = "InputPlayerName")] string inputPlayerName;
         readonly Dictionary<Type, BaseWindow> open = new Dictionary<Type, BaseWindow>();
         int nextIndex = 1;
+        Player player;
 
-        void Awake() => enabled = false;
+        // The action is heard while the overlay is hidden too, so it is subscribed here rather than on enable.
+        void Awake()
+        {
+            enabled = false;
+            player = ReInput.players.GetPlayer(inputPlayerName);
+            player.AddInputEventDelegate(Toggle, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, "PerformanceDebugger");
+        }
+
+        void OnDestroy() => player.RemoveInputEventDelegate(Toggle);
+
+        void Toggle(InputActionEventData data)
+        {
+            if (enabled) Hide(); else Show();
+        }
 
         public void Show() => enabled = true;
         public void Hide() => enabled = false;
