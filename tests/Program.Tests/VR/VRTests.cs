@@ -70,8 +70,6 @@ namespace Program.Tests
         // VR prefabs (base stations, Leap rig) are in Resources.
         (SceneContext scene, IAWSCameraService cams) Start(params string[] config)
         {
-            var camera = Go("Camera_0").AddComponent<Camera>().transform;
-            camera.position = Vector3.up;
             Resources.Add("TrackedDevicesRoot", Go("TrackedDevicesRoot"));
             Resources.Add("TrackedDevices", Go("TrackedDevices"));
             var rig = Go("LeapRig").AddComponent<HDES_LeapRig>();
@@ -259,22 +257,19 @@ namespace Program.Tests
         public void DebuggerToolbarOpensTheCameraBundleAndVRWindows()
         {
             var (scene, camera) = Start();
-            var other = Go("Camera_1", Go("Rig").transform).AddComponent<Camera>();
-            other.targetDisplay = 1;
             EngineLoop.Step();
             Assert.DoesNotContain("[Cameras]", GUI.Drawn);
             ToggleDebugger();
 
             Click("Cameras", 2);
-            Assert.Contains(".Camera_0.D0", GUI.Drawn);
-            Assert.Contains("Rig.Camera_1.D1", GUI.Drawn);
+            Assert.Contains("DriverPivot.Camera_0.D0", GUI.Drawn);
             Click("▶");
             Click("+");
             Click("+");
             Click("Use to Export");
             Click("Export");
             Click("Export", 2);
-            Assert.Equal("0;61;0;1;0;0;0;0", File.ReadAllText(Temp("CamerasConfig0.csv")).Trim());
+            Assert.Equal("0;61;0;0;0;0;0;0", File.ReadAllText(Temp("CamerasConfig0.csv")).Trim());
             Assert.True(File.Exists(Temp("CamerasConfig1.csv")));
             Assert.Contains("CamerasConfig1 Exported", GUI.Drawn);
             Click("Cameras");
@@ -287,7 +282,8 @@ namespace Program.Tests
             GUILayout.Press("From Resources");
             EngineLoop.Run(0.1f);
             var cube = Assert.Single(UnityEngine.Object.FindObjectsOfType<Transform>(), t => t.name == "Cube(Clone)");
-            Assert.Equal(new Vector3(0, 0, 10), cube.position);
+            // The model lands 10 units ahead of the driving camera.
+            Assert.Equal(camera.MainCamera.position + camera.MainCamera.forward * 10f, cube.position);
             GUILayout.Type(0, "Truck");
             GUILayout.Type(1, Temp("models.bundle"));
             Click("Embedded Bundle", 3);

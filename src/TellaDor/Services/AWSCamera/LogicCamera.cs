@@ -96,8 +96,8 @@ namespace TellaDor.Services.AWSCamera
     {
         public ILogicCamera CreateCamera(LogicCameraSetting setting, CamParams camParams)
         {
-            var cam = new GameObject("LogicCamera_" + setting.CameraType).AddComponent<LogicCamera>();
-            // A one-screen rig is itself the camera.
+            // Cameras are named by display, Camera_<i>, as the debug windows look for them; a one-screen rig is itself the camera.
+            var cam = new GameObject(setting.Screens == 1 ? "Camera_0" : "LogicCamera_" + setting.CameraType).AddComponent<LogicCamera>();
             if (setting.Screens == 1) cam.gameObject.AddComponent<Camera>();
             else for (int i = 0; i < setting.Screens; i++)
             {
