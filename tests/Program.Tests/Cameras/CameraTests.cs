@@ -37,7 +37,8 @@ namespace Program.Tests
         [Fact]
         public void BusCamerasSwitchPivotsInsetAndImpairments()
         {
-            var cams = Start("BUS");
+            var cams = Start("BUS", s => s.Resolve<TellaDor.Configuration.IConfiguration>().DefaultExercise.Parameters[CamParams.FovKey] = "75");
+            var eye = cams.MainCamera.GetComponent<Camera>();
             var screens = scene.Resolve<SpecialScreenService>();
             var model = scene.Resolve<IVehicleService>().MainVehicle.Model3D;
             var driver = model.GetComponentsInChildren<Pivot>().Single(p => p.Type == PIVOT_TYPE.DRIVING);
@@ -57,10 +58,11 @@ namespace Program.Tests
             cams.SetCamera(PIVOT_TYPE.EXTERNAL);
             var main = (LogicCamera)cams.MainLogicCamera;
             Assert.Equal("External0", cams.CurrentPivot.name);
-            Assert.Equal(LOGIC_CAMERAS.EXTERNAL, main.RenderMode);
+            Assert.Equal((LOGIC_CAMERAS.EXTERNAL, 60f), (main.RenderMode, eye.fieldOfView));
             Assert.False(screens.TryGetScreen(SpecialScreenID.PassengerCam, out _));
             cams.SetDrivingCamera();
-            Assert.Equal(LOGIC_CAMERAS.MAIN, main.RenderMode);
+            // The exercise's field of view (CAMERA_FOV) is back with the driving view.
+            Assert.Equal((LOGIC_CAMERAS.MAIN, 75f), (main.RenderMode, eye.fieldOfView));
             Assert.True(screens.TryGetScreen(SpecialScreenID.PassengerCam, out _));
             Assert.Equal(new[] { PIVOT_TYPE.EXTERNAL, PIVOT_TYPE.DRIVING }, changes);
 

@@ -36,6 +36,8 @@ namespace TellaDor.Services.AWSCamera
         public Pivot Pivot { get; set; }
         public PIVOT_TYPE PivotType { get; set; }
         public LOGIC_CAMERAS RenderMode { get; set; }
+        // The exercise's field of view (CamParams), kept over the render modes' own.
+        public float? ExerciseFieldOfView { get; set; }
         public CameraPerceptionController PerceptionController { get; } = new CameraPerceptionController();
         public BreathalyzerLevel Breathalyzer { get; private set; }
         public TirednessLevel Tiredness { get; private set; }
@@ -98,6 +100,7 @@ namespace TellaDor.Services.AWSCamera
         {
             // Cameras are named by display, Camera_<i>, as the debug windows look for them; a one-screen rig is itself the camera.
             var cam = new GameObject(setting.Screens == 1 ? "Camera_0" : "LogicCamera_" + setting.CameraType).AddComponent<LogicCamera>();
+            cam.ExerciseFieldOfView = camParams?.FieldOfView;
             if (setting.Screens == 1) cam.gameObject.AddComponent<Camera>();
             else for (int i = 0; i < setting.Screens; i++)
             {
@@ -108,7 +111,6 @@ namespace TellaDor.Services.AWSCamera
                 c.transform.localRotation = Quaternion.Euler(0f, 60f * (i - (setting.Screens - 1) * 0.5f), 0f);
             }
             ChangeRenderMode(cam, setting);
-            if (camParams?.FieldOfView != null) foreach (var c in cam.GetComponentsInChildren<Camera>()) c.fieldOfView = camParams.FieldOfView.Value;
             return cam;
         }
 
@@ -125,7 +127,8 @@ namespace TellaDor.Services.AWSCamera
             lc.RenderMode = setting.CameraType;
             foreach (var c in lc.GetComponentsInChildren<Camera>(true))
             {
-                c.fieldOfView = setting.FieldOfView;
+                // The exercise's field of view holds for the whole exercise on every view but the external ones.
+                c.fieldOfView = setting.CameraType == LOGIC_CAMERAS.EXTERNAL ? setting.FieldOfView : lc.ExerciseFieldOfView ?? setting.FieldOfView;
                 c.nearClipPlane = setting.Near;
                 c.farClipPlane = setting.Far;
                 c.cullingMask = setting.CullingMask();
