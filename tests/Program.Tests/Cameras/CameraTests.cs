@@ -37,7 +37,8 @@ namespace Program.Tests
         [Fact]
         public void BusCamerasSwitchPivotsInsetAndImpairments()
         {
-            var cams = Start("BUS");
+            var cams = Start("BUS", s => s.Resolve<TellaDor.Configuration.IConfiguration>().DefaultExercise.Parameters[CamParams.FovKey] = "75");
+            var eye = cams.MainCamera.GetComponent<Camera>();
             var screens = scene.Resolve<SpecialScreenService>();
             var model = scene.Resolve<IVehicleService>().MainVehicle.Model3D;
             var driver = model.GetComponentsInChildren<Pivot>().Single(p => p.Type == PIVOT_TYPE.DRIVING);
@@ -57,10 +58,11 @@ namespace Program.Tests
             cams.SetCamera(PIVOT_TYPE.EXTERNAL);
             var main = (LogicCamera)cams.MainLogicCamera;
             Assert.Equal("External0", cams.CurrentPivot.name);
-            Assert.Equal(LOGIC_CAMERAS.EXTERNAL, main.RenderMode);
+            Assert.Equal((LOGIC_CAMERAS.EXTERNAL, 60f), (main.RenderMode, eye.fieldOfView));
             Assert.False(screens.TryGetScreen(SpecialScreenID.PassengerCam, out _));
             cams.SetDrivingCamera();
-            Assert.Equal(LOGIC_CAMERAS.MAIN, main.RenderMode);
+            // The exercise's field of view (CAMERA_FOV) is back with the driving view.
+            Assert.Equal((LOGIC_CAMERAS.MAIN, 75f), (main.RenderMode, eye.fieldOfView));
             Assert.True(screens.TryGetScreen(SpecialScreenID.PassengerCam, out _));
             Assert.Equal(new[] { PIVOT_TYPE.EXTERNAL, PIVOT_TYPE.DRIVING }, changes);
 
@@ -168,6 +170,12 @@ namespace Program.Tests
             scene.Resolve<SignalBus>().Fire(new CameraSliderZoom { Value = 30f });
             EngineLoop.Run(3f);
             Assert.Equal(30f, fsm.transform.position.y, 0);
+            // Dragging with the right button held pans against the mouse: 40 px right a frame for 5 frames at the fallback 0.25.
+            float x = fsm.transform.position.x;
+            Input.SetKey(KeyCode.Mouse1, true);
+            for (int i = 0; i < 5; i++) { Input.mousePosition += new Vector3(40, 0, 0); EngineLoop.Step(); }
+            EngineLoop.Run(3f);
+            Assert.Equal(x - 5f, fsm.transform.position.x, 1);
             scene.Resolve<SignalBus>().Fire<Camera3DModeSignal>();
             Assert.Equal("3D", fsm.ActiveStateName);
         }

@@ -52,6 +52,15 @@ namespace Program.Tests
             for (int i = 0; i < frames; i++) EngineLoop.Step();
         }
 
+        // The user shows or hides the performance debugger with its key.
+        static void ToggleDebugger()
+        {
+            Input.SetKey(KeyCode.F11, true);
+            EngineLoop.Step();
+            Input.SetKey(KeyCode.F11, false);
+            EngineLoop.Step();
+        }
+
         static void Hold(SteamVR_Controller.Device d, EVRButtonId b, bool down, float seconds = 0.1f)
         {
             d.SetPress(b, down);
@@ -62,15 +71,13 @@ namespace Program.Tests
         // VR prefabs (base stations, Leap rig) are in Resources.
         (SceneContext scene, IAWSCameraService cams) Start(params string[] config)
         {
-            var camera = Go("Camera_0").AddComponent<Camera>().transform;
-            camera.position = Vector3.up;
             Resources.Add("TrackedDevicesRoot", Go("TrackedDevicesRoot"));
             Resources.Add("TrackedDevices", Go("TrackedDevices"));
             var rig = Go("LeapRig").AddComponent<HDES_LeapRig>();
             rig.fingerIndex = Go("Index", rig.transform).transform;
             Resources.Add("LeapRig", rig.gameObject);
             XRDevice.headsetConnected = true;
-            var scene = BackboneScene.Start(BackboneScene.ConfigWith(config), new MonoInstaller[] { Go("VG").AddComponent<VehicleGlobalInstaller>(), Go("VR").AddComponent<VRInstaller>() },
+            var scene = BackboneScene.Start(BackboneScene.ConfigWith(config), new MonoInstaller[] { Go("VG").AddComponent<VehicleGlobalInstaller>(), Go("I").AddComponent<InputInstaller>(), Go("VR").AddComponent<VRInstaller>() },
                 Go("V").AddComponent<VehicleInstaller>(), Go("E").AddComponent<EnvironmentInstaller>(), Go("C").AddComponent<CamerasInstaller>(), Go("VRScene").AddComponent<VRSceneInstaller>());
             return (scene, scene.Resolve<IAWSCameraService>());
         }
@@ -196,8 +203,7 @@ namespace Program.Tests
             EngineLoop.Run(1f);
             var (wheel, controller, device) = Cockpit(scene);
             wheel.transform.localPosition = Vector3.up;
-            var debugger = scene.Resolve<PerformanceDebuggerManager>();
-            debugger.Show();
+            ToggleDebugger();
             Click("VR Calibration", 2);
             var stations = GameObject.Find("TrackedDevices(Clone)");
             Assert.True(stations.activeSelf);
@@ -236,7 +242,7 @@ namespace Program.Tests
             var settings = Go("Settings").AddComponent<VRCalibrationSettings>();
             settings.nameAdditionToFile = "_truck";
             settings.calibrableObjects = new[] { wheel };
-            scene.Resolve<PerformanceDebuggerManager>().Show();
+            ToggleDebugger();
             Click("VR Calibration", 2);
             EngineLoop.Run(0.5f);
             Click("Calibrate Steering Wheel", 2);
@@ -252,21 +258,19 @@ namespace Program.Tests
         public void DebuggerToolbarOpensTheCameraBundleAndVRWindows()
         {
             var (scene, camera) = Start();
-            var other = Go("Camera_1", Go("Rig").transform).AddComponent<Camera>();
-            other.targetDisplay = 1;
             EngineLoop.Step();
-            scene.Resolve<PerformanceDebuggerManager>().Show();
+            Assert.DoesNotContain("[Cameras]", GUI.Drawn);
+            ToggleDebugger();
 
             Click("Cameras", 2);
-            Assert.Contains(".Camera_0.D0", GUI.Drawn);
-            Assert.Contains("Rig.Camera_1.D1", GUI.Drawn);
+            Assert.Contains("DriverPivot.Camera_0.D0", GUI.Drawn);
             Click("▶");
             Click("+");
             Click("+");
             Click("Use to Export");
             Click("Export");
             Click("Export", 2);
-            Assert.Equal("0;61;0;1;0;0;0;0", File.ReadAllText(Temp("CamerasConfig0.csv")).Trim());
+            Assert.Equal("0;61;0;0;0;0;0;0", File.ReadAllText(Temp("CamerasConfig0.csv")).Trim());
             Assert.True(File.Exists(Temp("CamerasConfig1.csv")));
             Assert.Contains("CamerasConfig1 Exported", GUI.Drawn);
             Click("Cameras");
@@ -279,7 +283,8 @@ namespace Program.Tests
             GUILayout.Press("From Resources");
             EngineLoop.Run(0.1f);
             var cube = Assert.Single(UnityEngine.Object.FindObjectsOfType<Transform>(), t => t.name == "Cube(Clone)");
-            Assert.Equal(new Vector3(0, 0, 10), cube.position);
+            // The model lands 10 units ahead of the driving camera.
+            Assert.Equal(camera.MainCamera.position + camera.MainCamera.forward * 10f, cube.position);
             GUILayout.Type(0, "Truck");
             GUILayout.Type(1, Temp("models.bundle"));
             Click("Embedded Bundle", 3);
@@ -298,6 +303,9 @@ namespace Program.Tests
             GUILayout.Type(1, "abc");
             Click("Allow Manual Offset");
             Assert.Equal((1f, 0.12f, true), (warping.deviceOffsetYAxis, warping.deviceOffsetZAxis, warping.allowManualDeviceOffset));
+            ToggleDebugger();
+            Assert.DoesNotContain("[Cameras]", GUI.Drawn);
+            Assert.DoesNotContain("[Next Camera]", GUI.Drawn);
         }
 
         [Fact]
@@ -311,7 +319,7 @@ namespace Program.Tests
             body.mass = 3;
             body.gameObject.AddComponent<VehicleBase>();
             EngineLoop.Step();
-            scene.Resolve<PerformanceDebuggerManager>().Show();
+            ToggleDebugger();
 
             Click("Vegetation", 2);
             Assert.Contains("VegetationDistance: 80", GUI.Drawn);
