@@ -12,6 +12,7 @@ public abstract class NetAuthorityBehaviour : NetworkBehaviour
     public float sendRate;
     [SerializeField] bool configured;
     [InjectOptional] protected INetService NetService;
+    [Inject] internal DiContainer container;
 
     protected abstract bool ShouldAddBehaviour();
     protected abstract void AddBehaviourToGameObject();
@@ -62,7 +63,13 @@ public static class NetGameObjectUtils
 {
     public static void AddNetChild(GameObject parent, GameObject child, bool syncRotation)
     {
-        var sync = parent.GetComponentInParent<TransformSync>() ?? parent.AddComponent<TransformSync>();
+        var sync = parent.GetComponentInParent<TransformSync>();
+        if (sync == null)
+        {
+            // Added at run time, so the scene's container (the one that injected the caller on parent) injects it.
+            sync = parent.AddComponent<TransformSync>();
+            parent.GetComponent<NetAuthorityBehaviour>().container?.Inject(sync);
+        }
         if (sync == null || !sync.Configure())
         {
             Debug.LogWarning("No network sync on " + parent.name + " for its part " + child.name);

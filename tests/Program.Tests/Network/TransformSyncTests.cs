@@ -43,12 +43,12 @@ namespace Program.Tests
             return (copies[0], copies[1]);
         }
 
-        static GameObject Prefab<T>(string name) where T : Component
+        static GameObject Prefab<T>(string name, bool withSync = true) where T : Component
         {
             var go = new GameObject(name);
             go.SetActive(false);
             go.AddComponent<T>();
-            go.AddComponent<TransformSync>();
+            if (withSync) go.AddComponent<TransformSync>();
             return go;
         }
 
@@ -112,7 +112,8 @@ namespace Program.Tests
         [Fact]
         public void BellowsAndTriangleJointPartsAreSyncedWithTheirObject()
         {
-            var prefab = Prefab<BellowsDescriptor>("Articulated bus");
+            // A tram whose prefab has no TransformSync: the bellows add one.
+            var prefab = Prefab<BellowsDescriptor>("Tram", withSync: false);
             var root = new GameObject("root").transform;
             root.SetParent(prefab.transform, false);
             for (int i = 0; i < 3; i++) new GameObject("segment" + i).transform.SetParent(root, false);
@@ -127,13 +128,15 @@ namespace Program.Tests
             Assert.Null(sim.GetComponent<VehicleBellowSync>());
             Assert.Null(sim.GetComponentInChildren<TriangleJointSync>());
             var synced = sim.GetComponent<TransformSync>().transformsToSync.Select(s => s.transform.name).ToArray();
-            Assert.Equal(new[] { "Articulated bus(Clone)", "segment0", "segment1", "segment2", "Triangle" }, synced);
+            Assert.Equal(new[] { "Tram(Clone)", "segment0", "segment1", "segment2", "Triangle" }, synced);
 
             var segment = sim.transform.Find("root").GetChild(1);
             var triangle = sim.transform.Find("Tow").Find("Triangle");
             segment.localRotation = Quaternion.Euler(0, 30, 0);
             triangle.localPosition = new Vector3(0, 0, -2);
+            sim.transform.position = new Vector3(20, 0, 5);
             EngineLoop.Run(1.5f);
+            Assert.Equal(new Vector3(20, 0, 5), pi.transform.position);
             Assert.Equal(30f, pi.transform.Find("root").GetChild(1).localRotation.eulerAngles.y, 2);
             Assert.Equal(-2f, pi.transform.Find("Tow").Find("Triangle").localPosition.z, 3);
         }
