@@ -18,6 +18,7 @@ public class InfractionsInstaller : JALTALORMonoInstaller
     {
         Container.BindInterfacesAndSelfTo<InfractionService>().AsSingle();
         Container.BindInterfacesAndSelfTo<DeformableTerrainsOperationsService>().AsSingle();
+        NetworkSyncInstaller.BindMessageService(Container);
         if (!Container.HasBinding<ExerciseTimeManager>()) Container.Bind<ExerciseTimeManager>().AsSingle();
         if (!Container.HasBinding<IPhysicEnvironmentService>()) Container.BindInterfacesTo<PhysicEnvironment>().AsSingle();
         if (!Container.HasBinding<ITrafficService>()) Container.Bind<ITrafficService>().To<SceneWithoutTraffic>().AsSingle();

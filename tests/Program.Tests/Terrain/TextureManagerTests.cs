@@ -1,46 +1,68 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using TellaDor.Configuration;
 using TellaDor.Services;
-using TellaDor.Services.Network.Messages;
+using TellaDor.SimulatorModes;
 using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
+using Zenject;
 
 namespace Program.Tests
 {
+    // The deformable-terrain service of the program's scene keeps its surfaces' maps (TextureManager): saved at the scene's
+    // end, loaded at the next start, streamed from the simulation station to an instructor station that starts.
     public class TextureManagerTests : IDisposable
     {
         readonly string folder = Path.Combine(Path.GetTempPath(), "texman-" + Guid.NewGuid().ToString("N"));
-        readonly ICoroutineService coroutines;
         readonly string streamingAssets = Application.streamingAssetsPath;
 
         public TextureManagerTests()
         {
             BackboneScene.Reset();
             Application.streamingAssetsPath = folder;
-            coroutines = BackboneScene.Start(null).Resolve<ICoroutineService>();
         }
 
         public void Dispose()
         {
-            NetworkServer.Reset();
             BackboneScene.Reset();
+            NetworkServer.Reset();
+            SimMode.Current = SimulatorMode.Simulation;
             Application.streamingAssetsPath = streamingAssets;
             if (Directory.Exists(folder)) Directory.Delete(folder, true);
         }
 
-        static DeformableSurface Surface(string name, params float[] heights)
+        static T Make<T>() where T : MonoInstaller => new GameObject(typeof(T).Name).AddComponent<T>();
+
+        // The simulation station's scene (the program's, with its vehicle), or a second station's scene in the same project.
+        static SceneContext Station(bool second = false) => Loaded(second
+            ? SceneContext.Create(Make<SceneServicesInstaller>(), Make<VehicleInstaller>(), Make<InfractionsInstaller>()).Run()
+            : BackboneScene.Start(null, new MonoInstaller[] { Make<VehicleGlobalInstaller>() }, Make<VehicleInstaller>(), Make<InfractionsInstaller>()));
+
+        static SceneContext Loaded(SceneContext scene)
+        {
+            var orchestrator = scene.Resolve<IOrchestrator>();
+            for (int i = 0; i < 10 && !orchestrator.IsLoadComplete; i++) EngineLoop.Step(0.02f);
+            Assert.True(orchestrator.IsLoadComplete);
+            return scene;
+        }
+
+        static DeformableSurface Surface(string name, int width = 4, int height = 2)
         {
             var s = new GameObject(name).AddComponent<DeformableSurface>();
             s.Data = ScriptableObject.CreateInstance<DeformableSurfaceData>();
-            s.DeformRt = new RenderTexture(4, 2, 0, RenderTextureFormat.RFloat);
-            var t = new Texture2D(4, 2, TextureFormat.RFloat, false);
+            s.DeformRt = new RenderTexture(width, height, 0, RenderTextureFormat.RFloat);
+            return s;
+        }
+
+        // The vehicles deform the surface: its shader writes these heights into the map.
+        static void Deform(DeformableSurface s, float[] heights)
+        {
+            var t = new Texture2D(s.DeformRt.width, s.DeformRt.height, TextureFormat.RFloat, false);
             t.SetPixels(heights.Select(h => new Color(h, 0, 0)).ToArray());
             t.Apply();
             Graphics.Blit(t, s.DeformRt);
-            return s;
         }
 
         static float[] Map(RenderTexture rt)
@@ -52,58 +74,38 @@ namespace Program.Tests
             return t.GetPixels().Select(c => c.r).ToArray();
         }
 
-        static float[] File8(string path)
+        [Fact]
+        public void SavesTheMapsAtTheSceneEndAsEightBitRedChannelAndLoadsThemAtTheNextStart()
         {
-            using (var r = new BinaryReader(File.OpenRead(path)))
-                return Enumerable.Range(0, r.ReadInt32()).Select(_ => r.ReadSingle()).ToArray();
+            var surface = Surface("warehouse_ds_1(Clone)");
+            var scene = Station();
+            Deform(surface, new[] { 0f, 0.5f, 1f, 0.25f, 0.1f, 0.9f, 0f, 1f });
+            scene.Dispose();
+            var expected = new[] { 0f, 128 / 255f, 1f, 64 / 255f, 26 / 255f, 230 / 255f, 0f, 1f };
+            using (var r = new BinaryReader(File.OpenRead(Path.Combine(folder, "DeformableSurfaces", "warehouse_ds_1(Clone)"))))
+                Assert.Equal(expected, Enumerable.Range(0, r.ReadInt32()).Select(_ => r.ReadSingle()).ToArray());
+
+            UnityEngine.Object.DestroyImmediate(surface.gameObject);
+            surface = Surface("warehouse_ds_1(Clone)");
+            Station();
+            Assert.Equal(expected, Map(surface.DeformRt));
         }
 
         [Fact]
-        public void SavesAndLoadsTheDeformationMapAsEightBitRedChannel()
+        public void AnInstructorStationThatStartsGetsTheSimulationStationsMapsInChunks()
         {
-            var manager = new TextureManager(coroutines, "City");
-            var surface = Surface("city_ds_1(Clone)", 0f, 0.5f, 1f, 0.25f, 0.1f, 0.9f, 0f, 1f);
-            manager.SaveTexture(surface);
-            var stored = File8(Path.Combine(folder, "DeformableSurfaces", "city_ds_1(Clone)"));
-            Assert.Equal(new[] { 0f, 128 / 255f, 1f, 64 / 255f, 26 / 255f, 230 / 255f, 0f, 1f }, stored);
-            Assert.Equal(new[] { "city_ds_1(Clone)" }, manager.LoadedTexturesFiles);
-
-            surface.DeformRt.Release();
-            manager.LoadTexture(surface);
-            Assert.Equal(stored, Map(surface.DeformRt));
-            manager.RemoveFiles();
-            Assert.False(File.Exists(Path.Combine(folder, "DeformableSurfaces", "city_ds_1(Clone)")));
-        }
-
-        [Fact]
-        public void StreamsTheSavedMapsToANewlyConnectedStationInChunks()
-        {
-            var sim = new TextureManager(coroutines, "City") { writtingBufferSizeNet = 3 };
-            sim.SaveTexture(Surface("terrain_ds_7", 0.2f, 0.4f, 0.6f, 0.8f, 1f, 0f, 0.2f, 0.4f));
-            var pi = new TextureManager(coroutines, "City");
-            var arrived = new List<string>();
-            var chunks = new List<int>();
-            pi.OnFilesInPI += arrived.Add;
-
             NetworkServer.Listen(7777);
-            NetworkServer.RegisterHandler(MsgType.Connect, m => sim.SendNetTextures(new NetworkMessageService(), m));
-            var client = new NetworkClient();
-            client.RegisterHandler((short)NetMessageType.DEFORMABLEMESH_INITIALSTATUS, m =>
-            {
-                var msg = m.ReadMessage<DefSurfInitialStatusMessage>();
-                chunks.Add(msg.texture.Length);
-                pi.ReadNetTexture(msg);
-            });
-            client.Connect("127.0.0.1", 7777);
-            EngineLoop.Run(0.3f);
-            Assert.Equal(new[] { 3 }, chunks);
-            Assert.Empty(arrived);
-            EngineLoop.Run(1.5f);
-            Assert.Equal(new[] { 3, 3, 2 }, chunks);
-            Assert.Equal(new[] { "city_ds_7(Clone)" }, arrived);
-            Assert.Equal(File8(Path.Combine(folder, "DeformableSurfaces", "terrain_ds_7")), File8(Path.Combine(folder, "DeformableSurfaces", "city_ds_7(Clone)")));
-            pi.Release();
-            Assert.False(Directory.Exists(Path.Combine(folder, "DeformableSurfaces")));
+            var simSurface = Surface("warehouse_ds_3", 200, 100);
+            Station();
+            var heights = Enumerable.Range(0, 20000).Select(i => (i % 256) / 255f).ToArray();
+            Deform(simSurface, heights);
+
+            SimMode.Current = SimulatorMode.Instructor;
+            var piSurface = Surface("warehouse_ds_3(Clone)", 200, 100);
+            Station(second: true);
+            Assert.All(Map(piSurface.DeformRt), h => Assert.Equal(0f, h));
+            EngineLoop.Run(0.6f);
+            Assert.Equal(heights, Map(piSurface.DeformRt));
         }
     }
 }

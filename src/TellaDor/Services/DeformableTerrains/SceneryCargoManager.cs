@@ -1,7 +1,12 @@
 using System;
 using System.Collections.Generic;
 using TellaDor.Services;
+using TellaDor.Services.Network;
+using TellaDor.Services.Network.Messages;
+using TellaDor.SimulatorModes;
 using UnityEngine;
+using UnityEngine.Networking;
+using Zenject;
 
 namespace TellaDor
 {
@@ -46,10 +51,18 @@ namespace TellaDor
         }
     }
 
-    // Scene service of the deformable terrains' operations; it holds the scenery's cargo manager.
+    // Scene service of the deformable terrains' operations; it holds the scenery's cargo manager and the scene's
+    // TextureManager. The simulation station loads its surfaces' maps at scene start, saves them at the end and streams
+    // them to each station that asks; another station asks when it starts and loads each map that arrives.
     public class DeformableTerrainsOperationsService : IDeformableTerrainsOperationsService, ISceneService
     {
         readonly SceneryCargoManager cargoManager = new SceneryCargoManager();
+        [Inject] ICoroutineService coroutineService;
+        [Inject] INetworkMessageService netMessages;
+        [Inject] ISimulatorModes simMode;
+        TextureManager textureManager;
+        DeformableSurface[] surfaces;
+        NetworkMessageID mapsMessage;
 
         public string ServiceName => nameof(DeformableTerrainsOperationsService);
         public bool IsServiceReady { get; private set; }
@@ -61,11 +74,39 @@ namespace TellaDor
 
         public void InitializeInScene(IExerciseConfiguration exerciseConfiguration)
         {
+            exerciseConfiguration.Parameters.TryGetValue("SCENARIO", out string scenary);
+            textureManager = new TextureManager(coroutineService, scenary);
+            surfaces = UnityEngine.Object.FindObjectsOfType<DeformableSurface>();
+            if (simMode.IsSimulationMode())
+            {
+                foreach (var surface in surfaces) textureManager.LoadTexture(surface);
+                netMessages.RegisterServerMessageHandler(NetMessageType.DEFORMABLEMESH_INITIALSTATUS, SendMaps);
+            }
+            else
+            {
+                textureManager.OnFilesInPI += file => { foreach (var s in surfaces) if (s.name == file) textureManager.LoadTexture(s); };
+                mapsMessage = netMessages.RegisterClientMessageHandler<DefSurfInitialStatusMessage>(NetMessageType.DEFORMABLEMESH_INITIALSTATUS,
+                    m => textureManager.ReadNetTexture((DefSurfInitialStatusMessage)m));
+                netMessages.ClientSendMessageToServer(NetMessageType.DEFORMABLEMESH_INITIALSTATUS);
+            }
             IsServiceReady = true;
             OnServiceReady?.Invoke(this);
         }
 
+        // A station asks for the maps: they are saved as they are now and streamed to it.
+        void SendMaps(NetworkMessage request)
+        {
+            foreach (var surface in surfaces) textureManager.SaveTexture(surface);
+            textureManager.SendNetTextures(netMessages, request);
+        }
+
         public void OnExerciseEndInScene() { }
-        public void FinalizeInScene() => IsServiceReady = false;
+
+        public void FinalizeInScene()
+        {
+            if (simMode.IsSimulationMode()) foreach (var surface in surfaces) textureManager.SaveTexture(surface);
+            else netMessages.UnRegisterClientMessageHandler(mapsMessage);
+            IsServiceReady = false;
+        }
     }
 }

@@ -146,7 +146,7 @@ namespace TellaDor.Services.Network.Messages
     }
 
     // A chunk of a deformable surface's map (red channel), sent to a newly connected station: surface id, total pixels, chunk.
-    public class DefSurfInitialStatusMessage : MessageBase
+    public class DefSurfInitialStatusMessage : BaseNetMessage
     {
         public int id, pixelsLength;
         public float[] texture;
