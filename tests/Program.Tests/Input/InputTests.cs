@@ -23,9 +23,9 @@ namespace Program.Tests
         static T Installer<T>() where T : MonoInstaller => new GameObject(typeof(T).Name).AddComponent<T>();
 
         // The start's contexts with the input installer; the orchestrator spawns the default exercise's forklift.
-        static (SceneContext scene, IUserVehicle vehicle) Start(string config = null)
+        static (SceneContext scene, IUserVehicle vehicle) Start(string config = null, MonoInstaller more = null)
         {
-            var scene = BackboneScene.Start(config, new MonoInstaller[] { Installer<VehicleGlobalInstaller>(), Installer<InputInstaller>() }, Installer<VehicleInstaller>());
+            var scene = BackboneScene.Start(config, new MonoInstaller[] { Installer<VehicleGlobalInstaller>(), Installer<InputInstaller>() }, Installer<VehicleInstaller>(), more);
             EngineLoop.Step();
             return (scene, scene.Resolve<IVehicleService>().MainVehicle);
         }
@@ -97,6 +97,30 @@ namespace Program.Tests
             Key(KeyCode.I, true, 2);
             Key(KeyCode.I, false, 3);
             Assert.Equal(IgnitionState.Off, ignition.State);
+        }
+
+        // A start with a gear engaged, by the held ignition key or by K twice: the key turns on, then to ignite, and the
+        // infraction is reported once a start.
+        [Fact]
+        public void OneStartWithAGearEngagedIsOneKeySequenceAndOneInfraction()
+        {
+            var (scene, vehicle) = Start(null, Installer<InfractionsInstaller>());
+            var keys = new System.Collections.Generic.List<IgnitionState>();
+            vehicle.Dynamics.GetInteriorComponent<IIgnitionController>().OnStatusChanged += keys.Add;
+            var infractions = new System.Collections.Generic.List<int>();
+            scene.Resolve<TellaDor.Services.Infraction.InfractionService>().SubscribeAnyInfraction(e => { if (e.Id == 10) infractions.Add(e.Count); });
+            vehicle.GetComponentInVehicle<VehiclePhysics.VehicleBase>().data.Set(VehiclePhysics.Channel.Vehicle, VehiclePhysics.VehicleData.GearboxGear, 1);
+
+            Key(KeyCode.I, true, 40);
+            Key(KeyCode.I, false, 3);
+            Assert.Equal(new[] { IgnitionState.On, IgnitionState.Ignite, IgnitionState.On }, keys);
+            Assert.Equal(new[] { 1 }, infractions);
+            Key(KeyCode.I, true, 2);
+            Key(KeyCode.I, false, 3);
+            keys.Clear();
+            for (int i = 0; i < 2; i++) { Key(KeyCode.K, true); Key(KeyCode.K, false); }
+            Assert.Equal(new[] { IgnitionState.On, IgnitionState.Ignite }, keys);
+            Assert.Equal(new[] { 1, 2 }, infractions);
         }
 
         [Fact]

@@ -39,10 +39,10 @@ namespace TellaDor.Services.Infraction
         private void HandleOnKeyStatusChange(IgnitionState newstatus)
         {
             // Any other state clears the flag, so the breach lasts from the start attempt until
-            // the key leaves Ignite or On.
+            // the key leaves Ignite or On, and is reported once.
             if(newstatus == IgnitionState.Ignite || newstatus == IgnitionState.On)
             {
-                if (_gearbox.Gear() != 0)
+                if (_gearbox.Gear() != 0 && !_isInfringing)
                 {
                     _isInfringing = true;
                     FireInfractionEvent();
