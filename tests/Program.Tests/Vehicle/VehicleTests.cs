@@ -404,7 +404,7 @@ namespace Program.Tests
             EngineLoop.Run(0.06f);
             Assert.Equal(new[] { "7", "112", "26", "253", "100" }, log.Select(e => e.Id));
             Assert.Equal("01:05", log[0].Time);
-            Assert.Equal("Load changed: 12000 kg, fill 0.5, position menu_load_distribution_lon_front/menu_load_distribution_center/menu_load_distribution_center", log[0].Body);
+            Assert.Equal("Load changed: 12000 kg, fill 0.5, position front/centre/centre", log[0].Body);
             Assert.Equal("Wind direction changed: West", log[3].Body);
             Assert.StartsWith("Vehicle placed at (0.00, 0.00, 0.00)", log[4].Body);
             factory.Dispose();
