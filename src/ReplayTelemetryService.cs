@@ -47,7 +47,9 @@ for(int i=1;i<timeStamps.Count;i++){while(current<timeStamps[i]){current++;forea
 // Gear shift is a discrete value, so it jumps to the next recorded value instead of being
 // interpolated.
 float targetB=timeLine[key][timeStamps[i]];float t=MathUtils.Scale(current,timeStamps[i-1],timeStamps[i],0.0f,1.0f);if(key.Equals(TelemetryId.GearShift.Header))timeLine[key][current]=targetB;
-else timeLine[key][current]=Mathf.Lerp(targetA,targetB,t);}}}while(current<replayService.LastReplayIndex){current++;foreach(var key in keys)timeLine[key][current]=timeLine[key][current-1];}}
+else timeLine[key][current]=Mathf.Lerp(targetA,targetB,t);}}}
+// The last recorded row ends the replay, unless the scene loaded a longer one.
+replayService.LastReplayIndex=Math.Max(replayService.LastReplayIndex,current);while(current<replayService.LastReplayIndex){current++;foreach(var key in keys)timeLine[key][current]=timeLine[key][current-1];}}
 /// <summary>
 /// Throws if the header is missing or the current index lies outside the filled range; TryGetValue
 /// does not throw.

@@ -3,7 +3,11 @@ public class TelemetryInstaller:JALTALORMonoInstaller{
 /// <summary>
 /// With telemetry switched off, a dummy service is bound so consumers still resolve.
 /// </summary>
-public bool installTelemetry=true;public GameObject telemetryService;public GameObject piTelemetryService;public override void InstallBindings(){if(!installTelemetry){InstallFakeTelemetry();return;}
+public bool installTelemetry=true;public GameObject telemetryService;public GameObject piTelemetryService;public override void InstallBindings(){
+if (!Container.HasBinding<SignalBus>()) SignalBusInstaller.Install(Container);
+Container.DeclareSignal<PlayReplaySignal>();
+Container.DeclareSignal<PauseReplaySignal>();
+if(!installTelemetry){InstallFakeTelemetry();return;}
 // Each mode check is independent, so if several modes report true, the same interfaces get bound
 // more than once.
 if(SimMode.IsInstructorMode())InstallPITelemetry();if(SimMode.IsReplayMode())InstallReplayTelemetry();if(SimMode.IsSimulationMode())InstallTelemetry();if(SimMode.IsTestSceneMode())InstallTelemetry();}

@@ -208,25 +208,29 @@ namespace Program.Tests
             Assert.IsType<DummyTelemetryService>(SceneContext.Create(off).Run().Resolve<ITelemetryService>());
         }
 
+        // Replay mode: the replay's telemetry file (the user's pick in the context) sets the replay's length; the play and pause
+        // signals run and hold its frames, whose values are interpolated (gear shifts jump).
         [Fact]
-        public void ReplayTelemetryReadsItsFileAndInterpolatesPerFrame()
+        public void ReplayPlaysItsTelemetryFileThroughThePlayAndPauseSignals()
         {
-            var global = Installer<GlobalServicesInstaller>();
-            global.configurationFile = BackboneScene.ConfigWith("SimMode", "Replay");
-            ProjectContext.Create(global, Installer<VehicleGlobalInstaller>());
-            var scene = SceneContext.Create(Installer<VehicleInstaller>(), Installer<TelemetryInstaller>()).Run();
+            var scene = BackboneScene.Start(BackboneScene.ConfigWith("SimMode", "Replay"), new MonoInstaller[] { Installer<VehicleGlobalInstaller>() }, Installer<VehicleInstaller>(), Installer<TelemetryInstaller>());
             scene.Resolve<IContextService>().SetVariableValue(ContextParamKeys.PARAM_TELEMETRY_FILE, Path.Combine(AppContext.BaseDirectory, "Vehicle", "replay-telemetry.csv"));
-            var replay = scene.Resolve<SceneReplayService>();
-            replay.LastReplayIndex = 16;
-            var telemetry = scene.Resolve<ITelemetryService>();
-            telemetry.InitializeInScene(null);
-            Assert.True(telemetry.ExistsTelemetryInfo());
+            EngineLoop.Run(0.3f);
+            Assert.True(scene.Resolve<IOrchestrator>().IsLoadComplete);
+            var telemetry = ProjectContext.Instance.Container.Resolve<IGlobalTelemetryService>().Current;
+            var replay = scene.Resolve<ISceneReplayService>();
+            Assert.Equal((0, 14), (replay.CurrentReplayIndex, replay.LastReplayIndex));
+            var signals = scene.Resolve<SignalBus>();
+            signals.Fire(new PlayReplaySignal());
             EngineLoop.Run(0.24f);
+            signals.Fire(new PauseReplaySignal());
+            EngineLoop.Run(0.1f);
             Assert.Equal(12, replay.CurrentReplayIndex);
             Assert.Equal(4.25f, telemetry.GetValue(TelemetryId.Velocity), 3);
-            replay.CurrentReplayIndex = 11;
             Assert.Equal(3f, telemetry.GetValue(TelemetryId.GearShift));
-            replay.CurrentReplayIndex = 16;
+            signals.Fire(new PlayReplaySignal());
+            EngineLoop.Run(1f);
+            Assert.Equal(14, replay.CurrentReplayIndex);
             Assert.Equal(6.5f, telemetry.GetValue(TelemetryId.Velocity));
             Assert.False(telemetry.TryGetValue(TelemetryId.RPM, out float missing));
             Assert.Equal(-1f, missing);

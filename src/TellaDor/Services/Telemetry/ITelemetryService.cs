@@ -19,6 +19,6 @@ namespace TellaDor.Services.Telemetry
     public interface ISceneReplayService
     {
         int CurrentReplayIndex { get; }
-        int LastReplayIndex { get; }
+        int LastReplayIndex { get; set; }
     }
 }

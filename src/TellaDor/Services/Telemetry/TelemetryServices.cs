@@ -142,16 +142,24 @@ namespace TellaDor.Services.Telemetry
         public bool ExistsTelemetryInfo() => false;
     }
 
-    // Replay frames: while playing, one frame per fixed step up to LastReplayIndex.
-    public class SceneReplayService : ISceneReplayService, IFixedTickable
+    // Replay frames: while playing (from PlayReplaySignal until PauseReplaySignal), one frame per fixed step up to
+    // LastReplayIndex, which the replay's telemetry sets from its file.
+    public class SceneReplayService : ISceneReplayService, IInitializable, IFixedTickable
     {
-        public int CurrentReplayIndex { get; set; }
+        [Inject] SignalBus signals;
+        bool playing;
+        public int CurrentReplayIndex { get; private set; }
         public int LastReplayIndex { get; set; }
-        public bool Playing { get; set; } = true;
+
+        public void Initialize()
+        {
+            signals.Subscribe<PlayReplaySignal>(() => playing = true);
+            signals.Subscribe<PauseReplaySignal>(() => playing = false);
+        }
 
         public void FixedTick()
         {
-            if (Playing && CurrentReplayIndex < LastReplayIndex) CurrentReplayIndex++;
+            if (playing && CurrentReplayIndex < LastReplayIndex) CurrentReplayIndex++;
         }
     }
 }
