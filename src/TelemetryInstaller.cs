@@ -8,6 +8,8 @@ if (!Container.HasBinding<SignalBus>()) SignalBusInstaller.Install(Container);
 Container.DeclareSignal<PlayReplaySignal>();
 Container.DeclareSignal<PauseReplaySignal>();
 if(!installTelemetry){InstallFakeTelemetry();return;}
+// The live service sends its values to the instructor stations, which receive them, over the network messages.
+NetworkSyncInstaller.BindMessageService(Container);
 // Each mode check is independent, so if several modes report true, the same interfaces get bound
 // more than once.
 if(SimMode.IsInstructorMode())InstallPITelemetry();if(SimMode.IsReplayMode())InstallReplayTelemetry();if(SimMode.IsSimulationMode())InstallTelemetry();if(SimMode.IsTestSceneMode())InstallTelemetry();}

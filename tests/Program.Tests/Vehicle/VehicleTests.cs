@@ -27,6 +27,7 @@ namespace Program.Tests
         public void Dispose()
         {
             ProjectContext.Reset();
+            UnityEngine.Networking.NetworkServer.Reset();
             SimMode.Current = SimulatorMode.Simulation;
         }
 
@@ -234,6 +235,24 @@ namespace Program.Tests
             Assert.Equal(6.5f, telemetry.GetValue(TelemetryId.Velocity));
             Assert.False(telemetry.TryGetValue(TelemetryId.RPM, out float missing));
             Assert.Equal(-1f, missing);
+        }
+
+        // A simulation station and an instructor station linked through the server: the instructor's telemetry, the global
+        // current there, serves the values of the station's vehicle.
+        [Fact]
+        public void InstructorTelemetryServesTheSimulationStationsVehicle()
+        {
+            UnityEngine.Networking.NetworkServer.Listen(7777);
+            var station = BackboneScene.Start(null, new MonoInstaller[] { Installer<VehicleGlobalInstaller>() }, Installer<VehicleInstaller>(), Installer<TelemetryInstaller>());
+            EngineLoop.Run(0.1f);
+            SimMode.Current = SimulatorMode.Instructor;
+            SceneContext.Create(Installer<SceneServicesInstaller>(), Installer<TelemetryInstaller>()).Run();
+            EngineLoop.Run(0.1f);
+            station.Resolve<IVehicleService>().MainVehicle.GetComponentInVehicle<VehicleBase>().data.Set(Channel.Vehicle, VehicleData.EngineRpm, 1800000);
+            EngineLoop.Step();
+            var instructor = ProjectContext.Instance.Container.Resolve<IGlobalTelemetryService>().Current;
+            Assert.IsType<PITelemetryService>(instructor);
+            Assert.Equal(1800f, instructor.GetValue(TelemetryId.RPM));
         }
 
         [Fact]

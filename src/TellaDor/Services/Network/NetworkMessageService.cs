@@ -10,7 +10,7 @@ using Zenject;
 namespace TellaDor.Services
 {
     // The program's network message ids (UNet message types above the library's own).
-    public enum NetMessageType : short { DEFORMABLEMESH_INITIALSTATUS = 100, VEHICLE_CAMERA_PIVOTS = 101, TRAFFICLIGHT_INFO, TRAFFICLIGHT_REQUEST, NET_ERROR }
+    public enum NetMessageType : short { DEFORMABLEMESH_INITIALSTATUS = 100, VEHICLE_CAMERA_PIVOTS = 101, TRAFFICLIGHT_INFO, TRAFFICLIGHT_REQUEST, NET_ERROR, TELEMETRY_INFO }
 
     // Errors a station reports to the instructor (e.g. a refused traffic change).
     public enum NetError { TRAFFIC = 1, TRAFFIC_ENTITIES }

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using TellaDor.Services.Network;
+using TellaDor.Services.Network.Messages;
 using UnityEngine;
+using UnityEngine.Networking;
 using VehicleDynamics;
 using VehiclePhysics;
 using Zenject;
@@ -49,6 +52,7 @@ namespace TellaDor.Services.Telemetry
 
         [Inject] IVehicleService vehicleService;
         [InjectOptional] IGlobalTelemetryService globalTelemetry;
+        [InjectOptional] INetworkMessageService network;
         IVehicle vehicle;
         VehicleBase vehicleBase;
 
@@ -59,6 +63,8 @@ namespace TellaDor.Services.Telemetry
         public void InitializeInScene(IExerciseConfiguration exerciseConfiguration)
         {
             globalTelemetry?.SubscribeTelemetryService(this);
+            // This simulator hosts the session: its server hands the values on to the instructor stations.
+            network?.RegisterServerBroadcastOthers<TelemetryNetMessage>(NetMessageType.TELEMETRY_INFO);
             vehicleService.SubscribeVehicleReady(() =>
             {
                 vehicle = vehicleService.MainVehicle.Dynamics;
@@ -75,6 +81,15 @@ namespace TellaDor.Services.Telemetry
         }
 
         public void OnExerciseEndInScene() { }
+
+        // Each frame the vehicle's values go to the instructor stations.
+        void Update()
+        {
+            if (network == null || vehicle == null) return;
+            var message = new TelemetryNetMessage();
+            foreach (var id in readers.Keys) if (TryGetValue(id, out float value)) message.values[id] = value;
+            network.ClientSendMessageToServer(NetMessageType.TELEMETRY_INFO, message);
+        }
 
         public bool TryGetValue(TelemetryId id, out float value)
         {
@@ -95,17 +110,28 @@ namespace TellaDor.Services.Telemetry
     public class PITelemetryService : MonoService, ITelemetryService
     {
         readonly Dictionary<TelemetryId, float> received = new Dictionary<TelemetryId, float>();
+        [Inject] INetworkMessageService network;
+        [InjectOptional] IGlobalTelemetryService globalTelemetry;
+        NetworkMessageID telemetryMessage;
         public override string ServiceName => nameof(PITelemetryService);
         public override event ServiceReady OnServiceReady;
         public override event ServiceInitializationFailed OnServiceFailed;
 
         public void InitializeInScene(IExerciseConfiguration exerciseConfiguration)
         {
+            globalTelemetry?.SubscribeTelemetryService(this);
+            telemetryMessage = network.RegisterClientMessageHandler<TelemetryNetMessage>(NetMessageType.TELEMETRY_INFO,
+                m => { foreach (var v in ((TelemetryNetMessage)m).values) Receive(v.Key, v.Value); });
             IsServiceReady = true;
             OnServiceReady?.Invoke(this);
         }
 
-        public void FinalizeInScene() => received.Clear();
+        public void FinalizeInScene()
+        {
+            globalTelemetry?.UnsubscribeTelemetryService();
+            network.UnRegisterClientMessageHandler(telemetryMessage);
+            received.Clear();
+        }
         public void OnExerciseEndInScene() { }
 
         public void Receive(TelemetryId id, float value) => received[id] = value;
@@ -118,6 +144,25 @@ namespace TellaDor.Services.Telemetry
         public float GetValue(TelemetryId id) => received.TryGetValue(id, out float v) ? v : 0f;
         public bool ContainsId(TelemetryId id) => received.ContainsKey(id);
         public bool ExistsTelemetryInfo() => received.Count > 0;
+    }
+
+    // The simulation station's telemetry values, sent to the instructor stations: each channel by its place among the
+    // TelemetryId channels, with its value.
+    public class TelemetryNetMessage : BaseNetMessage
+    {
+        static readonly List<TelemetryId> ids = new List<TelemetryId>(TelemetryId.NameToTelemetryId.Values);
+        public readonly Dictionary<TelemetryId, float> values = new Dictionary<TelemetryId, float>();
+
+        public override void Serialize(NetworkWriter writer)
+        {
+            writer.Write(values.Count);
+            foreach (var v in values) { writer.Write(ids.IndexOf(v.Key)); writer.Write(v.Value); }
+        }
+
+        public override void Deserialize(NetworkReader reader)
+        {
+            for (int n = reader.ReadInt32(); n > 0; n--) values[ids[reader.ReadInt32()]] = reader.ReadSingle();
+        }
     }
 
     // Telemetry switched off: ready at once, holds no values.
