@@ -27,6 +27,7 @@ namespace Program.Tests
         public void Dispose()
         {
             ProjectContext.Reset();
+            UnityEngine.Networking.NetworkServer.Reset();
             SimMode.Current = SimulatorMode.Simulation;
         }
 
@@ -208,28 +209,50 @@ namespace Program.Tests
             Assert.IsType<DummyTelemetryService>(SceneContext.Create(off).Run().Resolve<ITelemetryService>());
         }
 
+        // Replay mode: the replay's telemetry file (the user's pick in the context) sets the replay's length; the play and pause
+        // signals run and hold its frames, whose values are interpolated (gear shifts jump).
         [Fact]
-        public void ReplayTelemetryReadsItsFileAndInterpolatesPerFrame()
+        public void ReplayPlaysItsTelemetryFileThroughThePlayAndPauseSignals()
         {
-            var global = Installer<GlobalServicesInstaller>();
-            global.configurationFile = BackboneScene.ConfigWith("SimMode", "Replay");
-            ProjectContext.Create(global, Installer<VehicleGlobalInstaller>());
-            var scene = SceneContext.Create(Installer<VehicleInstaller>(), Installer<TelemetryInstaller>()).Run();
+            var scene = BackboneScene.Start(BackboneScene.ConfigWith("SimMode", "Replay"), new MonoInstaller[] { Installer<VehicleGlobalInstaller>() }, Installer<VehicleInstaller>(), Installer<TelemetryInstaller>());
             scene.Resolve<IContextService>().SetVariableValue(ContextParamKeys.PARAM_TELEMETRY_FILE, Path.Combine(AppContext.BaseDirectory, "Vehicle", "replay-telemetry.csv"));
-            var replay = scene.Resolve<SceneReplayService>();
-            replay.LastReplayIndex = 16;
-            var telemetry = scene.Resolve<ITelemetryService>();
-            telemetry.InitializeInScene(null);
-            Assert.True(telemetry.ExistsTelemetryInfo());
+            EngineLoop.Run(0.3f);
+            Assert.True(scene.Resolve<IOrchestrator>().IsLoadComplete);
+            var telemetry = ProjectContext.Instance.Container.Resolve<IGlobalTelemetryService>().Current;
+            var replay = scene.Resolve<ISceneReplayService>();
+            Assert.Equal((0, 14), (replay.CurrentReplayIndex, replay.LastReplayIndex));
+            var signals = scene.Resolve<SignalBus>();
+            signals.Fire(new PlayReplaySignal());
             EngineLoop.Run(0.24f);
+            signals.Fire(new PauseReplaySignal());
+            EngineLoop.Run(0.1f);
             Assert.Equal(12, replay.CurrentReplayIndex);
             Assert.Equal(4.25f, telemetry.GetValue(TelemetryId.Velocity), 3);
-            replay.CurrentReplayIndex = 11;
             Assert.Equal(3f, telemetry.GetValue(TelemetryId.GearShift));
-            replay.CurrentReplayIndex = 16;
+            signals.Fire(new PlayReplaySignal());
+            EngineLoop.Run(1f);
+            Assert.Equal(14, replay.CurrentReplayIndex);
             Assert.Equal(6.5f, telemetry.GetValue(TelemetryId.Velocity));
             Assert.False(telemetry.TryGetValue(TelemetryId.RPM, out float missing));
             Assert.Equal(-1f, missing);
+        }
+
+        // A simulation station and an instructor station linked through the server: the instructor's telemetry, the global
+        // current there, serves the values of the station's vehicle.
+        [Fact]
+        public void InstructorTelemetryServesTheSimulationStationsVehicle()
+        {
+            UnityEngine.Networking.NetworkServer.Listen(7777);
+            var station = BackboneScene.Start(null, new MonoInstaller[] { Installer<VehicleGlobalInstaller>() }, Installer<VehicleInstaller>(), Installer<TelemetryInstaller>());
+            EngineLoop.Run(0.1f);
+            SimMode.Current = SimulatorMode.Instructor;
+            SceneContext.Create(Installer<SceneServicesInstaller>(), Installer<TelemetryInstaller>()).Run();
+            EngineLoop.Run(0.1f);
+            station.Resolve<IVehicleService>().MainVehicle.GetComponentInVehicle<VehicleBase>().data.Set(Channel.Vehicle, VehicleData.EngineRpm, 1800000);
+            EngineLoop.Step();
+            var instructor = ProjectContext.Instance.Container.Resolve<IGlobalTelemetryService>().Current;
+            Assert.IsType<PITelemetryService>(instructor);
+            Assert.Equal(1800f, instructor.GetValue(TelemetryId.RPM));
         }
 
         [Fact]
@@ -404,7 +427,7 @@ namespace Program.Tests
             EngineLoop.Run(0.06f);
             Assert.Equal(new[] { "7", "112", "26", "253", "100" }, log.Select(e => e.Id));
             Assert.Equal("01:05", log[0].Time);
-            Assert.Equal("Load changed: 12000 kg, fill 0.5, position menu_load_distribution_lon_front/menu_load_distribution_center/menu_load_distribution_center", log[0].Body);
+            Assert.Equal("Load changed: 12000 kg, fill 0.5, position front/centre/centre", log[0].Body);
             Assert.Equal("Wind direction changed: West", log[3].Body);
             Assert.StartsWith("Vehicle placed at (0.00, 0.00, 0.00)", log[4].Body);
             factory.Dispose();
