@@ -52,7 +52,7 @@ namespace Perception.Sensor
 
                     // An entity that matches band 1 is not tested against band 2, so band 2 is set
                     // only by entities beyond distances[1].
-                    if (!_hasEntitiesInThisDistances[1] && entity.distance <= distances[1])
+                    if (entity.distance <= distances[1])
                     {
                         _hasEntitiesInThisDistances[1] = true;
                     }

@@ -219,13 +219,16 @@ namespace Program.Tests
         {
             var radar = perception.radar;
             Box("Near", null, new Vector3(0, 1, 1.6f + 4 + 0.1f), new Vector3(1, 2, 0.2f), false, Tags.Vehicle);
-            Box("Far", null, new Vector3(0.8f, 1, 1.6f + 9 + 0.1f), new Vector3(1, 2, 0.2f), false, Tags.Vehicle);
+            Box("Nearer", null, new Vector3(0.8f, 1, 1.6f + 3 + 0.1f), new Vector3(1, 2, 0.2f), false, Tags.Vehicle);
             Box("Aside", null, new Vector3(6, 1, 3), new Vector3(1, 2, 0.2f), false, Tags.Vehicle);
             Box("Behind", null, new Vector3(0, 1, -4), new Vector3(1, 2, 0.2f), false, Tags.Vehicle);
             Frames(1);
-            Assert.Equal(new[] { false, true, true }, radar.HasEntitiesInThisDistances(new[] { 2f, 5f, 10f }));
-            Assert.False(radar.HasAnyEntityInFrontOf(3f));
-            Assert.True(radar.HasAnyEntityInFrontOf(4.5f));
+            Assert.Equal(new[] { false, true, false }, radar.HasEntitiesInThisDistances(new[] { 2f, 5f, 10f }));
+            Assert.False(radar.HasAnyEntityInFrontOf(2.5f));
+            Assert.True(radar.HasAnyEntityInFrontOf(3.5f));
+
+            Frames(1, () => root.position = new Vector3(0, 0.5f, -5f));
+            Assert.Equal(new[] { false, false, true }, radar.HasEntitiesInThisDistances(new[] { 2f, 5f, 10f }));
 
             Frames(1, () => root.position = new Vector3(0, 0.5f, 3f));
             Assert.Equal(new[] { true, false, false }, radar.HasEntitiesInThisDistances(new[] { 2f, 5f, 10f }));
