@@ -70,8 +70,6 @@ namespace Perception.Sensor
         {
             foreach (var entity in EntitiesDetected)
             {
-                // Stored in a field, so exit handlers read the last entity from the most recent
-                // CheckEntities loop, not the line that fired.
                 stimulusGO = (entity.Source as Transform).gameObject;
                 var sameTag = ObjectUtil.IsNotNull(entity.multiTag) && entity.multiTag.Tags.Contains(Tags.PowerLine);
                 var isIncluded = _powerLineObservables.Keys.Contains(stimulusGO);
@@ -111,16 +109,18 @@ namespace Perception.Sensor
 
         private void PowerLineOutContact(Collider col, GameObject self)
         {
-            var isIncluded = _powerLineObservables.Keys.Contains(stimulusGO);
+            var isIncluded = _powerLineObservables.Keys.Contains(self);
 
             if (_powerLineInContact.Contains(col.gameObject))
             {
                 _powerLineInContact.Remove(col.gameObject);
             }
 
-            if (isIncluded)
+            // The line that was left is unsubscribed only once nothing touches, so the exits of the
+            // other colliders still arrive.
+            if (isIncluded && !PowerLineDetected)
             {
-                RemoveObservable(stimulusGO, _powerLineObservables[stimulusGO]);
+                RemoveObservable(self, _powerLineObservables[self]);
             }
         }
 

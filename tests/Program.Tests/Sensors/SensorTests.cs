@@ -164,6 +164,7 @@ namespace Program.Tests
         {
             Observed("Line", new Vector3(0, 6, 5), new Vector3(30, 0.3f, 0.3f), Tags.PowerLine);
             var boom = Box("Boom", root, new Vector3(0, 2, 2), new Vector3(0.3f, 0.3f, 0.3f));
+            var hook = Box("Hook", boom.transform, new Vector3(0, -0.2f, 0), new Vector3(0.3f, 0.3f, 0.3f));
             Frames(3);
             Assert.False(perception.powerLine.PowerLineDetected);
 
@@ -174,7 +175,7 @@ namespace Program.Tests
             Frames(2);
             Assert.False(perception.powerLine.PowerLineDetected);
 
-            boom.gameObject.tag = "Player";
+            boom.gameObject.tag = hook.gameObject.tag = "Player";
             boom.transform.localPosition = new Vector3(0, 5.5f, 5);
             Frames(2);
             Assert.False(perception.powerLine.PowerLineDetected);
