@@ -11,7 +11,7 @@ namespace Perception
 {
     // Runs the perception sensors on the user's vehicle: every frame it sees the tagged entities (MultiTag) within
     // sightRange, rebuilds the stimulus sets the sensors were given at Init (sight, radar ahead, priority signals,
-    // reserved nodes, traffic vehicles), then updates each sensor.
+    // reserved nodes, traffic vehicles behind), then updates each sensor.
     public class VehiclePerception : MonoBehaviour
     {
         public float sightRange = 50f, radarMargin = 0.5f;
@@ -89,7 +89,7 @@ namespace Perception
                 if (tags.Contains(Tags.TrafficLight) && light != null)
                     signals.Add(new PrioritySignalStimulus { ShouldDoTrafficLight = true, trafficLight = light, Status = status });
                 if (tags.Contains(Tags.ReservedNode)) nodes.Add(new TrafficReservedNodeStimulus { PedestrianNode = tags.Contains(Tags.Pedestrian) });
-                if (tags.Contains(Tags.Vehicle)) traffic.Add(new TrafficVehicleStimulus { Distance = d, emergency = tags.Contains(Tags.EmergencyVehicle) });
+                if (tags.Contains(Tags.Vehicle) && local.z < -half) traffic.Add(new TrafficVehicleStimulus { Distance = d, emergency = tags.Contains(Tags.EmergencyVehicle) });
             }
         }
     }

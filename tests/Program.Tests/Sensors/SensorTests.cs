@@ -213,6 +213,9 @@ namespace Program.Tests
             Assert.False(priority.detectedStop || priority.detectedTrafficLight || priority.detectedPedestrianReservedNode);
             Assert.Equal(TSTrafficLight.LightType.NoLights, priority.detectedTrafficLightColor);
             Assert.Equal(Status.None, priority.detectedStopStatus);
+
+            Frames(1, () => root.position = new Vector3(0, 0.5f, -38.5f));
+            Assert.False(priority.isEmergencyVehicleBehind);
         }
 
         [Fact]
