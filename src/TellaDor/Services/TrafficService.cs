@@ -1949,10 +1949,9 @@ namespace TellaDor.Services
                 if (_contextService.OriginalExerciseParameteres.TryGetValue("SCENARIO", out string scenary))
                 {
                     TellaDor.Configuration.ExerciseParamValue exerciseParamValue = _configuration.OriginalSimParametersDB.GetParamByID("SCENARIO").Values.First(x => x.Value.Equals(scenary));
-                    // This scales the already-configured Amount once; SetTrafficIntensity(float)
-                    // scales totalAmountOfCars instead. Assigning TrafficIntensity above already
-                    // set Amount, and this line then overwrites it.
-                    TrafficSpawner.Amount = exerciseParamValue.HasTraffic.Equals("1") ? Mathf.RoundToInt(TrafficSpawner.Amount * TrafficIntensity) : 0;
+                    // Assigning TrafficIntensity above already set Amount from totalAmountOfCars;
+                    // a scenario without traffic gets 0.
+                    TrafficSpawner.Amount = exerciseParamValue.HasTraffic.Equals("1") ? TrafficSpawner.Amount : 0;
                 }
             }
         }

@@ -137,6 +137,7 @@ namespace Program.Tests
         public void IntensityScalesTheCarsClearsAtZeroIsSavedAndCanBeLocked()
         {
             Start();
+            Assert.Equal(4, traffic.TrafficSpawner.Amount);
             traffic.TrafficIntensity = 0.66f;
             Assert.Equal(5, traffic.TrafficSpawner.Amount);
             Assert.Equal("0.66", scene.Resolve<IContextService>().ModifiedExerciseParameteres["TRAFFIC_INTENSITY"]);
@@ -326,6 +327,7 @@ namespace Program.Tests
         public void SuddenBrakeStopsTheCarAtItsStartingPointForItsTimeOnce()
         {
             Start();
+            traffic.TrafficIntensity = 0f;
             TSTrafficAI car = null;
             scene.Resolve<ITrafficVehicleFactoryService>().Create(TrafficVehicleInfo.Id.Car, go => car = go.GetComponent<TSTrafficAI>());
             Frames(1);
