@@ -878,9 +878,10 @@ namespace TellaDor.Services
             if (pos.HasValue && rot.HasValue)
             {
                 GameObject crossingEntity = _crossingEntities.Find(item => item.GetComponent<CrossingEntityMovement>().Type == cType);
-                crossingEntity.gameObject.SetActive(true);
-                crossingEntity.transform.parent = null;
-                _netSpawningObjects[crossingEntity.name] = new TargetTransform(pos.Value, rot.Value);
+                crossingEntity.GetComponent<CrossingEntityMovement>().Active(_entitiesPool);
+                crossingEntity.transform.position = pos.Value;
+                crossingEntity.transform.rotation = rot.Value;
+                crossingEntity.transform.parent = _spawnedEntitiesContainer.transform;
                 OnCrossingEntitySpawned?.Invoke(cType);
             }
             else

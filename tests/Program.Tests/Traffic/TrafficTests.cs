@@ -209,6 +209,10 @@ namespace Program.Tests
             float x = walker.position.x;
             Frames(50);
             Assert.True(walker.position.x < x - 0.5f);
+            traffic.SpawnCrossingEntityByDistance(distance: 30);
+            Assert.Equal(new Vector3(5, 0, 90), walker.position);
+            Frames(50);
+            Assert.True(walker.position.x < 4.5f);
             Assert.Contains("113 Traffic vehicle appeared", History);
             Assert.Contains("21 Crossing entity: pedestrian", History);
             Assert.Contains("20 Accident or broken-down car ahead", History);
