@@ -289,11 +289,14 @@ namespace Program.Tests
             traffic.TrafficIntensity = 0f;
             var nodes = new List<int>();
             var lights = new List<TSTrafficLight>();
+            var stops = new List<TSPoints>();
             var behind = new List<VehicleAroundEventsArg>();
             traffic.NewNodeReached += l => nodes.Add(l.Id * 100 + traffic.PlayerFinder.pointFound);
             traffic.TrafficLightWatched += lights.Add;
+            traffic.StopWatched += stops.Add;
             traffic.VehicleBehind += behind.Add;
             lanes.lanes[0].trafficLight = crossingLight.tsTrafficLight;
+            lanes.lanes[0].connectors = new[] { new TSLaneConnector { userForcedStop = true, points = new[] { new TSPoints { point = new Vector3(0, 0, 150) } } } };
             vehicle.position = new Vector3(0, 0.5f, 10);
             Frames(2);
             vehicle.position = new Vector3(-3.4f, 0.5f, 10);
@@ -304,7 +307,11 @@ namespace Program.Tests
             Assert.Contains(TSLaneInfo.VehicleType.Medium, traffic.CurrentLaneInfo().AllowedVehicleTypes);
             vehicle.position = new Vector3(0, 0.5f, 10);
             Frames(2);
-            Assert.Equal(new[] { crossingLight.tsTrafficLight }, lights);
+            Assert.Equal(new[] { crossingLight.tsTrafficLight, crossingLight.tsTrafficLight }, lights);
+            scene.Resolve<IVehicleSpawnerService>().RequestSpawnAt(new Vector3(0, 0.5f, 10), Quaternion.identity);
+            Frames(4);
+            Assert.Equal(3, lights.Count);
+            Assert.Equal(3, stops.Count);
 
             lanes.lanes[0].points[0].Reserve(5, traffic.TrafficSpawner.trafficCars[0]);
             Frames(60);

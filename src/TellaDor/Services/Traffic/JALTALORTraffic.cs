@@ -180,6 +180,17 @@ public class JALTALORPlayerReservePoints : MonoBehaviour
     TSTrafficLight lastLight;
     TSPoints lastStop;
 
+    // A light or stop is watched again once the trainee has left the lane or connector it was watched from, or respawned.
+    void Start()
+    {
+        var finder = GetComponent<JALTALORTrafficPlayerFinder>();
+        if (finder == null) return;
+        finder.LaneChanged += (sender, args) => { if (args.Lane != args.PreviousLane || args.Connector != args.PreviousConnector) Forget(); };
+        finder.ForcedLaneUpdating += args => Forget();
+    }
+
+    void Forget() { lastLight = null; lastStop = null; }
+
     public IEnumerator<float> UnReservePointsImmediate()
     {
         foreach (var p in reserved) p.Unreserve(Id);
