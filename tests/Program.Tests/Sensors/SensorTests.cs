@@ -162,6 +162,7 @@ namespace Program.Tests
         {
             Observed("Line", new Vector3(0, 6, 5), new Vector3(30, 0.3f, 0.3f), Tags.PowerLine);
             var boom = Box("Boom", root, new Vector3(0, 2, 2), new Vector3(0.3f, 0.3f, 0.3f));
+            var hook = Box("Hook", boom.transform, new Vector3(0, -0.2f, 0), new Vector3(0.3f, 0.3f, 0.3f));
             Frames(3);
             Assert.False(perception.powerLine.PowerLineDetected);
 
@@ -172,7 +173,7 @@ namespace Program.Tests
             Frames(2);
             Assert.False(perception.powerLine.PowerLineDetected);
 
-            boom.gameObject.tag = "Player";
+            boom.gameObject.tag = hook.gameObject.tag = "Player";
             boom.transform.localPosition = new Vector3(0, 5.5f, 5);
             Frames(2);
             Assert.False(perception.powerLine.PowerLineDetected);
@@ -210,6 +211,9 @@ namespace Program.Tests
             Assert.False(priority.detectedStop || priority.detectedTrafficLight || priority.detectedPedestrianReservedNode);
             Assert.Equal(TSTrafficLight.LightType.NoLights, priority.detectedTrafficLightColor);
             Assert.Equal(Status.None, priority.detectedStopStatus);
+
+            Frames(1, () => root.position = new Vector3(0, 0.5f, -38.5f));
+            Assert.False(priority.isEmergencyVehicleBehind);
         }
 
         [Fact]
@@ -217,13 +221,16 @@ namespace Program.Tests
         {
             var radar = perception.radar;
             Box("Near", null, new Vector3(0, 1, 1.6f + 4 + 0.1f), new Vector3(1, 2, 0.2f), false, Tags.Vehicle);
-            Box("Far", null, new Vector3(0.8f, 1, 1.6f + 9 + 0.1f), new Vector3(1, 2, 0.2f), false, Tags.Vehicle);
+            Box("Nearer", null, new Vector3(0.8f, 1, 1.6f + 3 + 0.1f), new Vector3(1, 2, 0.2f), false, Tags.Vehicle);
             Box("Aside", null, new Vector3(6, 1, 3), new Vector3(1, 2, 0.2f), false, Tags.Vehicle);
             Box("Behind", null, new Vector3(0, 1, -4), new Vector3(1, 2, 0.2f), false, Tags.Vehicle);
             Frames(1);
-            Assert.Equal(new[] { false, true, true }, radar.HasEntitiesInThisDistances(new[] { 2f, 5f, 10f }));
-            Assert.False(radar.HasAnyEntityInFrontOf(3f));
-            Assert.True(radar.HasAnyEntityInFrontOf(4.5f));
+            Assert.Equal(new[] { false, true, false }, radar.HasEntitiesInThisDistances(new[] { 2f, 5f, 10f }));
+            Assert.False(radar.HasAnyEntityInFrontOf(2.5f));
+            Assert.True(radar.HasAnyEntityInFrontOf(3.5f));
+
+            Frames(1, () => root.position = new Vector3(0, 0.5f, -5f));
+            Assert.Equal(new[] { false, false, true }, radar.HasEntitiesInThisDistances(new[] { 2f, 5f, 10f }));
 
             Frames(1, () => root.position = new Vector3(0, 0.5f, 3f));
             Assert.Equal(new[] { true, false, false }, radar.HasEntitiesInThisDistances(new[] { 2f, 5f, 10f }));

@@ -137,6 +137,7 @@ namespace Program.Tests
         public void IntensityScalesTheCarsClearsAtZeroIsSavedAndCanBeLocked()
         {
             Start();
+            Assert.Equal(4, traffic.TrafficSpawner.Amount);
             traffic.TrafficIntensity = 0.66f;
             Assert.Equal(5, traffic.TrafficSpawner.Amount);
             Assert.Equal("0.66", scene.Resolve<IContextService>().ModifiedExerciseParameteres["TRAFFIC_INTENSITY"]);
@@ -208,6 +209,10 @@ namespace Program.Tests
             float x = walker.position.x;
             Frames(50);
             Assert.True(walker.position.x < x - 0.5f);
+            traffic.SpawnCrossingEntityByDistance(distance: 30);
+            Assert.Equal(new Vector3(5, 0, 90), walker.position);
+            Frames(50);
+            Assert.True(walker.position.x < 4.5f);
             Assert.Contains("113 Traffic vehicle appeared", History);
             Assert.Contains("21 Crossing entity: pedestrian", History);
             Assert.Contains("20 Accident or broken-down car ahead", History);
@@ -284,11 +289,14 @@ namespace Program.Tests
             traffic.TrafficIntensity = 0f;
             var nodes = new List<int>();
             var lights = new List<TSTrafficLight>();
+            var stops = new List<TSPoints>();
             var behind = new List<VehicleAroundEventsArg>();
             traffic.NewNodeReached += l => nodes.Add(l.Id * 100 + traffic.PlayerFinder.pointFound);
             traffic.TrafficLightWatched += lights.Add;
+            traffic.StopWatched += stops.Add;
             traffic.VehicleBehind += behind.Add;
             lanes.lanes[0].trafficLight = crossingLight.tsTrafficLight;
+            lanes.lanes[0].connectors = new[] { new TSLaneConnector { userForcedStop = true, points = new[] { new TSPoints { point = new Vector3(0, 0, 150) } } } };
             vehicle.position = new Vector3(0, 0.5f, 10);
             Frames(2);
             vehicle.position = new Vector3(-3.4f, 0.5f, 10);
@@ -299,7 +307,11 @@ namespace Program.Tests
             Assert.Contains(TSLaneInfo.VehicleType.Medium, traffic.CurrentLaneInfo().AllowedVehicleTypes);
             vehicle.position = new Vector3(0, 0.5f, 10);
             Frames(2);
-            Assert.Equal(new[] { crossingLight.tsTrafficLight }, lights);
+            Assert.Equal(new[] { crossingLight.tsTrafficLight, crossingLight.tsTrafficLight }, lights);
+            scene.Resolve<IVehicleSpawnerService>().RequestSpawnAt(new Vector3(0, 0.5f, 10), Quaternion.identity);
+            Frames(4);
+            Assert.Equal(3, lights.Count);
+            Assert.Equal(3, stops.Count);
 
             lanes.lanes[0].points[0].Reserve(5, traffic.TrafficSpawner.trafficCars[0]);
             Frames(60);
@@ -326,6 +338,7 @@ namespace Program.Tests
         public void SuddenBrakeStopsTheCarAtItsStartingPointForItsTimeOnce()
         {
             Start();
+            traffic.TrafficIntensity = 0f;
             TSTrafficAI car = null;
             scene.Resolve<ITrafficVehicleFactoryService>().Create(TrafficVehicleInfo.Id.Car, go => car = go.GetComponent<TSTrafficAI>());
             Frames(1);
