@@ -48,6 +48,11 @@ namespace VehicleFactory
             go.transform.rotation = rotation;
             go.AddComponent<Rigidbody>().mass = parts.Mass;
             var size = parts.SizeVector;
+            // The body's volume, which the trigger zones it drives through meet (a trigger, as no physics is simulated here).
+            var body = go.AddComponent<BoxCollider>();
+            body.isTrigger = true;
+            body.size = size;
+            body.center = new Vector3(0f, size.y * 0.5f, 0f);
             for (int axle = 0; axle < parts.Axles; axle++)
                 for (int side = 0; side < 2; side++)
                 {

@@ -1,15 +1,47 @@
 using System.Collections.Generic;
+using System.Linq;
+using MojoSharp.Compilator;
+using MojoSharp.IO;
+using MojoSharp.Machine;
 using TrainingManager;
 using UnityEngine;
+using VehicleDynamics;
+using Zenject;
 
 namespace MojoSharp.SmartObjects
 {
-    // A scene object that exercise scripts act on and that carries its own scripts.
+    // A scene object that exercise scripts act on and that carries its own scripts. A script runs when the moment its
+    // MethodName names comes (OnStart, OnUpdate, OnTriggerEnter, OnTriggerExit, OnHit), on that method's machine.
     public class SmartObject : MonoBehaviour
     {
+        [Inject] DiContainer container;
+        readonly Dictionary<string, VirtualMachine> machines = new Dictionary<string, VirtualMachine>();
+
         public List<TMScript> Scripts { get; } = new List<TMScript>();
 
-        public void AddScripts(IEnumerable<TMScript> scripts) { if (scripts != null) Scripts.AddRange(scripts); }
+        // The machines are made here, on the main thread, as the exercise loads (a machine's Init opens the exercise again).
+        public void AddScripts(IEnumerable<TMScript> scripts)
+        {
+            if (scripts == null) return;
+            Scripts.AddRange(scripts);
+            foreach (var method in Scripts.Select(s => s.MethodName).Where(m => m != null && !machines.ContainsKey(m)).ToList())
+            {
+                var machine = machines[method] = new VirtualMachine();
+                machine.Init();
+                machine.Inject(container);
+            }
+        }
+
+        // Compiles the method's scripts (their code, or the file the editor saved it in) and runs them on the method's machine
+        // thread, unless it is still running or the exercise is over.
+        protected void RunScripts(string method)
+        {
+            var code = string.Join("\n", Scripts.Where(s => s.MethodName == method)
+                .Select(s => string.IsNullOrEmpty(s.Code) ? FileIO.ReadScript(s.Folder, s.FileName) : s.Code));
+            if (code.Trim().Length == 0 || VirtualMachine.exerciseFinished) return;
+            Debug.Log($"[Mojo] {name}: {method}");
+            machines[method].Run(Compiler.Compile(code));
+        }
     }
 
     public class SmartUserVehicle : SmartObject { }
@@ -24,12 +56,20 @@ namespace MojoSharp.SmartObjects
         {
             Started = true;
             ExerciseUpdateExecute = true;
+            RunScripts("OnStart");
+        }
+
+        void Update()
+        {
+            if (ExerciseUpdateExecute) RunScripts("OnUpdate");
         }
     }
 
-    // A trigger zone; its halo is a child marker sized like the zone, shown when visible.
+    // A trigger zone; its halo is a child marker sized like the zone, shown when visible. Its scripts run as the trainee's
+    // vehicle enters or leaves it.
     public class SmartTrigger : SmartObject
     {
+        [Inject] IVehicleService vehicles;
         public GameObject Halo { get; private set; }
         public HaloType HaloType { get; private set; }
 
@@ -45,5 +85,9 @@ namespace MojoSharp.SmartObjects
             Halo.transform.localScale = size;
             Halo.SetActive(visible && halo != HaloType.None);
         }
+
+        bool IsTrainee(Collider other) => vehicles.MainVehicle != null && other.transform.IsChildOf(vehicles.MainVehicle.Model3D.transform);
+        void OnTriggerEnter(Collider other) { if (IsTrainee(other)) RunScripts("OnTriggerEnter"); }
+        void OnTriggerExit(Collider other) { if (IsTrainee(other)) RunScripts("OnTriggerExit"); }
     }
 }

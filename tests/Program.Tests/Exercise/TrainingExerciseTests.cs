@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using MojoSharp;
 using MojoSharp.Compilator;
+using MojoSharp.IO;
 using MojoSharp.Machine;
 using MojoSharp.SmartObjects;
 using TellaDor;
@@ -13,6 +14,7 @@ using TellaDor.Services.TrainingManager;
 using TrainingManager;
 using UnityEngine;
 using VehicleDynamics;
+using VehiclePhysics;
 using Xunit;
 using Zenject;
 using I = MojoSharp.Common.InstructionId;
@@ -20,22 +22,30 @@ using I = MojoSharp.Common.InstructionId;
 namespace Program.Tests
 {
     // The driving scene of a training-manager exercise (TrainingManager_Exercise on) with the forklift, loaded by the
-    // orchestrator with a template holding a spawn point, two triggers and scripts.
+    // orchestrator with the exercise that the configuration names in a catalogue.
     public class TrainingExerciseTests : IDisposable
     {
         SceneContext scene;
         TrainingManagerSceneService tm;
-        IDataBusService bus;
 
-        public TrainingExerciseTests() => Load(true);
+        public TrainingExerciseTests() => Load(true, TestCatalogue());
 
-        void Load(bool autoStart)
+        // The scene as the start loads it, with the configuration's keys changed as given.
+        void Load(bool autoStart, params string[] keyValues)
         {
             BackboneScene.Reset();
-            scene = BackboneScene.Start(BackboneScene.ConfigWith("TrainingManager_Exercise", "true"),
-                new MonoInstaller[] { Make<VehicleGlobalInstaller>() }, Make<VehicleInstaller>(), Make<TrainingManagerInstaller>());
-            var context = scene.Resolve<IContextService>();
-            var exercise = (ExerciseConfiguration)scene.Resolve<IConfiguration>().DefaultExercise;
+            scene = BackboneScene.Start(BackboneScene.ConfigWith(new[] { "TrainingManager_Exercise", "true" }.Concat(keyValues).ToArray()),
+                new MonoInstaller[] { Make<VehicleGlobalInstaller>(), Make<InputInstaller>() },
+                Make<VehicleInstaller>(), Make<TrafficInstaller>(), Make<TrainingManagerInstaller>());
+            if (!autoStart) scene.Resolve<IContextService>().SetVariableValue("ExerciseType", false);
+            for (int i = 0; i < 50 && !scene.Resolve<IOrchestrator>().IsLoadComplete; i++) EngineLoop.Step();
+            tm = scene.Resolve<TrainingManagerSceneService>();
+        }
+
+        // A catalogue holding a template with a spawn point, three triggers and scripts (and the runtime scripts given), as the
+        // editor saves it.
+        static string[] TestCatalogue(params TMScript[] runtimeScripts)
+        {
             var tmExercise = new TrainingManagerExercise();
             tmExercise.SpawnPoints.Add(new TMSpawnPoint { Name = "Dock", Position = new Vector3(10, 0, 20), Angle = new Vector3(0, 90, 0) });
             tmExercise.Triggers.Add(new TMTrigger { Name = "T1", Position = new Vector3(0, 0, 30), Size = new Vector3(2, 3, 4), HaloType = HaloType.Box });
@@ -44,13 +54,13 @@ namespace Program.Tests
             tmExercise.Triggers.Add(new TMTrigger { Name = "DockZone", Position = new Vector3(10, 0, 20), Size = new Vector3(8, 40, 8) });
             tmExercise.UserVehicleScripts.Add(new TMScript { Name = "Speed" });
             tmExercise.RuntimeScripts.Add(new TMScript { Name = "Main" });
-            exercise.ExerciseTemplate = new ExerciseTemplate { Id = "TM1", TrainingManagerExercise = tmExercise };
-            context.SetVariableValue<IExerciseConfiguration>(ContextParamKeys.PARAM_EXERCISE_CONFIGURATION, exercise);
-            context.SetVariableValue("ExerciseType", autoStart);
-            context.SetVariableValue("TMFilePath", Path.Combine(Path.GetTempPath(), "TM", "Ex1", "file.tm"));
-            for (int i = 0; i < 10 && !scene.Resolve<IOrchestrator>().IsLoadComplete; i++) EngineLoop.Step();
-            tm = scene.Resolve<TrainingManagerSceneService>();
-            bus = scene.Resolve<IDataBusService>();
+            tmExercise.RuntimeScripts.AddRange(runtimeScripts);
+            var db = new ExerciseTemplateDB();
+            db.AddTemplate(new ExerciseTemplate { Id = "TM1", TrainingManagerExercise = tmExercise });
+            var file = Path.Combine(Path.GetTempPath(), "TM", Guid.NewGuid().ToString("N") + ".xml");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            ExerciseTemplateDB.SaveExerciseTemplateFile(db, file);
+            return new[] { "TrainingManager_ExercisesFile", file, "TrainingManager_ExerciseId", "TM1" };
         }
 
         public void Dispose() => BackboneScene.Reset();
@@ -75,7 +85,7 @@ namespace Program.Tests
         public void ExerciseStartsOnLoadAndEndsWithItsMediaObjectivesAndAudio()
         {
             Assert.True(tm.IsServiceReady && tm.SmartExercise.Started);
-            Assert.Equal(Application.streamingAssetsPath + "/TrainingManager/Ex1/audio", tm.AudioPathRoot());
+            Assert.Equal(Application.streamingAssetsPath + "/TrainingManager/TM1/audio", tm.AudioPathRoot());
             Assert.StartsWith("File://", tm.VideoPathRoot());
             tm.DeclareObjective(new TMGoal { Alias = "park", Repetitions = 3 });
             Assert.Equal(3, tm.GetObjective(new TMGoal { Alias = "park" }).Repetitions);
@@ -96,7 +106,7 @@ namespace Program.Tests
         [Fact]
         public void ExerciseWaitsWhenNotAutoStartedAndRebootStartsIt()
         {
-            Load(false);
+            Load(false, TestCatalogue());
             Assert.True(tm.IsServiceReady);
             Assert.False(tm.SmartExercise.Started);
             tm.Reboot();
@@ -124,15 +134,15 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void ScriptReadsBusValuesInlineByKeyOrByEnumName()
+        public void ScriptReadsTheVehiclesLiveValuesFromTheBus()
         {
-            bus.Write(DataBusKey.RPM, 850f);
-            bus.Write(DataBusKey.PositionLights, true);
+            var data = scene.Resolve<IVehicleService>().MainVehicle.GetComponentInVehicle<VehicleBase>().data;
+            data.Set(Channel.Vehicle, VehicleData.EngineRpm, 1850000);
+            data.Set(Channel.Vehicle, VehicleData.GearboxGear, 3);
+            EngineLoop.Step();
             var vm = Machine();
-            vm.RunUnthreaded(new ByteCode(I.PushConst, "RPM", I.Call, "UserVehicle", "GetValue", I.Store, "rpm",
-                I.PushConst, "PositionLights", I.Call, "UserVehicle", "GetValue", I.Store, "lights",
-                I.PushConst, "Nope", I.Call, "UserVehicle", "GetValue", I.Store, "none"));
-            Assert.Equal("rpm = 850; lights = True; none = ", Vars(vm));
+            vm.RunUnthreaded(Compiler.Compile("rpm = UserVehicle.GetValue(\"RPM\"); gear = UserVehicle.GetValue(\"Gear\")\nnone = UserVehicle.GetValue(\"Nope\")"));
+            Assert.Equal("rpm = 1850; gear = 3; none = ", Vars(vm));
         }
 
         [Fact]
@@ -145,16 +155,15 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void InterpreterLoopsAndBranches()
+        public void CompiledScriptLoopsAndBranches()
         {
             var vm = Machine();
-            // i = 0; while (i < 5) i = i + 1;
-            vm.RunUnthreaded(new ByteCode(I.PushConst, 0, I.Store, "i", I.Load, "i", I.PushConst, 5, I.Less, I.JumpIfFalse, 9,
-                I.Load, "i", I.PushConst, 1, I.Add, I.Store, "i", I.Jump, -16));
-            Assert.Equal("i = 5", Vars(vm));
+            vm.RunUnthreaded(Compiler.Compile("i = 0; while i < 5 do i = i + 1 end\nif not (i == 5) then r = \"no\" else r = \"five\" + i end"));
+            Assert.Equal("i = 5; r = five5", Vars(vm));
             vm.Log(out var stack, out _, out var instructions);
             Assert.Empty(stack);
-            Assert.Equal(2 + 9 * 5 + 4, instructions.Count);
+            Assert.Equal(2 + 9 * 5 + 4 + 9, instructions.Count);
+            Assert.Throws<FormatException>(() => Compiler.Compile("if x then"));
         }
 
         [Fact]
@@ -200,10 +209,82 @@ namespace Program.Tests
         [Fact]
         public void ScriptDumpsTheBusKeysToAFile()
         {
-            bus.Write(DataBusKey.RPM, 900f);
             var file = Path.GetTempFileName();
             Machine().RunUnthreaded(new ByteCode(I.PushConst, file, I.Call, "UserVehicle", "PrintDataBusKeys"));
-            Assert.StartsWith("Keys read: RPM, \nKeys not read: Gear,Velocity,", File.ReadAllText(file));
+            Assert.StartsWith("Keys read: RPM, Gear, Velocity, HandBrake, Retarder, ClutchPedal, GasPedal, BrakePedal, UserPosition, \nKeys not read: FuelConsumption,",
+                File.ReadAllText(file));
+        }
+
+        // The user turns each mirror back to its pose.
+        void RegulateMirrors()
+        {
+            foreach (var name in new[] { "LeftMirror", "RightMirror" })
+                scene.Resolve<IVehicleService>().MainVehicle.Model3D.transform.Find(name).localRotation = Quaternion.identity;
+        }
+
+        [Fact]
+        public void ThreadedScriptRandomizesAndChecksTheMirrors()
+        {
+            var vm = Machine();
+            vm.Run(Compiler.Compile("UserVehicle.RandomizeMirrorsRegulation(); ok = UserVehicle.CheckMirrorsRegulation()"));
+            for (int i = 0; i < 200 && !Vars(vm).Contains("ok"); i++) { Thread.Sleep(5); EngineLoop.Step(); }
+            Assert.Equal("ok = False", Vars(vm));
+            RegulateMirrors();
+            vm = Machine();
+            vm.Run(Compiler.Compile("ok = UserVehicle.CheckMirrorsRegulation()"));
+            for (int i = 0; i < 200 && !Vars(vm).Contains("ok"); i++) { Thread.Sleep(5); EngineLoop.Step(); }
+            Assert.Equal("ok = True", Vars(vm));
+        }
+
+        [Fact]
+        public void ExerciseRunsItsStartScriptFromItsFileAndItsUpdateScriptEveryFrameUntilItEnds()
+        {
+            FileIO.WriteScript("UserVehicle.ChangeLoadLevel(0.25)", "TM1", "Start");
+            Load(true, TestCatalogue(new TMScript { Name = "Start", MethodName = "OnStart", FileName = "Start", Folder = "TM1" },
+                new TMScript { Name = "Mirrors", MethodName = "OnUpdate", Code = "UserVehicle.RandomizeMirrorsRegulation()" }));
+            var cargo = scene.Resolve<IVehicleService>().MainVehicle.Dynamics.GetInteriorComponent<ICargo>();
+            var mirrors = scene.Resolve<IRearviewService>();
+            for (int i = 0; i < 200 && cargo.LoadWeight == 0f; i++) { Thread.Sleep(5); EngineLoop.Step(); }
+            Assert.Equal(625f, cargo.LoadWeight);
+            RegulateMirrors();
+            for (int i = 0; i < 200 && mirrors.CheckMirrorsRegulation(); i++) { Thread.Sleep(5); EngineLoop.Step(); }
+            Assert.False(mirrors.CheckMirrorsRegulation());
+            scene.Resolve<IOrchestrator>().EndExercise();
+            Thread.Sleep(50);
+            EngineLoop.Step();
+            RegulateMirrors();
+            EngineLoop.Step();
+            Thread.Sleep(50);
+            EngineLoop.Step();
+            Assert.True(mirrors.CheckMirrorsRegulation());
+        }
+
+        // The start's exercise (the configuration's, shipped in the catalogue): its trigger around the start disarranges the mirrors
+        // as the vehicle drives in, until the exercise ends.
+        [Fact]
+        public void ShippedExerciseRunsItsTriggerScriptAsTheVehicleDrivesInUntilItEnds()
+        {
+            Load(true);
+            Assert.True(tm.SmartExercise.Started);
+            Assert.NotNull(tm.GetStep<RouteTMStep>());
+            Assert.Equal("MirrorsZone", tm.MojoManager.Context.SmartObjects.Keys.Single());
+            var mirrors = scene.Resolve<IRearviewService>();
+            var vehicle = scene.Resolve<IVehicleService>().MainVehicle.Model3D.transform;
+            for (int round = 0; round < 2; round++)
+            {
+                for (int i = 0; i < 200 && mirrors.CheckMirrorsRegulation(); i++) { Thread.Sleep(5); EngineLoop.Step(); }
+                Assert.False(mirrors.CheckMirrorsRegulation());
+                RegulateMirrors();
+                vehicle.position = new Vector3(0, 0.5f, -40);
+                EngineLoop.Step();
+                if (round == 1) scene.Resolve<IOrchestrator>().EndExercise();
+                Thread.Sleep(50); // the last run's thread ends (a machine still running takes no new run)
+                vehicle.position = new Vector3(0, 0.5f, 0);
+                EngineLoop.Step();
+            }
+            Thread.Sleep(50);
+            EngineLoop.Step();
+            Assert.True(mirrors.CheckMirrorsRegulation());
         }
     }
 }

@@ -1,4 +1,8 @@
+using System;
 using System.Collections.Generic;
+using VehicleDynamics;
+using VehiclePhysics;
+using Zenject;
 
 namespace TellaDor.Services
 {
@@ -42,10 +46,35 @@ namespace TellaDor.Services
         void Write(DataBusKey key, object value);
     }
 
-    // The bus: the vehicle side writes the latest value of each key, scripts read them (from any thread).
-    public class DataBusService : IDataBusService
+    // The bus: every frame the user's main vehicle writes its live values under their keys (the keys with a source in the
+    // vehicle), and scripts read the latest ones from any thread.
+    public class DataBusService : IDataBusService, ITickable
     {
+        static readonly Dictionary<DataBusKey, Func<IUserVehicle, DataBus, object>> sources = new Dictionary<DataBusKey, Func<IUserVehicle, DataBus, object>>
+        {
+            [DataBusKey.RPM] = (v, d) => d.Get(Channel.Vehicle, VehicleData.EngineRpm) / 1000f,
+            [DataBusKey.Gear] = (v, d) => d.Get(Channel.Vehicle, VehicleData.GearboxGear),
+            [DataBusKey.Velocity] = (v, d) => v.Dynamics.VehicleRigidbody.SpeedInKilometersPerHour(),
+            [DataBusKey.HandBrake] = (v, d) => d.Get(Channel.Input, InputData.Handbrake) > 0,
+            [DataBusKey.Retarder] = (v, d) => d.Get(Channel.Input, InputData.Retarder),
+            [DataBusKey.ClutchPedal] = (v, d) => d.Get(Channel.Input, InputData.Clutch) / 10000f,
+            [DataBusKey.GasPedal] = (v, d) => d.Get(Channel.Input, InputData.Throttle) / 10000f,
+            [DataBusKey.BrakePedal] = (v, d) => d.Get(Channel.Input, InputData.Brake) / 10000f,
+            [DataBusKey.UserPosition] = (v, d) => v.Dynamics.VehicleTransform.Position,
+        };
+
         readonly Dictionary<string, object> values = new Dictionary<string, object>();
+        readonly IVehicleService vehicles;
+
+        public DataBusService(IVehicleService vehicles) { this.vehicles = vehicles; }
+
+        public void Tick()
+        {
+            var vehicle = vehicles.MainVehicle;
+            var data = vehicle?.GetComponentInVehicle<VehicleBase>()?.data;
+            if (data == null) return;
+            foreach (var source in sources) Write(source.Key, source.Value(vehicle, data));
+        }
 
         public BusInfo BusInfo { get; } = new BusInfo();
 
