@@ -127,6 +127,7 @@ namespace Program.Tests
                 new MonoInstaller[] { new GameObject("TM").AddComponent<TrainingManagerEditorGlobalInstaller>() }, new MonoInstaller[0]);
             EngineLoop.Step();
             var tm = scene.Resolve<TrainingManagerEditorGlobalService>();
+            string saved = tm.Exercise.Name;
             tm.Exercise.Name = "edited";
             tm.AddScriptToRemove("route_1.mojo");
             var context = scene.Resolve<IContextService>();
@@ -144,7 +145,7 @@ namespace Program.Tests
             EngineLoop.Step();
 
             Assert.True(fsm.Finished);
-            Assert.Equal("TM_1", tm.Exercise.Name);
+            Assert.Equal(saved, tm.Exercise.Name);
             Assert.Empty(tm.ScriptsToRemove);
             Assert.Equal(0, stats.Count);
             Assert.Null(context.CurrentExerciseStatistics);
