@@ -214,7 +214,6 @@ namespace TellaDor.Services
         private IVehicle _lastVehicleQuery;
         private LaneInfo _currentLaneInfo = new LaneInfo();
 
-        private Dictionary<string, TargetTransform> _netSpawningObjects = new Dictionary<string, TargetTransform>();
         private float _spawnDistanceMargin = 36f;
         private bool _trafficIntensityLocked;
         private TrafficSetting _trafficSetting;

@@ -17,14 +17,6 @@ namespace TellaDor.Services
     // What a coroutine hands back (iterators have no out parameters).
     public class CoroutineResult<T> { public T result; }
 
-    // A pose to put a networked object at.
-    public class TargetTransform
-    {
-        public readonly Vector3 Position;
-        public readonly Quaternion Rotation;
-        public TargetTransform(Vector3 position, Quaternion rotation) { Position = position; Rotation = rotation; }
-    }
-
     // The trainee's lane: its index, data, direction, vehicle types and the connector being driven (null on the lane).
     public class LaneInfo
     {
