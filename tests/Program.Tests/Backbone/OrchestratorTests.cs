@@ -80,8 +80,8 @@ namespace Program.Tests
         static T Make<T>() where T : MonoInstaller => new GameObject(typeof(T).Name).AddComponent<T>();
 
         // The configuration's exercise names the vehicle. Without it in the database, the services that need it fail with the
-        // vehicle service and the load completes with the failures; ending the scene (FinalizeScene, then the context goes)
-        // logs no error either way.
+        // vehicle service, whether they wait for it (telemetry, started before it) or come after it, and the load completes
+        // with the failures; ending the scene (FinalizeScene, then the context goes) logs no error either way.
         [Theory]
         [InlineData("FORKLIFT", new string[0])]
         [InlineData("SUBMARINE", new[] { "VehicleService", "TelemetryService", "PerceptionService", "AWSCameraService" })]
@@ -89,8 +89,8 @@ namespace Program.Tests
         {
             var config = BackboneScene.ConfigWith();
             File.WriteAllText(config, File.ReadAllText(config).Replace(">FORKLIFT<", ">" + vehicle + "<"));
-            var scene = BackboneScene.Start(config, new MonoInstaller[] { Make<VehicleGlobalInstaller>(), Make<VRInstaller>() }, Make<VehicleInstaller>(),
-                Make<TelemetryInstaller>(), Make<PerceptionInstaller>(), Make<EnvironmentInstaller>(), Make<InfractionsInstaller>(), Make<CamerasInstaller>());
+            var scene = BackboneScene.Start(config, new MonoInstaller[] { Make<VehicleGlobalInstaller>(), Make<VRInstaller>() }, Make<TelemetryInstaller>(),
+                Make<VehicleInstaller>(), Make<PerceptionInstaller>(), Make<EnvironmentInstaller>(), Make<InfractionsInstaller>(), Make<CamerasInstaller>());
             var orchestrator = scene.Resolve<Orchestrator>();
             EngineLoop.Run(0.2f);
             Assert.True(orchestrator.IsLoadComplete);

@@ -10,12 +10,14 @@ namespace Program.Tests
         [Fact]
         public void TheStartRunsTheFrameLoopAndPrintsTheLog()
         {
+            BackboneScene.Reset();
             var output = new StringWriter();
             var console = Console.Out;
             Console.SetOut(output);
             try
             {
                 Assert.Equal(0, Start.Main(new[] { "1" }));
+                Assert.Same(EngineLoop.defaultLogHandler, Debug.unityLogger.logHandler); // the project's context ended: LogService gave the log back
             }
             finally
             {
