@@ -100,7 +100,8 @@ namespace TellaDor.Services
     }
 
     // Scene context: once the global services are done, initializes every scene service with the exercise (the context's,
-    // else the configuration's default), waits for them and raises OnLoadComplete. Ends the exercise and finalizes the scene.
+    // else the configuration's default), waits for them and raises OnLoadComplete. Ends the exercise (when asked, or when a
+    // training-manager scene service ends its exercise) and finalizes the scene.
     public class Orchestrator : MonoBehaviour, IOrchestrator, IDisposable
     {
         [Inject] DiContainer container;
@@ -137,6 +138,7 @@ namespace TellaDor.Services
                 context?.SetVariableValue(ContextParamKeys.PARAM_EXERCISE_CONFIGURATION, Exercise);
             }
             sceneServices = container.ResolveAll<ISceneService>().Distinct().ToList();
+            foreach (var tm in sceneServices.OfType<TrainingManager.ITrainingManagerSceneService>()) tm.OnExerciseEnded += EndExercise;
             Loader.Completed += LoadComplete;
             Loader.Start(sceneServices, s => ((ISceneService)s).InitializeInScene(Exercise));
         }

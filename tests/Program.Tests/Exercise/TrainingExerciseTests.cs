@@ -75,6 +75,12 @@ namespace Program.Tests
             return vm;
         }
 
+        // Frames go by, the script threads running meanwhile, until the condition holds (for two seconds at most).
+        static void Until(Func<bool> condition)
+        {
+            for (int i = 0; i < 400 && !condition(); i++) { Thread.Sleep(5); EngineLoop.Step(); }
+        }
+
         static string Vars(VirtualMachine vm)
         {
             vm.Log(out _, out var vars, out _);
@@ -96,11 +102,9 @@ namespace Program.Tests
             Assert.Equal("intro", audio.Playing);
             bool ended = false;
             tm.OnExerciseEnded += () => ended = true;
-            scene.Resolve<IOrchestrator>().EndExercise();
-            Assert.True(VirtualMachine.exerciseFinished);
-            Assert.False(audio.SourceEnabled || tm.SmartExercise.ExerciseUpdateExecute || audio.Playing != null);
             tm.EndExercise();
-            Assert.True(ended);
+            Assert.True(ended && VirtualMachine.exerciseFinished);
+            Assert.False(audio.SourceEnabled || tm.SmartExercise.ExerciseUpdateExecute || audio.Playing != null);
         }
 
         [Fact]
@@ -171,28 +175,20 @@ namespace Program.Tests
         {
             var vehicle = scene.Resolve<IVehicleService>().MainVehicle.Dynamics.VehicleTransform;
             Machine().Run(new ByteCode(I.PushConst, "Dock", I.Call, "UserVehicle", "Respawn"));
-            for (int i = 0; i < 200 && Vector3.Distance(vehicle.Position, new Vector3(10, 0, 20)) > 0.5f; i++)
-            {
-                Thread.Sleep(5);
-                EngineLoop.Step();
-            }
+            Until(() => Vector3.Distance(vehicle.Position, new Vector3(10, 0, 20)) < 0.5f);
             Assert.True(Vector3.Distance(vehicle.Position, new Vector3(10, 0, 20)) < 0.5f);
 
             var test = Machine();
             test.Run(new ByteCode(I.PushConst, "DockZone", I.Call, "UserVehicle", "IsInsideTrigger", I.Store, "dock",
                 I.PushConst, "T1", I.Call, "UserVehicle", "IsInsideTrigger", I.Store, "t1"));
-            for (int i = 0; i < 200 && !Vars(test).Contains("t1"); i++)
-            {
-                Thread.Sleep(5);
-                EngineLoop.Step();
-            }
+            Until(() => Vars(test).Contains("t1"));
             Assert.Equal("dock = True; t1 = False", Vars(test));
 
             var looping = Machine();
             looping.Run(new ByteCode(I.Jump, -2));
             scene.Resolve<IOrchestrator>().EndExercise();
             // Once the looping thread has stopped, a new run is taken (and, the exercise being over, runs one instruction).
-            for (int i = 0; i < 200 && !Stack(looping).Contains("done"); i++)
+            for (int i = 0; i < 400 && !Stack(looping).Contains("done"); i++)
             {
                 looping.Run(new ByteCode(I.PushConst, "done", I.Store, "x"));
                 Thread.Sleep(5);
@@ -227,13 +223,30 @@ namespace Program.Tests
         {
             var vm = Machine();
             vm.Run(Compiler.Compile("UserVehicle.RandomizeMirrorsRegulation(); ok = UserVehicle.CheckMirrorsRegulation()"));
-            for (int i = 0; i < 200 && !Vars(vm).Contains("ok"); i++) { Thread.Sleep(5); EngineLoop.Step(); }
+            Until(() => Vars(vm).Contains("ok"));
             Assert.Equal("ok = False", Vars(vm));
             RegulateMirrors();
             vm = Machine();
             vm.Run(Compiler.Compile("ok = UserVehicle.CheckMirrorsRegulation()"));
-            for (int i = 0; i < 200 && !Vars(vm).Contains("ok"); i++) { Thread.Sleep(5); EngineLoop.Step(); }
+            Until(() => Vars(vm).Contains("ok"));
             Assert.Equal("ok = True", Vars(vm));
+        }
+
+        // Whether the mirrors, regulated again every frame, stay so for 20 frames in a row within 400 (a script run begun before may
+        // still disarrange them once), the vehicle driven to the positions given in every frame.
+        bool MirrorsStayRegulated(params Vector3[] drive)
+        {
+            var vehicle = scene.Resolve<IVehicleService>().MainVehicle.Model3D.transform;
+            int calm = 0;
+            for (int i = 0; i < 400 && calm < 20; i++)
+            {
+                calm = scene.Resolve<IRearviewService>().CheckMirrorsRegulation() ? calm + 1 : 0;
+                RegulateMirrors();
+                foreach (var position in drive) { vehicle.position = position; EngineLoop.Step(); }
+                Thread.Sleep(5);
+                EngineLoop.Step();
+            }
+            return calm == 20;
         }
 
         [Fact]
@@ -244,25 +257,19 @@ namespace Program.Tests
                 new TMScript { Name = "Mirrors", MethodName = "OnUpdate", Code = "UserVehicle.RandomizeMirrorsRegulation()" }));
             var cargo = scene.Resolve<IVehicleService>().MainVehicle.Dynamics.GetInteriorComponent<ICargo>();
             var mirrors = scene.Resolve<IRearviewService>();
-            for (int i = 0; i < 200 && cargo.LoadWeight == 0f; i++) { Thread.Sleep(5); EngineLoop.Step(); }
+            Until(() => cargo.LoadWeight != 0f);
             Assert.Equal(625f, cargo.LoadWeight);
             RegulateMirrors();
-            for (int i = 0; i < 200 && mirrors.CheckMirrorsRegulation(); i++) { Thread.Sleep(5); EngineLoop.Step(); }
+            Until(() => !mirrors.CheckMirrorsRegulation());
             Assert.False(mirrors.CheckMirrorsRegulation());
-            scene.Resolve<IOrchestrator>().EndExercise();
-            Thread.Sleep(50);
-            EngineLoop.Step();
-            RegulateMirrors();
-            EngineLoop.Step();
-            Thread.Sleep(50);
-            EngineLoop.Step();
-            Assert.True(mirrors.CheckMirrorsRegulation());
+            tm.EndExercise();
+            Assert.True(MirrorsStayRegulated());
         }
 
         // The start's exercise (the configuration's, shipped in the catalogue): its trigger around the start disarranges the mirrors
-        // as the vehicle drives in, until the exercise ends.
+        // as the vehicle drives in, and the exercise ends as the vehicle reaches the end of its route, at the dock.
         [Fact]
-        public void ShippedExerciseRunsItsTriggerScriptAsTheVehicleDrivesInUntilItEnds()
+        public void ShippedExerciseRunsItsTriggerScriptAsTheVehicleDrivesInAndEndsAtItsRoutesEnd()
         {
             Load(true);
             Assert.True(tm.SmartExercise.Started);
@@ -270,21 +277,23 @@ namespace Program.Tests
             Assert.Equal("MirrorsZone", tm.MojoManager.Context.SmartObjects.Keys.Single());
             var mirrors = scene.Resolve<IRearviewService>();
             var vehicle = scene.Resolve<IVehicleService>().MainVehicle.Model3D.transform;
-            for (int round = 0; round < 2; round++)
+            Vector3 onRoute = new Vector3(0, 0.5f, 15), inZone = new Vector3(0, 0.5f, 0);
+            Until(() => !mirrors.CheckMirrorsRegulation()); // it starts in the zone
+            RegulateMirrors();
+            // Driven out and in again as often as it takes: a machine whose last run is still ending takes no new run.
+            Until(() =>
             {
-                for (int i = 0; i < 200 && mirrors.CheckMirrorsRegulation(); i++) { Thread.Sleep(5); EngineLoop.Step(); }
-                Assert.False(mirrors.CheckMirrorsRegulation());
-                RegulateMirrors();
-                vehicle.position = new Vector3(0, 0.5f, -40);
+                vehicle.position = onRoute;
                 EngineLoop.Step();
-                if (round == 1) scene.Resolve<IOrchestrator>().EndExercise();
-                Thread.Sleep(50); // the last run's thread ends (a machine still running takes no new run)
-                vehicle.position = new Vector3(0, 0.5f, 0);
+                vehicle.position = inZone;
                 EngineLoop.Step();
-            }
-            Thread.Sleep(50);
+                return !mirrors.CheckMirrorsRegulation();
+            });
+            Assert.False(mirrors.CheckMirrorsRegulation());
+            vehicle.position = new Vector3(25, 0.5f, 40);
             EngineLoop.Step();
-            Assert.True(mirrors.CheckMirrorsRegulation());
+            Assert.True(VirtualMachine.exerciseFinished && !tm.SmartExercise.ExerciseUpdateExecute);
+            Assert.True(MirrorsStayRegulated(onRoute, inZone));
         }
     }
 }

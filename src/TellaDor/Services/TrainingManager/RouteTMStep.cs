@@ -14,9 +14,12 @@ namespace TellaDor.Services.TrainingManager
     /// <summary>
     /// Training step that guides the user vehicle along its planned route and drives scripted
     /// traffic routes. It is added only when the exercise has user route points or traffic routes.
+    /// The exercise ends when the user vehicle reaches the last point of its route.
     /// </summary>
     public class RouteTMStep : BaseTrainingManagerStep
     {
+        private const float RouteEndDistance = 5f;
+
         [Inject]
         private IVehicleService vehicleService;
 
@@ -44,6 +47,10 @@ namespace TellaDor.Services.TrainingManager
 
         private TrafficRouteManager trafficeRouteManager;
 
+        private IVehicleTransform vehicleTransform;
+
+        private Vector3? routeEnd;
+
         /// <summary>
         /// Steps run in ascending order, so this step comes after any step with order 0.
         /// </summary>
@@ -67,7 +74,8 @@ namespace TellaDor.Services.TrainingManager
             // so Update and FinalizeInScene null-check them.
             if (userVehicleRoute.HasPoints)
             {
-                var vehicleTransform = vehicleService.MainVehicle.Dynamics.GetInteriorComponent<IVehicleTransform>();
+                vehicleTransform = vehicleService.MainVehicle.Dynamics.GetInteriorComponent<IVehicleTransform>();
+                routeEnd = userVehicleRoute.points.Last();
                 var tm = exerciseConfiguration.ExerciseTemplate.TrainingManagerExercise;
                 outOfRouteManager = new OutOfRouteManager(userVehicleRoute, vehicleTransform, vehicleSpawner, tm, guiService, localizationService, coroutineService);
                 instructionsManager = new InstructionsManager(userVehicleRoute, 
@@ -105,6 +113,12 @@ namespace TellaDor.Services.TrainingManager
 
             if (outOfRouteManager != null) outOfRouteManager.Update();
             if (instructionsManager != null) instructionsManager.Update();
+
+            if (routeEnd.HasValue && Vector3.Distance(vehicleTransform.Position, routeEnd.Value) <= RouteEndDistance)
+            {
+                routeEnd = null;
+                TmService.EndExercise();
+            }
         }
 
         public override void FinalizeInScene()
