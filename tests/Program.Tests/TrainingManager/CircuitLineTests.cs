@@ -21,7 +21,7 @@ namespace Program.Tests
         public void LineIsDrawnOnTheGroundClickedForANewNodeColouredSavedAndLoaded()
         {
             var catalogue = Path.Combine(Path.GetTempPath(), "cl-" + Guid.NewGuid().ToString("N") + ".xml");
-            var scene = Editor(catalogue, "CL1", new GameObject("CL").AddComponent<CircuitLinesInstaller>());
+            var scene = Start("TrainingManager", false, catalogue, "CL1", Make<CircuitLinesInstaller>());
             var ground = new GameObject("Ground").AddComponent<BoxCollider>();
             ground.center = new Vector3(0, -0.5f, 0);
             ground.size = new Vector3(200, 1, 200);
@@ -65,14 +65,17 @@ namespace Program.Tests
 
             // The exercise keeps the lines: reopened in the editor they are rebuilt as saved.
             ProjectContext.Instance.Resolve<ITrainingManagerEditorGlobalService>().SaveExercise();
-            lines = Editor(catalogue, "CL1", new GameObject("CL").AddComponent<CircuitLinesInstaller>()).Resolve<TrainingManagerEditorCircuitLinesManager>();
+            lines = Start("TrainingManager", false, catalogue, "CL1", Make<CircuitLinesInstaller>()).Resolve<TrainingManagerEditorCircuitLinesManager>();
             var loaded = lines.Lines.Single();
             Assert.Equal((3, data.floorPoints.Count, true), (loaded.lineData.nodes.nodeCount, loaded.lineData.floorPoints.Count, loaded._isClosed));
             Assert.Equal(new Color(0, 0, 1, 0.4f), loaded.lineData.LineColor);
             Assert.Equal(new Vector3(20, 5, 10), loaded.lineData.nodes[2].transform.position);
 
-            // The driving scene loads the exercise's lines and spawns each renderer over the network, raised over the ground.
-            scene = DrivingScene(catalogue, "CL1", new GameObject("CL").AddComponent<CircuitLinesInstaller>());
+            // The driving scene that plays the exercise loads its lines and spawns each renderer over the network, raised over the
+            // ground; a free drive shows none.
+            Start("Simulation", false, catalogue, "CL1", Make<VehicleInstaller>(), Make<TrainingManagerInstaller>(), Make<CircuitLinesInstaller>());
+            Assert.Empty(UnityEngine.Object.FindObjectsOfType<CircuitLineRenderer>());
+            scene = Start("Simulation", true, catalogue, "CL1", Make<VehicleInstaller>(), Make<TrainingManagerInstaller>(), Make<CircuitLinesInstaller>());
             lines = scene.Resolve<TrainingManagerEditorCircuitLinesManager>();
             var shown = Assert.Single(UnityEngine.Object.FindObjectsOfType<CircuitLineRenderer>());
             var sim = shown._unityEngineLineRender;
@@ -81,26 +84,18 @@ namespace Program.Tests
             Assert.Equal(shown.GetComponent<UnityEngine.Networking.NetworkIdentity>().netId, lines.Lines.Single().networkId);
         }
 
-        // The editor in training-manager mode on the exercise of the catalogue file, loaded.
-        internal static SceneContext Editor(string catalogue, string exerciseId, params MonoInstaller[] installers)
+        internal static T Make<T>() where T : MonoInstaller => new GameObject(typeof(T).Name).AddComponent<T>();
+
+        // The start's scene on the exercise of the catalogue file, loaded: the editor in training-manager mode, or the driving scene,
+        // which plays the exercise when TrainingManager_Exercise is on; the project has the start's editor, vehicle and VR installers.
+        internal static SceneContext Start(string mode, bool played, string catalogue, string exerciseId, params MonoInstaller[] installers)
         {
             BackboneScene.Reset();
-            var config = BackboneScene.ConfigWith("SimMode", "TrainingManager", "TrainingManager_ExercisesFile", catalogue, "TrainingManager_ExerciseId", exerciseId);
+            var config = BackboneScene.ConfigWith("SimMode", mode, "TrainingManager_Exercise", played ? "true" : "false",
+                "TrainingManager_ExercisesFile", catalogue, "TrainingManager_ExerciseId", exerciseId);
             var project = new GameObject("G");
             var scene = BackboneScene.Start(config, new MonoInstaller[] { project.AddComponent<TrainingManagerEditorGlobalInstaller>(),
                 project.AddComponent<VehicleGlobalInstaller>(), project.AddComponent<VRInstaller>() }, installers);
-            EngineLoop.Run(0.1f);
-            return scene;
-        }
-
-        // The driving scene of the catalogue's exercise, as the menu opens it.
-        internal static SceneContext DrivingScene(string catalogue, string exerciseId, params MonoInstaller[] installers)
-        {
-            BackboneScene.Reset();
-            var scene = BackboneScene.Start(BackboneScene.ConfigWith("SimMode", "Simulation"), installers);
-            var exercise = (ExerciseConfiguration)scene.Resolve<IConfiguration>().DefaultExercise;
-            exercise.ExerciseTemplate = ExerciseTemplateDB.LoadExerciseTemplateFile(catalogue, true).GetTemplate(exerciseId);
-            scene.Resolve<TellaDor.Services.IContextService>().SetVariableValue<TellaDor.IExerciseConfiguration>(ContextParamKeys.PARAM_EXERCISE_CONFIGURATION, exercise);
             EngineLoop.Run(0.1f);
             return scene;
         }

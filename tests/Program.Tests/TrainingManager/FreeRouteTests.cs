@@ -9,6 +9,7 @@ using TellaDor.Services.TrainingManager;
 using UnityEngine;
 using Xunit;
 using Zenject;
+using static Program.Tests.CircuitLineTests;
 
 namespace Program.Tests
 {
@@ -29,11 +30,9 @@ namespace Program.Tests
             box.size = new Vector3(400, 1, 400);
         }
 
-        static T Make<T>() where T : MonoInstaller => new GameObject(typeof(T).Name).AddComponent<T>();
-
         void OpenEditor()
         {
-            scene = CircuitLineTests.Editor(catalogue, "FR1", Make<VehicleInstaller>(), Make<EnvironmentInstaller>(), Make<CamerasInstaller>(),
+            scene = Start("TrainingManager", false, catalogue, "FR1", Make<VehicleInstaller>(), Make<EnvironmentInstaller>(), Make<CamerasInstaller>(),
                 Make<TrainingManagerEditorInstaller>(), Make<FreeRoutesInstaller>());
             fr = scene.Resolve<TrainingManagerEditorFreeRouteManager>();
         }
@@ -120,7 +119,7 @@ namespace Program.Tests
             Assert.Equal((2, true), (reopened.routeData.nodes.NodeCount, reopened.isClosed));
             Assert.Equal(start, reopened.character.transform.position);
 
-            scene = CircuitLineTests.DrivingScene(catalogue, "FR1", Make<FreeRoutesInstaller>());
+            scene = Start("Simulation", true, catalogue, "FR1", Make<VehicleInstaller>(), Make<TrainingManagerInstaller>(), Make<FreeRoutesInstaller>());
             var runtime = scene.Resolve<FreeRouteRuntimeManager>();
             var driven = Assert.Single(runtime.Routes);
             EngineLoop.Run(1f, 0.05f);

@@ -92,7 +92,7 @@ namespace TellaDor.Services.TrainingManager
         // drawn as its mode draws it (a clickable line in the editor, a networked raised line for the driver).
         public void InitializeInScene(IExerciseConfiguration exerciseConfiguration)
         {
-            var exercise = editorGlobal != null ? editorGlobal.Exercise : exerciseConfiguration?.ExerciseTemplate;
+            var exercise = Configuration.SimMode.IsTrainingManagerMode() ? editorGlobal?.Exercise : exerciseConfiguration?.ExerciseTemplate;
             if (exercise != null) Lines = exercise.TrainingManagerExercise.CircuitLines;
             foreach (var line in Lines)
             {
