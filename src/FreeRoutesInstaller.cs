@@ -47,10 +47,16 @@ public class FreeRoutesInstaller : JALTALORMonoInstaller
 
     public override void InstallBindings()
     {
-        // Missing art: each entity and the chase arrow is a blank placeholder, an entity known by its name.
+        // Missing art: each entity (with its body, which the trainee's vehicle hits) and the chase arrow is a blank placeholder, an
+        // entity known by its name.
         var holder = new GameObject("FreeRoutePrefabs");
         holder.SetActive(false);
-        foreach (var option in settings.characterOptions.Values) Placeholder(holder, option.Item1).AddComponent<TransformSync>();
+        foreach (var option in settings.characterOptions.Values)
+        {
+            var entity = Placeholder(holder, option.Item1);
+            entity.AddComponent<TransformSync>();
+            entity.AddComponent<BoxCollider>().isTrigger = true;
+        }
         if (settings.chaseArrowIndication == null)
         {
             settings.chaseArrowIndication = Placeholder(holder, "ChaseArrow");

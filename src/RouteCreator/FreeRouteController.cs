@@ -633,6 +633,7 @@ namespace RouteCreator
                 {
                     var route = _container.InstantiateComponent<MojoSharp.SmartObjects.SmartFreeRoute>(character.gameObject);
                     route.ParentObject = character.gameObject;
+                    route.AddScripts(routeData.Scripts);
                 }
 
                 routeData.nodes.SetDirty();

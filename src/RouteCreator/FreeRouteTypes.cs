@@ -200,9 +200,8 @@ namespace RouteCreator
                 route.EditionStatus = true;
                 foreach (var s in route.routeData.nodeSettingsSerializable) route.InitializeFreeRouteNode(s.NodePos, s.Id, s.BelongingRouteId, s);
                 route.isRouteSetFromSerialized = true;
-                route.InstantiateByName(route.routeData.prefab);
+                route.SetEntity(route.routeData.prefab);
                 route.EditionStatus = false;
-                route.SetCharacterInitPosAndRot();
                 if (route.routeData.extraEntities)
                 {
                     route.extraChars = new FreeRouteCharacter[route.NumOfExtraEntitiesNeeded()];

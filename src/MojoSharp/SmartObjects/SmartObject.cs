@@ -15,7 +15,8 @@ namespace MojoSharp.SmartObjects
     public class SmartObject : MonoBehaviour
     {
         [Inject] DiContainer container;
-        readonly Dictionary<string, VirtualMachine> machines = new Dictionary<string, VirtualMachine>();
+        [Inject] IVehicleService vehicles;
+        protected readonly Dictionary<string, VirtualMachine> machines = new Dictionary<string, VirtualMachine>();
 
         public List<TMScript> Scripts { get; } = new List<TMScript>();
 
@@ -42,6 +43,8 @@ namespace MojoSharp.SmartObjects
             Debug.Log($"[Mojo] {name}: {method}");
             machines[method].Run(Compiler.Compile(code));
         }
+
+        protected bool IsTrainee(Collider other) => vehicles.MainVehicle != null && other.transform.IsChildOf(vehicles.MainVehicle.Model3D.transform);
     }
 
     public class SmartUserVehicle : SmartObject { }
@@ -69,7 +72,6 @@ namespace MojoSharp.SmartObjects
     // vehicle enters or leaves it.
     public class SmartTrigger : SmartObject
     {
-        [Inject] IVehicleService vehicles;
         public GameObject Halo { get; private set; }
         public HaloType HaloType { get; private set; }
 
@@ -86,8 +88,15 @@ namespace MojoSharp.SmartObjects
             Halo.SetActive(visible && halo != HaloType.None);
         }
 
-        bool IsTrainee(Collider other) => vehicles.MainVehicle != null && other.transform.IsChildOf(vehicles.MainVehicle.Model3D.transform);
         void OnTriggerEnter(Collider other) { if (IsTrainee(other)) RunScripts("OnTriggerEnter"); }
         void OnTriggerExit(Collider other) { if (IsTrainee(other)) RunScripts("OnTriggerExit"); }
+    }
+
+    // A free route's entity: its OnHit scripts run as the trainee's vehicle hits it; FinishThread ends their machine's run.
+    public class SmartFreeRoute : SmartObject
+    {
+        public GameObject ParentObject { get; set; }
+        public void FinishThread() { if (machines.TryGetValue("OnHit", out var machine)) machine.FinishThread = true; }
+        void OnTriggerEnter(Collider other) { if (IsTrainee(other)) RunScripts("OnHit"); }
     }
 }

@@ -1,12 +1,14 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Xml;
 using MojoSharp.Parseator.Report;
 using RouteCreator;
 using TellaDor.Configuration;
 using TellaDor.Services.TrainingManager;
 using UnityEngine;
+using VehicleDynamics;
 using Xunit;
 using Zenject;
 using static Program.Tests.CircuitLineTests;
@@ -46,6 +48,20 @@ namespace Program.Tests
             foreach (var n in nodes.Skip(1)) fr.CreateFreeRouteNode(route, n);
             return route;
         }
+
+        // A closed route that its entity walks at 5 m/s.
+        FreeRouteController WalkingRoute(Vector3 from, Vector3 to)
+        {
+            var route = Route(from, to);
+            fr.CreateFreeRouteNodeOnClick = false;
+            fr._selectedNode = route.routeData.nodes[0];
+            fr.SetForceSpeedBool(route, true);
+            fr.SetForcedSpeed(route, 5f);
+            return route;
+        }
+
+        // The driving scene that plays the saved exercise.
+        void Drive() => scene = Start("Simulation", true, catalogue, "FR1", Make<VehicleInstaller>(), Make<TrainingManagerInstaller>(), Make<FreeRoutesInstaller>());
 
         [Fact]
         public void RouteIsCreatedClosedPlayedToItsEndAndDeletedOnConfirm()
@@ -105,11 +121,7 @@ namespace Program.Tests
         [Fact]
         public void SavedRouteIsRebuiltInTheEditorAndPlayedWithItsArrowInTheDrivingScene()
         {
-            var route = Route(Vector3.zero, new Vector3(20, 0, 0));
-            fr.CreateFreeRouteNodeOnClick = false;
-            fr._selectedNode = route.routeData.nodes[0];
-            fr.SetForceSpeedBool(route, true);
-            fr.SetForcedSpeed(route, 5f);
+            var route = WalkingRoute(Vector3.zero, new Vector3(20, 0, 0));
             fr.SetChased(route, true);
             var start = route.character.transform.position;
             ProjectContext.Instance.Resolve<ITrainingManagerEditorGlobalService>().SaveExercise();
@@ -119,7 +131,7 @@ namespace Program.Tests
             Assert.Equal((2, true), (reopened.routeData.nodes.NodeCount, reopened.isClosed));
             Assert.Equal(start, reopened.character.transform.position);
 
-            scene = Start("Simulation", true, catalogue, "FR1", Make<VehicleInstaller>(), Make<TrainingManagerInstaller>(), Make<FreeRoutesInstaller>());
+            Drive();
             var runtime = scene.Resolve<FreeRouteRuntimeManager>();
             var driven = Assert.Single(runtime.Routes);
             EngineLoop.Run(1f, 0.05f);
@@ -130,6 +142,20 @@ namespace Program.Tests
             Assert.Equal(driven.character.netId, runtime.netIdsSync[arrow.netId]);
             EngineLoop.Run(4f, 0.05f);
             Assert.Equal((false, 20f), (driven.IsPlaying, body.position.x));
+        }
+
+        [Fact]
+        public void OnHitScriptRunsAsTheEntityWalksIntoTheTraineesVehicle()
+        {
+            var route = WalkingRoute(new Vector3(0, 0, -10), new Vector3(0, 0, 10));
+            fr.UpdateMojoScriptsInManager(route, "UserVehicle.ChangeLoadLevel(0.25)");
+            ProjectContext.Instance.Resolve<ITrainingManagerEditorGlobalService>().SaveExercise();
+
+            Drive();
+            var cargo = scene.Resolve<IVehicleService>().MainVehicle.Dynamics.GetInteriorComponent<ICargo>();
+            Assert.Equal(0f, cargo.LoadWeight);
+            for (int i = 0; i < 200 && cargo.LoadWeight == 0f; i++) { Thread.Sleep(5); EngineLoop.Step(); }
+            Assert.Equal(625f, cargo.LoadWeight);
         }
 
         [Fact]

@@ -63,14 +63,3 @@ namespace TellaDor.Services.TrainingManager
         }
     }
 }
-
-namespace MojoSharp.SmartObjects
-{
-    // A free route's entity as a script object: its OnHit script runs on a machine thread that FinishThread ends.
-    public class SmartFreeRoute : SmartObject
-    {
-        public GameObject ParentObject { get; set; }
-        public MojoSharp.Machine.VirtualMachine Machine { get; set; }
-        public void FinishThread() { if (Machine != null) Machine.FinishThread = true; }
-    }
-}

@@ -85,6 +85,7 @@ namespace TellaDor.Services.TrainingManager
 
         public void SaveExercise()
         {
+            TMFreeRouteManager?.SaveFreeRouteScripts();
             Directory.CreateDirectory(Path.GetDirectoryName(catalogueFile));
             ExerciseTemplateDB.SaveExerciseTemplateFile(catalogue, catalogueFile);
             RemoveQueuedScripts();
