@@ -9,7 +9,7 @@ using Zenject;
 namespace Program.Tests
 {
     // Plays the scene file's part as the start does: the project context with the program's global installer, then
-    // the scene context with its scene installer plus the given ones.
+    // the scene context with its scene installer (the given one, holding the scene's entities, or a new one) plus the given ones.
     static class BackboneScene
     {
         static SceneContext current;
@@ -23,8 +23,8 @@ namespace Program.Tests
             var global = new GameObject("ProjectInstallers").AddComponent<GlobalServicesInstaller>();
             global.configurationFile = configurationFile;
             ProjectContext.Create(new IInstaller[] { global }.Concat(projectInstallers).ToArray());
-            var scene = new GameObject("SceneInstallers").AddComponent<SceneServicesInstaller>();
-            return current = SceneContext.Create(new IInstaller[] { scene }.Concat(sceneInstallers).ToArray()).Run();
+            var scene = sceneInstallers.OfType<SceneServicesInstaller>().FirstOrDefault() ?? new GameObject("SceneInstallers").AddComponent<SceneServicesInstaller>();
+            return current = SceneContext.Create(new IInstaller[] { scene }.Concat(sceneInstallers.Where(i => i != scene)).ToArray()).Run();
         }
 
         public static void Reset()

@@ -29,11 +29,13 @@ namespace Program.Tests
             return file;
         }
 
-        // The editor scene in training-manager mode over the given catalogue file.
-        static SceneContext Editor(string catalogue)
+        // The editor scene in training-manager mode over the given catalogue file, with the scene's entities given.
+        static SceneContext Editor(string catalogue, params GameObject[] entities)
         {
             var config = BackboneScene.ConfigWith("SimMode", "TrainingManager", "TrainingManager_ExercisesFile", catalogue, "TrainingManager_ExerciseId", "EX1");
-            var scene = BackboneScene.Start(config, new MonoInstaller[] { Installer<TrainingManagerEditorGlobalInstaller>() }, Installer<TrainingManagerEditorInstaller>());
+            var services = Installer<SceneServicesInstaller>();
+            services.entities.AddRange(entities);
+            var scene = BackboneScene.Start(config, new MonoInstaller[] { Installer<TrainingManagerEditorGlobalInstaller>() }, services, Installer<TrainingManagerEditorInstaller>());
             EngineLoop.Run(0.1f);
             return scene;
         }
@@ -44,16 +46,15 @@ namespace Program.Tests
             var saved = new ExerciseTemplate { Id = "EX1" };
             saved.TrainingManagerExercise.SpawnPoints.Add(new TMSpawnPoint { Id = 3, Name = "Start", Position = new Vector3(1, 0, 1) });
             saved.TrainingManagerExercise.Triggers.Add(new TMTrigger { Id = 4, Name = "Gate", Position = new Vector3(5, 0, 5), Angle = new Vector3(0, 90, 0) });
-            var scene = Editor(Catalogue(saved));
+            var crate = new GameObject("Crate");
+            crate.AddComponent<TellaDor.Services.Registry.RegistrableIdentity>().GUID = "g-crate";
+            var scene = Editor(Catalogue(saved), crate);
             var tm = scene.Resolve<ITrainingManagerEditorSceneService>();
             Assert.True(((IService)tm).IsServiceReady);
             var spawn = GameObject.Find("SpawnPoint_3");
             Assert.Equal(new Vector3(1, 0, 1), spawn.transform.position);
             Assert.Equal(90f, GameObject.Find("Trigger_4").transform.eulerAngles.y, 3);
 
-            var crate = new GameObject("Crate");
-            crate.AddComponent<TellaDor.Services.Registry.RegistrableIdentity>().GUID = "g-crate";
-            ((GameObjectCreationService)scene.Resolve<IGameObjectCreationService>()).Register(crate);
             var item = tm.CreateItem(crate, TMItemType.Asset, new Vector3(2, 0, 3), Quaternion.identity);
             var global = ProjectContext.Instance.Resolve<ITrainingManagerEditorGlobalService>();
             var record = global.Exercise.TrainingManagerExercise.Assets.Single();
