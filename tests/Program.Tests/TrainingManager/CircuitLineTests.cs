@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using RouteCreator;
-using TellaDor.Configuration;
 using TellaDor.Services.TrainingManager;
 using UnityEngine;
 using UnityEngine.EventSystems;
