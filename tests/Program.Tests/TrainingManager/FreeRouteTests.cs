@@ -1,14 +1,17 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Xml;
 using MojoSharp.Parseator.Report;
 using RouteCreator;
 using TellaDor.Configuration;
 using TellaDor.Services.TrainingManager;
 using UnityEngine;
+using VehicleDynamics;
 using Xunit;
 using Zenject;
+using static Program.Tests.CircuitLineTests;
 
 namespace Program.Tests
 {
@@ -29,11 +32,9 @@ namespace Program.Tests
             box.size = new Vector3(400, 1, 400);
         }
 
-        static T Make<T>() where T : MonoInstaller => new GameObject(typeof(T).Name).AddComponent<T>();
-
         void OpenEditor()
         {
-            scene = CircuitLineTests.Editor(catalogue, "FR1", Make<VehicleInstaller>(), Make<EnvironmentInstaller>(), Make<CamerasInstaller>(),
+            scene = Start("TrainingManager", false, catalogue, "FR1", Make<VehicleInstaller>(), Make<EnvironmentInstaller>(), Make<CamerasInstaller>(),
                 Make<TrainingManagerEditorInstaller>(), Make<FreeRoutesInstaller>());
             fr = scene.Resolve<TrainingManagerEditorFreeRouteManager>();
         }
@@ -47,6 +48,20 @@ namespace Program.Tests
             foreach (var n in nodes.Skip(1)) fr.CreateFreeRouteNode(route, n);
             return route;
         }
+
+        // A closed route that its entity walks at 5 m/s.
+        FreeRouteController WalkingRoute(Vector3 from, Vector3 to)
+        {
+            var route = Route(from, to);
+            fr.CreateFreeRouteNodeOnClick = false;
+            fr._selectedNode = route.routeData.nodes[0];
+            fr.SetForceSpeedBool(route, true);
+            fr.SetForcedSpeed(route, 5f);
+            return route;
+        }
+
+        // The driving scene that plays the saved exercise.
+        void Drive() => scene = Start("Simulation", true, catalogue, "FR1", Make<VehicleInstaller>(), Make<TrainingManagerInstaller>(), Make<FreeRoutesInstaller>());
 
         [Fact]
         public void RouteIsCreatedClosedPlayedToItsEndAndDeletedOnConfirm()
@@ -106,11 +121,7 @@ namespace Program.Tests
         [Fact]
         public void SavedRouteIsRebuiltInTheEditorAndPlayedWithItsArrowInTheDrivingScene()
         {
-            var route = Route(Vector3.zero, new Vector3(20, 0, 0));
-            fr.CreateFreeRouteNodeOnClick = false;
-            fr._selectedNode = route.routeData.nodes[0];
-            fr.SetForceSpeedBool(route, true);
-            fr.SetForcedSpeed(route, 5f);
+            var route = WalkingRoute(Vector3.zero, new Vector3(20, 0, 0));
             fr.SetChased(route, true);
             var start = route.character.transform.position;
             ProjectContext.Instance.Resolve<ITrainingManagerEditorGlobalService>().SaveExercise();
@@ -120,7 +131,7 @@ namespace Program.Tests
             Assert.Equal((2, true), (reopened.routeData.nodes.NodeCount, reopened.isClosed));
             Assert.Equal(start, reopened.character.transform.position);
 
-            scene = CircuitLineTests.DrivingScene(catalogue, "FR1", Make<FreeRoutesInstaller>());
+            Drive();
             var runtime = scene.Resolve<FreeRouteRuntimeManager>();
             var driven = Assert.Single(runtime.Routes);
             EngineLoop.Run(1f, 0.05f);
@@ -131,6 +142,20 @@ namespace Program.Tests
             Assert.Equal(driven.character.netId, runtime.netIdsSync[arrow.netId]);
             EngineLoop.Run(4f, 0.05f);
             Assert.Equal((false, 20f), (driven.IsPlaying, body.position.x));
+        }
+
+        [Fact]
+        public void OnHitScriptRunsAsTheEntityWalksIntoTheTraineesVehicle()
+        {
+            var route = WalkingRoute(new Vector3(0, 0, -10), new Vector3(0, 0, 10));
+            fr.UpdateMojoScriptsInManager(route, "UserVehicle.ChangeLoadLevel(0.25)");
+            ProjectContext.Instance.Resolve<ITrainingManagerEditorGlobalService>().SaveExercise();
+
+            Drive();
+            var cargo = scene.Resolve<IVehicleService>().MainVehicle.Dynamics.GetInteriorComponent<ICargo>();
+            Assert.Equal(0f, cargo.LoadWeight);
+            for (int i = 0; i < 200 && cargo.LoadWeight == 0f; i++) { Thread.Sleep(5); EngineLoop.Step(); }
+            Assert.Equal(625f, cargo.LoadWeight);
         }
 
         [Fact]
