@@ -18,7 +18,7 @@ namespace Perception
         public float sightRange = 50f, radarMargin = 0.5f;
         public ExpansionJointSensor expansionJoint = new ExpansionJointSensor { maxDistance = 5f };
         public LaneDepartureWarningSensor laneDeparture = new LaneDepartureWarningSensor();
-        public ParkingSensor parking = new ParkingSensor { layerMask = Physics.DefaultRaycastLayers & ~(1 << LayerMask.NameToLayer("P_UserVehicle")) };
+        public ParkingSensor parking = new ParkingSensor { layerMask = Physics.DefaultRaycastLayers };
         public PowerLineSensor powerLine = new PowerLineSensor { maxDistance = 20f };
         public PrioritySensor priority = new PrioritySensor();
         public ProximityRadarSensor radar = new ProximityRadarSensor();
@@ -39,6 +39,7 @@ namespace Perception
             Perceive();
             expansionJoint.Init(sight, vehicles);
             laneDeparture.Init(vehicles);
+            parking.layerMask &= ~(1 << LayerMask.NameToLayer("P_UserVehicle"));
             parking.Init(vehicles);
             powerLine.Init(sight);
             priority.Init(signals, nodes, traffic);
