@@ -17,6 +17,7 @@ namespace MojoSharp.SmartObjects
         [Inject] DiContainer container;
         [Inject] IVehicleService vehicles;
         protected readonly Dictionary<string, VirtualMachine> machines = new Dictionary<string, VirtualMachine>();
+        readonly Dictionary<string, string> texts = new Dictionary<string, string>();
 
         public List<TMScript> Scripts { get; } = new List<TMScript>();
 
@@ -25,6 +26,7 @@ namespace MojoSharp.SmartObjects
         {
             if (scripts == null) return;
             Scripts.AddRange(scripts);
+            texts.Clear();
             foreach (var method in Scripts.Select(s => s.MethodName).Where(m => m != null && !machines.ContainsKey(m)).ToList())
             {
                 var machine = machines[method] = new VirtualMachine();
@@ -33,12 +35,13 @@ namespace MojoSharp.SmartObjects
             }
         }
 
-        // Compiles the method's scripts (their code, or the file the editor saved it in) and runs them on the method's machine
-        // thread, unless it is still running or the exercise is over.
+        // Compiles the method's scripts (their code, or the file the editor saved it in, read once) and runs them on the method's
+        // machine thread, unless it is still running or the exercise is over.
         protected void RunScripts(string method)
         {
-            var code = string.Join("\n", Scripts.Where(s => s.MethodName == method)
-                .Select(s => string.IsNullOrEmpty(s.Code) ? FileIO.ReadScript(s.Folder, s.FileName) : s.Code));
+            if (!texts.TryGetValue(method, out var code))
+                texts[method] = code = string.Join("\n", Scripts.Where(s => s.MethodName == method)
+                    .Select(s => string.IsNullOrEmpty(s.Code) ? FileIO.ReadScript(s.Folder, s.FileName) : s.Code));
             if (code.Trim().Length == 0 || VirtualMachine.exerciseFinished) return;
             Debug.Log($"[Mojo] {name}: {method}");
             machines[method].Run(Compiler.Compile(code));
