@@ -47,14 +47,14 @@ public class FreeRoutesInstaller : JALTALORMonoInstaller
 
     public override void InstallBindings()
     {
-        // Missing art: each entity (with its body, which the trainee's vehicle hits) and the chase arrow is a blank placeholder, an
-        // entity known by its name.
+        // Missing art: each entity (with its body, which the trainee's vehicle hits, and its network sync, which the routes respawn
+        // it through) and the chase arrow is a blank placeholder, an entity known by its name.
         var holder = new GameObject("FreeRoutePrefabs");
         holder.SetActive(false);
         foreach (var option in settings.characterOptions.Values)
         {
             var entity = Placeholder(holder, option.Item1);
-            entity.AddComponent<TransformSync>();
+            entity.AddComponent<TransformSync>().Configure(kept: true);
             entity.AddComponent<BoxCollider>().isTrigger = true;
         }
         if (settings.chaseArrowIndication == null)

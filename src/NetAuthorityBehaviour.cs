@@ -6,7 +6,7 @@ using Zenject;
 
 // A behaviour that syncs its object over the network from the copy with authority. When it wakes on an object it checks that
 // the object is of its kind (ShouldAddBehaviour), else removes itself; then prepares the object and itself, once (the flag
-// travels with the object's copies). The copy with authority sends (NetUpdate) sendRate times a second while connected.
+// travels with the object's copies). A prefab's maker may prepare it ahead on any object (kept), as the editor would. The copy with authority sends (NetUpdate) sendRate times a second while connected.
 public abstract class NetAuthorityBehaviour : NetworkBehaviour
 {
     public float sendRate;
@@ -23,11 +23,11 @@ public abstract class NetAuthorityBehaviour : NetworkBehaviour
     protected void Awake() => Configure();
 
     // Prepares the object and this behaviour unless done; false when the behaviour does not belong on the object.
-    public bool Configure()
+    public bool Configure(bool kept = false)
     {
         if (configured) return true;
         configured = true;
-        if (!ShouldAddBehaviour())
+        if (!kept && !ShouldAddBehaviour())
         {
             DestroyImmediate(this, true);
             return false;

@@ -20,8 +20,9 @@ namespace Program.Tests
         public void LineIsDrawnOnTheGroundClickedForANewNodeColouredSavedAndLoaded()
         {
             var catalogue = Path.Combine(Path.GetTempPath(), "cl-" + Guid.NewGuid().ToString("N") + ".xml");
-            var scene = Start("TrainingManager", false, catalogue, "CL1", Make<CircuitLinesInstaller>());
-            var ground = new GameObject("Ground").AddComponent<BoxCollider>();
+            // The line starts over the trainee's vehicle, at the origin: its points lie on the ground under it.
+            var scene = Start("TrainingManager", false, catalogue, "CL1", Make<VehicleInstaller>(), Make<CircuitLinesInstaller>());
+            var ground = new GameObject("Ground") { layer = 8 }.AddComponent<BoxCollider>();
             ground.center = new Vector3(0, -0.5f, 0);
             ground.size = new Vector3(200, 1, 200);
             var lines = scene.Resolve<TrainingManagerEditorCircuitLinesManager>();

@@ -119,25 +119,29 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void SavedRouteIsRebuiltInTheEditorAndPlayedWithItsArrowInTheDrivingScene()
+        public void SavedRoutesAreRebuiltInTheEditorAndEachEntityKindPlaysInTheDrivingScene()
         {
             var route = WalkingRoute(Vector3.zero, new Vector3(20, 0, 0));
             fr.SetChased(route, true);
+            fr.SetEntity(WalkingRoute(new Vector3(0, 0, 30), new Vector3(20, 0, 30)), "Dog_PF");
+            fr.SetEntity(WalkingRoute(new Vector3(0, 0, 60), new Vector3(20, 0, 60)), "Car_TM");
             var start = route.character.transform.position;
             ProjectContext.Instance.Resolve<ITrainingManagerEditorGlobalService>().SaveExercise();
 
             OpenEditor();
-            var reopened = Assert.Single(fr._freeRoutes);
-            Assert.Equal((2, true), (reopened.routeData.nodes.NodeCount, reopened.isClosed));
+            var reopened = fr._freeRoutes[0];
+            Assert.Equal((3, 2, true), (fr._freeRoutes.Count, reopened.routeData.nodes.NodeCount, reopened.isClosed));
             Assert.Equal(start, reopened.character.transform.position);
 
             Drive();
             var runtime = scene.Resolve<FreeRouteRuntimeManager>();
-            var driven = Assert.Single(runtime.Routes);
+            Assert.Equal((true, 3), (runtime.IsServiceReady, runtime.Routes.Count));
+            var driven = runtime.Routes[0];
             EngineLoop.Run(1f, 0.05f);
+            Assert.Equal(new[] { "NPC_Pedestrian_PF", "Dog_PF", "Car_TM" }, runtime.Routes.Select(r => r.character.gameObject.name.Replace("(Clone)", "")));
+            Assert.All(runtime.Routes, r => Assert.True(r.IsPlaying && r.character.transform.gameObject.activeInHierarchy));
+            Assert.All(runtime.Routes, r => Assert.InRange(r.character.transform.position.x, 3f, 7f));
             var body = driven.character.transform;
-            Assert.True(driven.IsPlaying && body.gameObject.activeInHierarchy);
-            Assert.InRange(body.position.x, 3f, 7f);
             var arrow = body.GetComponentInChildren<ChasedFreeRouteArrow>();
             Assert.Equal(driven.character.netId, runtime.netIdsSync[arrow.netId]);
             EngineLoop.Run(4f, 0.05f);

@@ -14,7 +14,7 @@ namespace TellaDor.Services.TrainingManager
         [Inject] DistanceToNextNodeCanvas.DistanceToNextNodeCanvasFactory canvasFactory;
         [Inject] DiContainer container;
         [InjectOptional] ITrainingManagerEditorGlobalService editorGlobal;
-        public int groundLayerMask = ~0;
+        public int groundLayerMask;
         public TmCircuitLineNode _selectedNode { get; set; }
         public Dictionary<int, CircuitLineRenderer> _lineRenderers = new Dictionary<int, CircuitLineRenderer>();
         public Camera _cam;
@@ -23,6 +23,9 @@ namespace TellaDor.Services.TrainingManager
         public override event ServiceInitializationFailed OnServiceFailed { add { } remove { } }
         DistanceToNextNodeCanvas cursorCanvas;
         CircuitLineController editing;
+
+        // The lines lie on the three ground layers, as the free routes do, not on the vehicle or other bodies.
+        void Awake() => groundLayerMask = 1 << LayerMask.NameToLayer("P_Ground") | 1 << LayerMask.NameToLayer("P_SandTerrain") | 1 << LayerMask.NameToLayer("P_GroundTerrain");
 
         public int GetAvailableLineNameId()
         {
