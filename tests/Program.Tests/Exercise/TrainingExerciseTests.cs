@@ -27,6 +27,7 @@ namespace Program.Tests
     {
         SceneContext scene;
         TrainingManagerSceneService tm;
+        object[] busAtStart; // the RPM and gear that the exercise's scripts find on the bus as it starts
 
         public TrainingExerciseTests() => Load(true, TestCatalogue());
 
@@ -38,6 +39,8 @@ namespace Program.Tests
                 new MonoInstaller[] { Make<VehicleGlobalInstaller>(), Make<InputInstaller>() },
                 Make<VehicleInstaller>(), Make<TrafficInstaller>(), Make<TrainingManagerInstaller>());
             if (!autoStart) scene.Resolve<IContextService>().SetVariableValue("ExerciseType", false);
+            var bus = scene.Resolve<IDataBusService>();
+            scene.Resolve<IOrchestrator>().OnLoadComplete += () => busAtStart = new[] { bus.Read(DataBusKey.RPM)?.Value, bus.Read(DataBusKey.Gear)?.Value };
             for (int i = 0; i < 50 && !scene.Resolve<IOrchestrator>().IsLoadComplete; i++) EngineLoop.Step();
             tm = scene.Resolve<TrainingManagerSceneService>();
         }
@@ -254,7 +257,8 @@ namespace Program.Tests
         {
             FileIO.WriteScript("UserVehicle.ChangeLoadLevel(0.25)", "TM1", "Start");
             Load(true, TestCatalogue(new TMScript { Name = "Start", MethodName = "OnStart", FileName = "Start", Folder = "TM1" },
-                new TMScript { Name = "Mirrors", MethodName = "OnUpdate", Code = "UserVehicle.RandomizeMirrorsRegulation()" }));
+                new TMScript { Name = "Mirrors", MethodName = "OnUpdate", Code = "rpm = UserVehicle.GetValue(\"RPM\")\nif rpm < 1000 then UserVehicle.RandomizeMirrorsRegulation() end" }));
+            Assert.Equal(new object[] { 0f, 0 }, busAtStart);
             var cargo = scene.Resolve<IVehicleService>().MainVehicle.Dynamics.GetInteriorComponent<ICargo>();
             var mirrors = scene.Resolve<IRearviewService>();
             Until(() => cargo.LoadWeight != 0f);

@@ -46,8 +46,8 @@ namespace TellaDor.Services
         void Write(DataBusKey key, object value);
     }
 
-    // The bus: every frame the user's main vehicle writes its live values under their keys (the keys with a source in the
-    // vehicle), and scripts read the latest ones from any thread.
+    // The bus: as soon as the user's main vehicle is ready, and then every frame, it writes its live values under their keys
+    // (the keys with a source in the vehicle), so scripts, from any thread, read the latest ones from the exercise's start.
     public class DataBusService : IDataBusService, ITickable
     {
         static readonly Dictionary<DataBusKey, Func<IUserVehicle, DataBus, object>> sources = new Dictionary<DataBusKey, Func<IUserVehicle, DataBus, object>>
@@ -66,7 +66,11 @@ namespace TellaDor.Services
         readonly Dictionary<string, object> values = new Dictionary<string, object>();
         readonly IVehicleService vehicles;
 
-        public DataBusService(IVehicleService vehicles) { this.vehicles = vehicles; }
+        public DataBusService(IVehicleService vehicles)
+        {
+            this.vehicles = vehicles;
+            vehicles.SubscribeVehicleReady(Tick);
+        }
 
         public void Tick()
         {
