@@ -6,7 +6,8 @@ using Zenject;
 
 // A behaviour that syncs its object over the network from the copy with authority. When it wakes on an object it checks that
 // the object is of its kind (ShouldAddBehaviour), else removes itself; then prepares the object and itself, once (the flag
-// travels with the object's copies). A prefab's maker may prepare it ahead on any object (kept), as the editor would. The copy with authority sends (NetUpdate) sendRate times a second while connected.
+// travels with the object's copies). A prefab's maker may prepare it ahead on any object (kept), as the editor would. The
+// copy with authority sends (NetUpdate) sendRate times a second while connected.
 public abstract class NetAuthorityBehaviour : NetworkBehaviour
 {
     public float sendRate;
