@@ -84,9 +84,9 @@ public partial class CalibrableInGameObject : MonoBehaviour
             return;
         }
 
-        // Calibration input is ignored while the performance debugger is active. This throws if no
-        // such manager exists in the scene.
-        if (_performanceVrDebugger.isActiveAndEnabled)
+        // Calibration input is ignored while the performance debugger is active; a scene may have
+        // no such manager.
+        if (_performanceVrDebugger != null && _performanceVrDebugger.isActiveAndEnabled)
         {
             return;
         }
@@ -280,8 +280,9 @@ public partial class CalibrableInGameObject : MonoBehaviour
     private void StopCalibration()
     {
         _isCalibrating = false;
-        // Throws if no calibration has started yet, which can happen through OnDestroy.
-        StopCoroutine(_calibrationCoroutine);
+        // No calibration may have started yet, for example when destroyed before any press.
+        if (_calibrationCoroutine != null)
+            StopCoroutine(_calibrationCoroutine);
     }
 
     private IEnumerator UpdateControllers()

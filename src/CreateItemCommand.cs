@@ -64,6 +64,11 @@ public partial class CreateItemCommand : ITMCommand
 
     public void Clear()
     {
+        if (itemController == null)
+        {
+            Object.Destroy(item);
+            return;
+        }
         itemController.UpdateValues();
         itemController.DeleteAndDestroyItem();
     }

@@ -326,10 +326,11 @@ public partial class TransformSync : NetAuthorityBehaviour
 					transformsToSync[i].transform.rotation = respawnRot;
 				}
 
-				continue;
+				// The respawn carries the root's pose only; the children keep their local pose
+				// under it, so the lines below are not run.
+				break;
 			}
 
-			// Children get the same values as the root, applied in local space.
 			transformsToSync[i].transform.localPosition = respawnPos;
 
 			if (transformsToSync[i].syncRotation)

@@ -76,12 +76,14 @@ public class VehicleTestSettings : VehicleBehaviour
 	
 	
 	/// <summary>
-	/// Puts the limiter flag back and turns steering limits off, since UpdateVehicle may have left
-	/// them on.
+	/// Turns cruise control off, puts the limiter flag and limit back and turns steering limits
+	/// off, since UpdateVehicle may have left them on.
 	/// </summary>
 	public override void OnDisableVehicle ()
 	{
 		if (m_vehicleController != null) {
+			m_vehicleController.speedControl.cruiseControl = false;
+			m_vehicleController.speedControl.speedLimit = m_currentSpeedLimit;
 			m_vehicleController.speedControl.speedLimiter = m_currentSpeedLimiter;
 			m_vehicleController.steeringAids.limitMode = SteeringAids.LimitMode.Disabled;
 		}
@@ -95,10 +97,10 @@ public class VehicleTestSettings : VehicleBehaviour
 			m_vehicleController.steeringAids.limitCustomSlip = limitedSteeringSlip;
 
 			// The custom steering limit applies only while the standard input is actually
-			// steering: component disabled, or steer input not blocked.
+			// steering: component enabled and steer input not blocked.
 			if (m_standardInput != null)
 				m_vehicleController.steeringAids.limitMode =
-					(limitedSteeringWithKeyboard && (!m_standardInput.enabled || !m_standardInput.disableSteerInput)) ?
+					(limitedSteeringWithKeyboard && m_standardInput.enabled && !m_standardInput.disableSteerInput) ?
 					SteeringAids.LimitMode.Custom : SteeringAids.LimitMode.Disabled;
 
 			// Each mode sets both cruise and limiter flags, so switching modes at runtime never

@@ -59,7 +59,12 @@ namespace UnityEngine
             if (c != null) c.m_MethodName = methodName;
             return c;
         }
-        public void StopCoroutine(IEnumerator routine) => EngineLoop.StopCoroutines(this, c => c.m_Root == routine);
+        public void StopCoroutine(IEnumerator routine)
+        {
+            // As the engine does, a null routine throws.
+            if (routine == null) throw new NullReferenceException("routine is null");
+            EngineLoop.StopCoroutines(this, c => c.m_Root == routine);
+        }
         public void StopCoroutine(Coroutine routine) { if (routine != null) EngineLoop.StopCoroutines(this, c => c == routine); }
         public void StopCoroutine(string methodName) => EngineLoop.StopCoroutines(this, c => c.m_MethodName == methodName);
         public void StopAllCoroutines() => EngineLoop.StopCoroutines(this, null);

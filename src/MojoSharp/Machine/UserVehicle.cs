@@ -35,8 +35,8 @@ namespace MojoSharp.Machine
         IDataBusService dataBus;
 
         /// <summary>
-        /// Optional services stay null when not bound; the methods that use them do not check, so
-        /// those calls fail in scenes without the binding.
+        /// Optional services stay null when not bound; the mirror check and the trigger test then
+        /// answer false, and the other methods that use them fail in scenes without the binding.
         /// </summary>
         [InjectOptional]
         ITelemetryService telemetryService;
@@ -255,7 +255,7 @@ namespace MojoSharp.Machine
 
             MainThread.Execute(() =>
             {
-                mirrorsOK = rearviewService.CheckMirrorsRegulation();
+                mirrorsOK = rearviewService != null && rearviewService.CheckMirrorsRegulation();
                 resume = true;
             });
 
@@ -301,7 +301,7 @@ namespace MojoSharp.Machine
             // waits on the flag.
             MainThread.Execute(() =>
             {
-                isInside = _IItHelper.IsInsideTrigger(triggerName, "");
+                isInside = _IItHelper != null && _IItHelper.IsInsideTrigger(triggerName, "");
                 isInsideRetrieved = true;
             });
 

@@ -27,7 +27,7 @@ namespace Perception.Sensor
         /// the wheel checks do not affect this value.
         /// </summary>
         [HideInInspector]
-        public bool ExpasionJointDetected => _expasionJointInContact.Count > 0;
+        public bool ExpasionJointDetected => _expasionJointInContact?.Count > 0;
 
         // Métodos privados para facilitar la implementación de la interacción con Tags
         #region private methods to encapsulate tags
@@ -309,6 +309,10 @@ namespace Perception.Sensor
                 return;
             }
             
+            foreach (var observable in _expasionJointObservables.ToList())
+            {
+                RemoveObservable(observable.Key, observable.Value);
+            }
             _expasionJointObservables.Clear();
             _expasionJointObservables = null;
             

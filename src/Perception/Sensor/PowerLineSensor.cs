@@ -20,7 +20,7 @@ namespace Perception.Sensor
         public float maxDistance;
 
         [HideInInspector]
-        public bool PowerLineDetected => _powerLineInContact.Count > 0;
+        public bool PowerLineDetected => _powerLineInContact?.Count > 0;
         
         private IEnumerable<SightStimulus> EntitiesDetected { get; set; }
 
@@ -60,6 +60,10 @@ namespace Perception.Sensor
                 return;
             }
             
+            foreach (var observable in _powerLineObservables.ToList())
+            {
+                RemoveObservable(observable.Key, observable.Value);
+            }
             _powerLineObservables.Clear();
             _powerLineInContact = null;
             _powerLineObservables.Clear();

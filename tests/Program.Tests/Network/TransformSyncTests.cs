@@ -139,6 +139,14 @@ namespace Program.Tests
             Assert.Equal(new Vector3(20, 0, 5), pi.transform.position);
             Assert.Equal(30f, pi.transform.Find("root").GetChild(1).localRotation.eulerAngles.y, 2);
             Assert.Equal(-2f, pi.transform.Find("Tow").Find("Triangle").localPosition.z, 3);
+
+            // A respawn moves the object; its parts keep their pose on it.
+            sim.transform.SetPositionAndRotation(new Vector3(3, 0, 4), Quaternion.Euler(0, 90, 0));
+            sim.GetComponent<TransformSync>().Respawn(sim.transform.position, sim.transform.rotation);
+            EngineLoop.Step(0.02f);
+            Assert.Equal(new Vector3(3, 0, 4), pi.transform.position);
+            Assert.Equal(30f, pi.transform.Find("root").GetChild(1).localRotation.eulerAngles.y, 2);
+            Assert.Equal(new Vector3(0, 0, -2), pi.transform.Find("Tow").Find("Triangle").localPosition);
         }
     }
 }

@@ -21,11 +21,12 @@ namespace Program.Tests
         readonly VehiclePerception perception;
         readonly Transform root;
         readonly VehicleBase vp;
+        readonly SceneContext scene;
 
         public SensorTests()
         {
             BackboneScene.Reset();
-            var scene = BackboneScene.Start(null, new MonoInstaller[] { Make<VehicleGlobalInstaller>() }, Make<VehicleInstaller>(), Make<PerceptionInstaller>());
+            scene = BackboneScene.Start(null, new MonoInstaller[] { Make<VehicleGlobalInstaller>() }, Make<VehicleInstaller>(), Make<PerceptionInstaller>());
             for (int i = 0; i < 10 && !scene.Resolve<IOrchestrator>().IsLoadComplete; i++) EngineLoop.Step();
             perception = scene.Resolve<IPerceptionService>().Perception;
             root = scene.Resolve<IVehicleService>().MainVehicle.Model3D.transform;
@@ -62,6 +63,19 @@ namespace Program.Tests
 
         void Frames(int n, Action each = null) { for (int i = 0; i < n; i++) { each?.Invoke(); EngineLoop.Step(0.02f); } }
 
+        // The exceptions logged as the scene is finalized and a snow plow then comes into the observed trigger at the given point.
+        List<string> FinalizeThenEnter(Vector3 at)
+        {
+            var exceptions = new List<string>();
+            Application.LogCallback onLog = (text, stack, type) => { if (type == LogType.Exception) exceptions.Add(text); };
+            Application.logMessageReceived += onLog;
+            scene.Resolve<IOrchestrator>().FinalizeScene();
+            Box("Plow", null, at, Vector3.one, false, Tags.SnowPlow);
+            Frames(2);
+            Application.logMessageReceived -= onLog;
+            return exceptions;
+        }
+
         void Drive(float toZ, Action after) { while (root.position.z < toZ) { Frames(1, () => root.position += new Vector3(0, 0, 0.1f)); after(); } }
 
         [Fact]
@@ -81,6 +95,8 @@ namespace Program.Tests
             Assert.Equal(new[] { true, false, true, false }, events);
             Assert.InRange(plowIn.Min(), 7.3f, 7.6f);
             Assert.InRange(plowIn.Max(), 8.1f, 8.3f);
+            Assert.False(perception.expansionJoint.ExpasionJointDetected);
+            Assert.Empty(FinalizeThenEnter(joint.transform.position));
             Assert.False(perception.expansionJoint.ExpasionJointDetected);
         }
 
@@ -176,6 +192,8 @@ namespace Program.Tests
             boom.gameObject.tag = hook.gameObject.tag = "Player";
             boom.transform.localPosition = new Vector3(0, 5.5f, 5);
             Frames(2);
+            Assert.False(perception.powerLine.PowerLineDetected);
+            Assert.Empty(FinalizeThenEnter(new Vector3(0, 6, 5)));
             Assert.False(perception.powerLine.PowerLineDetected);
         }
 

@@ -197,6 +197,24 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void InGameCalibratorDestroyedBeforeAnyPassEndsWithoutAnError()
+        {
+            var (scene, _) = Start("Configuration_Uses_VR", "1");
+            EngineLoop.Run(1f);
+            var calibrator = Go("Calibrator").AddComponent<CalibrableInGameObject>();
+            calibrator._calibrableObject = Cockpit(scene).wheel;
+            scene.Container.InjectGameObject(calibrator.gameObject);
+            EngineLoop.Run(0.6f);
+            var exceptions = new List<string>();
+            Application.LogCallback onLog = (text, stack, type) => { if (type == LogType.Exception) exceptions.Add(text); };
+            Application.logMessageReceived += onLog;
+            UnityEngine.Object.Destroy(calibrator.gameObject);
+            EngineLoop.Step();
+            Application.logMessageReceived -= onLog;
+            Assert.Empty(exceptions);
+        }
+
+        [Fact]
         public void CalibrationWindowDragsAPieceSavesItForTheVehicleAndRestoresIt()
         {
             var (scene, _) = Start("Configuration_Uses_VR", "1");

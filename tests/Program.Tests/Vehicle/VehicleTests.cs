@@ -329,6 +329,21 @@ namespace Program.Tests
             Assert.False(vp.speedControl.speedLimiter || vp.speedControl.cruiseControl);
             Assert.Equal(30f, vp.speedControl.speedLimit);
             Assert.Equal(SteeringAids.LimitMode.Disabled, vp.steeringAids.limitMode);
+
+            // Another device drives: the keyboard input is off, so its steering limit is too.
+            input.disableSteerInput = false;
+            input.enabled = false;
+            EngineLoop.Step();
+            Assert.Equal(SteeringAids.LimitMode.Disabled, vp.steeringAids.limitMode);
+
+            // Switched off, the settings leave no test speed control behind.
+            settings.speedControl = VehicleTestSettings.SpeedControl.Limit;
+            EngineLoop.Step();
+            settings.speedControl = VehicleTestSettings.SpeedControl.Cruise;
+            EngineLoop.Step();
+            settings.enabled = false;
+            Assert.False(vp.speedControl.cruiseControl || vp.speedControl.speedLimiter);
+            Assert.Equal(30f, vp.speedControl.speedLimit);
         }
 
         [Fact]
