@@ -63,14 +63,14 @@ namespace Program.Tests
 
         void Frames(int n, Action each = null) { for (int i = 0; i < n; i++) { each?.Invoke(); EngineLoop.Step(0.02f); } }
 
-        // The exceptions logged as the scene is finalized and a snow plow then comes into the observed trigger at the given point.
+        // The exceptions logged as the scene is finalized and a loose snow plow then comes into the observed trigger at the given point.
         List<string> FinalizeThenEnter(Vector3 at)
         {
             var exceptions = new List<string>();
             Application.LogCallback onLog = (text, stack, type) => { if (type == LogType.Exception) exceptions.Add(text); };
             Application.logMessageReceived += onLog;
             scene.Resolve<IOrchestrator>().FinalizeScene();
-            Box("Plow", null, at, Vector3.one, false, Tags.SnowPlow);
+            Box("Plow", null, at, Vector3.one, false, Tags.SnowPlow).gameObject.AddComponent<Rigidbody>();
             Frames(2);
             Application.logMessageReceived -= onLog;
             return exceptions;
@@ -96,6 +96,7 @@ namespace Program.Tests
             Assert.InRange(plowIn.Min(), 7.3f, 7.6f);
             Assert.InRange(plowIn.Max(), 8.1f, 8.3f);
             Assert.False(perception.expansionJoint.ExpasionJointDetected);
+            Frames(1, () => root.position = new Vector3(0, 0.5f, 14)); // back within reach of the joint
             Assert.Empty(FinalizeThenEnter(joint.transform.position));
             Assert.False(perception.expansionJoint.ExpasionJointDetected);
         }
