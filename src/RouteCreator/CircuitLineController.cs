@@ -89,9 +89,9 @@ namespace RouteCreator
 		}
 
 		/// <summary>
-		/// Gets the point of the road on the floor wil raycast.
+		/// Gets the point of the road on the floor wil raycast. False when a point has no ground below it.
 		/// </summary>
-		private void SetFloorPath()
+		private bool SetFloorPath()
 		{
 			var roadPointsNoDuplicates = iTween.getPathPoints(lineData.lineRendererPath);
 			var pathLengths = new List<float>();
@@ -149,7 +149,7 @@ namespace RouteCreator
 					{
 						Debug.LogError("Raycast did not hit for point " + point);
 						objectsEnabled.ForEach(col => col.enabled = false);
-						return;
+						return false;
 					}
 					pointOnFloor = hit.point;
 				}
@@ -165,6 +165,7 @@ namespace RouteCreator
 			// stage.
 			_rayCastMaxLenght = pathLengths.Max() + offset;
 			objectsEnabled.ForEach(col => col.enabled = false);
+			return true;
 		}
 
 		/// <summary>
@@ -186,7 +187,7 @@ namespace RouteCreator
 				iTrainsMethodsDiff.Add(pathDiff);
 				if (lastPath > path && iTweenPathDistancesOk) { iTweenPathDistancesOk = false; }
 			}
-			var pathPercentSum = _routePartialPercents.ToList().Sum() - 1f < 0.001;
+			var pathPercentSum = Math.Abs(_routePartialPercents.ToList().Sum() - 1f) < 0.001;
 			var isDistaceBellowTolerance = (_nodesInserted || iTween.PathLength(lineData.controlPath) == iTween.PathLength(lineData.lineRendererPath));
 			var sumOfPartialPaths = _routePartialPaths.ToList().Sum();
 			// Exact float equality is used here, so any rounding difference makes this check
@@ -230,7 +231,11 @@ namespace RouteCreator
 			else
 			{
 				_floorPath = new Vector3[iTween.getPathPoints(lineData.lineRendererPath).Length];
-				SetFloorPath();
+				// A point with no ground below it leaves the line unprojected: nothing is measured or drawn.
+				if (!SetFloorPath())
+				{
+					return;
+				}
 			}
 
 

@@ -11,7 +11,7 @@ namespace RouteCreator
     public class CircuitLineNodeCustomList<T> : ICustomArrayProvidable<T>, IEnumerable<T> where T : INodeType
     {
 					/// <summary>
-					/// Wraps the node list. Every mutating call except Clear sets the dirty flag,
+					/// Wraps the node list. Every mutating call sets the dirty flag,
 					/// so the cached path arrays are rebuilt lazily on the next read.
 					/// </summary>
 					public List<T> _list { get; private set; }
@@ -47,6 +47,8 @@ namespace RouteCreator
 					public CircuitLineNodeCustomList(List<T> listArgument)
 					{
 							_list = listArgument;
+							_isDirty = true;
+							UpdateNodeCount();
 					}
 
 					/// <summary>
@@ -54,8 +56,7 @@ namespace RouteCreator
 					/// </summary>
 					private void UpdateNodeCount()
 					{
-							// nodeCount is a cached copy. It is refreshed only by Add, Remove,
-							// RemoveAt and Insert, not by Update, RemoveAll or Clear.
+							// nodeCount is a cached copy, refreshed by every call that changes the list.
 							_nodeCount = _list.Count();
 					}
 					/// <summary>
@@ -74,6 +75,7 @@ namespace RouteCreator
 					/// <param name="item">Item.</param>
 					public void Remove(T item)
 					{
+							item.OnNodeToRendererPathEvent -= SetDirty;
 							_list.Remove(item);
 							_isDirty = true;
 							UpdateNodeCount();
@@ -81,6 +83,7 @@ namespace RouteCreator
 
 					public void RemoveAt(int i)
 					{
+							_list[i].OnNodeToRendererPathEvent -= SetDirty;
 							_list.RemoveAt(i);
 							_isDirty = true;
 							UpdateNodeCount();
@@ -104,7 +107,7 @@ namespace RouteCreator
 					public T this[int index]
 					{
 							get { return _list[index]; }
-							set { _list[index] = value; }
+							set { _list[index] = value; _isDirty = true; }
 					}
 					/// <summary>
 					/// deletes the custom list.
@@ -112,6 +115,8 @@ namespace RouteCreator
 					public void Clear()
 					{
 							_list.Clear();
+							_isDirty = true;
+							UpdateNodeCount();
 					}
 					/// <summary>
 					/// Replaces all nodes in the custom list
@@ -121,6 +126,7 @@ namespace RouteCreator
 					{
 							_list = list;
 							_isDirty = true;
+							UpdateNodeCount();
 					}
 
 		/// <summary>
@@ -131,6 +137,7 @@ namespace RouteCreator
 					{
 							_list.RemoveAll(predicate);
 							_isDirty = true;
+							UpdateNodeCount();
 					}
 					/// <summary>
 					/// Find and return the specified predicate.

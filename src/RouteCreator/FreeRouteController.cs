@@ -234,7 +234,8 @@ namespace RouteCreator
             else
             {
                 floorPath = new Vector3[iTween.getPathPoints(routeData.LineRendererPath).Length];
-                SetFloorPath();
+                // A point with no ground below it leaves the route unprojected, unmeasured and not closed.
+                if (!SetFloorPath()) return;
             }
 
             // With fewer than two nodes there is no segment, so path length and partials stay
@@ -517,11 +518,12 @@ namespace RouteCreator
                 }
                 else
                 {
-                    if (i == 0 && routeData.initialSpeed == 0) currSpeed = routeData.nodes[0].forcedSpeed;
+                    // A forced-speed node sets the speed of its segment; a node without acceleration
+                    // keeps the speed the entity has.
+                    if (node.ForceVehicleSpeed) currSpeed = node.forcedSpeed;
                     // At constant speed the time is length over speed; a speed of zero here gives
                     // an infinite time.
                     secondsForRoute += pathLengthToCurrNode / currSpeed;
-                    currSpeed = routeData.nodes[i].forcedSpeed;
                 }
             }
             return routeData.extraEntitySeconds == 0 ? 0 : (int)Math.Floor(secondsForRoute / routeData.extraEntitySeconds);
@@ -563,7 +565,8 @@ namespace RouteCreator
                 // still pending it stays visible.
                 if (_isPlaying || !simMode.IsTrainingManagerMode()) SetCharacterVisible(false, character);
             }
-            _isPlaying = false;
+            // Only the main character ends the route's play; a follower that halts leaves it playing.
+            if (character == this.character) _isPlaying = false;
         }
         public void Resume()
         {
@@ -605,11 +608,11 @@ namespace RouteCreator
         /// </summary>
         public void DeleteNode(FreeRouteNode node)
         {
-            if (node.IsTheFirst())
+            if (node.IsTheFirst() && routeData.nodes.NodeCount > 1)
             {
                 routeData.nodes.Find(nodeElement => nodeElement.Id == 1).IsPasiveNode = false;
             }
-            if (!node.IsPasiveNode)
+            if (!node.IsPasiveNode && node.Id + 1 < routeData.nodes.NodeCount)
             {
                 routeData.nodes[node.Id + 1].IsPasiveNode = false;
             }
@@ -754,7 +757,7 @@ namespace RouteCreator
                 }
                 catch (Exception ex)
                 {
-                    Debug.LogError($"Unable to instantantiate arrow! You probably need to assign asset bundle to prefab: {_chaseArrow.name}");
+                    Debug.LogError($"Unable to instantantiate arrow! You probably need to assign asset bundle to prefab: {_settings.chaseArrowIndication?.name}");
                     Debug.LogError(ex);
                 }
             }
@@ -876,9 +879,9 @@ namespace RouteCreator
         }
         /// <summary>
         /// Projects every curve point onto the ground. Disabled terrain colliders are turned on for
-        /// the casts and turned off again at the end.
+        /// the casts and turned off again at the end. False when a point has no ground below it.
         /// </summary>
-        private void SetFloorPath()
+        private bool SetFloorPath()
         {
             var path = iTween.getPathPoints(routeData.LineRendererPath);
             var pointsLengths = new List<float>();
@@ -924,7 +927,8 @@ namespace RouteCreator
                     if (!pointBelongsToFloor)
                     {
                         Debug.LogError(string.Format("Raycast did not hit for point {0}", point));
-                        return;
+                        disabledTerrains.ForEach(col => col.enabled = false);
+                        return false;
                     }
                     else floorPoint = rayHit.point;
                 }
@@ -940,6 +944,7 @@ namespace RouteCreator
             {
                 col.enabled = false;
             });
+            return true;
         }
         private AssetType GetTypeByName(string name)
         {
@@ -1088,7 +1093,7 @@ namespace RouteCreator
                     iTween.nearlyEqualFloats(Vector3.Dot(prevSpeed, character.transform.forward) / (prevSpeed.magnitude * 1f), -1f, 0.01f))
                 {
                     character.isStopped = true;
-                    Stop();
+                    Stop(character);
                     return;
                 }
                 else character.speed = character.speed + (character.accel * Time.deltaTime);

@@ -84,6 +84,21 @@ namespace Program.Tests
             Assert.Equal(shown.GetComponent<UnityEngine.Networking.NetworkIdentity>().netId, lines.Lines.Single().networkId);
         }
 
+        [Fact]
+        public void LineWithAPointOffTheGroundIsNeitherClosedNorDrawn()
+        {
+            var scene = Start("TrainingManager", false, Path.Combine(Path.GetTempPath(), "cl-" + Guid.NewGuid().ToString("N") + ".xml"), "CL1", Make<CircuitLinesInstaller>());
+            var ground = new GameObject("Ground") { layer = 8 }.AddComponent<BoxCollider>();
+            ground.center = new Vector3(0, -0.5f, 0);
+            ground.size = new Vector3(200, 1, 200);
+            var lines = scene.Resolve<TrainingManagerEditorCircuitLinesManager>();
+            var line = lines.StartLine(new Vector3(0, 5, 0));
+            lines.AddNode(new Vector3(150, 5, 0));
+            lines.CloseLine();
+            Assert.False(line._isClosed);
+            Assert.Empty(lines._lineRenderers);
+        }
+
         internal static T Make<T>() where T : MonoInstaller => new GameObject(typeof(T).Name).AddComponent<T>();
 
         // The start's scene on the exercise of the catalogue file, loaded: the editor in training-manager mode, or the driving scene,

@@ -163,6 +163,56 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void RouteWithAPointOffTheGroundStaysOpenAndSwitchesTheTerrainsOffAgain()
+        {
+            var terrain = new GameObject("Terrain") { layer = 9 };
+            terrain.transform.position = new Vector3(1000, 0, 1000);
+            var collider = terrain.AddComponent<TerrainCollider>();
+            collider.enabled = false;
+            var route = Route(Vector3.zero, new Vector3(300, 0, 0));
+            fr.CreateFreeRouteNodeOnClick = false;
+            Assert.Equal((false, false), (route.isClosed, collider.enabled));
+        }
+
+        [Fact]
+        public void FollowersFitTheForcedSpeedsAndTheLastNodeIsDeleted()
+        {
+            var route = Route(Vector3.zero, new Vector3(20, 0, 0), new Vector3(40, 0, 0));
+            fr.CreateFreeRouteNodeOnClick = false;
+            for (int i = 0; i < 2; i++)
+            {
+                fr._selectedNode = route.routeData.nodes[i];
+                fr.SetForceSpeedBool(route, true);
+                fr.SetForcedSpeed(route, 5f * (i + 1));
+            }
+            fr.SetExtraEntitySeconds(route, 1f);
+            fr.SetExtraEntity(route, true);
+            // 4 s at 5 m/s and 2 s at 10 m/s.
+            Assert.Equal(6, route.extraChars.Length);
+            route.DeleteNode(route.routeData.nodes[2]);
+            Assert.Equal(2, route.routeData.nodes.NodeCount);
+        }
+
+        [Fact]
+        public void AFollowerThatBrakesToAStopLeavesTheEntityPlaying()
+        {
+            var route = Route(Vector3.zero, new Vector3(20, 0, 0), new Vector3(40, 0, 0));
+            fr.CreateFreeRouteNodeOnClick = false;
+            fr.SetInitialSpeed(route, 10f);
+            fr.SetExtraEntitySeconds(route, 1f);
+            fr.SetExtraEntity(route, true);
+            route.Play();
+            EngineLoop.Run(1.9f, 0.05f);
+            var body = route.character.transform;
+            Assert.True(body.position.x > 20f);
+            // The entity has left the first node behind; the followers on its segment now brake to a stop there.
+            fr._selectedNode = route.routeData.nodes[0];
+            fr.SetBrakeIntensity(route, 20f);
+            EngineLoop.Run(0.8f, 0.05f);
+            Assert.Equal((true, true, false), (route.IsPlaying, body.gameObject.activeSelf, route.extraChars[0].gameObject.activeSelf));
+        }
+
+        [Fact]
         public void ValidationRefusesDuplicateNamesAndOnHitScriptsThatDoNotParseAndRoutesSaveAsXml()
         {
             var a = Route(Vector3.zero, new Vector3(10, 0, 0));
