@@ -518,9 +518,9 @@ namespace RouteCreator
                 }
                 else
                 {
-                    // A forced-speed node sets the speed of its segment; a node without acceleration
-                    // keeps the speed the entity has.
-                    if (node.ForceVehicleSpeed) currSpeed = node.forcedSpeed;
+                    // A forced-speed node, or the first node of a route that starts at rest, sets the
+                    // speed of its segment; a node without acceleration keeps the speed the entity has.
+                    if (node.ForceVehicleSpeed || (i == 0 && routeData.initialSpeed == 0)) currSpeed = node.forcedSpeed;
                     // At constant speed the time is length over speed; a speed of zero here gives
                     // an infinite time.
                     secondsForRoute += pathLengthToCurrNode / currSpeed;
