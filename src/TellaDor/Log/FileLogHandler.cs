@@ -24,6 +24,13 @@ namespace TellaDor.Log
 
 		public void Dispose()
 		{
+			if (this.fileStream != null)
+			{
+				this.fileStream.Close();
+			}
+
+			this.streamWriter = null;
+			this.fileStream = null;
 		}
 
 		public override void LogFormat(LogType logType, UnityEngine.Object context, string format, params object[] args)
@@ -37,18 +44,18 @@ namespace TellaDor.Log
 
 			if (logType == LogType.Exception || logType == LogType.Error)
 			{
-				this.streamWriter.WriteLine(string.Format("\\n\\r**************** {0}", logType.ToString()));
+				this.streamWriter.WriteLine(string.Format("{0}**************** {1}", Environment.NewLine, logType.ToString()));
 			}
 
-			// Tagged calls carry exactly two arguments, tag then message; otherwise only args[0]
-			// is written, so a call with no arguments would throw here.
+			// Tagged calls carry exactly two arguments, tag then message; otherwise the format is
+			// written with its arguments.
 			if (HasTag(args))
 			{
-				this.streamWriter.WriteLine(string.Format("[{0:yyyy/MM/dd hh:mm:ss}] [{1}] [{2}] {3}", DateTime.Now, logType, args[0], args[1]));
+				this.streamWriter.WriteLine(string.Format("[{0:yyyy/MM/dd HH:mm:ss}] [{1}] [{2}] {3}", DateTime.Now, logType, args[0], args[1]));
 			}
 			else
 			{
-				this.streamWriter.WriteLine(string.Format("[{0:yyyy/MM/dd hh:mm:ss}] [{1}] {2}", DateTime.Now, logType, args[0]));
+				this.streamWriter.WriteLine(string.Format("[{0:yyyy/MM/dd HH:mm:ss}] [{1}] {2}", DateTime.Now, logType, string.Format(format, args)));
 			}
 			
 			// Flushed after every entry so the file stays complete if the process ends without
@@ -58,7 +65,7 @@ namespace TellaDor.Log
 
 		private void Open()
 		{
-			filename = string.Format("simuplatform_{0:yyyyMMddhhmmss}", DateTime.Now);
+			filename = string.Format("simuplatform_{0:yyyyMMddHHmmss}", DateTime.Now);
 
 			_logpath = TempLogPath();
 

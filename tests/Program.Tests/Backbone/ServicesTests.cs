@@ -77,6 +77,30 @@ namespace Program.Tests
             }
         }
 
+        // A format-only call and an error are written as lines, and disposing the file log lets go of its file.
+        [Fact]
+        public void FileLogWritesFormatOnlyCallsAndErrorHeadersAndDisposingFreesTheFile()
+        {
+            var (persistent, previous) = (Application.persistentDataPath, Debug.unityLogger.logHandler);
+            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "backbone-log-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                var handler = new FileLogHandler();
+                Debug.unityLogger.logHandler.LogFormat(LogType.Log, null, "format only");
+                Debug.LogError("bad");
+                handler.Dispose();
+                var file = Directory.GetFiles(FileLogHandler.TempLogPath()).Single();
+                using (new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.None)) { }
+                var lines = File.ReadAllLines(file);
+                Assert.EndsWith("] [Log] format only", lines[0]);
+                Assert.Equal(new[] { "", "**************** Error" }, lines.Skip(1).Take(2));
+            }
+            finally
+            {
+                (Application.persistentDataPath, Debug.unityLogger.logHandler) = (persistent, previous);
+            }
+        }
+
         [Fact]
         public void CoroutinesResumeByTimeAndWaitForEachOther()
         {
