@@ -35,7 +35,7 @@ namespace Program.Tests
             EngineLoop.Reset();
         }
 
-        // A copy of the shipped configuration with some keys changed ("key", "value", ...).
+        // A copy of the shipped configuration with some keys changed ("key", "value", ...); a null value removes the key.
         public static string ConfigWith(params string[] keyValues)
         {
             var doc = XDocument.Load(ConfigurationService.DefaultFile);
@@ -43,7 +43,7 @@ namespace Program.Tests
             {
                 var e = doc.Root.Elements("Value").FirstOrDefault(v => (string)v.Attribute("key") == keyValues[i]);
                 if (e == null) doc.Root.Add(e = new XElement("Value", new XAttribute("key", keyValues[i])));
-                e.Value = keyValues[i + 1];
+                if (keyValues[i + 1] == null) e.Remove(); else e.Value = keyValues[i + 1];
             }
             var file = Path.Combine(Path.GetTempPath(), "backbone-config-" + Guid.NewGuid().ToString("N") + ".xml");
             doc.Save(file);

@@ -117,6 +117,14 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void WithoutADeviceKeyXRLoadsTheDefaultDevice()
+        {
+            Start("Configuration_Uses_VR", "1", "Configuration_VR_Device", null);
+            EngineLoop.Step();
+            Assert.Equal("OpenVR", XRSettings.loadedDeviceName);
+        }
+
+        [Fact]
         public void ANonVRBuildGetsTheDummyServiceAndCockpitPiecesHide()
         {
             var (scene, _) = Start("Configuration_VR_Build", "0", "Configuration_Uses_VR", "1");

@@ -119,9 +119,11 @@ namespace TellaDor.Services.VR
             string device = "OpenVR";
             try
             {
-                // If the key is missing, TryGetValue may overwrite the "OpenVR" default that was
-                // set beforehand.
-                _configuration.TryGetValue("Configuration_VR_Device", out device);
+                // A missing key keeps the "OpenVR" default.
+                if (!_configuration.TryGetValue("Configuration_VR_Device", out device))
+                {
+                    device = "OpenVR";
+                }
             }
             catch (Exception)
             {
