@@ -211,7 +211,7 @@ namespace TellaDor.Services {
         /// </summary>
         public virtual void InitializeInScene(IExerciseConfiguration exerciseConfiguration) {
             if (CheckInstance()) {
-                OnServiceFailed?.Invoke(this, (int)ScenarioAppID.PROXIMITY_COLLISION, 1, string.Format("Service {0} has been instanced twice", ServiceName));
+                OnServiceFailed?.Invoke(this, (int)ScenarioAppID.CAMERA_SERVICE, 1, string.Format("Service {0} has been instanced twice", ServiceName));
                 return;
             }
 
@@ -500,8 +500,13 @@ namespace TellaDor.Services {
             behaviourByType = null;
             settingsByType = null;
 
-            UnityEngine.Object.Destroy(mainCamera);
-            UnityEngine.Object.Destroy(passengerCamera);
+            if (mainCamera != null) {
+                UnityEngine.Object.Destroy(mainCamera.gameObject);
+            }
+            if (passengerCamera != null) {
+                UnityEngine.Object.Destroy(passengerCamera.gameObject);
+            }
+            this.NetFinalize();
 
             _vehicleService.OnCompletedSpawn -= HandleOnCompletedSpawn;
         }

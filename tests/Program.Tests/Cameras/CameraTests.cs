@@ -120,6 +120,44 @@ namespace Program.Tests
             Assert.Equal(new[] { false, true }, ceiling);
         }
 
+        // Ending the scene takes the cameras' objects with them, and pivots another station sends afterwards are not handled.
+        [Fact]
+        public void FinalizingTheSceneRemovesTheCamerasAndStopsHandlingPivots()
+        {
+            NetworkServer.Listen(7777);
+            var cams = Start("FORKLIFT", s =>
+            {
+                var client = new NetworkClient();
+                client.Connect("127.0.0.1", 7777);
+                s.Resolve<NetworkMessageService>().Client = client;
+            });
+            var other = new NetworkClient();
+            other.Connect("127.0.0.1", 7777);
+            var remote = new GameObject("RemoteVehicle");
+            remote.AddComponent<NetworkIdentity>().netId = 900;
+            VehicleCameraPivots.Add(remote.transform, "RemoteDriver", PIVOT_TYPE.DRIVING, 0, Vector3.up);
+            // The user frees the camera from the vehicle (the same external pivot picked twice).
+            cams.ChangeToCameraAndPivot(2, PIVOT_TYPE.EXTERNAL);
+            cams.ChangeToCameraAndPivot(2, PIVOT_TYPE.EXTERNAL);
+            scene.Resolve<IOrchestrator>().FinalizeScene();
+            EngineLoop.Step();
+            Assert.Empty(Object.FindObjectsOfType<Camera>());
+            other.connection.Send((short)NetMessageType.VEHICLE_CAMERA_PIVOTS, new NetIdentityNetMessage(900));
+            Assert.Null(scene.Resolve<PivotHandler>().FirstPivot(PIVOT_SOURCE.REMOTE, PIVOT_TYPE.DRIVING));
+        }
+
+        // A second camera service in the scene fails under the camera service's id.
+        [Fact]
+        public void ASecondCameraServiceIsReportedUnderTheCameraServiceId()
+        {
+            scene = BackboneScene.Start(null, new MonoInstaller[] { Make<VehicleGlobalInstaller>(), Make<VRInstaller>() }, Make<VehicleInstaller>(), Make<EnvironmentInstaller>(), Make<CamerasInstaller>());
+            new GameObject("Copy").AddComponent<AWSCameraService>();
+            var errors = new List<int>();
+            scene.Resolve<AWSCameraService>().OnServiceFailed += (s, error, severity, message) => errors.Add(error);
+            for (int i = 0; i < 10 && !scene.Resolve<IOrchestrator>().IsLoadComplete; i++) EngineLoop.Step();
+            Assert.Equal(new[] { (int)TellaDor.Scenarios.ScenarioAppID.CAMERA_SERVICE }, errors);
+        }
+
         [Fact]
         public void PositionDrawerKeepsTheLastPositionsAsGrowingSpheres()
         {
