@@ -171,6 +171,41 @@ namespace Program.Tests
             Assert.NotEqual(e.LocutionKey, log.InfractionBody);
         }
 
+        // The arm threshold set on the component is the one used: half-raised is under 0.9.
+        [Fact]
+        public void ExcavatorArmThresholdSetOnTheComponentIsUsed()
+        {
+            var r = InfractionRig.Start("EXCAVATOR");
+            r.Infractions.Components.OfType<DrivingWithExcavatorArmExtendedInfraction>().Single().armExtendedValue = 0.9f;
+            r.Hold(0.7f, r.Tracks(true), r.Arm(30f));
+            Assert.Equal(0, r.Fired(3));
+        }
+
+        // Lowering the lift ends a cooldown; raised again, a new breach has a whole cooldown that the old one does not cut.
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void ABreachAfterTheLiftWasLoweredKeepsItsWholeCooldown(bool turning)
+        {
+            var r = InfractionRig.Start("FORKLIFT");
+            if (turning)
+            {
+                r.Hold(0.2f, r.Lift(0.5f));
+                r.Hold(0.5f, r.Lift(0.5f), r.Yaw(40f));
+                r.Hold(1f, r.Lift(0f));
+                r.Hold(0.2f, r.Lift(0.5f));
+                r.Hold(3.5f, r.Lift(0.5f), r.Yaw(80f));
+                r.Hold(0.5f, r.Lift(0.5f), r.Yaw(120f));
+            }
+            else
+            {
+                r.Hold(0.3f, r.Load(0.5f), r.Lift(4f), r.Speed(5f));
+                r.Hold(1f, r.Lift(0f), r.Speed(0f));
+                r.Hold(4.5f, r.Load(0.5f), r.Lift(4f), r.Speed(5f));
+            }
+            Assert.Equal(2, r.Fired(turning ? 1 : 8));
+        }
+
         // The history: security and efficiency infractions, the vehicle's breakdowns, the vehicle factory's and the scenery
         // cargo factory's events; a second breach counts 2.
         [Fact]

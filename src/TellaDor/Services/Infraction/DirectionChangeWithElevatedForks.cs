@@ -151,8 +151,9 @@ namespace TellaDor.Services.Infraction
             }
             else
             {
-                // Lowering the lift cancels any cooldown, so raising it again starts a new check
-                // straight away.
+                // Lowering the lift cancels any cooldown (its coroutine too), so raising it again
+                // starts a new check straight away.
+                StopAllCoroutines();
                 _isCoolingDown = false;
                 _isInfringing = false;
                 _isTurning = false;

@@ -5,7 +5,7 @@ using Zenject;
 namespace TellaDor.Services.Infraction
 {
     /// <summary>
-    /// Reports a breach when the tracks move with the arm position above 0.2. It only activates on
+    /// Reports a breach when the tracks move with the arm position above armExtendedValue. It only activates on
     /// vehicles that have both tracks and an excavator.
     /// </summary>
     public class DrivingWithExcavatorArmExtendedInfraction : InfractionMonobehaviour
@@ -49,8 +49,7 @@ namespace TellaDor.Services.Infraction
                 return;
 
             bool isTrackMoving = tracks.AreTracksMoving();
-            // This uses a literal 0.2, so changing armExtendedValue has no effect on this check.
-            bool isArmExtended = excavator.ArmPosition > 0.2f;
+            bool isArmExtended = excavator.ArmPosition > armExtendedValue;
             flankedDrivingWithExcavatorArmExtended.Update(isTrackMoving && isArmExtended);
         }
 

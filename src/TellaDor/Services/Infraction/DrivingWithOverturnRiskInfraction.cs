@@ -94,8 +94,9 @@ namespace TellaDor.Services.Infraction
             }
             else
             {
-                // Lowering below the threshold clears the cooldown and the breach, so the next
-                // raise is checked at once.
+                // Lowering below the threshold clears the cooldown (its coroutine too) and the
+                // breach, so the next raise is checked at once.
+                StopAllCoroutines();
                 _isCoolingDown = false;
                 _isInfringing = false;
             }
