@@ -139,9 +139,10 @@ namespace Program.Tests
             var stats = context.CurrentExerciseStatistics;
             context.ExerciseInfractions = new List<TellaDor.Services.Infraction.InfractionEventData>();
             context.ExercisePoints = 80;
-            var auth = new FsmString();
+            var (keep, auth) = (new FsmString(), new FsmString());
             var fsm = Fsm(new ContextExerciseClear(), new ContextVariableClean { contextVariable = "Keep" },
-                new GetContextStringVariableAction { variableName = "Keep", variableValue = auth });
+                new GetContextStringVariableAction { variableName = "Keep", variableValue = keep },
+                new GetContextStringVariableAction { variableName = "AuthenticationType", variableValue = auth });
             EngineLoop.Step();
 
             Assert.True(fsm.Finished);
@@ -153,7 +154,8 @@ namespace Program.Tests
             Assert.Null(context.ExercisePoints);
             Assert.Null(context.GetVariableValue<string>("SessionID"));
             Assert.False(context.GetVariableValue<bool>("ExerciseType"));
-            Assert.Equal("EMAIL", auth.Value);
+            // An unset variable falls back to the configuration value of its own name only.
+            Assert.Equal((null, "EMAIL"), (keep.Value, auth.Value));
 
             context.SetVariableValue("SessionID", "S2");
             context.SetVariableValue("Flag", true);

@@ -9,7 +9,7 @@ using Tooltip = HutongGames.PlayMaker.TooltipAttribute;
 namespace TellaDor.PlayMaker.Actions
 {
     /// <summary>
-    /// Reads a string context variable, with a configuration fallback when it is null.
+    /// Reads a string context variable, with a configuration fallback of the same name when it is null.
     /// </summary>
     [ActionCategory("JALTALOR ContextService")]
     [Tooltip("Get variable from context")]
@@ -24,11 +24,11 @@ namespace TellaDor.PlayMaker.Actions
         {
 
             string value = ContextService.GetVariableValue<string>(variableName);
-            // A null result is replaced by the AuthenticationType configuration value whatever
-            // variable was asked for; the fallback may also leave it null.
+            // A null result is replaced by the configuration value of the same name; the fallback
+            // may also leave it null.
             if (value == null)
             {
-                Configuration.TryGetValue("AuthenticationType", out value);
+                Configuration.TryGetValue(variableName, out value);
             }
 
             variableValue.Value = value;
