@@ -21,6 +21,7 @@ namespace TellaDor.Services
                 // Subscribe before initializing so a ready signal raised during
                 // GlobalInitialization is not missed.
                 this.decoratedService.OnServiceReady += this.HandleOnGlobalServiceInitialized;
+                this.decoratedService.OnServiceFailed += (service, error, severity, message) => this.OnServiceFailed?.Invoke(this, error, severity, message);
                 this.decoratedService.GlobalInitialization();
             }
         }
@@ -80,7 +81,7 @@ namespace TellaDor.Services
         public event ServiceReady OnServiceReady;
 
         /// <summary>
-        /// Declared but never raised here; failures of the inner service are not passed on.
+        /// Raised with this decorator when the inner service fails.
         /// </summary>
         public event ServiceInitializationFailed OnServiceFailed;
 

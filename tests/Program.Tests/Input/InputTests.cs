@@ -72,6 +72,16 @@ namespace Program.Tests
             Assert.Equal(0.6f, vehicle.Dynamics.GetInteriorComponent<IVehicleInput>().Throttle(), 3);
         }
 
+        // The decorator passes the inner service's failure on, so the start completes with the input service failed.
+        [Fact]
+        public void AMissingInputPlayerFailsTheDecoratedService()
+        {
+            var (scene, _) = Start(BackboneScene.ConfigWith("Input_PlayerName", "Nobody"));
+            var loader = scene.Resolve<GlobalOrchestrator>().Loader;
+            Assert.True(loader.Done);
+            Assert.Contains(scene.Resolve<IInputService>(), loader.Failed);
+        }
+
         [Fact]
         public void IgnitionKeyShortPressTurnsTheKeyOnAndAHeldPressRunsTheStarter()
         {
