@@ -97,9 +97,8 @@ namespace TellaDor.Configuration
 			// everything is encrypted
 			if (Application.isEditor || isTmExercise)
 			{
-				// Stream is only closed on success; a deserialization exception leaves the file
-				// handle open.
-				var xmlStream = new FileStream(exerciseTemplateFilePath, FileMode.Open);
+				// The using declaration closes the stream also when deserialization throws.
+				using var xmlStream = new FileStream(exerciseTemplateFilePath, FileMode.Open);
 
 				var serializer = new XmlSerializer(typeof(ExerciseTemplate[]), new XmlRootAttribute { ElementName = "ExercisesDB" });
 				// The "as" cast yields null on a type mismatch, and the loop below would then

@@ -131,6 +131,10 @@ namespace Program.Tests
             Assert.Equal("Parking", loaded.GetTemplate("EX1").Name);
             Assert.Null(loaded.GetTemplate("zz"));
             Assert.Throws<NotSupportedException>(() => ExerciseTemplateDB.LoadExerciseTemplateFile(file, false));
+            // A malformed catalogue fails to load and leaves its file closed.
+            File.WriteAllText(file, "<ExercisesDB><Exercise");
+            Assert.Throws<InvalidOperationException>(() => ExerciseTemplateDB.LoadExerciseTemplateFile(file, true));
+            new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.None).Dispose();
 
             BackboneScene.Start(BackboneScene.ConfigWith("Instructor_Transmission", "SEMIAUTOMATIC", "Instructor_Billboard", "SENAT"),
                 new MonoInstaller[] { Installer<TrainingManagerEditorGlobalInstaller>() }, new MonoInstaller[0]);
