@@ -16,6 +16,7 @@ namespace VehicleDynamics
         event Action OnCompletedSpawn;
         // onReady once the vehicle is ready; onFailed with the reason if the vehicle service failed.
         void SubscribeVehicleReady(Action onReady, Action<string> onFailed = null);
+        void UnSubscribeVehicleReady(Action onReady);
     }
 
     public interface IUserVehicle

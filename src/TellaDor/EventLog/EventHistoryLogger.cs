@@ -159,10 +159,10 @@ namespace TellaDor.EventLog {
 
 		/// <summary>
 		/// Each factory is null-checked because it exists only if its service became ready.
-		/// passengersService.OnServiceReady is not unsubscribed here.
 		/// </summary>
 		public void Dispose() {
 			infractionService.UnSubscribeAnyInfraction(OnInfraction);
+			vehicleService.UnSubscribeVehicleReady(OnVehicleReady);
 
 			if (ObjectUtil.IsNotNull(breakdownController)) {
 				breakdownController.OnBrokendown -= OnVehicleBreakdown;
@@ -172,6 +172,12 @@ namespace TellaDor.EventLog {
 			}
 			if (ObjectUtil.IsNotNull(environmentService)) {
 				environmentService.OnServiceReady -= OnEnvironmentReady;
+			}
+			if (ObjectUtil.IsNotNull(passengersService)) {
+				passengersService.OnServiceReady -= OnPassengersReady;
+			}
+			if (ObjectUtil.IsNotNull(deformableTerrainService)) {
+				deformableTerrainService.OnServiceReady -= OnDeformableTerrainServiceReady;
 			}
 			if (ObjectUtil.IsNotNull(vehicleEventFactory)) {
 				vehicleEventFactory.Dispose();

@@ -97,6 +97,8 @@ namespace TellaDor.Vehicles
             }
         }
 
+        public void UnSubscribeVehicleReady(Action onReady) => readyCallbacks.Remove(onReady);
+
         public void FinalizeInScene()
         {
             spawner.OnSpawned -= OnSpawned;
