@@ -389,8 +389,8 @@ namespace TellaDor.Services.DeformableTerrains
 
         private void OnGUI()
         {
-            // OnGUI can run before Start assigns _terrain; this check then reads a null field.
-            if(!_terrain.IsInitialized)
+            // OnGUI can run before Start assigns _terrain.
+            if(_terrain == null || !_terrain.IsInitialized)
             {
                 return;
             }
