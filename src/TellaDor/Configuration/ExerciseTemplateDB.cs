@@ -98,7 +98,7 @@ namespace TellaDor.Configuration
 			if (Application.isEditor || isTmExercise)
 			{
 				// The using declaration closes the stream also when deserialization throws.
-				using var xmlStream = new FileStream(exerciseTemplateFilePath, FileMode.Open);
+				using var xmlStream = new FileStream(exerciseTemplateFilePath, FileMode.Open, FileAccess.Read);
 
 				var serializer = new XmlSerializer(typeof(ExerciseTemplate[]), new XmlRootAttribute { ElementName = "ExercisesDB" });
 				// The "as" cast yields null on a type mismatch, and the loop below would then
