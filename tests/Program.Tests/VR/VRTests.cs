@@ -258,6 +258,9 @@ namespace Program.Tests
         public void DebuggerToolbarOpensTheCameraBundleAndVRWindows()
         {
             var (scene, camera) = Start();
+            var exceptions = new List<string>();
+            Application.LogCallback onLog = (m, st, t) => { if (t == LogType.Exception) exceptions.Add(m); };
+            Application.logMessageReceived += onLog;
             EngineLoop.Step();
             Assert.DoesNotContain("[Cameras]", GUI.Drawn);
             ToggleDebugger();
@@ -285,12 +288,22 @@ namespace Program.Tests
             var cube = Assert.Single(UnityEngine.Object.FindObjectsOfType<Transform>(), t => t.name == "Cube(Clone)");
             // The model lands 10 units ahead of the driving camera.
             Assert.Equal(camera.MainCamera.position + camera.MainCamera.forward * 10f, cube.position);
+            // A name that is not in Resources leaves the last model in place.
+            GUILayout.Type(0, "Missing");
+            Click("From Resources", 3);
+            Assert.True(cube != null);
             GUILayout.Type(0, "Truck");
             GUILayout.Type(1, Temp("models.bundle"));
             Click("Embedded Bundle", 3);
             Assert.True(cube == null && GameObject.Find("Truck(Clone)") != null);
             Click("Bundles");
 
+            // Without a VR debug camera rig in the scene, Next Camera does nothing.
+            Click("VR", 2);
+            Click("Next Camera");
+            Click("VR");
+            Assert.Empty(exceptions);
+            Application.logMessageReceived -= onLog;
             var debugVr = Go("VRDebug").AddComponent<PerformanceDebuggerVR>();
             debugVr.cameras = new[] { Go("A").AddComponent<Camera>(), Go("B").AddComponent<Camera>() };
             var warping = Go("LeapService").AddComponent<LeapVRTemporalWarping>();
@@ -299,10 +312,14 @@ namespace Program.Tests
             Click("Next Camera");
             Assert.True(debugVr.cameras[0].enabled && !debugVr.cameras[1].enabled);
             Click("Find Warping", 2);
-            GUILayout.Type(0, "1");
+            // The offset is typed a character at a time: the partial "-" stays in the field.
+            GUILayout.Type(0, "-");
+            Click("Allow Manual Offset", 2);
+            Assert.Contains("<->", GUI.Drawn);
+            GUILayout.Type(0, "-0.3");
             GUILayout.Type(1, "abc");
-            Click("Allow Manual Offset");
-            Assert.Equal((1f, 0.12f, true), (warping.deviceOffsetYAxis, warping.deviceOffsetZAxis, warping.allowManualDeviceOffset));
+            EngineLoop.Step();
+            Assert.Equal((-0.3f, 0.12f, true), (warping.deviceOffsetYAxis, warping.deviceOffsetZAxis, warping.allowManualDeviceOffset));
             ToggleDebugger();
             Assert.DoesNotContain("[Cameras]", GUI.Drawn);
             Assert.DoesNotContain("[Next Camera]", GUI.Drawn);

@@ -73,7 +73,11 @@ namespace FENVENIA.PerformanceDebugger.Windows
 
         private void OnLoad(UnityEngine.Object obj)
         {
-            StartCoroutine(InstantiateGO(obj));
+            // A model that was not found leaves the previous instance in place.
+            if (obj != null)
+                StartCoroutine(InstantiateGO(obj));
+            else
+                Debug.LogWarning("Model not found " + goToInstantiate);
         }
 
         private IEnumerator InstantiateGO(UnityEngine.Object obj)

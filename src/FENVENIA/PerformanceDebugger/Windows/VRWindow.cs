@@ -33,6 +33,12 @@ namespace FENVENIA.PerformanceDebugger.Windows
 
         private LeapVRTemporalWarping warping;
 
+        /// <summary>
+        /// Texts of the offset fields as typed (null until the warping is found), kept between frames
+        /// so partial numbers can be entered.
+        /// </summary>
+        private string yText, zText, tiltText;
+
         #region Unity SDK
 
         /// <summary>
@@ -46,7 +52,7 @@ namespace FENVENIA.PerformanceDebugger.Windows
         /// </summary>
         protected override void DoStart()
         {
-            // Can be null when no such object exists; Next Camera would then throw.
+            // Can be null when no such object exists; Next Camera then does nothing.
             this.pdvr = UnityEngine.Object.FindObjectOfType<PerformanceDebuggerVR>();
         }
 
@@ -70,7 +76,7 @@ namespace FENVENIA.PerformanceDebugger.Windows
             GUILayout.EndHorizontal();
 
             GUILayout.BeginHorizontal();
-            if (GUILayout.Button("Next Camera"))
+            if (GUILayout.Button("Next Camera") && this.pdvr != null)
             {
                 this.pdvr.NextCamera();
             }
@@ -103,6 +109,7 @@ namespace FENVENIA.PerformanceDebugger.Windows
                 // Looked up only on demand, so the offset controls appear only after this button
                 // finds a component.
                 this.warping = UnityEngine.Object.FindObjectOfType<LeapVRTemporalWarping>();
+                yText = zText = tiltText = null;
             }
             GUILayout.EndHorizontal();
 
@@ -113,19 +120,22 @@ namespace FENVENIA.PerformanceDebugger.Windows
 
                 GUILayout.BeginHorizontal();
                 GUILayout.Label("Y Axis: -0.5f, 0.5f");
-                // The field is rebuilt from the stored value each frame, so partial text like "-"
-                // or "0." does not parse and is dropped; parsing uses the current culture.
-                this.warping.deviceOffsetYAxis = ParseOrKeep(GUILayout.TextField(this.warping.deviceOffsetYAxis.ToString()), this.warping.deviceOffsetYAxis);
+                // The field keeps the typed text, so partial text like "-" or "0." stays while the
+                // value keeps its last number; parsing uses the current culture.
+                yText = GUILayout.TextField(yText ?? this.warping.deviceOffsetYAxis.ToString());
+                this.warping.deviceOffsetYAxis = ParseOrKeep(yText, this.warping.deviceOffsetYAxis);
                 GUILayout.EndHorizontal();
                 GUILayout.BeginHorizontal();
                 GUILayout.Label("Z Axis: -0.5f, 0.5f");
-                this.warping.deviceOffsetZAxis = ParseOrKeep(GUILayout.TextField(this.warping.deviceOffsetZAxis.ToString()), this.warping.deviceOffsetZAxis);
+                zText = GUILayout.TextField(zText ?? this.warping.deviceOffsetZAxis.ToString());
+                this.warping.deviceOffsetZAxis = ParseOrKeep(zText, this.warping.deviceOffsetZAxis);
                 GUILayout.EndHorizontal();
                 GUILayout.BeginHorizontal();
 
                 // The labels show the intended ranges but typed values are not clamped.
                 GUILayout.Label("Tilt: -90f, 90f");
-                this.warping.deviceTiltXAxis = ParseOrKeep(GUILayout.TextField(this.warping.deviceTiltXAxis.ToString()), this.warping.deviceTiltXAxis);
+                tiltText = GUILayout.TextField(tiltText ?? this.warping.deviceTiltXAxis.ToString());
+                this.warping.deviceTiltXAxis = ParseOrKeep(tiltText, this.warping.deviceTiltXAxis);
                 GUILayout.EndHorizontal();
             }
 
