@@ -66,6 +66,7 @@ public partial class PlatformService : IPlatformService
 	public void StopPlatform()
 	{
 		JALTALOR3DOFHandler.Close3DOF();
+		isActive = false;
 	}
 
     /// <summary>

@@ -57,9 +57,13 @@ namespace Program.Tests
             output.WriteValue(BabelSignal.SessionInfo, "Ana");
             Assert.Equal("Ana", BabelInput.GetValueChar(BabelSignal.SessionInfo));
             output.RumbleOnIgnitionSituation(0.8f);
+            var platform = ProjectContext.Instance.Container.Resolve<IPlatformService>();
+            Assert.True(platform.IsPlatfomInitialized());
             BackboneScene.Reset();
             Near(new[] { 0.5f, 0.5f, 0.5f, 0.5f, 0.5f }, JALTALOR3DOFDevice.Motion);
             Assert.Equal(-1, JALTALOR3DOFDevice.Rumble);
+            platform.StopPlatform();
+            Assert.False(platform.IsPlatfomInitialized());
         }
 
         [Fact]
