@@ -14,7 +14,7 @@ string telemetryFilePath=null;try{telemetryFilePath=context.GetVariableValue<str
 // Subscription and the ready event happen even when the file is missing or unreadable, so
 // consumers must check ExistsTelemetryInfo.
 OnServiceFailed?.Invoke(this,FatalErrors.InstallationError,ErrorSeverity.Critical,e.Message);}_globalTelemetryService.SubscribeTelemetryService(this);if(File.Exists(telemetryFilePath)){hasTelemetryFile=true;try{OpenTelemetryFile(telemetryFilePath);ReadTelemetryFile();
-}catch(Exception e){Debug.LogError($"File [{telemetryFilePath}] not found after decompress operation\n {e.Message}");}}else{hasTelemetryFile=false;string replayFilePath=context.GetVariableValue<string>(ContextParamKeys.PARAM_REPLAY_FILE);
+}catch(Exception e){hasTelemetryFile=false;Debug.LogError($"File [{telemetryFilePath}] not found after decompress operation\n {e.Message}");}}else{hasTelemetryFile=false;string replayFilePath=context.GetVariableValue<string>(ContextParamKeys.PARAM_REPLAY_FILE);
 Debug.LogError($"Telemetry file [{telemetryFilePath}] not found of replay [{replayFilePath}]");}IsServiceReady=true;OnServiceReady?.Invoke(this);}
 public void FinalizeInScene(){_globalTelemetryService.UnsubscribeTelemetryService();timeLine.Clear();timeLine=null;if(ObjectUtil.IsNotNull(stream)){stream.Close();
 }if(ObjectUtil.IsNotNull(reader)){reader.Close();}}

@@ -237,6 +237,21 @@ namespace Program.Tests
             Assert.Equal(-1f, missing);
         }
 
+        // A replay whose telemetry file cannot be read (a row without its frame) has no telemetry to show.
+        [Fact]
+        public void ReplayWithAnUnreadableTelemetryFileReportsNoTelemetry()
+        {
+            var file = Path.GetTempFileName();
+            File.WriteAllLines(file, new[] { "Date;Session;Student;Exercise;Velocity;Frame", "x;x;x;x;2;" });
+            var scene = BackboneScene.Start(BackboneScene.ConfigWith("SimMode", "Replay"), new MonoInstaller[] { Installer<VehicleGlobalInstaller>() }, Installer<VehicleInstaller>(), Installer<TelemetryInstaller>());
+            scene.Resolve<IContextService>().SetVariableValue(ContextParamKeys.PARAM_TELEMETRY_FILE, file);
+            EngineLoop.Run(0.3f);
+            Assert.True(scene.Resolve<IOrchestrator>().IsLoadComplete);
+            Assert.False(ProjectContext.Instance.Container.Resolve<IGlobalTelemetryService>().Current.ExistsTelemetryInfo());
+            BackboneScene.Reset();
+            File.Delete(file);
+        }
+
         // A simulation station and an instructor station linked through the server: the instructor's telemetry, the global
         // current there, serves the values of the station's vehicle.
         [Fact]
