@@ -157,7 +157,7 @@ public class TextureManager
         RenderTexture _color = new RenderTexture(_rt.width, _rt.height, 0, RenderTextureFormat.ARGB32);
         Graphics.Blit(_rt, _color);
 
-        float time = Time.deltaTime;
+        float time = Time.realtimeSinceStartup;
 
         Texture2D pngTexture = new Texture2D(_color.width, _color.height, TextureFormat.ARGB32, false);
 
@@ -181,12 +181,13 @@ public class TextureManager
 
         Debug.Log("Stored time " + path + (Time.realtimeSinceStartup - time));
 
+        UnityEngine.Object.Destroy(pngTexture);
         DestroyRenderTexture(_color);
     }
 
     void LoadTexture(string filename, RenderTexture rt, TextureFormat format)
     {
-        float time = 0;
+        float time = Time.realtimeSinceStartup;
         Texture2D texture = new Texture2D(rt.width, rt.height, TextureFormat.ARGB32, false);
 
         if (File.Exists(filename))
@@ -208,6 +209,7 @@ public class TextureManager
 
         Graphics.Blit(texture, rt);
         Debug.Log("Loaded " + filename + " time " + (Time.realtimeSinceStartup - time));
+        UnityEngine.Object.Destroy(texture);
         texture = null;
     }
 
@@ -289,7 +291,11 @@ public class TextureManager
             binary.Close();
         }
 
-        _loadedTexturesFiles.Add(filename);
+        texturesDictionary.Remove(message.id);
+        if (!_loadedTexturesFiles.Contains(filename))
+        {
+            _loadedTexturesFiles.Add(filename);
+        }
 
         if(ObjectUtil.IsNotNull(OnFilesInPI))
             OnFilesInPI(filename);

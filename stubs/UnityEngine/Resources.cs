@@ -16,7 +16,7 @@ namespace UnityEngine
 
         public static Object[] FindObjectsOfTypeAll(Type type)
         {
-            var found = EngineLoop.FindAll(type, true).ToArray();
+            var found = EngineLoop.FindAll(type, true).Concat(Texture.s_Loaded.Where(t => !t.m_Destroyed && type.IsInstanceOfType(t))).ToArray();
             var typed = (Object[])Array.CreateInstance(type, found.Length);
             Array.Copy(found, typed, found.Length);
             return typed;

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): textures and render textures held as pixel arrays in memory.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -13,7 +14,11 @@ namespace UnityEngine
         public int width { get; protected set; }
         public int height { get; protected set; }
 
-        protected void Allocate(int w, int h, bool bytes) { width = w; height = h; eightBit = bytes; pixels = new Color[w * h]; }
+        // As in the engine, a texture stays loaded (listed by Resources.FindObjectsOfTypeAll) until it is destroyed.
+        internal static readonly List<Texture> s_Loaded = new List<Texture>();
+        static Texture() { EngineLoop.ResetHook += s_Loaded.Clear; }
+
+        protected void Allocate(int w, int h, bool bytes) { width = w; height = h; eightBit = bytes; pixels = new Color[w * h]; s_Loaded.Add(this); }
 
         // Stores the colours as the texture's format keeps them (8-bit formats round each channel to 1/255).
         internal void Store(Color[] source)

@@ -80,7 +80,16 @@ namespace Program.Tests
             var surface = Surface("warehouse_ds_1(Clone)");
             var scene = Station();
             Deform(surface, new[] { 0f, 0.5f, 1f, 0.25f, 0.1f, 0.9f, 0f, 1f });
+            EngineLoop.Run(1f);
+            var log = new System.Collections.Generic.List<string>();
+            Application.LogCallback onLog = (m, st, t) => log.Add(m);
+            Application.logMessageReceived += onLog;
+            int textures = Resources.FindObjectsOfTypeAll(typeof(Texture2D)).Length;
             scene.Dispose();
+            EngineLoop.Step();
+            // The store takes no time of the frame loop, and its textures are let go.
+            Assert.Contains(log, m => m.StartsWith("Stored time") && m.EndsWith("(Clone)0"));
+            Assert.Equal(textures, Resources.FindObjectsOfTypeAll(typeof(Texture2D)).Length);
             var expected = new[] { 0f, 128 / 255f, 1f, 64 / 255f, 26 / 255f, 230 / 255f, 0f, 1f };
             using (var r = new BinaryReader(File.OpenRead(Path.Combine(folder, "DeformableSurfaces", "warehouse_ds_1(Clone)"))))
                 Assert.Equal(expected, Enumerable.Range(0, r.ReadInt32()).Select(_ => r.ReadSingle()).ToArray());
@@ -88,6 +97,10 @@ namespace Program.Tests
             UnityEngine.Object.DestroyImmediate(surface.gameObject);
             surface = Surface("warehouse_ds_1(Clone)");
             Station();
+            EngineLoop.Step();
+            Application.logMessageReceived -= onLog;
+            Assert.Contains(log, m => m.StartsWith("Loaded") && m.EndsWith("(Clone) time 0"));
+            Assert.Equal(textures, Resources.FindObjectsOfTypeAll(typeof(Texture2D)).Length);
             Assert.Equal(expected, Map(surface.DeformRt));
         }
 
