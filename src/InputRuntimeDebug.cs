@@ -48,7 +48,7 @@ public class InputRuntimeDebug : MonoBehaviour
         buttonSearch = String.Empty;
         
         // The player lookup must succeed before anything else, since the delegate, the value reads
-        // and OnDisabled all use it.
+        // and OnDestroy all use it.
         player = ReInput.players.GetPlayer(inputPlayerName);
         player.AddInputEventDelegate(ShowWindow, UpdateLoopType.Update, InputActionEventType.ButtonJustPressed, showWindowActionName);
         axis = GetActionsByType(InputActionType.Axis);
@@ -84,7 +84,7 @@ public class InputRuntimeDebug : MonoBehaviour
         return buttons.Find((ia) => ia.id == id);
     }
 
-    void OnDisabled()
+    void OnDestroy()
     {
         player.RemoveInputEventDelegate(ShowWindow);
     }
