@@ -42,6 +42,8 @@ namespace UnityEngine
             Time.ResetClock();
             Debug.unityLogger.logHandler = defaultLogHandler;
             SceneManagement.SceneManager.ResetState();
+            // The engine starts with the project's layers loaded: load them even when nothing has touched LayerMask yet.
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(LayerMask).TypeHandle);
             ResetHook?.Invoke();
         }
         static void SafeDestroy(Object o) { try { DestroyNow(o); } catch (Exception e) { Console.Error.WriteLine(e); } }
