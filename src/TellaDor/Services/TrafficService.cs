@@ -463,10 +463,9 @@ namespace TellaDor.Services
                 runtimePool[key] = null;
             }
 
+            // runtimePool stays, empty: the training manager's route steps finish after this
+            // service and release their vehicles, which then go back to the spawner.
             runtimePool.Clear();
-            // runtimePool is set to null, so the runtime-pool spawn and release methods must not
-            // be called after FinalizeInScene.
-            runtimePool = null;
 
             int amountDestroyed = 0, totalToDestroy = _trafficVehicles.Count;
             for (int i = 0; i < totalToDestroy; i++)

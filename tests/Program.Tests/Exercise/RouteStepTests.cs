@@ -28,7 +28,7 @@ namespace Program.Tests
         static T Make<T>() where T : MonoInstaller => new GameObject(typeof(T).Name).AddComponent<T>();
         static void Frames(int n) { for (int i = 0; i < n; i++) EngineLoop.Step(0.05f); }
 
-        void Load(int loopType)
+        void Load(int loopType, int amount = 0)
         {
             BackboneScene.Reset();
             var lanes = new GameObject("Lanes").AddComponent<TSMainManager>();
@@ -40,7 +40,7 @@ namespace Program.Tests
                 new MonoInstaller[] { Make<VehicleGlobalInstaller>(), Make<InputInstaller>() }, Make<VehicleInstaller>(), installer, Make<TrainingManagerInstaller>());
             var tm = new TrainingManagerExercise();
             foreach (var p in new[] { new Vector3(0, 0, 0), new Vector3(0, 0, 50), new Vector3(50, 0, 50) }) tm.Routes.userVehicle.points.Add(p);
-            traffic.info = new RouteInfo { name = "Van", vehicleType = new[] { (int)TrafficVehicleInfo.Id.Van }, speed = 36, amount = 0, loopType = loopType };
+            traffic.info = new RouteInfo { name = "Van", vehicleType = new[] { (int)TrafficVehicleInfo.Id.Van }, speed = 36, amount = amount, frecuency = 1, loopType = loopType };
             traffic.AddPoint(new Vector3(0, 0, 10), 0, 2);
             traffic.AddPoint(new Vector3(0, 0, 30), 0, 6);
             tm.Routes.traffic.Add(traffic);
@@ -93,6 +93,34 @@ namespace Program.Tests
             step.StopTrafficRoute("Van");
             Frames(1);
             Assert.Empty(UnityEngine.Object.FindObjectsOfType<TrafficRouteFollower>());
+        }
+
+        // A route with an amount spawns a vehicle every frecuency seconds until it is stopped, or until the scene ends.
+        [Fact]
+        public void RepeatingTrafficRouteSpawnsNoMoreOnceStoppedOrTheSceneEnds()
+        {
+            Load(LoopType.nothing, 1);
+            int Active() => UnityEngine.Object.FindObjectsOfType<TSTrafficAI>().Count(a => a.gameObject.activeSelf);
+            step.PlayTrafficRoute("Van");
+            Frames(30);
+            Assert.Equal(2, Active());
+            step.StopTrafficRoute("Van");
+            Frames(60);
+            Assert.Equal(0, Active());
+
+            step.PlayTrafficRoute("Van");
+            Frames(10);
+            var errors = new System.Collections.Generic.List<string>();
+            Application.LogCallback onLog = (m, t, type) => { if (type != LogType.Log && type != LogType.Warning) errors.Add(m); };
+            Application.logMessageReceived += onLog;
+            try
+            {
+                scene.Resolve<IOrchestrator>().FinalizeScene();
+                Frames(60);
+            }
+            finally { Application.logMessageReceived -= onLog; }
+            Assert.True(errors.Count == 0, string.Join("\n", errors));
+            Assert.Equal(0, Active());
         }
     }
 }

@@ -200,7 +200,7 @@ namespace TellaDor.Services.TrainingManager
             IEnumerator<float> _Play()
             {
                 // An amount of zero spawns a single vehicle. Any other amount spawns a vehicle,
-                // waits the route frequency in seconds, and repeats without end.
+                // waits the route frequency in seconds, and repeats until the route is stopped.
                 if (route.info.amount == 0)
                 {
                     StartCoroutine(_CreateAVehicleAndPlay());
@@ -302,6 +302,9 @@ namespace TellaDor.Services.TrainingManager
 
             public void StopAndRemoveAllVehicles()
             {
+                // The spawn loop and any spawn under way are this spawner's coroutines; they stop
+                // here, so no vehicle comes after the route is stopped or finished.
+                coroutineService.StopAllCoroutines(this);
                 // This iterates over a copy, because StopAndRemove removes items from the list
                 // being looped.
                 foreach (var playingVehicle in playingVehicles.ToArray())
