@@ -269,7 +269,7 @@ namespace TellaDor.Services
         public float TrafficIntensity
         {
             get { return _trafficIntensity; }
-            set { SetTrafficIntensity(_trafficIntensity = value); }
+            set { SetTrafficIntensity(value); }
         }
 
         public bool TrafficIntensityLocked
@@ -704,6 +704,7 @@ namespace TellaDor.Services
             }
             else
             {
+                _trafficIntensity = intensity;
                 if (_contextService.OriginalExerciseParameteres.TryGetValue("SCENARIO", out string scenary))
                 {
                     TellaDor.Configuration.ExerciseParamValue exerciseParamValue = _configuration.OriginalSimParametersDB.GetParamByID("SCENARIO").Values.First(x => x.Value.Equals(scenary));
@@ -1093,7 +1094,10 @@ namespace TellaDor.Services
                 return;
             }
 
-            _trafficComponentsReady.Add(TrafficComponentType.Traffic, new TrafficComponentReady(false, CalculateTrafficCars()));
+            // With no car to create (every floored count is 0) no callback comes, so the pool is
+            // ready at once.
+            int totalTrafficCars = CalculateTrafficCars();
+            _trafficComponentsReady.Add(TrafficComponentType.Traffic, new TrafficComponentReady(totalTrafficCars == 0, totalTrafficCars));
             _carsContainer = new GameObject("TrafficCarsContainer");
             _carsContainer.transform.position = _basicScenerySetting.unusedAssetsPosition;
 
@@ -1143,8 +1147,8 @@ namespace TellaDor.Services
                 trafficParticleEmmiter.Initialize();
             }
 
-            // This comparison requires TotalElements to equal the number of factory requests. A
-            // total of 0 is never reached by a callback, which would leave WaitForBridges waiting.
+            // This comparison requires TotalElements to equal the number of factory requests; a
+            // total of 0 is marked ready when the pool is registered.
             if (_trafficComponentsReady[TrafficComponentType.Traffic].TotalElements == _trafficVehicles.Count)
             {
                 _trafficComponentsReady[TrafficComponentType.Traffic].IsReady = true;
@@ -1164,10 +1168,10 @@ namespace TellaDor.Services
 
             _emergencyContainer = new GameObject("EmergencyCarsContainer");
             _emergencyContainer.transform.position = _basicScenerySetting.unusedAssetsPosition;
-            // The total expected is the number of emergency entries, while VehiclesInScene
-            // vehicles are created per entry. Readiness is reached only if these two counts happen
-            // to match.
-            _trafficComponentsReady.Add(TrafficComponentType.Emergency, new TrafficComponentReady(false, _trafficSetting.EmergencyCars.Count));
+            // The total expected is the number of vehicles created: VehiclesInScene per entry.
+            // With none to create no callback comes, so the pool is ready at once.
+            int totalEmergencyCars = _trafficSetting.EmergencyCars.Sum(emergencyCar => emergencyCar.VehiclesInScene);
+            _trafficComponentsReady.Add(TrafficComponentType.Emergency, new TrafficComponentReady(totalEmergencyCars == 0, totalEmergencyCars));
             for (int i = 0; i < _trafficSetting.EmergencyCars.Count; i++)
             {
                 int vehiclesInScene = _trafficSetting.EmergencyCars[i].VehiclesInScene;
@@ -1263,6 +1267,14 @@ namespace TellaDor.Services
 
             _spawnedEntitiesContainer = new GameObject("SpawnedEntitiesContainer");
             _spawnedEntitiesContainer.transform.position = _basicScenerySetting.unusedAssetsPosition;
+            // The special entities are kept in the entities pool, which a scenario without
+            // crossing entities has not made.
+            if (ObjectUtil.IsNull(_entitiesPool))
+            {
+                _entitiesPool = new GameObject("EntitiesPool");
+                _entitiesPool.transform.position = _basicScenerySetting.unusedAssetsPosition;
+                _entitiesPool.SetActive(false);
+            }
             // Readiness expects 3 objects: the crash, the broken car and the CRV that overtakes.
             _trafficComponentsReady.Add(TrafficComponentType.SpecialEntities, new TrafficComponentReady(false, 3));
             _gameObjectCreationService.NetCreate(_trafficSetting.CrashPrefab, OnCrashSpawn);
@@ -1272,8 +1284,8 @@ namespace TellaDor.Services
 
         private void OnCrashSpawn(GameObject go)
         {
-            // This places the object under _entitiesPool, which exists only if crossing entities
-            // were created.
+            // This places the object under _entitiesPool, made by CreateCrossingEntities or
+            // CreateSpecialEntities.
             TransformUtils.AddChildAndResetItsLocalPositionAndRotation(_entitiesPool.transform, go.transform);
             CreatorTemplates.Instantiate(go,Mode.Simulation);
             _crash = go;
@@ -1338,9 +1350,7 @@ namespace TellaDor.Services
                 trailerModel.transform.rotation = Quaternion.identity;
                 trailerEncapsulatedCollider.AddChildBoundsCollider(trailerModel.gameObject, true);
 
-                // The trailer is restored with the main model's originalRotation, not
-                // trailerOriginalRotation.
-                trailerModel.transform.rotation = originalRotation;
+                trailerModel.transform.rotation = trailerOriginalRotation;
                 trailerEncapsulatedCollider.gameObject.transform.rotation = trailerModel.transform.rotation;
             }
 
@@ -1729,8 +1739,8 @@ namespace TellaDor.Services
 
             position = null;
             rotation = null;
-            laneindex = 0;
-            pointindex = 0;
+            laneindex = null;
+            pointindex = null;
 
             // Guards against a stale pointFound that lies outside the current lane.
             if (point >= _tsMainManager.lanes[lane].points.Length)
@@ -2250,10 +2260,10 @@ namespace TellaDor.Services
 
         private void GetPositionAndRotationJam()
         {
-            int lineCount = _tsMainManager.lanes[_laneindex.Value].points.Length;
             // At the last point there is nothing ahead, so the target stays unchanged and the next
-            // vehicle would use the same spot.
-            if (lineCount == _pointindex + 1)
+            // vehicle would use the same spot. After a failed search there is no lane and the
+            // target stays empty.
+            if (!_laneindex.HasValue || _tsMainManager.lanes[_laneindex.Value].points.Length == _pointindex + 1)
             {
                 return;
             }

@@ -45,7 +45,7 @@ namespace Program.Tests
             points = Enumerable.Range(0, count).Select(i => new TSPoints { point = from + step * i }).ToArray()
         };
 
-        void Start(string scenario = "CITY", SimulatorMode mode = SimulatorMode.Simulation, TrafficSpeedsSetting speeds = null)
+        void Start(string scenario = "CITY", SimulatorMode mode = SimulatorMode.Simulation, TrafficSpeedsSetting speeds = null, Action<TrafficSetting> configure = null)
         {
             var cars = TSLaneInfo.VehicleType.Light | TSLaneInfo.VehicleType.Medium | TSLaneInfo.VehicleType.Heavy;
             lanes = new GameObject("Lanes").AddComponent<TSMainManager>();
@@ -78,6 +78,7 @@ namespace Program.Tests
             setting.CrossingEntities.Add(pedestrian);
             setting.CrashPrefab = Prefab("Crash");
             setting.BrokenCarPrefab = Prefab("BrokenCar");
+            configure?.Invoke(setting);
             var installer = Make<TrafficInstaller>();
             installer.settings.AddRange(new ConfigurableSetting[] { setting, ScriptableObject.CreateInstance<BasicScenerySetting>(), speeds });
 
@@ -125,6 +126,25 @@ namespace Program.Tests
             Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<JALTALORTrafficAI>(), c => c.name.StartsWith("Car"));
         }
 
+        // A car type whose share of the cars floors to none, an emergency entry with no vehicle, and no crossing
+        // entities: the service still gets ready, and its crash goes back to the entities pool on a reboot.
+        [Fact]
+        public void StartsWithEmptyPoolsAndWithoutCrossingEntities()
+        {
+            Start(configure: s =>
+            {
+                s.VehiclesIds[0].Proportion = 10;
+                s.EmergencyCars.Add(new TrafficSetting.EmergencyCar { Id = TrafficVehicleInfo.Id.Police, VehiclesInScene = 0 });
+                s.CrossingEntities.Clear();
+            });
+            Assert.True(traffic.IsServiceReady);
+            traffic.SpawnAccidentByDistance(20);
+            var crash = GameObject.Find("Crash(Clone)").transform;
+            scene.Resolve<IOrchestrator>().InvokeReboot();
+            Frames(1);
+            Assert.Equal("EntitiesPool", crash.parent.name);
+        }
+
         [Fact]
         public void SceneryWithoutLanesIsReadyAtOnceWithoutPools()
         {
@@ -152,6 +172,7 @@ namespace Program.Tests
             traffic.TrafficIntensityLocked = true;
             traffic.TrafficIntensity = 1f;
             Assert.Equal(0, traffic.TrafficSpawner.Amount);
+            Assert.Equal(0f, traffic.TrafficIntensity);
             Assert.Equal((int)NetError.TRAFFIC, serverGot.Last().ReadMessage<ErrorNetMessage>().error);
         }
 
@@ -257,6 +278,22 @@ namespace Program.Tests
             Input.SetKey(KeyCode.H, false);
             Assert.All(jam, c => Assert.True(c.policeEmergency && c.lateralOffset != 0));
 
+        }
+
+        // The trainee is at z=20; where the left lane's jam spot (20 m ahead) is taken, that lane gets no jam cars.
+        [Fact]
+        public void JamLeavesOutANeighbourLaneWhoseSpotIsTaken()
+        {
+            Start();
+            traffic.TrafficIntensity = 0f;
+            vehicle.position = new Vector3(0, 0.5f, 20);
+            Frames(2);
+            lanes.lanes[1].points[8].Reserve(5, traffic.TrafficSpawner.trafficCars[0]);
+            traffic.CreateTrafficJam();
+            Frames(40);
+            var jam = UnityEngine.Object.FindObjectsOfType<JALTALORTrafficAI>().Where(c => c.jammed).ToList();
+            Assert.Equal(4, jam.Count);
+            Assert.All(jam, c => Assert.True(c.transform.position.x == 0 && c.transform.position.z > 20));
         }
 
         [Fact]
