@@ -89,6 +89,7 @@ namespace UnityEngine.Networking
 
         public static bool Listen(int port) { active = true; listenPort = port; return true; }
         public static void RegisterHandler(short msgType, NetworkMessageDelegate handler) => handlers[msgType] = handler;
+        public static void UnregisterHandler(short msgType) => handlers.Remove(msgType);
 
         public static void Reset()
         {

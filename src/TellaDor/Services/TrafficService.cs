@@ -46,6 +46,8 @@ namespace TellaDor.Services
         {
             StopAllCoroutines();
             netService.UnRegisterClientMessageHandler(trafficLightMessage);
+            netService.UnRegisterServerMessageHandler(NetMessageType.TRAFFICLIGHT_REQUEST);
+            netService.UnRegisterServerMessageHandler(NetMessageType.TRAFFICLIGHT_INFO);
         }
 
         private void SendError(NetError netError)

@@ -202,6 +202,14 @@ namespace Program.Tests
             instructor.connection.Send((short)NetMessageType.TRAFFICLIGHT_REQUEST, null);
             Frames(10);
             Assert.Contains(got, m => m.trafficLightId == 7 && m.lightOn == TSTrafficLight.LightType.Green);
+
+            // Once the scene ends, the server no longer relays light states to them.
+            scene.Resolve<IOrchestrator>().FinalizeScene();
+            got.Clear();
+            var station = new NetworkClient();
+            station.Connect("127.0.0.1", 7777);
+            station.connection.Send((short)NetMessageType.TRAFFICLIGHT_INFO, new TrafficLightNetMessage { trafficLightId = 7, lightOn = TSTrafficLight.LightType.Red });
+            Assert.Empty(got);
         }
         [Fact]
         public void HazardsAppearAheadOrBehindTheTraineeOnItsLane()

@@ -21,6 +21,7 @@ namespace TellaDor.Services
         NetworkMessageID RegisterClientMessageHandler<T>(NetMessageType type, Action<BaseNetMessage> handler) where T : BaseNetMessage, new();
         void UnRegisterClientMessageHandler(NetworkMessageID id);
         void RegisterServerMessageHandler(NetMessageType type, NetworkMessageDelegate handler);
+        void UnRegisterServerMessageHandler(NetMessageType type);
         void RegisterServerBroadcastOthers<T>(NetMessageType type) where T : BaseNetMessage, new();
         void ClientSendMessageToServer(NetMessageType type);
         void ClientSendMessageToServer(NetMessageType type, BaseNetMessage msg);
@@ -67,6 +68,8 @@ namespace TellaDor.Services
         public void UnRegisterClientMessageHandler(NetworkMessageID id) => clientHandlers.Remove(id);
 
         public void RegisterServerMessageHandler(NetMessageType type, NetworkMessageDelegate handler) => NetworkServer.RegisterHandler((short)type, handler);
+
+        public void UnRegisterServerMessageHandler(NetMessageType type) => NetworkServer.UnregisterHandler((short)type);
 
         // The server hands each message of this type on to every other connected station.
         public void RegisterServerBroadcastOthers<T>(NetMessageType type) where T : BaseNetMessage, new() =>
