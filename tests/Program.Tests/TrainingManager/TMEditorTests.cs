@@ -173,6 +173,12 @@ namespace Program.Tests
             traffic.Editor.Delete();
             Assert.Single(routes.traffic);
             Assert.Equal(0, creator.Validate());
+
+            // Leaving the editor scene takes the route managers away; the exercise keeps its traffic route.
+            scene.Resolve<IOrchestrator>().FinalizeScene();
+            EngineLoop.Step();
+            Assert.Empty(UnityEngine.Object.FindObjectsOfType<RouteCreator.RouteCreatorManager>());
+            Assert.Equal(2, routes.traffic.Single().points.Count);
         }
     }
 }

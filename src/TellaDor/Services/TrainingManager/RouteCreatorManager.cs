@@ -38,6 +38,8 @@ namespace TellaDor.Services.TrainingManager
 
         RouteCreator.RouteCreatorManager userVehicle;
 
+        readonly List<RouteCreator.RouteCreatorManager> trafficManagers = new List<RouteCreator.RouteCreatorManager>();
+
         /// <summary>
         /// Builds the user-vehicle route and one manager per saved traffic route. The stored Routes
         /// instance is edited in place, so changes show up in the exercise.
@@ -92,6 +94,7 @@ namespace TellaDor.Services.TrainingManager
             
             traffic.Initialize(trafficRoute, editor);
             traffic.onRouteCompleted += TrafficRouteCompletedHandler;
+            trafficManagers.Add(traffic);
             
             // Set on every traffic manager creation; this is the only place the global service
             // gets this reference.
@@ -131,6 +134,7 @@ namespace TellaDor.Services.TrainingManager
         void RemoveTrafficeRoute(RouteCreator.RouteCreatorManager routeManager)
         {
             routes.RemoveTraffic(routeManager.Route);
+            trafficManagers.Remove(routeManager);
             routeManager.Dispose();
         }
 
@@ -138,6 +142,15 @@ namespace TellaDor.Services.TrainingManager
         {
             userVehicle.onRouteCompleted -= UserRouteCompletedHandler;
             userVehicle.Dispose();
+
+            // The traffic managers are destroyed rather than disposed, because Dispose clears the
+            // route, which the exercise keeps.
+            foreach (var traffic in trafficManagers)
+            {
+                traffic.onRouteCompleted -= TrafficRouteCompletedHandler;
+                Destroy(traffic.gameObject);
+            }
+            trafficManagers.Clear();
         }
 
         /// <summary>
