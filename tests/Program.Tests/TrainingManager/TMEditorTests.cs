@@ -46,6 +46,7 @@ namespace Program.Tests
             var saved = new ExerciseTemplate { Id = "EX1" };
             saved.TrainingManagerExercise.SpawnPoints.Add(new TMSpawnPoint { Id = 3, Name = "Start", Position = new Vector3(1, 0, 1) });
             saved.TrainingManagerExercise.Triggers.Add(new TMTrigger { Id = 4, Name = "Gate", Position = new Vector3(5, 0, 5), Angle = new Vector3(0, 90, 0) });
+            saved.TrainingManagerExercise.LogSimAssets.Add(new TMLogSimAsset { Id = 5, Name = "Crate", Prefab = "Crate", Position = new Vector3(8, 0, 8) });
             var crate = new GameObject("Crate");
             crate.AddComponent<TellaDor.Services.Registry.RegistrableIdentity>().GUID = "g-crate";
             var scene = Editor(Catalogue(saved), crate);
@@ -54,9 +55,10 @@ namespace Program.Tests
             var spawn = GameObject.Find("SpawnPoint_3");
             Assert.Equal(new Vector3(1, 0, 1), spawn.transform.position);
             Assert.Equal(90f, GameObject.Find("Trigger_4").transform.eulerAngles.y, 3);
+            var global = ProjectContext.Instance.Resolve<ITrainingManagerEditorGlobalService>();
+            Assert.Equal(new[] { GameObject.Find("Crate_5") }, global.TMLogSimAssetsManager.Objects);
 
             var item = tm.CreateItem(crate, TMItemType.Asset, new Vector3(2, 0, 3), Quaternion.identity);
-            var global = ProjectContext.Instance.Resolve<ITrainingManagerEditorGlobalService>();
             var record = global.Exercise.TrainingManagerExercise.Assets.Single();
             Assert.Equal("Crate_" + record.Id, item.name);
             Assert.Equal(("Crate", "g-crate", new Vector3(2, 0, 3)), (record.Prefab, record.Guid, record.Position));
