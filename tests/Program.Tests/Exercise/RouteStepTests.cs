@@ -102,6 +102,10 @@ namespace Program.Tests
             Load(LoopType.nothing, 1);
             int Active() => UnityEngine.Object.FindObjectsOfType<TSTrafficAI>().Count(a => a.gameObject.activeSelf);
             step.PlayTrafficRoute("Van");
+            step.StopTrafficRoute("Van");
+            Frames(30);
+            Assert.Equal(0, Active());
+            step.PlayTrafficRoute("Van");
             Frames(30);
             Assert.Equal(2, Active());
             step.StopTrafficRoute("Van");

@@ -183,6 +183,10 @@ namespace TellaDor.Services.TrainingManager
 
             List<TrafficRouteFollower> playingVehicles;
 
+            // Counts the stops, so a spawn loop or a spawn under way when the route is stopped
+            // ends there.
+            int stops;
+
             public Spawner(Route route, ITrafficService trafficService, ICoroutineService coroutineService)
             {
                 this.route = route;
@@ -207,7 +211,8 @@ namespace TellaDor.Services.TrainingManager
                 }
                 else
                 {
-                    while (true)
+                    int run = stops;
+                    while (run == stops)
                     {
                         // Each spawn finishes before the frequency wait starts. For example, with
                         // a frequency of 5, a vehicle appears about every 5 seconds plus its spawn
@@ -225,8 +230,16 @@ namespace TellaDor.Services.TrainingManager
 
             IEnumerator<float> _CreateAVehicleAndPlay()
             {
+                int run = stops;
                 CoroutineResult<TSTrafficAI> coroutineResult = new CoroutineResult<TSTrafficAI>();
                 yield return WaitUntilDone(_Create(coroutineResult));
+
+                // A vehicle that arrives after the route was stopped goes straight back.
+                if (run != stops)
+                {
+                    trafficService.ReleaseTrafficEntity(coroutineResult.result);
+                    yield break;
+                }
 
                 // The follower is added only after the spawn coroutine has filled the result, so
                 // the result must hold a vehicle at this point.
@@ -302,9 +315,7 @@ namespace TellaDor.Services.TrainingManager
 
             public void StopAndRemoveAllVehicles()
             {
-                // The spawn loop and any spawn under way are this spawner's coroutines; they stop
-                // here, so no vehicle comes after the route is stopped or finished.
-                coroutineService.StopAllCoroutines(this);
+                stops++;
                 // This iterates over a copy, because StopAndRemove removes items from the list
                 // being looped.
                 foreach (var playingVehicle in playingVehicles.ToArray())
