@@ -183,6 +183,10 @@ namespace TellaDor.Services.TrainingManager
 
             List<TrafficRouteFollower> playingVehicles;
 
+            // Counts the stops, so a spawn loop or a spawn under way when the route is stopped
+            // ends there.
+            int stops;
+
             public Spawner(Route route, ITrafficService trafficService, ICoroutineService coroutineService)
             {
                 this.route = route;
@@ -200,14 +204,15 @@ namespace TellaDor.Services.TrainingManager
             IEnumerator<float> _Play()
             {
                 // An amount of zero spawns a single vehicle. Any other amount spawns a vehicle,
-                // waits the route frequency in seconds, and repeats without end.
+                // waits the route frequency in seconds, and repeats until the route is stopped.
                 if (route.info.amount == 0)
                 {
                     StartCoroutine(_CreateAVehicleAndPlay());
                 }
                 else
                 {
-                    while (true)
+                    int run = stops;
+                    while (run == stops)
                     {
                         // Each spawn finishes before the frequency wait starts. For example, with
                         // a frequency of 5, a vehicle appears about every 5 seconds plus its spawn
@@ -225,8 +230,16 @@ namespace TellaDor.Services.TrainingManager
 
             IEnumerator<float> _CreateAVehicleAndPlay()
             {
+                int run = stops;
                 CoroutineResult<TSTrafficAI> coroutineResult = new CoroutineResult<TSTrafficAI>();
                 yield return WaitUntilDone(_Create(coroutineResult));
+
+                // A vehicle that arrives after the route was stopped goes straight back.
+                if (run != stops)
+                {
+                    trafficService.ReleaseTrafficEntity(coroutineResult.result);
+                    yield break;
+                }
 
                 // The follower is added only after the spawn coroutine has filled the result, so
                 // the result must hold a vehicle at this point.
@@ -302,6 +315,7 @@ namespace TellaDor.Services.TrainingManager
 
             public void StopAndRemoveAllVehicles()
             {
+                stops++;
                 // This iterates over a copy, because StopAndRemove removes items from the list
                 // being looped.
                 foreach (var playingVehicle in playingVehicles.ToArray())
