@@ -1262,13 +1262,15 @@ namespace TellaDor.Services
 
         private void CreateSpecialEntities()
         {
+            // Crossing entities are also placed in this container, so it is made with or without
+            // the crash and broken car.
+            _spawnedEntitiesContainer = new GameObject("SpawnedEntitiesContainer");
+            _spawnedEntitiesContainer.transform.position = _basicScenerySetting.unusedAssetsPosition;
             if (ObjectUtil.IsNull(_trafficSetting.CrashPrefab) || ObjectUtil.IsNull(_trafficSetting.BrokenCarPrefab))
             {
                 return;
             }
 
-            _spawnedEntitiesContainer = new GameObject("SpawnedEntitiesContainer");
-            _spawnedEntitiesContainer.transform.position = _basicScenerySetting.unusedAssetsPosition;
             // The special entities are kept in the entities pool, which a scenario without
             // crossing entities has not made.
             if (ObjectUtil.IsNull(_entitiesPool))
@@ -2262,10 +2264,12 @@ namespace TellaDor.Services
 
         private void GetPositionAndRotationJam()
         {
+            // After a failed search there is no lane and the target stays empty.
+            if (!_laneindex.HasValue) return;
+            int lineCount = _tsMainManager.lanes[_laneindex.Value].points.Length;
             // At the last point there is nothing ahead, so the target stays unchanged and the next
-            // vehicle would use the same spot. After a failed search there is no lane and the
-            // target stays empty.
-            if (!_laneindex.HasValue || _tsMainManager.lanes[_laneindex.Value].points.Length == _pointindex + 1)
+            // vehicle would use the same spot.
+            if (lineCount == _pointindex + 1)
             {
                 return;
             }

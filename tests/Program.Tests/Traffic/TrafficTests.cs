@@ -146,6 +146,19 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void WithoutCrashAndBrokenCarCrossingEntitiesStillComeAndGo()
+        {
+            Start(configure: s => { s.CrashPrefab = null; s.BrokenCarPrefab = null; });
+            Assert.True(traffic.IsServiceReady);
+            traffic.SpawnCrossingEntityByDistance(distance: 30);
+            var walker = GameObject.Find("Pedestrian(Clone)").transform;
+            Assert.Equal("SpawnedEntitiesContainer", walker.parent.name);
+            scene.Resolve<IOrchestrator>().InvokeReboot();
+            Frames(1);
+            Assert.Equal("EntitiesPool", walker.parent.name);
+        }
+
+        [Fact]
         public void SceneryWithoutLanesIsReadyAtOnceWithoutPools()
         {
             Start("WAREHOUSE");
