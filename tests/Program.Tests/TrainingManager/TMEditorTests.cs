@@ -154,7 +154,8 @@ namespace Program.Tests
             old.info.name = "X";
             old.points.AddRange(new[] { Vector3.zero, new Vector3(0, 0, 30) });
             saved.TrainingManagerExercise.Routes.traffic.Add(old);
-            var scene = Editor(Catalogue(saved));
+            var file = Catalogue(saved);
+            var scene = Editor(file);
             var routes = ProjectContext.Instance.Resolve<ITrainingManagerEditorGlobalService>().Exercise.TrainingManagerExercise.Routes;
             var creator = scene.Resolve<RouteCreatorManager>();
             RouteCreator.RouteCreatorManager Editing() => UnityEngine.Object.FindObjectsOfType<RouteCreator.RouteCreatorManager>().Single(m => m.Editing);
@@ -185,6 +186,14 @@ namespace Program.Tests
             EngineLoop.Step();
             Assert.Empty(UnityEngine.Object.FindObjectsOfType<RouteCreator.RouteCreatorManager>());
             Assert.Equal(2, routes.traffic.Single().points.Count);
+
+            // The editor is opened again (the project context stays over a scene load): it shows the user route and saves it.
+            UnityEngine.SceneManagement.SceneManager.LoadScene("Editor");
+            SceneContext.Create(Installer<SceneServicesInstaller>(), Installer<TrainingManagerEditorInstaller>()).Run();
+            EngineLoop.Run(0.1f);
+            Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<RouteCreator.RouteCreatorManager>().Single(m => m.Route == routes.userVehicle).Visor.positionCount);
+            ProjectContext.Instance.Resolve<ITrainingManagerEditorGlobalService>().SaveExercise();
+            Assert.Equal(2, ExerciseTemplateDB.LoadExerciseTemplateFile(file, true).GetTemplate("EX1").TrainingManagerExercise.Routes.userVehicle.points.Count);
         }
     }
 }

@@ -141,10 +141,10 @@ namespace TellaDor.Services.TrainingManager
         public void FinalizeInScene()
         {
             userVehicle.onRouteCompleted -= UserRouteCompletedHandler;
-            userVehicle.Dispose();
-
-            // The traffic managers are destroyed rather than disposed, because Dispose clears the
+            // The route managers are destroyed rather than disposed, because Dispose clears the
             // route, which the exercise keeps.
+            Destroy(userVehicle.gameObject);
+
             foreach (var traffic in trafficManagers)
             {
                 traffic.onRouteCompleted -= TrafficRouteCompletedHandler;
