@@ -85,16 +85,22 @@ namespace Program.Tests
             Assert.Equal(0.4f, v.intensity.value, 3);
         }
 
-        [Fact]
-        public void PivotsSharedWithAnotherStationAndCeilingSeen()
+        // The forklift's scene with this station's client connected to the server on this machine.
+        AWSCameraService StartOnTheNetwork()
         {
             NetworkServer.Listen(7777);
-            var cams = Start("FORKLIFT", s =>
+            return Start("FORKLIFT", s =>
             {
                 var client = new NetworkClient();
                 client.Connect("127.0.0.1", 7777);
                 s.Resolve<NetworkMessageService>().Client = client;
             });
+        }
+
+        [Fact]
+        public void PivotsSharedWithAnotherStationAndCeilingSeen()
+        {
+            var cams = StartOnTheNetwork();
             var ceiling = new List<bool>();
             cams.OnCeilingChanged += ceiling.Add;
             var other = new NetworkClient();
@@ -124,13 +130,7 @@ namespace Program.Tests
         [Fact]
         public void FinalizingTheSceneRemovesTheCamerasAndStopsHandlingPivots()
         {
-            NetworkServer.Listen(7777);
-            var cams = Start("FORKLIFT", s =>
-            {
-                var client = new NetworkClient();
-                client.Connect("127.0.0.1", 7777);
-                s.Resolve<NetworkMessageService>().Client = client;
-            });
+            var cams = StartOnTheNetwork();
             var other = new NetworkClient();
             other.Connect("127.0.0.1", 7777);
             var remote = new GameObject("RemoteVehicle");

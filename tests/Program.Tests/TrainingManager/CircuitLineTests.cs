@@ -22,9 +22,7 @@ namespace Program.Tests
             var catalogue = Path.Combine(Path.GetTempPath(), "cl-" + Guid.NewGuid().ToString("N") + ".xml");
             // The line starts over the trainee's vehicle, at the origin: its points lie on the ground under it.
             var scene = Start("TrainingManager", false, catalogue, "CL1", Make<VehicleInstaller>(), Make<CircuitLinesInstaller>());
-            var ground = new GameObject("Ground") { layer = 8 }.AddComponent<BoxCollider>();
-            ground.center = new Vector3(0, -0.5f, 0);
-            ground.size = new Vector3(200, 1, 200);
+            Ground();
             var lines = scene.Resolve<TrainingManagerEditorCircuitLinesManager>();
             var line = lines.StartLine(new Vector3(0, 5, 0));
             lines.AddNode(new Vector3(10, 5, 0));
@@ -88,15 +86,21 @@ namespace Program.Tests
         public void LineWithAPointOffTheGroundIsNeitherClosedNorDrawn()
         {
             var scene = Start("TrainingManager", false, Path.Combine(Path.GetTempPath(), "cl-" + Guid.NewGuid().ToString("N") + ".xml"), "CL1", Make<CircuitLinesInstaller>());
-            var ground = new GameObject("Ground") { layer = 8 }.AddComponent<BoxCollider>();
-            ground.center = new Vector3(0, -0.5f, 0);
-            ground.size = new Vector3(200, 1, 200);
+            Ground();
             var lines = scene.Resolve<TrainingManagerEditorCircuitLinesManager>();
             var line = lines.StartLine(new Vector3(0, 5, 0));
             lines.AddNode(new Vector3(150, 5, 0));
             lines.CloseLine();
             Assert.False(line._isClosed);
             Assert.Empty(lines._lineRenderers);
+        }
+
+        // A 200 m square of ground on layer 8 (P_Ground), its top at y=0.
+        static void Ground()
+        {
+            var ground = new GameObject("Ground") { layer = 8 }.AddComponent<BoxCollider>();
+            ground.center = new Vector3(0, -0.5f, 0);
+            ground.size = new Vector3(200, 1, 200);
         }
 
         internal static T Make<T>() where T : MonoInstaller => new GameObject(typeof(T).Name).AddComponent<T>();
