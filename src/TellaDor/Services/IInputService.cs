@@ -5,12 +5,12 @@ namespace TellaDor.Services
     // The program's actions (buttons, axes, timed presses) read from the input devices; action ids are RewiredActions.
     public interface IInputService : IGlobalService
     {
-        bool GetButton(int actionButtonName);
-        bool GetButtonUp(int actionButtonName);
-        bool GetButtonDown(int actionButtonName);
-        double GetButtonTimePressed(int actionButtonName);
+        bool GetButton(int actionId);
+        bool GetButtonUp(int actionId);
+        bool GetButtonDown(int actionId);
+        double GetButtonTimePressed(int actionId);
         bool GetAnyButton();
-        float GetAxis(int actionAxisName);
+        float GetAxis(int actionId);
         int[] GetActionAxis();
         int[] GetActionButtons();
         void SubscribeAxis(Action<InputEventData> callback, int actionId);

@@ -88,24 +88,24 @@ namespace TellaDor.Services
         #endregion
         #region IINPUTSERVICE METHODS IMPLEMENTATIONS
         
-        public virtual bool GetButton(int actionButtonName)
+        public virtual bool GetButton(int actionId)
         {
-            return decoratedService.GetButton(actionButtonName);
+            return decoratedService.GetButton(actionId);
         }
 
-        public virtual bool GetButtonUp(int actionButtonName)
+        public virtual bool GetButtonUp(int actionId)
         {
-            return decoratedService.GetButtonUp(actionButtonName);
+            return decoratedService.GetButtonUp(actionId);
         }
 
-        public virtual bool GetButtonDown(int actionButtonName)
+        public virtual bool GetButtonDown(int actionId)
         {
-            return decoratedService.GetButtonDown(actionButtonName);
+            return decoratedService.GetButtonDown(actionId);
         }
 
-        public virtual double GetButtonTimePressed(int actionButtonName)
+        public virtual double GetButtonTimePressed(int actionId)
         {
-            return decoratedService.GetButtonTimePressed(actionButtonName);
+            return decoratedService.GetButtonTimePressed(actionId);
         }
 
         public virtual bool GetAnyButton()
@@ -113,9 +113,9 @@ namespace TellaDor.Services
             return decoratedService.GetAnyButton();
         }
 
-        public virtual float GetAxis(int actionAxisName)
+        public virtual float GetAxis(int actionId)
         {
-            return decoratedService.GetAxis(actionAxisName);
+            return decoratedService.GetAxis(actionId);
         }
 
         public virtual int[] GetActionAxis()
