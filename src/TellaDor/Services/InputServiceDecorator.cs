@@ -50,10 +50,10 @@ namespace TellaDor.Services
             // initialization.
             this.decoratedService.OnServiceReady -= this.HandleOnGlobalServiceInitialized;
 
-            this.NotifyReadyness();
+            this.NotifyReadiness();
         }
 
-        private void NotifyReadyness()
+        private void NotifyReadiness()
         {
             // Sends this decorator, not the inner service, so listeners see the outer wrapper as
             // the ready service.
