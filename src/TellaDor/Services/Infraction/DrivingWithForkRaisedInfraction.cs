@@ -54,9 +54,9 @@ namespace TellaDor.Services.Infraction
             // Any forward speed above 0 counts, but reverse counts only below -2 km/h. For
             // example, -1 km/h in reverse is not treated as moving.
             bool isVelocity = vehicleQuery.VehicleRigidbody.SpeedInKilometersPerHour() > 0 || vehicleQuery.VehicleRigidbody.SpeedInKilometersPerHour() < -2;
-            bool iForkRaised = fork.Lift >= 0.045f;
+            bool isForkRaised = fork.Lift >= 0.045f;
             bool isRunning = engine.IsWorking();
-            bool infraction = iForkRaised && isVelocity && isRunning;
+            bool infraction = isForkRaised && isVelocity && isRunning;
             flankedDrivingWithForkRaised.Update(infraction);
         }
         public override bool IsInfringing()

@@ -59,9 +59,9 @@ namespace TellaDor.Services.Infraction
             bool isVelocity = vehicleQuery.VehicleRigidbody.SpeedInKilometersPerHour() > speedLimit || vehicleQuery.VehicleRigidbody.SpeedInKilometersPerHour() < -speedLimit;
             // Uses the raw LiftValue, so heightLimit is in the lifter's own units, not a
             // normalized fraction.
-            bool iForkRaised = fork.LiftValue >= heightLimit;
+            bool isForkRaised = fork.LiftValue >= heightLimit;
             bool isRunning = engine.IsWorking();
-            bool infraction = iForkRaised && isVelocity && isRunning;
+            bool infraction = isForkRaised && isVelocity && isRunning;
             flankedDrivingWithForkRaised.Update(infraction);
         }
         public override bool IsInfringing()
