@@ -101,16 +101,16 @@ namespace TellaDor.Services.Infraction
 
         /// <summary>
         /// Once a second, compares the current yaw with _initialCheckRotation and sets _isTurning
-        /// when the difference is over _degreesPerSecond. With 1.0, a 1.5 degree change sets it.
+        /// when the difference is over degreesPerSecond. With 1.0, a 1.5 degree change sets it.
         /// </summary>
-        private IEnumerator CheckTurning(float _degreesPerSecond)
+        private IEnumerator CheckTurning(float degreesPerSecond)
         {
             _isTurning = false;
             while (_isChecking)
             {
                 yield return new WaitForSecondsRealtime(1.0f);
                 _actualCheckRotation = _vehicleModel.transform.rotation.eulerAngles.y;
-                if (Mathf.Abs(Mathf.DeltaAngle(_initialCheckRotation, _actualCheckRotation)) > _degreesPerSecond)
+                if (Mathf.Abs(Mathf.DeltaAngle(_initialCheckRotation, _actualCheckRotation)) > degreesPerSecond)
                     _isTurning = true;
                 else
                     _isTurning = false;
