@@ -303,11 +303,11 @@ namespace TellaDor.Services {
         public void CreatePassengerCamera(LogicCameraSetting setting, CamParams camParams) {
             Debug.Log(string.Format("{0} Creating Passenger Camera with setting {1}", logTag, setting));
             this.passengerCamera = (LogicCamera)this._cameraSystem.CreateCamera(setting, camParams);
-            CAMERA_BEHAVIOUR _behaviourType = CAMERA_BEHAVIOUR.PARENT;
+            CAMERA_BEHAVIOUR behaviourType = CAMERA_BEHAVIOUR.PARENT;
 
             Pivot pivot = NextPivot(PIVOT_TYPE.PASSENGER);
 
-            ChangeBehaviour(this.passengerCamera, _behaviourType, pivot.gameObject, pivot);
+            ChangeBehaviour(this.passengerCamera, behaviourType, pivot.gameObject, pivot);
             ChangePivot(this.passengerCamera, pivot, PIVOT_TYPE.PASSENGER);
 
             // All Camera components under the passenger rig render into the injected texture and
