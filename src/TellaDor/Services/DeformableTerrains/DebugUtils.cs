@@ -412,9 +412,9 @@ namespace TellaDor.Services.DeformableTerrains
 
         private void DrawDiscreteMesh()
         {
-            Vector3 offset = new Vector3(_terrainSizeData.SampleSizeX * representationWidthOffset, representationHeight, _terrainSizeData.SampleSizeZ * representationWidthOffset);
+            Vector3 sampleBoxSize = new Vector3(_terrainSizeData.SampleSizeX * representationWidthOffset, representationHeight, _terrainSizeData.SampleSizeZ * representationWidthOffset);
             // Edge samples get half-width boxes five times taller, so the grid border stands out.
-            Vector3 sampleToLeft = new Vector3(_terrainSizeData.SampleSizeX * representationWidthOffset * 0.5f, representationHeight * 5, _terrainSizeData.SampleSizeZ * representationWidthOffset * 0.5f);
+            Vector3 edgeSampleBoxSize = new Vector3(_terrainSizeData.SampleSizeX * representationWidthOffset * 0.5f, representationHeight * 5, _terrainSizeData.SampleSizeZ * representationWidthOffset * 0.5f);
             for (int i = 0; i < _terrainSizeData.NumSamplesX; i++)
             {
                 for (int j = 0; j < _terrainSizeData.NumSamplesZ; j++)
@@ -476,14 +476,14 @@ namespace TellaDor.Services.DeformableTerrains
                     Vector3 pos = _terrain.GetPositionFromSample(i, j);
                     if (i == _terrainSizeData.NumSamplesX - 1 || j == _terrainSizeData.NumSamplesZ - 1)
                     {
-                        Gizmos.DrawCube(pos, sampleToLeft);
+                        Gizmos.DrawCube(pos, edgeSampleBoxSize);
                     }
                     else
                     {
                         // Lowers the box by half its height so its top sits at the sample's
                         // surface.
-                        pos.y -= offset.y / 2;
-                        Gizmos.DrawCube(pos, offset);
+                        pos.y -= sampleBoxSize.y / 2;
+                        Gizmos.DrawCube(pos, sampleBoxSize);
                     }
                 }
             }
@@ -495,7 +495,7 @@ namespace TellaDor.Services.DeformableTerrains
                 {
                     Vector3 pos = _terrain.GetPositionFromSample(CurrentSampleX, CurrentSampleZ);
                     Gizmos.color = Color.blue;
-                    Gizmos.DrawCube(pos, sampleToLeft);
+                    Gizmos.DrawCube(pos, edgeSampleBoxSize);
                 }
             }
         }
