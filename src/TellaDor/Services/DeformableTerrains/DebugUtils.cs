@@ -251,9 +251,9 @@ namespace TellaDor.Services.DeformableTerrains
                         {
                             for (int sampleZz = 0; sampleZz < _terrainSizeData.NumSamplesZ; sampleZz++)
                             {
-                                TerrainSetOperationData setStatusData2 = new TerrainSetOperationData(sampleXx, sampleZz, 0, false, DeformableTerrain.SampleStatus.NeedsErosionCheck, true);
-                                ITerrainSetOperation setStatusOperation2 = new DeformableTerrain.SetStatusOperation();
-                                _terrain.ExecuteSetOperation(ref setStatusOperation2, ref setStatusData2);
+                                TerrainSetOperationData erosionCheckData = new TerrainSetOperationData(sampleXx, sampleZz, 0, false, DeformableTerrain.SampleStatus.NeedsErosionCheck, true);
+                                ITerrainSetOperation erosionCheckOperation = new DeformableTerrain.SetStatusOperation();
+                                _terrain.ExecuteSetOperation(ref erosionCheckOperation, ref erosionCheckData);
                             }
                         }
                         break;
