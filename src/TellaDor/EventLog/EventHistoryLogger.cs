@@ -52,8 +52,8 @@ namespace TellaDor.EventLog {
 		//Factories
 		VehicleEventLogFactory vehicleEventFactory;
 		TrafficEventFactory trafficEventFactory;
-		PassengersEventFactory passengsEventFactory;
-		EnvironmentEventFactory environmenteventFactory;
+		PassengersEventFactory passengersEventFactory;
+		EnvironmentEventFactory environmentEventFactory;
 		SceneryCargoManagerEventFactory sceneryCargoManagerEventFactory;
 
 		#endregion
@@ -120,13 +120,13 @@ namespace TellaDor.EventLog {
 		}
 
 		private void OnPassengersReady(IService service) {
-			passengsEventFactory = new PassengersEventFactory(localization, passengersService, jaltalorTimeManager);
-			passengsEventFactory.OnEvent += OnEvent;
+			passengersEventFactory = new PassengersEventFactory(localization, passengersService, jaltalorTimeManager);
+			passengersEventFactory.OnEvent += OnEvent;
 		}
 
 		private void OnEnvironmentReady(IService service) {
-			environmenteventFactory = new EnvironmentEventFactory(environmentService, environmentComponents, jaltalorTimeManager, localization);
-			environmenteventFactory.OnEvent += OnEvent;
+			environmentEventFactory = new EnvironmentEventFactory(environmentService, environmentComponents, jaltalorTimeManager, localization);
+			environmentEventFactory.OnEvent += OnEvent;
 		}
 
 		private void OnTrafficReady(IService service) {
@@ -139,19 +139,19 @@ namespace TellaDor.EventLog {
 			sceneryCargoManagerEventFactory.OnEvent += OnEvent;
 		}
 
-		private void OnInfraction(InfractionEventData obj) {
+		private void OnInfraction(InfractionEventData infraction) {
 			HistoryLog log;
 			// Every category other than INFRACTION_SECURITY is logged as an efficiency entry.
-			if (obj.Category != InfractionCategory.INFRACTION_SECURITY) {
-				log = new EfficiencyHistoryLog(obj, localization);
+			if (infraction.Category != InfractionCategory.INFRACTION_SECURITY) {
+				log = new EfficiencyHistoryLog(infraction, localization);
 			}
 			else {
-				log = new SecurityHistoryLog(obj, localization);
+				log = new SecurityHistoryLog(infraction, localization);
 			}
 			infractionHistoryLog.Add(log);
 		}
 
-		private void OnVehicleBreakdown(Breakdown obj) { breakdownHistoryLog.Add(new BreakdownHistoryLog(obj, jaltalorTimeManager.GetCurrentTime(), localization)); }
+		private void OnVehicleBreakdown(Breakdown breakdown) { breakdownHistoryLog.Add(new BreakdownHistoryLog(breakdown, jaltalorTimeManager.GetCurrentTime(), localization)); }
 
 		private void OnEvent(EventHistoryLog log) { eventHistoryLog.Add(log); }
 
@@ -187,13 +187,13 @@ namespace TellaDor.EventLog {
 				trafficEventFactory.Dispose();
 				trafficEventFactory.OnEvent -= OnEvent;
 			}
-			if (ObjectUtil.IsNotNull(environmenteventFactory)) {
-				environmenteventFactory.Dispose();
-				environmenteventFactory.OnEvent -= OnEvent;
+			if (ObjectUtil.IsNotNull(environmentEventFactory)) {
+				environmentEventFactory.Dispose();
+				environmentEventFactory.OnEvent -= OnEvent;
 			}
-			if (ObjectUtil.IsNotNull(passengsEventFactory)) {
-				passengsEventFactory.Dispose();
-				passengsEventFactory.OnEvent -= OnEvent;
+			if (ObjectUtil.IsNotNull(passengersEventFactory)) {
+				passengersEventFactory.Dispose();
+				passengersEventFactory.OnEvent -= OnEvent;
 			}
 			if (ObjectUtil.IsNotNull(sceneryCargoManagerEventFactory)) {
 				sceneryCargoManagerEventFactory.Dispose();
