@@ -51,7 +51,7 @@ namespace TellaDor.EventLog {
 
 		private void OnObstacleCreated() {
 			if (ObjectUtil.IsNotNull(OnEvent)) {
-				OnEvent(CreateObstableEvent());
+				OnEvent(CreateObstacleEvent());
 			}
 		}
 
@@ -95,9 +95,9 @@ namespace TellaDor.EventLog {
 			}
 		}
 
-		private void OnTrafficIntensityChanged(float val) {
+		private void OnTrafficIntensityChanged(float intensity) {
 			if (ObjectUtil.IsNotNull(OnEvent)) {
-				OnEvent(TrafficIntensity(val));
+				OnEvent(TrafficIntensity(intensity));
 			}
 		}
 
@@ -107,7 +107,7 @@ namespace TellaDor.EventLog {
 			}
 		}
 		#endregion
-		private EventHistoryLog CreateObstableEvent() {
+		private EventHistoryLog CreateObstacleEvent() {
 			EventHistoryLog evt = CreateEventHistoryLog(20);
 			evt.Body = localization.Get("Locution_2007");
 			return evt;
@@ -125,20 +125,20 @@ namespace TellaDor.EventLog {
 			return evt;
 		}
 
-		private EventHistoryLog CreateEventHistoryLog(int entity) { return new EventHistoryLog(entity, _jaltalorTimeManager.GetCurrentTime()); }
+		private EventHistoryLog CreateEventHistoryLog(int eventId) { return new EventHistoryLog(eventId, _jaltalorTimeManager.GetCurrentTime()); }
 
 		private EventHistoryLog CrossingEntityEvent(TCrossingEntityType type) {
 			// A tornado gets id 114 and every other crossing type gets 21. The body appends the
 			// enum name, which is not localized.
-			int entityField = type == TCrossingEntityType.tornado ? 114 : 21;
-			EventHistoryLog elog = CreateEventHistoryLog(entityField);
+			int eventId = type == TCrossingEntityType.tornado ? 114 : 21;
+			EventHistoryLog elog = CreateEventHistoryLog(eventId);
 			elog.Body = localization.Get("Locution_2008") + ": " + type.ToString();
 			return elog;
 		}
 
 		private EventHistoryLog CreateTrainEvent() {
-			int entityField = 245;
-			EventHistoryLog elog = CreateEventHistoryLog(entityField);
+			int eventId = 245;
+			EventHistoryLog elog = CreateEventHistoryLog(eventId);
 			elog.Body = localization.Get("Locution_1500");
 			return elog;
 		}
@@ -164,22 +164,22 @@ namespace TellaDor.EventLog {
 			return elog;
 		}
 
-		private EventHistoryLog TrafficIntensity(float val) {
+		private EventHistoryLog TrafficIntensity(float intensity) {
 			EventHistoryLog elog = CreateEventHistoryLog(8);
-			string value = "menu_traffic_intensity_none";
+			string intensityKey = "menu_traffic_intensity_none";
 			// These are exact float comparisons. Only the literal values 0.33f, 0.66f and 1 match
 			// a level; any other value, for example 0.5, falls back to "none".
-			if (val == 0.33f) {
-				value = "menu_traffic_intensity_few";
+			if (intensity == 0.33f) {
+				intensityKey = "menu_traffic_intensity_few";
 			}
-			else if (val == 0.66f) {
-				value = "menu_traffic_intensity_medium";
+			else if (intensity == 0.66f) {
+				intensityKey = "menu_traffic_intensity_medium";
 			}
-			else if (val == 1) {
-				value = "menu_traffic_intensity_many";
+			else if (intensity == 1) {
+				intensityKey = "menu_traffic_intensity_many";
 			}
 			elog.Body = localization.Get("Locution_2009") + ": " 
-				+ localization.Get(value);
+				+ localization.Get(intensityKey);
 			return elog;
 		}
 	}
