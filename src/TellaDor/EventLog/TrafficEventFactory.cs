@@ -137,8 +137,7 @@ namespace TellaDor.EventLog {
 		}
 
 		private EventHistoryLog CreateTrainEvent() {
-			int eventId = 245;
-			EventHistoryLog elog = CreateEventHistoryLog(eventId);
+			EventHistoryLog elog = CreateEventHistoryLog(245);
 			elog.Body = localization.Get("Locution_1500");
 			return elog;
 		}
