@@ -70,7 +70,7 @@ namespace TellaDor.EventLog
     #endregion
 
 
-    private EventHistoryLog CreateEventHistoryLog(int entity) { return new EventHistoryLog(entity, _jaltalorTimeManager.GetCurrentTime()); }
+    private EventHistoryLog CreateEventHistoryLog(int eventId) { return new EventHistoryLog(eventId, _jaltalorTimeManager.GetCurrentTime()); }
 
     /// <summary>
     /// The default id 107 and key apply to all passenger types. Only Injured switches them, to 244
@@ -78,17 +78,17 @@ namespace TellaDor.EventLog
     /// </summary>
     private EventHistoryLog StopRequestedEvent(PassengerType passengerType)
     {
-      string localized_key = "Locution_0051";
-      int entityField = 107;
+      string localizationKey = "Locution_0051";
+      int eventId = 107;
 
       if (passengerType == PassengerType.Injured)
       {
-        localized_key = "Locution_1492";
-        entityField = 244;
+        localizationKey = "Locution_1492";
+        eventId = 244;
       }
 
-      EventHistoryLog elog = CreateEventHistoryLog(entityField);
-      elog.Body = localization.Get(localized_key);
+      EventHistoryLog elog = CreateEventHistoryLog(eventId);
+      elog.Body = localization.Get(localizationKey);
 
       return elog;
     }
@@ -98,17 +98,17 @@ namespace TellaDor.EventLog
     /// </summary>
     private EventHistoryLog UploadRequestedEvent(PassengerType passengerType)
     {
-      string localized_key = "Locution_0052";
-      int entityField = 106;
+      string localizationKey = "Locution_0052";
+      int eventId = 106;
 
       if (passengerType == PassengerType.Injured)
       {
-        localized_key = "Locution_1493";
-        entityField = 243;
+        localizationKey = "Locution_1493";
+        eventId = 243;
       }
 
-      EventHistoryLog elog = CreateEventHistoryLog(entityField);
-      elog.Body = localization.Get(localized_key);
+      EventHistoryLog elog = CreateEventHistoryLog(eventId);
+      elog.Body = localization.Get(localizationKey);
 
       return elog;
     }
