@@ -203,18 +203,18 @@ namespace TellaDor.EventLog
 		}
 
 		/// <summary>
-		/// For position 0 the lateral and vertical keys drop their axis part, so all three axes
+		/// For Middle the lateral and vertical keys drop their axis part, so all three axes
 		/// resolve to the same centre key.
 		/// </summary>
 		private string GetLocalizedLateralPosition(Cargo.LoadPosition loadPos)
 		{
-			var axis = ((int)loadPos == 0) ? string.Empty : "lat";
+			var axis = (loadPos == LoadPosition.Middle) ? string.Empty : "lat";
 			return GetLocalizedPosition(loadPos, axis, new string[] { "left", "center", "right" });
 		}
 
 		private string GetLocalizedVerticalPosition(Cargo.LoadPosition loadPos)
 		{
-			var axis = ((int)loadPos == 0) ? string.Empty : "ver";
+			var axis = (loadPos == LoadPosition.Middle) ? string.Empty : "ver";
 			return GetLocalizedPosition(loadPos, axis, new string[] { "bottom", "center", "top" });
 		}
 
@@ -226,9 +226,9 @@ namespace TellaDor.EventLog
 		{
 			var menuPosition = "menu_load_distribution";
 			var newPosition = string.Empty;
-			// Value 0 is treated as centre; positions[0] and positions[2] map to Inferior and
+			// Middle is treated as centre; positions[0] and positions[2] map to Inferior and
 			// Superior.
-			if ((int)loadPos == 0)
+			if (loadPos == LoadPosition.Middle)
 			{
 				newPosition += positions[1];
 			}
