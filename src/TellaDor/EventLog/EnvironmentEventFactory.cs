@@ -148,11 +148,11 @@ namespace TellaDor.EventLog {
 				{ EnvironmentParams.TIntensity.HIGH, EnvironmentLocalizationKeys.LOC_HIGH }
 			};
 
-		public EnvironmentEventFactory(IEnvironmentService environmentService, IEnvironmentComponents environmentComponents, ExerciseTimeManager jaltalorTimeManager, ILocalizationService localizationServices) {
+		public EnvironmentEventFactory(IEnvironmentService environmentService, IEnvironmentComponents environmentComponents, ExerciseTimeManager jaltalorTimeManager, ILocalizationService localizationService) {
 			this.environmentService = environmentService;
 			this.environmentComponents = environmentComponents;
 			_jaltalorTimeManager = jaltalorTimeManager;
-			_localizationService = localizationServices;
+			_localizationService = localizationService;
 			// Subscribing here means the factory starts listening as soon as it is built. The
 			// caller only has to attach OnEvent.
 			Init();
@@ -179,9 +179,9 @@ namespace TellaDor.EventLog {
 
 		private void OnWeather(EnvironmentParams.TWeather value) { SendEvent(ENVIRONMENT_EVENT_ID.WEATHER, weatherDictionary[value]); }
 
-		private void OnEnvModifier(EnvironmentParams.TModifier value, bool isenabled) {
+		private void OnEnvModifier(EnvironmentParams.TModifier value, bool isEnabled) {
 			SendEvent(ENVIRONMENT_EVENT_ID.ENVIRONMENT_MODIFIER,
-				envModifierDictionary[new Tuple<EnvironmentParams.TModifier, bool>(value, isenabled)]);
+				envModifierDictionary[new Tuple<EnvironmentParams.TModifier, bool>(value, isEnabled)]);
 		}
 
 		private void OnIntensity(EnvironmentParams.TIntensity value) {
@@ -197,9 +197,9 @@ namespace TellaDor.EventLog {
 		/// Dust cloud toggles reuse the ENVIRONMENT_MODIFIER id, so they show up the same way as
 		/// the other modifiers.
 		/// </summary>
-		private void OnDustCloudEvent(IEnvironmentEvent environmentevent, bool isenabled) {
+		private void OnDustCloudEvent(IEnvironmentEvent environmentEvent, bool isEnabled) {
 			SendEvent(ENVIRONMENT_EVENT_ID.ENVIRONMENT_MODIFIER,
-				isenabled ? EnvironmentLocalizationKeys.LOC_DUST_CLOUD : EnvironmentLocalizationKeys.LOC_DUST_CLOUD_DEACTIVATE);
+				isEnabled ? EnvironmentLocalizationKeys.LOC_DUST_CLOUD : EnvironmentLocalizationKeys.LOC_DUST_CLOUD_DEACTIVATE);
 		}
 
 		public void Dispose() {
