@@ -38,7 +38,7 @@ namespace TellaDor.PlayMaker.Actions
         /// </summary>
         public override void OnEnter()
         {
-            GetWeather();
+            GetDaytime();
 
             if (!everyFrame)
             {
@@ -48,10 +48,10 @@ namespace TellaDor.PlayMaker.Actions
 
         public override void OnUpdate()
         {
-            GetWeather();
+            GetDaytime();
         }
 
-        private void GetWeather()
+        private void GetDaytime()
         {
             // Until the service is ready, LightsNeeded keeps its previous value.
             if (ObjectUtil.IsNotNull(environmentService) && environmentService.IsServiceReady)
