@@ -25,10 +25,10 @@ namespace TellaDor.PlayMaker.Actions
             if (ContextService.OriginalExerciseParameteres.TryGetValue("VEHICLE_TYPE", out exerciseKey))
             {
                 string studentName = ContextService.GetVariableValue<string>("StudentName");
-                string cenceterName = ContextService.GetVariableValue<string>("CenterName");
+                string centerName = ContextService.GetVariableValue<string>("CenterName");
                 // Three lines: student, center, vehicle key; missing names become empty lines so
                 // the layout stays fixed.
-                ContextService.SetVariableValue<string>("Session_Info", string.Join("\n", new string[] {studentName ?? string.Empty, cenceterName ?? string.Empty, exerciseKey }), BabelSignal.SessionInfo);
+                ContextService.SetVariableValue<string>("Session_Info", string.Join("\n", new string[] {studentName ?? string.Empty, centerName ?? string.Empty, exerciseKey }), BabelSignal.SessionInfo);
             }
             string transmission;
             if (ContextService.OriginalExerciseParameteres.TryGetValue("TRANSMISSION_TYPE", out transmission))
