@@ -24,9 +24,7 @@ namespace TellaDor.PlayMaker.Actions
         {
 
             // What comes back for a missing variable depends on the context service.
-            bool value = ContextService.GetVariableValue<bool>(variableName);
-            
-            variableValue.Value = value;
+            variableValue.Value = ContextService.GetVariableValue<bool>(variableName);
             Finish();
         }
 
