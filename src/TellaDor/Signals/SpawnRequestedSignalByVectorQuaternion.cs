@@ -8,10 +8,10 @@ namespace TellaDor.Signals
     /// </summary>
     public class SpawnRequestedSignalByVectorQuaternion
     {
-        public SpawnRequestedSignalByVectorQuaternion(Vector3 vector3, Quaternion quaternion)
+        public SpawnRequestedSignalByVectorQuaternion(Vector3 position, Quaternion rotation)
         {
-            this.Position = vector3;
-            this.Rotation = quaternion;
+            this.Position = position;
+            this.Rotation = rotation;
         }
 
         public Vector3 Position { get; private set; }
