@@ -88,7 +88,7 @@ namespace TellaDor.Configuration
 
 		public static ExerciseTemplateDB LoadExerciseTemplateFile(string exerciseTemplateFilePath, bool isTmExercise)
 		{
-			ExerciseTemplate[] newConfig;
+			ExerciseTemplate[] loadedTemplates;
 			// DTDs are prohibited and no resolver is set, so external entities in template files
 			// are not fetched.
 			var readerSettings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
@@ -103,7 +103,7 @@ namespace TellaDor.Configuration
 				var serializer = new XmlSerializer(typeof(ExerciseTemplate[]), new XmlRootAttribute { ElementName = "ExercisesDB" });
 				// The "as" cast yields null on a type mismatch, and the loop below would then
 				// throw.
-				newConfig = serializer.Deserialize(XmlReader.Create(xmlStream, readerSettings)) as ExerciseTemplate[];
+				loadedTemplates = serializer.Deserialize(XmlReader.Create(xmlStream, readerSettings)) as ExerciseTemplate[];
 				xmlStream.Close();
 			}
 			else // Other way we need to decrypt.
@@ -113,16 +113,16 @@ namespace TellaDor.Configuration
 				var xmlStream = new StringReader(decryptedContent);
 
 				var serializer = new XmlSerializer(typeof(ExerciseTemplate[]), new XmlRootAttribute { ElementName = "ExercisesDB" });
-				newConfig = serializer.Deserialize(XmlReader.Create(xmlStream, readerSettings)) as ExerciseTemplate[];
+				loadedTemplates = serializer.Deserialize(XmlReader.Create(xmlStream, readerSettings)) as ExerciseTemplate[];
 				xmlStream.Close();
 			}
 
-			var exerciseTemplates = new Dictionary<string, ExerciseTemplate>(newConfig.Length);
-			for (var i = 0; i < newConfig.Length; i++)
+			var exerciseTemplates = new Dictionary<string, ExerciseTemplate>(loadedTemplates.Length);
+			for (var i = 0; i < loadedTemplates.Length; i++)
 			{
-				var cfg = newConfig[i];
+				var template = loadedTemplates[i];
 				// Add throws on duplicate ids in the file, unlike AddTemplate, which skips them.
-				exerciseTemplates.Add(cfg.Id, newConfig[i]);
+				exerciseTemplates.Add(template.Id, loadedTemplates[i]);
 			}
 
 			return new ExerciseTemplateDB(exerciseTemplates);
@@ -134,7 +134,7 @@ namespace TellaDor.Configuration
 			var stream = new FileStream(configFilePath, FileMode.Create);
 
 			var serializer = new XmlSerializer(typeof(ExerciseTemplate[]), new XmlRootAttribute { ElementName = "ExercisesDB" });
-			serializer.Serialize(stream, db._exerciseTemplates.Select(obj => obj.Value).ToArray());
+			serializer.Serialize(stream, db._exerciseTemplates.Select(entry => entry.Value).ToArray());
 			stream.Flush();
 			stream.Close();
 		}
