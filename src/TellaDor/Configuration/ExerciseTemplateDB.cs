@@ -122,7 +122,7 @@ namespace TellaDor.Configuration
 			{
 				var template = loadedTemplates[i];
 				// Add throws on duplicate ids in the file, unlike AddTemplate, which skips them.
-				exerciseTemplates.Add(template.Id, loadedTemplates[i]);
+				exerciseTemplates.Add(template.Id, template);
 			}
 
 			return new ExerciseTemplateDB(exerciseTemplates);
