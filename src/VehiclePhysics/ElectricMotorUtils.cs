@@ -1,5 +1,5 @@
 using System;
-using IxberelCommonTools;
+using EdyCommonTools;
 using UnityEngine;
 
 namespace VehiclePhysics

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
-using IxberelCommonTools;
+using EdyCommonTools;
 using TellaDor;
 using TellaDor.Cargo;
 using TellaDor.Configuration;

@@ -1,9 +1,9 @@
-// Stand-in for Ixberel's common tools (IxberelCommonTools): a chart canvas that records each primitive drawn in its rect.
+// Stand-in for Edy's common tools (EdyCommonTools): a chart canvas that records each primitive drawn in its rect.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace IxberelCommonTools
+namespace EdyCommonTools
 {
     public class TextureCanvas
     {
