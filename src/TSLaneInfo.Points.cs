@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using UnityEngine;
 
-// The lane's members that TSLaneInfo.cs uses but does not declare: the editor's middle points and the lane's first point.
+// The lane's middle points for the editor and its first point.
 public partial class TSLaneInfo
 {
 	[XmlIgnore]
