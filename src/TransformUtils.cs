@@ -1,6 +1,6 @@
 using UnityEngine;
 
-// Transform helpers (partial: other areas add theirs in their own files).
+// Transform helpers.
 public static partial class TransformUtils
 {
     // The child of that name under parent, created if missing.
