@@ -42,21 +42,21 @@ public static class VersionReader
     {
         if(FileManager.existFile(VersionFile))
         {
-            string[] files = FileManager.readFile(VersionFile); ;
-            if(files.Length > 0)
+            string[] lines = FileManager.readFile(VersionFile);
+            if(lines.Length > 0)
             {
-                string[] containedString = null;
-                if (files[0].Split(new char[] { '_' }).Length > 1)
+                string[] parts = null;
+                if (lines[0].Split(new char[] { '_' }).Length > 1)
                 {
-                    containedString = files[0].Split(new char[] { '_' });
-                    internalversion = containedString[1];
-                    publicversion = containedString[0];
+                    parts = lines[0].Split(new char[] { '_' });
+                    internalversion = parts[1];
+                    publicversion = parts[0];
                 }
                 else
                 {
-                    containedString = files[0].Split(new char[] { '_' });
-                    internalversion = containedString[0];
-                    publicversion = containedString[0];
+                    parts = lines[0].Split(new char[] { '_' });
+                    internalversion = parts[0];
+                    publicversion = parts[0];
                 }
                 
             }
