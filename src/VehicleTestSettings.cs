@@ -34,8 +34,8 @@ public class VehicleTestSettings : VehicleBehaviour
 	VPVehicleController m_vehicleController;
 	VPVehicleToolkit m_vehicleToolkit;
 	
-	bool m_currentSpeedLimiter;
-	float m_currentSpeedLimit;
+	bool m_originalSpeedLimiter;
+	float m_originalSpeedLimit;
 	
 	/// <summary>
 	/// The prefab checks only log errors and change nothing. Vehicles without driven axles skip
@@ -69,8 +69,8 @@ public class VehicleTestSettings : VehicleBehaviour
 		
 		if (m_vehicleController != null) {
 			// Captured once here. The Disabled mode writes these back every update.
-			m_currentSpeedLimiter = m_vehicleController.speedControl.speedLimiter;
-			m_currentSpeedLimit = m_vehicleController.speedControl.speedLimit;
+			m_originalSpeedLimiter = m_vehicleController.speedControl.speedLimiter;
+			m_originalSpeedLimit = m_vehicleController.speedControl.speedLimit;
 		}
 	}
 	
@@ -83,8 +83,8 @@ public class VehicleTestSettings : VehicleBehaviour
 	{
 		if (m_vehicleController != null) {
 			m_vehicleController.speedControl.cruiseControl = false;
-			m_vehicleController.speedControl.speedLimit = m_currentSpeedLimit;
-			m_vehicleController.speedControl.speedLimiter = m_currentSpeedLimiter;
+			m_vehicleController.speedControl.speedLimit = m_originalSpeedLimit;
+			m_vehicleController.speedControl.speedLimiter = m_originalSpeedLimiter;
 			m_vehicleController.steeringAids.limitMode = SteeringAids.LimitMode.Disabled;
 		}
 	}
@@ -118,8 +118,8 @@ public class VehicleTestSettings : VehicleBehaviour
 				}
 			else {
 				m_vehicleController.speedControl.cruiseControl = false;
-				m_vehicleController.speedControl.speedLimit = m_currentSpeedLimit;
-				m_vehicleController.speedControl.speedLimiter = m_currentSpeedLimiter;
+				m_vehicleController.speedControl.speedLimit = m_originalSpeedLimit;
+				m_vehicleController.speedControl.speedLimiter = m_originalSpeedLimiter;
 				}
 			}
 	}
