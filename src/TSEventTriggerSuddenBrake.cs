@@ -5,7 +5,7 @@ using UnityEngine.Events;
 public class TSEventTriggerSuddenBrake : TSEventTrigger
 {
 	public float stopTime = 10f;
-	private WaitForSeconds w1;
+	private WaitForSeconds stopWait;
 
 	private void OnTriggerEnter()
 	{
@@ -19,7 +19,7 @@ public class TSEventTriggerSuddenBrake : TSEventTrigger
 	{
 		base.Awake();
 		// Built once from stopTime here, so changing stopTime after Awake does not alter the hold.
-		w1 = new WaitForSeconds(stopTime);
+		stopWait = new WaitForSeconds(stopTime);
 	}
 
 	public override void InitializeMe()
@@ -43,7 +43,7 @@ public class TSEventTriggerSuddenBrake : TSEventTrigger
 		}
 		DisableCarAI();
 		tAI.GetComponent<TSSimpleCar>().OnAIUpdate(0f, 1f, 0f, false);
-		yield return w1;
+		yield return stopWait;
 		EnableCarAI();
 		tAI = null;
 	}
