@@ -140,7 +140,7 @@ public partial class TransformSync : NetAuthorityBehaviour
 	{
 		// Parks every transform far outside the scene so other machines stop showing this object
 		// once it is disabled.
-		var v = new Vector3(50000, 50000, 50000);
+		var parkedPosition = new Vector3(50000, 50000, 50000);
 		for (var i = 0; i < transformsToSync.Count; i++)
 		{
 			if (ObjectUtil.IsNull(transformsToSync[i].transform))
@@ -148,7 +148,7 @@ public partial class TransformSync : NetAuthorityBehaviour
 				continue;
 			}
 
-			CmdSendTransform(i, v, Quaternion.identity);
+			CmdSendTransform(i, parkedPosition, Quaternion.identity);
 		}
 
 		// Flagged as a respawn so GetStep jumps straight to the parked position instead of
@@ -247,13 +247,13 @@ public partial class TransformSync : NetAuthorityBehaviour
 			return;
 		}
 
-		var trans = new InterpolationPackage();
-		trans.timeStamp = timeStamp;
-		trans.respawn = spawn;
+		var snapshot = new InterpolationPackage();
+		snapshot.timeStamp = timeStamp;
+		snapshot.respawn = spawn;
 		// Copies the list so later RpcReceiveTransform calls don't alter snapshots already on the
 		// timeline.
-		trans.packages = new List<TransformPackage>(tempPackages);
-		timeLine.Push(trans);
+		snapshot.packages = new List<TransformPackage>(tempPackages);
+		timeLine.Push(snapshot);
 
 		StartInterpolation();
 	}
