@@ -231,21 +231,21 @@ public class TextureManager
                 {
                     int pixelsLength = binary.ReadInt32();
 
-                    List<float> res = new List<float>();
+                    List<float> chunk = new List<float>();
 
                     int counter = 0;
                     for (int j = 0; j < pixelsLength; j++)
                     {
-                        res.Add(binary.ReadSingle());
+                        chunk.Add(binary.ReadSingle());
 
                         counter++;
                         if (counter >= writtingBufferSizeNet || j >= pixelsLength - 1)
                         {
 
-                            _netMessage.ServerSendMessageToClient(netMsg.conn, NetMessageType.DEFORMABLEMESH_INITIALSTATUS, new DefSurfInitialStatusMessage(id, pixelsLength, res.Count, res.ToArray()));
+                            _netMessage.ServerSendMessageToClient(netMsg.conn, NetMessageType.DEFORMABLEMESH_INITIALSTATUS, new DefSurfInitialStatusMessage(id, pixelsLength, chunk.Count, chunk.ToArray()));
 
                             counter = 0;
-                            res.Clear();
+                            chunk.Clear();
 
                             yield return CoroutineUtils.WaitForSeconds(0.5f);
                         }
@@ -262,18 +262,18 @@ public class TextureManager
 
     public void ReadNetTexture(DefSurfInitialStatusMessage message)
     {
-        List<float> tmp;
-        if (texturesDictionary.TryGetValue(message.id, out tmp))
+        List<float> receivedValues;
+        if (texturesDictionary.TryGetValue(message.id, out receivedValues))
         {
-            tmp.AddRange(message.texture);
+            receivedValues.AddRange(message.texture);
         }
         else
         {
             texturesDictionary.Add(message.id, message.texture.ToList<float>());
-            tmp = texturesDictionary[message.id];
+            receivedValues = texturesDictionary[message.id];
         }
 
-        if (tmp.Count < message.pixelsLength)
+        if (receivedValues.Count < message.pixelsLength)
             return;
 
         string filename = GetFilename(message.id);
@@ -281,9 +281,9 @@ public class TextureManager
         using (BinaryWriter binary = new BinaryWriter(File.Open(GetPath(filename), FileMode.Create)))
         {
 
-            binary.Write(tmp.Count);
+            binary.Write(receivedValues.Count);
 
-            foreach (float c in tmp)
+            foreach (float c in receivedValues)
             {
                 binary.Write(c);
             }
