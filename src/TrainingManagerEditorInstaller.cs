@@ -9,8 +9,8 @@ public class TrainingManagerEditorGlobalInstaller : JALTALORMonoInstaller
 {
     public override void InstallBindings()
     {
-        var c = Container.TryResolve<IConfiguration>();
-        string Value(string key, string fallback) => c?.GetValue(key) ?? fallback;
+        var configuration = Container.TryResolve<IConfiguration>();
+        string Value(string key, string fallback) => configuration?.GetValue(key) ?? fallback;
         Container.Bind<IConfigInstructor>().FromInstance(new ConfigInstructor(Value("Instructor_Vehicle", "Truck"),
             Value("Instructor_Transmission", "MANUAL"), Value("Instructor_Billboard", "NONE")));
         Container.BindInterfacesAndSelfTo<TrainingManagerEditorGlobalService>().AsSingle();
