@@ -18,18 +18,18 @@ namespace TMCommand
         public bool Undo()
         {
             if (done.Count == 0) return false;
-            var c = done.Pop();
-            c.Undo();
-            undone.Push(c);
+            var command = done.Pop();
+            command.Undo();
+            undone.Push(command);
             return true;
         }
 
         public bool Redo()
         {
             if (undone.Count == 0) return false;
-            var c = undone.Pop();
-            c.Execute();
-            done.Push(c);
+            var command = undone.Pop();
+            command.Execute();
+            done.Push(command);
             return true;
         }
     }
