@@ -35,11 +35,11 @@ namespace Traffic
             float step = speed * Time.deltaTime;
             while (NextPoint < route.points.Count)
             {
-                var d = route.points[NextPoint] - transform.position;
-                if (d.sqrMagnitude > 1e-6f) transform.rotation = Quaternion.LookRotation(d);
-                if (d.magnitude > step) { transform.position += d.normalized * step; return; }
+                var toPoint = route.points[NextPoint] - transform.position;
+                if (toPoint.sqrMagnitude > 1e-6f) transform.rotation = Quaternion.LookRotation(toPoint);
+                if (toPoint.magnitude > step) { transform.position += toPoint.normalized * step; return; }
                 transform.position = route.points[NextPoint++];
-                step -= d.magnitude;
+                step -= toPoint.magnitude;
             }
             Playing = false;
             onRouteCompleted?.Invoke(this);
