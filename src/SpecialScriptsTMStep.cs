@@ -27,14 +27,14 @@ public class SpecialScriptsTMStep : BaseTrainingManagerStep
     private void LoadVehicleScripts(IExerciseConfiguration exerciseConfiguration)
     {
         // Load vehicle scripts
-        var uservehicle = TmService.SmartUserVehicle;        
-        LoadScripts(uservehicle, exerciseConfiguration.ExerciseTemplate.TrainingManagerExercise.UserVehicleScripts);
+        var smartUserVehicle = TmService.SmartUserVehicle;        
+        LoadScripts(smartUserVehicle, exerciseConfiguration.ExerciseTemplate.TrainingManagerExercise.UserVehicleScripts);
     }
 
     private void LoadExerciseScripts(IExerciseConfiguration exerciseConfiguration)
     {
         // Load exercise scripts
-        var tMExercise = TmService.SmartExercise;
-        LoadScripts(tMExercise, exerciseConfiguration.ExerciseTemplate.TrainingManagerExercise.RuntimeScripts);
+        var smartExercise = TmService.SmartExercise;
+        LoadScripts(smartExercise, exerciseConfiguration.ExerciseTemplate.TrainingManagerExercise.RuntimeScripts);
     }
 }
