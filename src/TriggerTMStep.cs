@@ -35,7 +35,7 @@ public class TriggerTMStep : BaseTrainingManagerStep
         foreach (TMTrigger trigger in exerciseConfiguration.ExerciseTemplate.TrainingManagerExercise.Triggers)
         {
             // Instantiate
-            GameObject instance = goCreationService.Create(TmService.Prefabs.TriggerPrefab) as GameObject;
+            GameObject instance = goCreationService.Create(TmService.Prefabs.TriggerPrefab);
             instance.name = trigger.Name;
             instance.transform.position = trigger.Position;
             instance.transform.eulerAngles = trigger.Angle;
