@@ -42,7 +42,7 @@ public partial class PositionDrawer : MonoBehaviour
 		{
 			// The oldest sample gets fraction 0, drawing an invisible zero-radius sphere. The
 			// newest gets (n-1)/n, the largest and most opaque.
-			float fraction = (float)index/(float)total;
+			float fraction = (float)index/total;
 			float radius = 0.1f * fraction;
 			float alpha = fraction;
 			Color col = this.c;
