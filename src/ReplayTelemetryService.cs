@@ -34,8 +34,8 @@ void BuildFirstLine(string[] split){for(int i=4;i<split.Length-1;++i)timeLine[sp
 /// <summary>
 /// A value that fails to parse is stored as 0 rather than skipping the line.
 /// </summary>
-void BuildLine(string[] split,List<string> keys,int index){int header=0;for(int i=4;i<split.Length-1;++i){float.TryParse(split[i],NumberStyles.Float,cultureInfo,out float value);
-timeLine[keys[header++]][index]=value;}}
+void BuildLine(string[] split,List<string> keys,int index){int keyIndex=0;for(int i=4;i<split.Length-1;++i){float.TryParse(split[i],NumberStyles.Float,cultureInfo,out float value);
+timeLine[keys[keyIndex++]][index]=value;}}
 /// <summary>
 /// Frames before the first timestamp are filled with 0. An empty data section makes timeStamps[0]
 /// throw.
@@ -55,7 +55,7 @@ replayService.LastReplayIndex=Math.Max(replayService.LastReplayIndex,current);wh
 /// does not throw.
 /// </summary>
 public float GetValue(TelemetryId id){if(ObjectUtil.IsNotNull(replayService))return timeLine[id.Header][replayService.CurrentReplayIndex];return 0.0f;}
-public bool TryGetValue(TelemetryId id,out float value){if(timeLine.TryGetValue(id.Header,out var lines)){if(lines.TryGetValue(replayService.CurrentReplayIndex,out value))return true;}
+public bool TryGetValue(TelemetryId id,out float value){if(timeLine.TryGetValue(id.Header,out var valuesByFrame)){if(valuesByFrame.TryGetValue(replayService.CurrentReplayIndex,out value))return true;}
 // Returns -1 when the header or frame is missing.
 value=-1.0f;return false;}
 public bool ContainsId(TelemetryId id){return ObjectUtil.IsNotNull(replayService)&&timeLine.ContainsKey(id.Header);}
