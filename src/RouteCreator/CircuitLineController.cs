@@ -46,7 +46,7 @@ namespace RouteCreator
 		private RaycastHit hit = new RaycastHit();
 		private RaycastHit hit2 = new RaycastHit();
 		private float pathLength;
-		private float pathStraightRouteLenght;
+		private float pathStraightRouteLength;
 		private bool _nodesInserted;
 		private float _deltaPath;
 		private float rayLength = 32f;
@@ -94,7 +94,7 @@ namespace RouteCreator
 		private bool SetFloorPath()
 		{
 			var roadPointsNoDuplicates = iTween.getPathPoints(lineData.lineRendererPath);
-			var pathLengths = new List<float>();
+			var floorGaps = new List<float>();
 			var floorPoints = new List<Vector3>();
 			// the height above the path point where the ray starts
 			var offset = 1;
@@ -104,15 +104,15 @@ namespace RouteCreator
 
 			// Terrain colliders that are disabled are switched on for the raycasts and switched
 			// off again on every exit path; a collider left on here would stay on after this call.
-			Collider[] objectsNotEnabled = Resources.FindObjectsOfTypeAll(typeof(TerrainCollider)) as Collider[];
-			List<Collider> objectsEnabled = new List<Collider>();
+			Collider[] terrainColliders = Resources.FindObjectsOfTypeAll(typeof(TerrainCollider)) as Collider[];
+			List<Collider> switchedOnColliders = new List<Collider>();
 
-			foreach (var item in objectsNotEnabled)
+			foreach (var item in terrainColliders)
 			{
 				if (!item.enabled)
 				{
 					item.enabled = true;
-					objectsEnabled.Add(item);
+					switchedOnColliders.Add(item);
 				}
 			}
 
@@ -148,23 +148,23 @@ namespace RouteCreator
 					if (!raycastFound)
 					{
 						Debug.LogError("Raycast did not hit for point " + point);
-						objectsEnabled.ForEach(col => col.enabled = false);
+						switchedOnColliders.ForEach(col => col.enabled = false);
 						return false;
 					}
 					pointOnFloor = hit.point;
 				}
 				// This is the vertical gap between the path point and its ground hit. The largest
 				// gap, plus the final offset, becomes _rayCastMaxLenght.
-				var pathLength = Vector3.Magnitude(point - pointOnFloor);
-				pathLengths.Add(pathLength);
+				var floorGap = Vector3.Magnitude(point - pointOnFloor);
+				floorGaps.Add(floorGap);
 				floorPoints.Add(pointOnFloor);
 			}
 			lineData.floorPoints = floorPoints;
 			_floorPath = floorPoints.ToArray();
 			// Max() throws on an empty sequence, so the line path needs at least one point by this
 			// stage.
-			_rayCastMaxLenght = pathLengths.Max() + offset;
-			objectsEnabled.ForEach(col => col.enabled = false);
+			_rayCastMaxLenght = floorGaps.Max() + offset;
+			switchedOnColliders.ForEach(col => col.enabled = false);
 			return true;
 		}
 
@@ -247,7 +247,7 @@ namespace RouteCreator
 				return;
 			}
 			pathLength = iTween.PathLength(_floorPath);
-			pathStraightRouteLenght = iTween.PathStraightRouteLength(lineData.controlPath);
+			pathStraightRouteLength = iTween.PathStraightRouteLength(lineData.controlPath);
 			_nodesInserted = lineData.nodes.NodesInserted();
 			// Once nodes have been inserted, partial lengths are measured along the projected
 			// floor path and no longer along the control transforms alone.
