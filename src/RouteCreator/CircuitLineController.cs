@@ -175,7 +175,7 @@ namespace RouteCreator
 		/// </summary>
 		private bool iTweenMethodsDebug()
 		{
-			var iTrainsMethodsDiff = new List<float>();
+			var segmentLengths = new List<float>();
 			var iTweenPathDistancesOk = true;
 			// this is a check that should be ok typically, maybe this check can be useful in the
 			//  nearest node function
@@ -184,34 +184,32 @@ namespace RouteCreator
 				var path = iTween.getPartialPathLength(lineData.lineRendererPath, lineData.controlPath[i].position);
 				var lastPath = iTween.getPartialPathLength(lineData.lineRendererPath, lineData.controlPath[i - 1].position);
 				var pathDiff = path - lastPath;
-				iTrainsMethodsDiff.Add(pathDiff);
+				segmentLengths.Add(pathDiff);
 				if (lastPath > path && iTweenPathDistancesOk) { iTweenPathDistancesOk = false; }
 			}
-			var pathPercentSum = Math.Abs(_routePartialPercents.ToList().Sum() - 1f) < 0.001;
-			var isDistaceBellowTolerance = (_nodesInserted || iTween.PathLength(lineData.controlPath) == iTween.PathLength(lineData.lineRendererPath));
-			var sumOfPartialPaths = _routePartialPaths.ToList().Sum();
+			var partialPercentsSumToOne = Math.Abs(_routePartialPercents.ToList().Sum() - 1f) < 0.001;
+			var pathLengthsMatch = (_nodesInserted || iTween.PathLength(lineData.controlPath) == iTween.PathLength(lineData.lineRendererPath));
 			// Exact float equality is used here, so any rounding difference makes this check
 			// false.
 			var partialPathsSumEqualTotalPath = _routePartialPaths.ToList().Sum() == pathLength;
-			var isMaxPartialPathCorrect = false;
+			var partialPathsMatch = false;
 			var index = 0;
-			foreach (var item in iTrainsMethodsDiff)
+			foreach (var item in segmentLengths)
 			{
 				if (item != _routePartialPaths[index])
 				{
-					isMaxPartialPathCorrect = false;
+					partialPathsMatch = false;
 					break;
 				}
 				else
 				{
-					isMaxPartialPathCorrect = true;
+					partialPathsMatch = true;
 				}
 				index++;
 			}
-			List<bool> iTweens = new List<bool> { pathPercentSum, isMaxPartialPathCorrect,
-																						partialPathsSumEqualTotalPath,isDistaceBellowTolerance, iTweenPathDistancesOk };
-			var isIncorrect = iTweens.Contains(false);
-			return !isIncorrect;
+			List<bool> checks = new List<bool> { partialPercentsSumToOne, partialPathsMatch,
+																						partialPathsSumEqualTotalPath,pathLengthsMatch, iTweenPathDistancesOk };
+			return !checks.Contains(false);
 
 		}
 
