@@ -177,19 +177,18 @@ namespace RouteCreator
             bool pathLengthIsStrictlyIncreasing = true;
             for (int i = 1; i < routeData.ControlPath.Length; i++)
             {
-                var pitLenght = iTween.getPartialPathLength(routeData.LineRendererPath, routeData.ControlPath[i].position);
-                var pitLenghtPrev = iTween.getPartialPathLength(routeData.LineRendererPath, routeData.ControlPath[i - 1].position);
+                var lengthToNode = iTween.getPartialPathLength(routeData.LineRendererPath, routeData.ControlPath[i].position);
+                var lengthToPrevNode = iTween.getPartialPathLength(routeData.LineRendererPath, routeData.ControlPath[i - 1].position);
 
-                pointsLengths.Add(pitLenght - pitLenghtPrev);
+                pointsLengths.Add(lengthToNode - lengthToPrevNode);
 
-                if (pitLenghtPrev > pitLenght && pathLengthIsStrictlyIncreasing) pathLengthIsStrictlyIncreasing = false;
+                if (lengthToPrevNode > lengthToNode && pathLengthIsStrictlyIncreasing) pathLengthIsStrictlyIncreasing = false;
             }
 
             var sumOfPartialPercentsEqualsOne = Math.Abs(_routePartialPercents.ToList().Sum() - 1f) < 0.001;
             var partialLengthEqualsPathLength = _nodesInserted ||
                 iTween.PathLength(routeData.ControlPath) == iTween.PathLength(routeData.LineRendererPath);
 
-            var sumOfPartialPaths = _routePartialPaths.ToList().Sum();
             // Exact float equality; any rounding in the sums makes this check fail.
             var distanceBetweenPointsPartialEqualsDistanceFromAPath = _routePartialPaths.ToList().Sum() == _pathLength;
 
@@ -821,9 +820,9 @@ namespace RouteCreator
             var pointPosPercent = iTween.getPathPointPercent(floorPath, nearestPathPoint);
             var percent = 0f;
             var percentages = new List<float>();
-            foreach (var pit in _routePartialPercents.ToList())
+            foreach (var partialPercent in _routePartialPercents.ToList())
             {
-                percent += pit;
+                percent += partialPercent;
                 percentages.Add(percent);
             }
             int idPrev = -1, idNext = -1;
@@ -884,9 +883,9 @@ namespace RouteCreator
         private bool SetFloorPath()
         {
             var path = iTween.getPathPoints(routeData.LineRendererPath);
-            var pointsLengths = new List<float>();
+            var squaredFloorGaps = new List<float>();
             var floorPathPoints = new List<Vector3>();
-            int pathsOutsideFloor = 1;
+            int rayOriginHeight = 1;
             RaycastHit rayHit;
             Vector3 floorPoint = Vector3.zero;
 
@@ -907,7 +906,7 @@ namespace RouteCreator
             {
                 bool pointBelongsToFloor = false;
 
-                if (Physics.Raycast(point + (Vector3.up * pathsOutsideFloor), -Vector3.up, out rayHit, _rayLength, _groundLayerMask))
+                if (Physics.Raycast(point + (Vector3.up * rayOriginHeight), -Vector3.up, out rayHit, _rayLength, _groundLayerMask))
                 {
                     floorPoint = rayHit.point;
                     pointBelongsToFloor = true;
@@ -919,11 +918,11 @@ namespace RouteCreator
                         // The ray origin and length double each time, up to 1000, until ground is
                         // found; a point with no ground aborts the whole path and leaves floorPath
                         // as it was.
-                        pathsOutsideFloor *= 2; // Con esto evitamos en el bucle calcular el punto de origen del raycast como si estubiera en un punto random cada vez.
+                        rayOriginHeight *= 2; // Con esto evitamos en el bucle calcular el punto de origen del raycast como si estubiera en un punto random cada vez.
                         _rayLength *= 2f;
-                        pointBelongsToFloor = Physics.Raycast(point + (Vector3.up * pathsOutsideFloor), -Vector3.up, out rayHit, _rayLength, _groundLayerMask);
+                        pointBelongsToFloor = Physics.Raycast(point + (Vector3.up * rayOriginHeight), -Vector3.up, out rayHit, _rayLength, _groundLayerMask);
                     }
-                    while (!pointBelongsToFloor && pathsOutsideFloor < _rayLength && _rayLength < 1000f);
+                    while (!pointBelongsToFloor && rayOriginHeight < _rayLength && _rayLength < 1000f);
                     if (!pointBelongsToFloor)
                     {
                         Debug.LogError(string.Format("Raycast did not hit for point {0}", point));
@@ -932,9 +931,9 @@ namespace RouteCreator
                     }
                     else floorPoint = rayHit.point;
                 }
-                // pointsLengths is filled here but never read.
-                float pitLenght = Vector3.SqrMagnitude(point - floorPoint);
-                pointsLengths.Add(pitLenght);
+                // squaredFloorGaps is filled here but never read.
+                float squaredFloorGap = Vector3.SqrMagnitude(point - floorPoint);
+                squaredFloorGaps.Add(squaredFloorGap);
                 floorPathPoints.Add(floorPoint);
             }
             routeData.floorPoints = floorPathPoints;
