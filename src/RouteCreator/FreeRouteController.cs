@@ -63,7 +63,7 @@ namespace RouteCreator
         private bool _isPlaying;
         private float _rayLength;
         private float _pathLength;
-        private float _pathStraightRouteLenght;
+        private float _pathStraightRouteLength;
         private bool _nodesInserted;
         private const float _brakingDecelerationInms2 = -1f;
         private float[] _routePartialPaths;
@@ -242,7 +242,7 @@ namespace RouteCreator
             if (routeData.nodes.NodeCount < 2) return;
 
             _pathLength = iTween.PathLength(floorPath);
-            _pathStraightRouteLenght = iTween.PathStraightRouteLength(routeData.ControlPath);
+            _pathStraightRouteLength = iTween.PathStraightRouteLength(routeData.ControlPath);
             _nodesInserted = routeData.nodes.NodesInserted();
             // Once nodes have been inserted, segment lengths must be measured along the floor
             // path, because the control points no longer line up with the rendered curve.
@@ -371,17 +371,17 @@ namespace RouteCreator
         {
             for (int i = 0; i < extraChars.Length; i++)
             {
-                var isLasExtraChar = i == extraChars.Length - 1;
+                var isLastExtraChar = i == extraChars.Length - 1;
                 if (!extraChars[i].gameObject.activeInHierarchy) continue;
 
-                else if (extraChars[i].isDecelerating && extraChars[i].isStopped && !_isPlaying) SetCharacterVisible(false, extraChars[i], isLasExtraChar);
+                else if (extraChars[i].isDecelerating && extraChars[i].isStopped && !_isPlaying) SetCharacterVisible(false, extraChars[i], isLastExtraChar);
                 else if (extraChars[i].isDecelerating) CharacterUpdate(extraChars[i]);
                 else if (extraChars[i].pathPosition < character.pathPosition)
                 {
                     CharacterUpdate(extraChars[i]);
                     continue;
                 }
-                else SetCharacterVisible(false, extraChars[i], isLasExtraChar);
+                else SetCharacterVisible(false, extraChars[i], isLastExtraChar);
             }
         }
         public void Update()
@@ -627,7 +627,7 @@ namespace RouteCreator
         {
             routeData.prefab = entity;
 
-            var CallbackAction = new Action(() =>
+            var onEntitySpawned = new Action(() =>
             {
                 var missingComponent = character.gameObject.GetComponent<MojoSharp.SmartObjects.SmartFreeRoute>().IsNull();
                 var isSimulationMode = simMode.IsSimulationMode();
@@ -641,7 +641,7 @@ namespace RouteCreator
                 routeData.nodes.SetDirty();
             });
 
-            InstantiateByName(entity, CallbackAction);
+            InstantiateByName(entity, onEntitySpawned);
 
             if (routeData.nodes.NodeCount >= 2) SetCharacterInitPosAndRot();
         }
@@ -781,8 +781,8 @@ namespace RouteCreator
             if (!_frManager._lineRenderers.ContainsKey(routeData.id))
             {
                 _frManager._lineRenderers[routeData.id] = _lineRenderFactory.Create();
-                var t = _frManager._lineRenderers[routeData.id].gameObject;
-                t.name = t.name + "_Route_" + routeData.id.ToString();
+                var lineObject = _frManager._lineRenderers[routeData.id].gameObject;
+                lineObject.name = lineObject.name + "_Route_" + routeData.id.ToString();
             }
 
             var lr = _frManager._lineRenderers[routeData.id]._unityEngineLineRender;
@@ -971,9 +971,9 @@ namespace RouteCreator
             var count = trafficVehicleIdList.Count;
             var randomIndex = UnityEngine.Random.Range(0, count);
             TrafficVehicleInfo.Id randomId = trafficVehicleIdList[randomIndex];
-            var pieceCol5lection = _settings.vehicleEntities.trafficVehicles.FirstOrDefault(el => el.Id == randomId);
+            var vehicleEntity = _settings.vehicleEntities.trafficVehicles.FirstOrDefault(el => el.Id == randomId);
 
-            return pieceCol5lection.Model3DPrefab.assetNameInBundle + "_TM";
+            return vehicleEntity.Model3DPrefab.assetNameInBundle + "_TM";
         }
         /// <summary>
         /// Picks any entity of the type except the two excluded prefabs; an empty list makes the
