@@ -286,7 +286,6 @@ namespace RouteCreator
                 {
                     _goCreationService.NetCreate(loadedObject, (spawned) =>
                     {
-                        _ = spawned.name;
                         spawned.transform.position = routeData.nodes[0].NodePos;
                         // Logsim vehicles skip the template set-up that other entities get.
                         if (!IsLogSimType(name)) CreatorTemplates.Instantiate(spawned, Mode.Simulation);
@@ -436,7 +435,7 @@ namespace RouteCreator
                 }
             }
             IsPlaying = true;
-            extraCharsNeedUpdate = extraChars != null && extraChars.Count() > 0 ? true : false;
+            extraCharsNeedUpdate = extraChars != null && extraChars.Count() > 0;
             _hasRouteBeenPlayed = true;
         }
         /// <summary>
