@@ -222,7 +222,6 @@ namespace RouteCreator
 			// line is projected onto the ground again.
 			if (_isRouteSetFromSerialized)
 			{
-				_floorPath = new Vector3[lineData.floorPoints.Count()];
 				_floorPath = lineData.floorPoints.ToArray();
 			}
 

@@ -192,9 +192,7 @@ namespace RouteCreator
 							// The control path holds every node, while the line-renderer path
 							// holds only nodes that are part of the render path, both in list
 							// order.
-							_controlPath = new Transform[_list.Count()];
 							_controlPath = _list.Select(node => node.Transform).ToArray();
-							_lineRendererPath = new Transform[_list.Where(node => node.IsPartOfLineRenderPath == true).Count()];
 							_lineRendererPath = _list.Where(node => node.IsPartOfLineRenderPath == true).Select(node => node.Transform).ToArray();
 					}
 

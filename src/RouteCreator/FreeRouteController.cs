@@ -227,7 +227,6 @@ namespace RouteCreator
         {
             if (isRouteSetFromSerialized)
             {
-                floorPath = new Vector3[routeData.floorPoints.Count()];
                 floorPath = routeData.floorPoints.ToArray();
             }
             else
