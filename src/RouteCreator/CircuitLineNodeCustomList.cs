@@ -37,7 +37,7 @@ namespace RouteCreator
 							_list = new List<T>();
 							// The list is empty at this point, so the control path starts as a
 							// zero-length array.
-							_controlPath = new Transform[_list.Where(nodes => nodes.IsPartOfLineRenderPath).Count()];
+							_controlPath = new Transform[_list.Where(node => node.IsPartOfLineRenderPath).Count()];
 					}
 
 					/// <summary>
