@@ -3,7 +3,6 @@ using UnityEngine;
 using VehicleDynamics;
 using VehiclePhysics;
 using static VehiclePhysics.VehicleBase;
-using TellaDor.Core;
 using TellaDor.Vehicles;
 using Object = UnityEngine.Object;
 

@@ -12,5 +12,3 @@ namespace Perception.Sensor
         public abstract void FinalizeInScene();
     }
 }
-
-namespace TellaDor.Core { }
