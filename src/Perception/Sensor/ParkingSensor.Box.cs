@@ -6,6 +6,6 @@ namespace Perception.Sensor
     public partial class ParkingSensor
     {
         public Vector3 offsetLocalBackPoint;
-        Vector3 localBackPoint, boxcastSize, boxcastHalfExtends;
+        Vector3 localBackPoint, boxcastSize, boxcastHalfExtents;
     }
 }

@@ -72,8 +72,8 @@ namespace Perception.Sensor
             localBackPoint += offsetLocalBackPoint;
             boxcastSize = vehicleSize.Size;
             boxcastSize.z = distance;
-            boxcastHalfExtends = boxcastSize / 2;
-            boxcastHalfExtends.z = 0.09f;
+            boxcastHalfExtents = boxcastSize / 2;
+            boxcastHalfExtents.z = 0.09f;
         }
         
         public override void Update()
@@ -102,7 +102,7 @@ namespace Perception.Sensor
             Quaternion rotation = lastVehicle.rotation;
             // The hit buffer holds 5, so any further hits are dropped; trigger colliders are
             // ignored.
-            int count = Physics.BoxCastNonAlloc(startPoint, boxcastHalfExtends, direction, results, rotation, distance, layerMask, QueryTriggerInteraction.Ignore);
+            int count = Physics.BoxCastNonAlloc(startPoint, boxcastHalfExtents, direction, results, rotation, distance, layerMask, QueryTriggerInteraction.Ignore);
 
             minDistanceLeft = Mathf.Infinity;
             minDistanceRight = Mathf.Infinity;
