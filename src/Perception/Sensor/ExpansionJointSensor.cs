@@ -27,7 +27,7 @@ namespace Perception.Sensor
         /// the wheel checks do not affect this value.
         /// </summary>
         [HideInInspector]
-        public bool ExpasionJointDetected => _expasionJointInContact?.Count > 0;
+        public bool ExpasionJointDetected => _expansionJointInContact?.Count > 0;
 
         // Métodos privados para facilitar la implementación de la interacción con Tags
         #region private methods to encapsulate tags
@@ -35,9 +35,9 @@ namespace Perception.Sensor
         #endregion
         
         // Dictionary con todas las junta de dilatación de la escena con sus correspondientes observables
-        private Dictionary<GameObject, RigidBodyObservable> _expasionJointObservables;
+        private Dictionary<GameObject, RigidBodyObservable> _expansionJointObservables;
         // List de junta de dilatación que están en contacto
-        private List<GameObject> _expasionJointInContact;
+        private List<GameObject> _expansionJointInContact;
         
         public event Action<bool> OnActivation;
 
@@ -50,8 +50,8 @@ namespace Perception.Sensor
         public void Init(IEnumerable<SightStimulus> entitiesDetected, IVehicleService vehicleService)
         {
             // Collections are created here, so Init must run before Update or FinalizeInScene.
-            _expasionJointObservables = new Dictionary<GameObject, RigidBodyObservable>();
-            _expasionJointInContact = new List<GameObject>();
+            _expansionJointObservables = new Dictionary<GameObject, RigidBodyObservable>();
+            _expansionJointInContact = new List<GameObject>();
             EntitiesDetected = entitiesDetected;
             
             this.vehicleService = vehicleService;
@@ -88,7 +88,7 @@ namespace Perception.Sensor
                     {
                         // Subscribes only once per joint; Dictionary.Add would throw on a
                         // duplicate key.
-                        if (!_expasionJointObservables.Keys.Contains((entity.Source as Transform).gameObject))
+                        if (!_expansionJointObservables.Keys.Contains((entity.Source as Transform).gameObject))
                         {
                             var rigidbodyObservable = (entity.Source as Transform).gameObject.GetComponent<RigidBodyObservable>();
                             AddObservable((entity.Source as Transform).gameObject, rigidbodyObservable);
@@ -99,9 +99,9 @@ namespace Perception.Sensor
                     {
                         // A joint that moves beyond maxDistance is unsubscribed, but contacts it
                         // already reported stay in the contact list until a trigger exit arrives.
-                        if (_expasionJointObservables.Keys.Contains((entity.Source as Transform).gameObject))
+                        if (_expansionJointObservables.Keys.Contains((entity.Source as Transform).gameObject))
                         {
-                            RemoveObservable((entity.Source as Transform).gameObject, _expasionJointObservables[(entity.Source as Transform).gameObject]);
+                            RemoveObservable((entity.Source as Transform).gameObject, _expansionJointObservables[(entity.Source as Transform).gameObject]);
                         }
                     }
                 }
@@ -118,7 +118,7 @@ namespace Perception.Sensor
                 rigidbodyObservable.OnTriggerExitObserver -= ExpansionJointOutContact;
             }
 
-            _expasionJointObservables.Remove(go);
+            _expansionJointObservables.Remove(go);
         }
 
         private void AddObservable(GameObject go, RigidBodyObservable rigidbodyObservable)
@@ -129,14 +129,14 @@ namespace Perception.Sensor
                 rigidbodyObservable.OnTriggerExitObserver += ExpansionJointOutContact;
             }
 
-            _expasionJointObservables.Add(go, rigidbodyObservable);
+            _expansionJointObservables.Add(go, rigidbodyObservable);
         }
         
         private void ExpansionJointOutContact(Collider col, GameObject self)
         {
-            if (_expasionJointInContact.Contains(col.gameObject))
+            if (_expansionJointInContact.Contains(col.gameObject))
             {
-                _expasionJointInContact.Remove(col.gameObject);
+                _expansionJointInContact.Remove(col.gameObject);
             }
         }      
 
@@ -147,9 +147,9 @@ namespace Perception.Sensor
             {
                 if (col.gameObject.GetComponent<MultiTag>().Tags.Contains(Tags.SnowPlow))
                 {
-                    if (!_expasionJointInContact.Contains(col.gameObject))
+                    if (!_expansionJointInContact.Contains(col.gameObject))
                     {
-                        _expasionJointInContact.Add(col.gameObject);
+                        _expansionJointInContact.Add(col.gameObject);
                     }
                 }
             }
@@ -242,19 +242,19 @@ namespace Perception.Sensor
                 wheelPosition[wheel] = currentWheelPosition;
             }
             
-            auxDirection = currentWheelPosition - wheelPosition[wheel];
+            wheelMovement = currentWheelPosition - wheelPosition[wheel];
 
             if (!wheelInContact)
             {
                 // Casts only when the wheel moved less than 10 units since the last frame.
-                if (auxDirection.magnitude < maxRaycastDistance)
+                if (wheelMovement.magnitude < maxRaycastDistance)
                 {
                     // Sweeps from the last frame's position to the current one, so a joint crossed
                     // between two frames can still be found; the radius is the wheel's normalized
                     // load.
                     var hits = Physics.SphereCastAll(origin: wheelPosition[wheel],
                         radius: wheel.normalizedLoad,
-                        direction: auxDirection, maxDistance: auxDirection.magnitude, layerMask: pGroundLayer);
+                        direction: wheelMovement, maxDistance: wheelMovement.magnitude, layerMask: pGroundLayer);
 
                     for (var i = 0; i < hits.Length; i++)
                     {
@@ -293,7 +293,7 @@ namespace Perception.Sensor
         }
         
         private Dictionary<WheelState, Vector3> wheelPosition = new Dictionary<WheelState, Vector3>();
-        private Vector3 auxDirection = Vector3.zero;
+        private Vector3 wheelMovement = Vector3.zero;
 
         #endregion
         
@@ -309,15 +309,15 @@ namespace Perception.Sensor
                 return;
             }
             
-            foreach (var observable in _expasionJointObservables.ToList())
+            foreach (var observable in _expansionJointObservables.ToList())
             {
                 RemoveObservable(observable.Key, observable.Value);
             }
-            _expasionJointObservables.Clear();
-            _expasionJointObservables = null;
+            _expansionJointObservables.Clear();
+            _expansionJointObservables = null;
             
-            _expasionJointInContact.Clear();
-            _expasionJointInContact = null;
+            _expansionJointInContact.Clear();
+            _expansionJointInContact = null;
         }
     }
 }
