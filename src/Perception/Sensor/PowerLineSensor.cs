@@ -75,11 +75,11 @@ namespace Perception.Sensor
             foreach (var entity in EntitiesDetected)
             {
                 stimulusGO = (entity.Source as Transform).gameObject;
-                var sameTag = ObjectUtil.IsNotNull(entity.multiTag) && entity.multiTag.Tags.Contains(Tags.PowerLine);
+                var isPowerLine = ObjectUtil.IsNotNull(entity.multiTag) && entity.multiTag.Tags.Contains(Tags.PowerLine);
                 var isIncluded = _powerLineObservables.Keys.Contains(stimulusGO);
 
                 // Each power line is subscribed once; only added, never removed here.
-                if (sameTag && !isIncluded)
+                if (isPowerLine && !isIncluded)
                 {
                     var rigidbodyObservable = stimulusGO
                         .GetComponent<RigidBodyObservable>();
