@@ -70,8 +70,8 @@ namespace Perception
             {
                 var entity = c.GetComponentInParent<MultiTag>();
                 if (entity == null || entity.transform.IsChildOf(transform)) continue;
-                var q = c.ClosestPointOnBounds(p);
-                if (!nearest.TryGetValue(entity, out var old) || (q - p).sqrMagnitude < (old - p).sqrMagnitude) nearest[entity] = q;
+                var closest = c.ClosestPointOnBounds(p);
+                if (!nearest.TryGetValue(entity, out var old) || (closest - p).sqrMagnitude < (old - p).sqrMagnitude) nearest[entity] = closest;
             }
             float half = size.z * 0.5f;
             foreach (var e in nearest)
