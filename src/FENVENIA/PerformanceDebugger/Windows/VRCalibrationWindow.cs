@@ -314,10 +314,10 @@ namespace FENVENIA.PerformanceDebugger.Windows
             // Search for the piece we are calibrating
             this.activeController = null;
             // The list is built once at start, so pieces created later cannot be found.
-            CalibrableObject o = _calibrableObjects.Find(candidate => candidate.piece == piece);
+            CalibrableObject calibrable = _calibrableObjects.Find(candidate => candidate.piece == piece);
 
             // Error if we dont find the pointed piece
-            if (o == null)
+            if (calibrable == null)
             {
                 this.instructions = "Error: No calibrable piece with that name " + piece.ToString();
                 yield return new WaitForSeconds(2f);
@@ -372,7 +372,7 @@ namespace FENVENIA.PerformanceDebugger.Windows
             this.isCalibrating = true;
             // Each session adds an entry, so one piece calibrated twice has two; restoring in
             // reverse leaves it at the oldest pose.
-            this.originPositions.Add(new CalibrationOrigin(o, o.transform.position, o.transform.rotation));
+            this.originPositions.Add(new CalibrationOrigin(calibrable, calibrable.transform.position, calibrable.transform.rotation));
             this.instructions = "Press TRIGGER to translate the piece. Press B or Y to rotate it.";
 
             // Used to save the origin position and the origin controller position
@@ -389,7 +389,7 @@ namespace FENVENIA.PerformanceDebugger.Windows
                     // Origins are taken only when the press starts, so movement is measured from
                     // where the trigger went down, not accumulated per frame.
                     controllerOriginPos = this.activeController.transform.position;
-                    localPos = o.transform.position;
+                    localPos = calibrable.transform.position;
                     isMoving = true;
                 }
 
@@ -399,21 +399,21 @@ namespace FENVENIA.PerformanceDebugger.Windows
                     if (activeController.touchpadPressed || activeController.BorYPressed)
                     {
                         controllerOriginRot = activeController.transform.rotation.eulerAngles;
-                        localRot = o.transform.rotation.eulerAngles;
+                        localRot = calibrable.transform.rotation.eulerAngles;
                         isRotating = true;
                     }
                 }
 
                 // Step 3: Handle axis unlocking
                 // Translation axis unlocking
-                Vector3 detectDirectionTranslation = new Vector3(o.LockTranslateX ? 1.0f : 0.0f,
-                                                  o.LockTranslateY ? 1.0f : 0.0f,
-                                                  o.LockTranslateZ ? 1.0f : 0.0f);
+                Vector3 detectDirectionTranslation = new Vector3(calibrable.LockTranslateX ? 1.0f : 0.0f,
+                                                  calibrable.LockTranslateY ? 1.0f : 0.0f,
+                                                  calibrable.LockTranslateZ ? 1.0f : 0.0f);
 
                 // Rotation axis unlocking
-                Vector3 detectDirectionRotation = new Vector3(o.LockRotateX ? 1.0f : 0.0f,
-                                                  o.LockRotateY ? 1.0f : 0.0f,
-                                                  o.LockRotateZ ? 1.0f : 0.0f);
+                Vector3 detectDirectionRotation = new Vector3(calibrable.LockRotateX ? 1.0f : 0.0f,
+                                                  calibrable.LockRotateY ? 1.0f : 0.0f,
+                                                  calibrable.LockRotateZ ? 1.0f : 0.0f);
 
                 // Step 4: If the TRIGGER button is pressed the piece translates
                 if (activeController.triggerPressed)
@@ -422,7 +422,7 @@ namespace FENVENIA.PerformanceDebugger.Windows
                     // of (0.2,0.1,0) minus (0,0.1,0), so the piece moves 0.2 on X only.
                     Vector3 controllerNewPos = this.activeController.transform.position - controllerOriginPos;
                     Vector3 controllerPosDirection = Vector3.Scale(controllerNewPos, detectDirectionTranslation);
-                    o.transform.position = localPos + controllerNewPos - controllerPosDirection;
+                    calibrable.transform.position = localPos + controllerNewPos - controllerPosDirection;
                     this.moreInstructions = "Displacement: " + (controllerNewPos - controllerPosDirection).ToString();
                 }
                 else
@@ -437,7 +437,7 @@ namespace FENVENIA.PerformanceDebugger.Windows
                     // (e.g. 350 to 10 gives -340), and near gimbal lock the angles can swap.
                     Vector3 controllerNewRot = activeController.transform.rotation.eulerAngles - controllerOriginRot;
                     Vector3 controllerRotDirection = Vector3.Scale(controllerNewRot, detectDirectionRotation);
-                    o.transform.rotation = Quaternion.Euler(localRot + controllerNewRot - controllerRotDirection);
+                    calibrable.transform.rotation = Quaternion.Euler(localRot + controllerNewRot - controllerRotDirection);
                     this.moreInstructions = "Rotation: " + (controllerNewRot - controllerRotDirection).ToString();
                 }
                 else
