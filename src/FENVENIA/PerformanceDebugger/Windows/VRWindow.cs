@@ -18,7 +18,7 @@ namespace FENVENIA.PerformanceDebugger.Windows
         private IGlobalVRService globalVrService;
 
 
-        private PerformanceDebuggerVR pdvr;
+        private PerformanceDebuggerVR debugCameras;
 
         /// <summary>
         /// Offset of the current window position.
@@ -53,7 +53,7 @@ namespace FENVENIA.PerformanceDebugger.Windows
         protected override void DoStart()
         {
             // Can be null when no such object exists; Next Camera then does nothing.
-            this.pdvr = UnityEngine.Object.FindObjectOfType<PerformanceDebuggerVR>();
+            this.debugCameras = UnityEngine.Object.FindObjectOfType<PerformanceDebuggerVR>();
         }
 
         /// <summary>
@@ -76,9 +76,9 @@ namespace FENVENIA.PerformanceDebugger.Windows
             GUILayout.EndHorizontal();
 
             GUILayout.BeginHorizontal();
-            if (GUILayout.Button("Next Camera") && this.pdvr != null)
+            if (GUILayout.Button("Next Camera") && this.debugCameras != null)
             {
-                this.pdvr.NextCamera();
+                this.debugCameras.NextCamera();
             }
             GUILayout.EndHorizontal();
 
