@@ -125,9 +125,9 @@ namespace FENVENIA.PerformanceDebugger.Windows
                 // flips the opposite way from the rest.
                 foreach (VegetationSystemPro cur in VegetationStudioManager.Instance.VegetationSystemList)
                 {
-                    // The cast reaches the MonoBehaviour enabled flag, which stops the system's
-                    // Unity callbacks without destroying it.
-                    MonoBehaviour mono = (MonoBehaviour)cur;
+                    // The MonoBehaviour enabled flag stops the system's Unity callbacks without
+                    // destroying it.
+                    MonoBehaviour mono = cur;
                     mono.enabled = !mono.enabled;
                 }
             }
