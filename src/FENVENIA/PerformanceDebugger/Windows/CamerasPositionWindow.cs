@@ -92,10 +92,10 @@ namespace FENVENIA.PerformanceDebugger.Windows
 
         private string BuildCameraName(int index)
         {
-            Transform t = allCameras[index].gameObject.transform.parent;
+            Transform parent = allCameras[index].gameObject.transform.parent;
             // Shown as parent.camera.Ddisplay, e.g. "Rig.Camera_1.D2", with an empty parent part
             // for root cameras.
-            return $"{(t != null ? t.name : string.Empty)}.{allCameras[index].name}.D{allCameras[index].targetDisplay}";
+            return $"{(parent != null ? parent.name : string.Empty)}.{allCameras[index].name}.D{allCameras[index].targetDisplay}";
         }
 
         private void OnDestroy()
