@@ -16,13 +16,13 @@ namespace MojoSharp.Compilator
         static readonly Regex token = new Regex("\\s*(\"[^\"]*\"|\\d+(\\.\\d+)?|[A-Za-z_]\\w*|==|[=<+().,;])");
         static readonly HashSet<string> Keywords = new HashSet<string> { "if", "then", "else", "end", "while", "do", "not", "true", "false" };
 
-        readonly List<string> t = new List<string>();
+        readonly List<string> tokens = new List<string>();
         readonly List<object> code = new List<object>();
-        int i;
+        int position;
 
         public static ByteCode Compile(string script)
         {
-            var c = new Compiler();
+            var compiler = new Compiler();
             for (int at = 0; at < script.Length;)
             {
                 var m = token.Match(script, at);
@@ -31,15 +31,15 @@ namespace MojoSharp.Compilator
                     if (script.Substring(at).Trim().Length > 0) throw new FormatException("unexpected character at " + at);
                     break;
                 }
-                c.t.Add(m.Groups[1].Value);
+                compiler.tokens.Add(m.Groups[1].Value);
                 at += m.Length;
             }
-            while (c.Peek != null) c.Statement();
-            return new ByteCode(c.code.ToArray());
+            while (compiler.Peek != null) compiler.Statement();
+            return new ByteCode(compiler.code.ToArray());
         }
 
-        string Peek => i < t.Count ? t[i] : null;
-        bool Accept(string s) { if (Peek != s) return false; i++; return true; }
+        string Peek => position < tokens.Count ? tokens[position] : null;
+        bool Accept(string s) { if (Peek != s) return false; position++; return true; }
         void Expect(string s) { if (!Accept(s)) throw new FormatException("expected '" + s + "' but found '" + (Peek ?? "end of script") + "'"); }
         static bool IsName(string s) => s != null && (char.IsLetter(s[0]) || s[0] == '_') && !Keywords.Contains(s);
         void Block(params string[] ends) { while (Peek != null && Array.IndexOf(ends, Peek) < 0) Statement(); }
@@ -89,7 +89,7 @@ namespace MojoSharp.Compilator
             }
             var name = Peek;
             if (!IsName(name)) throw new FormatException("unexpected '" + name + "'");
-            i++;
+            position++;
             if (Accept("="))
             {
                 Expr();
@@ -99,19 +99,19 @@ namespace MojoSharp.Compilator
             Call(name);
         }
 
-        void Call(string obj)
+        void Call(string className)
         {
             Expect(".");
             var method = Peek;
             if (!IsName(method)) throw new FormatException("method name expected");
-            i++;
+            position++;
             Expect("(");
             if (!Accept(")"))
             {
                 do Expr(); while (Accept(","));
                 Expect(")");
             }
-            Emit(InstructionId.Call, obj, method);
+            Emit(InstructionId.Call, className, method);
         }
 
         void Expr()
@@ -133,7 +133,7 @@ namespace MojoSharp.Compilator
             if (Accept("(")) { Expr(); Expect(")"); return; }
             var s = Peek;
             if (s == null) throw new FormatException("value expected at end of script");
-            i++;
+            position++;
             if (s == "true" || s == "false") Emit(InstructionId.PushConst, s == "true");
             else if (s[0] == '"') Emit(InstructionId.PushConst, s.Substring(1, s.Length - 2));
             else if (char.IsDigit(s[0])) Emit(InstructionId.PushConst, float.Parse(s, CultureInfo.InvariantCulture));
