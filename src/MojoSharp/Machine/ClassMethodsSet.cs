@@ -38,11 +38,9 @@ namespace MojoSharp.Machine
         /// <summary>
         /// Unknown object or method names throw KeyNotFoundException to the VM thread.
         /// </summary>
-        public void Execute(string obj, string method)
+        public void Execute(string className, string methodName)
         {
-            var objectMethods = objects[obj];
-
-            objectMethods.ExecuteMethod(method);
+            objects[className].ExecuteMethod(methodName);
         }
 
         public void Destroy()

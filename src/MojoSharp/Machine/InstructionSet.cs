@@ -35,8 +35,8 @@ namespace MojoSharp.Machine
                 [InstructionId.Pop] = new Instruction(() => stack.Pop()),
                 [InstructionId.Call] = new Instruction(() =>
                 {
-                    var obj = (string)vm.NextItem();
-                    classes.Execute(obj, (string)vm.NextItem());
+                    var className = (string)vm.NextItem();
+                    classes.Execute(className, (string)vm.NextItem());
                 }),
                 [InstructionId.Jump] = new Instruction(() => vm.Jump(Convert.ToInt32(vm.NextItem()))),
                 [InstructionId.JumpIfFalse] = new Instruction(() =>
