@@ -45,7 +45,7 @@ namespace MojoSharp.Machine
         IRearviewService rearviewService;
 
         [InjectOptional]
-        private IIsInsideTriggerHelper _IItHelper;
+        private IIsInsideTriggerHelper _insideTriggerHelper;
 
         /// <summary>
         /// Both stay null until the vehicle-ready callback runs; Enable and ChangeLoadLevel called
@@ -204,12 +204,12 @@ namespace MojoSharp.Machine
             try
             {
                 //Conversion
-                var idValue = TelemetryId.GetTelemetryByName(id);
+                var telemetryId = TelemetryId.GetTelemetryByName(id);
                 // Values come back as float only, so booleans and enums reach the script as
                 // numbers.
-                if (telemetryService.TryGetValue(idValue, out float obj))
+                if (telemetryService.TryGetValue(telemetryId, out float value))
                 {
-                    Stack.Push(obj);
+                    Stack.Push(value);
                 }
                 else
                 {
@@ -301,7 +301,7 @@ namespace MojoSharp.Machine
             // waits on the flag.
             MainThread.Execute(() =>
             {
-                isInside = _IItHelper != null && _IItHelper.IsInsideTrigger(triggerName, "");
+                isInside = _insideTriggerHelper != null && _insideTriggerHelper.IsInsideTrigger(triggerName, "");
                 isInsideRetrieved = true;
             });
 
@@ -431,9 +431,9 @@ namespace MojoSharp.Machine
             // Every read key is followed by ", ", so the first list ends with a trailing
             // separator.
             writer.Write("\nKeys not read: ");
-            foreach (string el in keysNotRead)
+            foreach (string keyNotRead in keysNotRead)
             {
-                writer.Write(el + ",");
+                writer.Write(keyNotRead + ",");
             }
 
             writer.Close();
