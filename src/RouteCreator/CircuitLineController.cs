@@ -46,7 +46,7 @@ namespace RouteCreator
 		private RaycastHit hit = new RaycastHit();
 		private RaycastHit hit2 = new RaycastHit();
 		private float pathLength;
-		private float pathStraightRouteLenght;
+		private float pathStraightRouteLength;
 		private bool _nodesInserted;
 		private float _deltaPath;
 		private float rayLength = 32f;
@@ -94,7 +94,7 @@ namespace RouteCreator
 		private bool SetFloorPath()
 		{
 			var roadPointsNoDuplicates = iTween.getPathPoints(lineData.lineRendererPath);
-			var pathLengths = new List<float>();
+			var floorGaps = new List<float>();
 			var floorPoints = new List<Vector3>();
 			// the height above the path point where the ray starts
 			var offset = 1;
@@ -104,15 +104,15 @@ namespace RouteCreator
 
 			// Terrain colliders that are disabled are switched on for the raycasts and switched
 			// off again on every exit path; a collider left on here would stay on after this call.
-			Collider[] objectsNotEnabled = Resources.FindObjectsOfTypeAll(typeof(TerrainCollider)) as Collider[];
-			List<Collider> objectsEnabled = new List<Collider>();
+			Collider[] terrainColliders = Resources.FindObjectsOfTypeAll(typeof(TerrainCollider)) as Collider[];
+			List<Collider> switchedOnColliders = new List<Collider>();
 
-			foreach (var item in objectsNotEnabled)
+			foreach (var item in terrainColliders)
 			{
 				if (!item.enabled)
 				{
 					item.enabled = true;
-					objectsEnabled.Add(item);
+					switchedOnColliders.Add(item);
 				}
 			}
 
@@ -148,23 +148,23 @@ namespace RouteCreator
 					if (!raycastFound)
 					{
 						Debug.LogError("Raycast did not hit for point " + point);
-						objectsEnabled.ForEach(col => col.enabled = false);
+						switchedOnColliders.ForEach(col => col.enabled = false);
 						return false;
 					}
 					pointOnFloor = hit.point;
 				}
 				// This is the vertical gap between the path point and its ground hit. The largest
 				// gap, plus the final offset, becomes _rayCastMaxLenght.
-				var pathLength = Vector3.Magnitude(point - pointOnFloor);
-				pathLengths.Add(pathLength);
+				var floorGap = Vector3.Magnitude(point - pointOnFloor);
+				floorGaps.Add(floorGap);
 				floorPoints.Add(pointOnFloor);
 			}
 			lineData.floorPoints = floorPoints;
 			_floorPath = floorPoints.ToArray();
 			// Max() throws on an empty sequence, so the line path needs at least one point by this
 			// stage.
-			_rayCastMaxLenght = pathLengths.Max() + offset;
-			objectsEnabled.ForEach(col => col.enabled = false);
+			_rayCastMaxLenght = floorGaps.Max() + offset;
+			switchedOnColliders.ForEach(col => col.enabled = false);
 			return true;
 		}
 
@@ -175,7 +175,7 @@ namespace RouteCreator
 		/// </summary>
 		private bool iTweenMethodsDebug()
 		{
-			var iTrainsMethodsDiff = new List<float>();
+			var segmentLengths = new List<float>();
 			var iTweenPathDistancesOk = true;
 			// this is a check that should be ok typically, maybe this check can be useful in the
 			//  nearest node function
@@ -184,34 +184,32 @@ namespace RouteCreator
 				var path = iTween.getPartialPathLength(lineData.lineRendererPath, lineData.controlPath[i].position);
 				var lastPath = iTween.getPartialPathLength(lineData.lineRendererPath, lineData.controlPath[i - 1].position);
 				var pathDiff = path - lastPath;
-				iTrainsMethodsDiff.Add(pathDiff);
+				segmentLengths.Add(pathDiff);
 				if (lastPath > path && iTweenPathDistancesOk) { iTweenPathDistancesOk = false; }
 			}
-			var pathPercentSum = Math.Abs(_routePartialPercents.ToList().Sum() - 1f) < 0.001;
-			var isDistaceBellowTolerance = (_nodesInserted || iTween.PathLength(lineData.controlPath) == iTween.PathLength(lineData.lineRendererPath));
-			var sumOfPartialPaths = _routePartialPaths.ToList().Sum();
+			var partialPercentsSumToOne = Math.Abs(_routePartialPercents.ToList().Sum() - 1f) < 0.001;
+			var pathLengthsMatch = (_nodesInserted || iTween.PathLength(lineData.controlPath) == iTween.PathLength(lineData.lineRendererPath));
 			// Exact float equality is used here, so any rounding difference makes this check
 			// false.
 			var partialPathsSumEqualTotalPath = _routePartialPaths.ToList().Sum() == pathLength;
-			var isMaxPartialPathCorrect = false;
+			var partialPathsMatch = false;
 			var index = 0;
-			foreach (var item in iTrainsMethodsDiff)
+			foreach (var item in segmentLengths)
 			{
 				if (item != _routePartialPaths[index])
 				{
-					isMaxPartialPathCorrect = false;
+					partialPathsMatch = false;
 					break;
 				}
 				else
 				{
-					isMaxPartialPathCorrect = true;
+					partialPathsMatch = true;
 				}
 				index++;
 			}
-			List<bool> iTweens = new List<bool> { pathPercentSum, isMaxPartialPathCorrect,
-																						partialPathsSumEqualTotalPath,isDistaceBellowTolerance, iTweenPathDistancesOk };
-			var isIncorrect = iTweens.Contains(false);
-			return !isIncorrect;
+			List<bool> checks = new List<bool> { partialPercentsSumToOne, partialPathsMatch,
+																						partialPathsSumEqualTotalPath,pathLengthsMatch, iTweenPathDistancesOk };
+			return !checks.Contains(false);
 
 		}
 
@@ -224,7 +222,6 @@ namespace RouteCreator
 			// line is projected onto the ground again.
 			if (_isRouteSetFromSerialized)
 			{
-				_floorPath = new Vector3[lineData.floorPoints.Count()];
 				_floorPath = lineData.floorPoints.ToArray();
 			}
 
@@ -247,7 +244,7 @@ namespace RouteCreator
 				return;
 			}
 			pathLength = iTween.PathLength(_floorPath);
-			pathStraightRouteLenght = iTween.PathStraightRouteLength(lineData.controlPath);
+			pathStraightRouteLength = iTween.PathStraightRouteLength(lineData.controlPath);
 			_nodesInserted = lineData.nodes.NodesInserted();
 			// Once nodes have been inserted, partial lengths are measured along the projected
 			// floor path and no longer along the control transforms alone.

@@ -63,7 +63,7 @@ namespace RouteCreator
         private bool _isPlaying;
         private float _rayLength;
         private float _pathLength;
-        private float _pathStraightRouteLenght;
+        private float _pathStraightRouteLength;
         private bool _nodesInserted;
         private const float _brakingDecelerationInms2 = -1f;
         private float[] _routePartialPaths;
@@ -177,19 +177,18 @@ namespace RouteCreator
             bool pathLengthIsStrictlyIncreasing = true;
             for (int i = 1; i < routeData.ControlPath.Length; i++)
             {
-                var pitLenght = iTween.getPartialPathLength(routeData.LineRendererPath, routeData.ControlPath[i].position);
-                var pitLenghtPrev = iTween.getPartialPathLength(routeData.LineRendererPath, routeData.ControlPath[i - 1].position);
+                var lengthToNode = iTween.getPartialPathLength(routeData.LineRendererPath, routeData.ControlPath[i].position);
+                var lengthToPrevNode = iTween.getPartialPathLength(routeData.LineRendererPath, routeData.ControlPath[i - 1].position);
 
-                pointsLengths.Add(pitLenght - pitLenghtPrev);
+                pointsLengths.Add(lengthToNode - lengthToPrevNode);
 
-                if (pitLenghtPrev > pitLenght && pathLengthIsStrictlyIncreasing) pathLengthIsStrictlyIncreasing = false;
+                if (lengthToPrevNode > lengthToNode && pathLengthIsStrictlyIncreasing) pathLengthIsStrictlyIncreasing = false;
             }
 
             var sumOfPartialPercentsEqualsOne = Math.Abs(_routePartialPercents.ToList().Sum() - 1f) < 0.001;
             var partialLengthEqualsPathLength = _nodesInserted ||
                 iTween.PathLength(routeData.ControlPath) == iTween.PathLength(routeData.LineRendererPath);
 
-            var sumOfPartialPaths = _routePartialPaths.ToList().Sum();
             // Exact float equality; any rounding in the sums makes this check fail.
             var distanceBetweenPointsPartialEqualsDistanceFromAPath = _routePartialPaths.ToList().Sum() == _pathLength;
 
@@ -228,7 +227,6 @@ namespace RouteCreator
         {
             if (isRouteSetFromSerialized)
             {
-                floorPath = new Vector3[routeData.floorPoints.Count()];
                 floorPath = routeData.floorPoints.ToArray();
             }
             else
@@ -243,7 +241,7 @@ namespace RouteCreator
             if (routeData.nodes.NodeCount < 2) return;
 
             _pathLength = iTween.PathLength(floorPath);
-            _pathStraightRouteLenght = iTween.PathStraightRouteLength(routeData.ControlPath);
+            _pathStraightRouteLength = iTween.PathStraightRouteLength(routeData.ControlPath);
             _nodesInserted = routeData.nodes.NodesInserted();
             // Once nodes have been inserted, segment lengths must be measured along the floor
             // path, because the control points no longer line up with the rendered curve.
@@ -287,7 +285,6 @@ namespace RouteCreator
                 {
                     _goCreationService.NetCreate(loadedObject, (spawned) =>
                     {
-                        _ = spawned.name;
                         spawned.transform.position = routeData.nodes[0].NodePos;
                         // Logsim vehicles skip the template set-up that other entities get.
                         if (!IsLogSimType(name)) CreatorTemplates.Instantiate(spawned, Mode.Simulation);
@@ -372,17 +369,17 @@ namespace RouteCreator
         {
             for (int i = 0; i < extraChars.Length; i++)
             {
-                var isLasExtraChar = i == extraChars.Length - 1;
+                var isLastExtraChar = i == extraChars.Length - 1;
                 if (!extraChars[i].gameObject.activeInHierarchy) continue;
 
-                else if (extraChars[i].isDecelerating && extraChars[i].isStopped && !_isPlaying) SetCharacterVisible(false, extraChars[i], isLasExtraChar);
+                else if (extraChars[i].isDecelerating && extraChars[i].isStopped && !_isPlaying) SetCharacterVisible(false, extraChars[i], isLastExtraChar);
                 else if (extraChars[i].isDecelerating) CharacterUpdate(extraChars[i]);
                 else if (extraChars[i].pathPosition < character.pathPosition)
                 {
                     CharacterUpdate(extraChars[i]);
                     continue;
                 }
-                else SetCharacterVisible(false, extraChars[i], isLasExtraChar);
+                else SetCharacterVisible(false, extraChars[i], isLastExtraChar);
             }
         }
         public void Update()
@@ -437,7 +434,7 @@ namespace RouteCreator
                 }
             }
             IsPlaying = true;
-            extraCharsNeedUpdate = extraChars != null && extraChars.Count() > 0 ? true : false;
+            extraCharsNeedUpdate = extraChars != null && extraChars.Count() > 0;
             _hasRouteBeenPlayed = true;
         }
         /// <summary>
@@ -628,7 +625,7 @@ namespace RouteCreator
         {
             routeData.prefab = entity;
 
-            var CallbackAction = new Action(() =>
+            var onEntitySpawned = new Action(() =>
             {
                 var missingComponent = character.gameObject.GetComponent<MojoSharp.SmartObjects.SmartFreeRoute>().IsNull();
                 var isSimulationMode = simMode.IsSimulationMode();
@@ -642,7 +639,7 @@ namespace RouteCreator
                 routeData.nodes.SetDirty();
             });
 
-            InstantiateByName(entity, CallbackAction);
+            InstantiateByName(entity, onEntitySpawned);
 
             if (routeData.nodes.NodeCount >= 2) SetCharacterInitPosAndRot();
         }
@@ -782,8 +779,8 @@ namespace RouteCreator
             if (!_frManager._lineRenderers.ContainsKey(routeData.id))
             {
                 _frManager._lineRenderers[routeData.id] = _lineRenderFactory.Create();
-                var t = _frManager._lineRenderers[routeData.id].gameObject;
-                t.name = t.name + "_Route_" + routeData.id.ToString();
+                var lineObject = _frManager._lineRenderers[routeData.id].gameObject;
+                lineObject.name = lineObject.name + "_Route_" + routeData.id.ToString();
             }
 
             var lr = _frManager._lineRenderers[routeData.id]._unityEngineLineRender;
@@ -821,9 +818,9 @@ namespace RouteCreator
             var pointPosPercent = iTween.getPathPointPercent(floorPath, nearestPathPoint);
             var percent = 0f;
             var percentages = new List<float>();
-            foreach (var pit in _routePartialPercents.ToList())
+            foreach (var partialPercent in _routePartialPercents.ToList())
             {
-                percent += pit;
+                percent += partialPercent;
                 percentages.Add(percent);
             }
             int idPrev = -1, idNext = -1;
@@ -884,9 +881,9 @@ namespace RouteCreator
         private bool SetFloorPath()
         {
             var path = iTween.getPathPoints(routeData.LineRendererPath);
-            var pointsLengths = new List<float>();
+            var squaredFloorGaps = new List<float>();
             var floorPathPoints = new List<Vector3>();
-            int pathsOutsideFloor = 1;
+            int rayOriginHeight = 1;
             RaycastHit rayHit;
             Vector3 floorPoint = Vector3.zero;
 
@@ -907,7 +904,7 @@ namespace RouteCreator
             {
                 bool pointBelongsToFloor = false;
 
-                if (Physics.Raycast(point + (Vector3.up * pathsOutsideFloor), -Vector3.up, out rayHit, _rayLength, _groundLayerMask))
+                if (Physics.Raycast(point + (Vector3.up * rayOriginHeight), -Vector3.up, out rayHit, _rayLength, _groundLayerMask))
                 {
                     floorPoint = rayHit.point;
                     pointBelongsToFloor = true;
@@ -919,11 +916,11 @@ namespace RouteCreator
                         // The ray origin and length double each time, up to 1000, until ground is
                         // found; a point with no ground aborts the whole path and leaves floorPath
                         // as it was.
-                        pathsOutsideFloor *= 2; // Con esto evitamos en el bucle calcular el punto de origen del raycast como si estubiera en un punto random cada vez.
+                        rayOriginHeight *= 2; // Con esto evitamos en el bucle calcular el punto de origen del raycast como si estubiera en un punto random cada vez.
                         _rayLength *= 2f;
-                        pointBelongsToFloor = Physics.Raycast(point + (Vector3.up * pathsOutsideFloor), -Vector3.up, out rayHit, _rayLength, _groundLayerMask);
+                        pointBelongsToFloor = Physics.Raycast(point + (Vector3.up * rayOriginHeight), -Vector3.up, out rayHit, _rayLength, _groundLayerMask);
                     }
-                    while (!pointBelongsToFloor && pathsOutsideFloor < _rayLength && _rayLength < 1000f);
+                    while (!pointBelongsToFloor && rayOriginHeight < _rayLength && _rayLength < 1000f);
                     if (!pointBelongsToFloor)
                     {
                         Debug.LogError(string.Format("Raycast did not hit for point {0}", point));
@@ -932,9 +929,9 @@ namespace RouteCreator
                     }
                     else floorPoint = rayHit.point;
                 }
-                // pointsLengths is filled here but never read.
-                float pitLenght = Vector3.SqrMagnitude(point - floorPoint);
-                pointsLengths.Add(pitLenght);
+                // squaredFloorGaps is filled here but never read.
+                float squaredFloorGap = Vector3.SqrMagnitude(point - floorPoint);
+                squaredFloorGaps.Add(squaredFloorGap);
                 floorPathPoints.Add(floorPoint);
             }
             routeData.floorPoints = floorPathPoints;
@@ -972,9 +969,9 @@ namespace RouteCreator
             var count = trafficVehicleIdList.Count;
             var randomIndex = UnityEngine.Random.Range(0, count);
             TrafficVehicleInfo.Id randomId = trafficVehicleIdList[randomIndex];
-            var pieceCol5lection = _settings.vehicleEntities.trafficVehicles.FirstOrDefault(el => el.Id == randomId);
+            var vehicleEntity = _settings.vehicleEntities.trafficVehicles.FirstOrDefault(el => el.Id == randomId);
 
-            return pieceCol5lection.Model3DPrefab.assetNameInBundle + "_TM";
+            return vehicleEntity.Model3DPrefab.assetNameInBundle + "_TM";
         }
         /// <summary>
         /// Picks any entity of the type except the two excluded prefabs; an empty list makes the
