@@ -33,17 +33,17 @@ public class IgnitionKeyMapper : IMapper {
             return;
         }
 
-        // Action 330 held and released in under 0.7 s triggers only action 30. Held past 0.7 s, it
-        // triggers 30 and 31 every frame the timed press reports true.
-        if (_inputService.GetButtonTimedPressUp(330, 0f, 0.7f))
+        // IgnitionKey held and released in under 0.7 s triggers only Ignition. Held past 0.7 s, it
+        // triggers Ignition and Starter every frame the timed press reports true.
+        if (_inputService.GetButtonTimedPressUp(RewiredActions.IgnitionKey, 0f, 0.7f))
         {
-            SetTrueValueByActionId(30);
+            SetTrueValueByActionId(RewiredActions.Ignition);
             
         }
-        else if (_inputService.GetButtonTimedPress(330, 0.7f))
+        else if (_inputService.GetButtonTimedPress(RewiredActions.IgnitionKey, 0.7f))
         {
-            SetTrueValueByActionId(30);
-            SetTrueValueByActionId(31);
+            SetTrueValueByActionId(RewiredActions.Ignition);
+            SetTrueValueByActionId(RewiredActions.Starter);
         }
     }
 
