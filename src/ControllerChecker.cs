@@ -85,7 +85,7 @@ public class ControllerChecker : MonoBehaviour
     private void CheckButton(SteamVR_Controller.DeviceRelation deviceRelation, out bool buttonToSet, EVRButtonId evrButtonId)
     {
         // index of the controller
-        var device = SteamVR_Controller.Input((int) SteamVR_Controller.GetDeviceIndex(deviceRelation));
+        var device = SteamVR_Controller.Input(SteamVR_Controller.GetDeviceIndex(deviceRelation));
         
         //check if button(evrButtonId) is pressed on the controller (device)
         buttonToSet = device != null && device.GetPress(evrButtonId);
@@ -94,7 +94,7 @@ public class ControllerChecker : MonoBehaviour
     private void CheckButtonPressDown(SteamVR_Controller.DeviceRelation deviceRelation, out bool buttonToSet, EVRButtonId evrButtonId)
     {
         // index of the controller
-        var device = SteamVR_Controller.Input((int)SteamVR_Controller.GetDeviceIndex(deviceRelation));
+        var device = SteamVR_Controller.Input(SteamVR_Controller.GetDeviceIndex(deviceRelation));
 
         //check if button(evrButtonId) is pressed on the controller (device)
         buttonToSet = device != null && device.GetPressDown(evrButtonId);
