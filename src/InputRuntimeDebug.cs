@@ -73,9 +73,9 @@ public class InputRuntimeDebug : MonoBehaviour
     void GetButtonsToTrue()
     {
         actionsAlwaysTrue = new List<InputAction>();
-        foreach (var sId in idsAlwaysTrue)
+        foreach (var id in idsAlwaysTrue)
         {
-            actionsAlwaysTrue.Add(FindById(sId));
+            actionsAlwaysTrue.Add(FindById(id));
         }
     }
     
@@ -129,7 +129,7 @@ public class InputRuntimeDebug : MonoBehaviour
         // Axis actions are grouped by category, and within a category sorted by name in descending
         // order.
         return ReInput.mapping.Actions
-            .Where(inputAccion => inputAccion.type == actionType)
+            .Where(inputAction => inputAction.type == actionType)
             .OrderBy(inputAction => inputAction.categoryId)
             .ThenByDescending(inputAction=>inputAction.name).ToList();
     }
