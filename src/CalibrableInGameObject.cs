@@ -302,16 +302,16 @@ public partial class CalibrableInGameObject : MonoBehaviour
 
     private void SaveCalibration()
     {
-        var objs = FindObjectsOfType<CalibrableObject>();
+        var calibrableObjects = FindObjectsOfType<CalibrableObject>();
 
         // Overwrites the whole file each time, one line per calibrable object in the scene.
         using (var file = new StreamWriter(Application.dataPath + "/../Temp/calibration.vrc", false))
         {
-            foreach (var obj in objs)
+            foreach (var calibrableObject in calibrableObjects)
             {
                 // Line format: piece index, local position x/y/z, then local Euler x/y/z, joined
                 // by ';'. Floats use the current culture.
-                var info = ((int) obj.piece) + ";" + (obj.transform.localPosition).x + ";" + (obj.transform.localPosition).y + ";" + (obj.transform.localPosition).z + ";" + (obj.transform.localRotation).eulerAngles.x + ";" + (obj.transform.localRotation).eulerAngles.y + ";" + (obj.transform.localRotation).eulerAngles.z;
+                var info = ((int) calibrableObject.piece) + ";" + (calibrableObject.transform.localPosition).x + ";" + (calibrableObject.transform.localPosition).y + ";" + (calibrableObject.transform.localPosition).z + ";" + (calibrableObject.transform.localRotation).eulerAngles.x + ";" + (calibrableObject.transform.localRotation).eulerAngles.y + ";" + (calibrableObject.transform.localRotation).eulerAngles.z;
                 file.WriteLine(info);
             }
         }
