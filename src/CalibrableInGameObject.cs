@@ -311,7 +311,7 @@ public partial class CalibrableInGameObject : MonoBehaviour
             {
                 // Line format: piece index, local position x/y/z, then local Euler x/y/z, joined
                 // by ';'. Floats use the current culture.
-                var info = ((int) calibrableObject.piece) + ";" + (calibrableObject.transform.localPosition).x + ";" + (calibrableObject.transform.localPosition).y + ";" + (calibrableObject.transform.localPosition).z + ";" + (calibrableObject.transform.localRotation).eulerAngles.x + ";" + (calibrableObject.transform.localRotation).eulerAngles.y + ";" + (calibrableObject.transform.localRotation).eulerAngles.z;
+                var info = ((int) calibrableObject.piece) + ";" + calibrableObject.transform.localPosition.x + ";" + calibrableObject.transform.localPosition.y + ";" + calibrableObject.transform.localPosition.z + ";" + calibrableObject.transform.localRotation.eulerAngles.x + ";" + calibrableObject.transform.localRotation.eulerAngles.y + ";" + calibrableObject.transform.localRotation.eulerAngles.z;
                 file.WriteLine(info);
             }
         }
