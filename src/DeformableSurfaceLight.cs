@@ -10,9 +10,9 @@ public class DeformableSurfaceLight : MonoBehaviour
     Light _light;
 
     [Inject]
-    void Inject(IOrchestrator o, IEnvironmentService e)
+    void Inject(IOrchestrator orchestrator, IEnvironmentService environmentService)
     {
-        _envService = e;
+        _envService = environmentService;
         _envService.OnEnvConfiguration += OnEnvConfiguration;
 
         _light = gameObject.GetComponent<Light>();
