@@ -22,15 +22,15 @@ public class DeformableSurfaceLight : MonoBehaviour
     {
         if(environmentConfiguration.CurrentDaytime == DayTimeType.Day && environmentConfiguration.CurrentWeather == WeatherType.Dry)
         {
-            EnabledLight(true);
+            EnableLight(true);
         }
         else
         {
-            EnabledLight(false);
+            EnableLight(false);
         }
     }
 
-    void EnabledLight(bool enabled)
+    void EnableLight(bool enabled)
     {
         _light.enabled = enabled;
     }
