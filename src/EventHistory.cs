@@ -15,7 +15,7 @@ public class EventHistory : EventLog
     {
     }
 
-    public EventHistory(object obj) : base(obj)
+    public EventHistory(object data) : base(data)
     {
     }
 }

@@ -12,9 +12,9 @@ public class EventLog
 
     public EventLog() { }
 
-    public EventLog(object obj)
+    public EventLog(object data)
     {
-        customData = obj;
+        customData = data;
     }
 
     /// <summary>
