@@ -10,7 +10,7 @@ using Zenject;
 
 // Scene context: the infraction service, the deformable terrains' operations (scenery cargo), the exercise history
 // (EventHistoryLogger), the orchestrator's event factory and the feeder that joins every bound IEventFactory to the
-// logger. The services the logger needs that no area of the scene binds get their stand-still versions: a scene without
+// logger. The services the logger needs that no other installer of the scene binds get their stand-still versions: a scene without
 // traffic, a fixed environment, a still wind. List it after the installers that bind traffic, environment or passengers.
 public class InfractionsInstaller : JALTALORMonoInstaller
 {
