@@ -23,9 +23,9 @@ public class ColorPreview : MonoBehaviour
         UpdateAlphaSliderFromLineColor();
     }
 
-    public void OnColorChanged(Color c)
+    public void OnColorChanged(Color color)
     {
-        _lineManager.SetLineRendererColor(_lineManager.GetSelectedLine(), c);
+        _lineManager.SetLineRendererColor(_lineManager.GetSelectedLine(), color);
     }
 
     private void UpdateColorPickerFromLineColor()
