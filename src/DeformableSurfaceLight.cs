@@ -10,9 +10,9 @@ public class DeformableSurfaceLight : MonoBehaviour
     Light _light;
 
     [Inject]
-    void Inject(IOrchestrator o, IEnvironmentService e)
+    void Inject(IOrchestrator orchestrator, IEnvironmentService environmentService)
     {
-        _envService = e;
+        _envService = environmentService;
         _envService.OnEnvConfiguration += OnEnvConfiguration;
 
         _light = gameObject.GetComponent<Light>();
@@ -22,15 +22,15 @@ public class DeformableSurfaceLight : MonoBehaviour
     {
         if(environmentConfiguration.CurrentDaytime == DayTimeType.Day && environmentConfiguration.CurrentWeather == WeatherType.Dry)
         {
-            EnabledLight(true);
+            EnableLight(true);
         }
         else
         {
-            EnabledLight(false);
+            EnableLight(false);
         }
     }
 
-    void EnabledLight(bool enabled)
+    void EnableLight(bool enabled)
     {
         _light.enabled = enabled;
     }
