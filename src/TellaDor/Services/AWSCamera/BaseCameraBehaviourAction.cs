@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace TellaDor.Services.AWSCamera
 {
-    // Contract part for the camera area: the angle clamp that camera actions share.
+    // The angle clamp that camera actions share.
     public partial class BaseCameraBehaviourAction
     {
         public static float ClampAngle(float angle, float min, float max)
