@@ -401,8 +401,7 @@ namespace TellaDor.Services
             InitializeLightsManager();
             _levelCrossings = FindObjectsOfType<LevelCrossingDescriptor>();
             LocalizeSpeeds();
-            // 397 is the Rewired action id that triggers OnSiren.
-            _inputService.SubscribeButtonPressed(OnSiren, 397);
+            _inputService.SubscribeButtonPressed(OnSiren, RewiredActions.Siren);
             NetInitialize();
             
 
