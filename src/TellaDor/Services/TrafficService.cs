@@ -230,7 +230,7 @@ namespace TellaDor.Services
         private List<GameObject> _crossingEntities = new List<GameObject>();
         private GameObject _crash, _brokenCar, _overtakingVehicle;
         private List<GameObject> _jamVehicles = new List<GameObject>();
-        private int index;
+        private int jamVehiclesPlaced;
         private Dictionary<TrafficComponentType, TrafficComponentReady> _trafficComponentsReady = new Dictionary<TrafficComponentType, TrafficComponentReady>();
         private Dictionary<TrafficVehicleInfo.Id, List<TSTrafficAI>> runtimePool = new Dictionary<TrafficVehicleInfo.Id, List<TSTrafficAI>>();
 
@@ -2150,7 +2150,7 @@ namespace TellaDor.Services
             ResetJamVehicles();
             _jamVehicles.Clear();
 
-            index = 0;
+            jamVehiclesPlaced = 0;
             // The 0.2 s delay gives the removal time to take effect before the jam lanes are
             // picked.
             Invoke("CreateTrafficJamDelayed", 0.2f);
@@ -2188,7 +2188,7 @@ namespace TellaDor.Services
         private IEnumerator CoroutineSpawn()
         {
             // Activation goes from the last placed vehicle back to the first, one every 0.05 s.
-            for (int i = index - 1; i >= 0; i--)
+            for (int i = jamVehiclesPlaced - 1; i >= 0; i--)
             {
                 _jamVehicles[i].gameObject.SetActive(true);
                 yield return new WaitForSeconds(0.05f);
@@ -2222,7 +2222,7 @@ namespace TellaDor.Services
                     {
                         int entityIndex = TrafficSpawner.GetNextCarFarIndexNotPedestrian();
                         EnableJamVehicle(TrafficSpawner.trafficCars[entityIndex].gameObject);
-                        index++;
+                        jamVehiclesPlaced++;
                     }
                     else
                     {
