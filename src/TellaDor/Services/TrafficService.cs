@@ -945,27 +945,27 @@ namespace TellaDor.Services
             float minDistance = 64f * 0.25f;
             float carReactionDistance = _vehicleService.MainVehicle.Dynamics.VehicleRigidbody.SpeedInMeterPerSecond() * 0.75f;
             float brakingDistance = _vehicleService.MainVehicle.Dynamics.TheoricalBrakingDistanceInMeters();
-            float totalBreakingDistance = carReactionDistance + brakingDistance;
+            float totalBrakingDistance = carReactionDistance + brakingDistance;
 
-            if (totalBreakingDistance <= minDistance)
+            if (totalBrakingDistance <= minDistance)
             {
-                totalBreakingDistance = minDistance;
+                totalBrakingDistance = minDistance;
             }
 
             switch (diff)
             {
                 case TDifficulty.Easy:
-                    totalBreakingDistance += totalBreakingDistance * 2f;
+                    totalBrakingDistance += totalBrakingDistance * 2f;
                     break;
                 case TDifficulty.Medium:
-                    totalBreakingDistance += totalBreakingDistance * 0.2f;
+                    totalBrakingDistance += totalBrakingDistance * 0.2f;
                     break;
                 case TDifficulty.Hard:
-                    totalBreakingDistance -= totalBreakingDistance * 0.2f;
+                    totalBrakingDistance -= totalBrakingDistance * 0.2f;
                     break;
             }
 
-            result = totalBreakingDistance;
+            result = totalBrakingDistance;
 
             return result;
         }
@@ -1372,16 +1372,16 @@ namespace TellaDor.Services
             StartCoroutine(FindVehicleBehind());
         }
 
-        protected void OnLaneInfoForcedUpdating(LaneChangedEventArgs obj)
+        protected void OnLaneInfoForcedUpdating(LaneChangedEventArgs laneChangedEventArgs)
         {
             // The lane info is only refreshed when UpdatedLaneInfo has subscribers.
             if (UpdatedLaneInfo != null)
             {
-                _currentLaneInfo.Id = obj.Lane;
-                _currentLaneInfo.Lane = _tsMainManager.lanes[obj.Lane];
-                _currentLaneInfo.LaneDirection = obj.LaneDirection;
+                _currentLaneInfo.Id = laneChangedEventArgs.Lane;
+                _currentLaneInfo.Lane = _tsMainManager.lanes[laneChangedEventArgs.Lane];
+                _currentLaneInfo.LaneDirection = laneChangedEventArgs.LaneDirection;
                 _currentLaneInfo.AllowedVehicleTypes = GetVehicleTypesFromLaneInfo(_currentLaneInfo.Lane);
-                _currentLaneInfo.Connector = (obj.Connector != -1) ? _tsMainManager.lanes[obj.Lane].connectors[obj.Connector] : null;
+                _currentLaneInfo.Connector = (laneChangedEventArgs.Connector != -1) ? _tsMainManager.lanes[laneChangedEventArgs.Lane].connectors[laneChangedEventArgs.Connector] : null;
 
                 UpdatedLaneInfo(_currentLaneInfo);
             }
@@ -1480,11 +1480,11 @@ namespace TellaDor.Services
 
         #region traffic entities
 
-        private void OnEmergencySpawn(List<GameObject> GOList)
+        private void OnEmergencySpawn(List<GameObject> vehicles)
         {
             GameObject vehicle = null;
 
-            foreach (GameObject vehicleGO in GOList)
+            foreach (GameObject vehicleGO in vehicles)
             {
                 if (vehicleGO.transform.parent == _emergencyContainer.transform)
                 {
@@ -1610,16 +1610,16 @@ namespace TellaDor.Services
             // Collects every flag value set on the lane's vehicleType mask.
             Array values = Enum.GetValues(typeof(TSLaneInfo.VehicleType));
 
-            List<TSLaneInfo.VehicleType> typesVehicleTypes = new List<TSLaneInfo.VehicleType>();
+            List<TSLaneInfo.VehicleType> vehicleTypes = new List<TSLaneInfo.VehicleType>();
             for (int i = 0; i < values.Length; i++)
             {
                 if (lane.vehicleType.HasValue(values.GetValue(i)))
                 {
-                    typesVehicleTypes.Add((TSLaneInfo.VehicleType)values.GetValue(i));
+                    vehicleTypes.Add((TSLaneInfo.VehicleType)values.GetValue(i));
                 }
             }
 
-            return typesVehicleTypes;
+            return vehicleTypes;
         }
 
         #endregion
@@ -2069,13 +2069,13 @@ namespace TellaDor.Services
             }
         }
 
-        private void OnSlowVehicleSpawn(GameObject gameObject)
+        private void OnSlowVehicleSpawn(GameObject vehicle)
         {
-            gameObject.SetActive(false);
-            TrafficSpawner.AddCarAtPositionWithRotation(gameObject.GetComponent<JALTALORTrafficAI>(), _targetposition.Value, _targetrotation.Value, _laneindex.Value, _pointindex.Value);
-            gameObject.transform.parent = _spawnedEntitiesContainer.transform;
-            gameObject.SetActive(true);
-            gameObject.GetComponent<TrafficParticleEmmiter>().Initialize();
+            vehicle.SetActive(false);
+            TrafficSpawner.AddCarAtPositionWithRotation(vehicle.GetComponent<JALTALORTrafficAI>(), _targetposition.Value, _targetrotation.Value, _laneindex.Value, _pointindex.Value);
+            vehicle.transform.parent = _spawnedEntitiesContainer.transform;
+            vehicle.SetActive(true);
+            vehicle.GetComponent<TrafficParticleEmmiter>().Initialize();
         }
 
         private void EnableOvertakingVehicle(GameObject go)
@@ -2203,7 +2203,7 @@ namespace TellaDor.Services
         public void PopulateLane(int lane)
         {
             float distance = 20f;
-            int origenLane = lane;
+            int originLane = lane;
             int loops = 0;
             bool rightLaneDone = false;
 
@@ -2244,7 +2244,7 @@ namespace TellaDor.Services
                     }
 
                     rightLaneDone = true;
-                    lane = origenLane;
+                    lane = originLane;
                 }
 
                 if (_tsMainManager.lanes[lane].laneLinkLeft != -1 && !populatedLanes.Contains(_tsMainManager.lanes[lane].laneLinkLeft))
@@ -2265,10 +2265,10 @@ namespace TellaDor.Services
         {
             // After a failed search there is no lane and the target stays empty.
             if (!_laneindex.HasValue) return;
-            int lineCount = _tsMainManager.lanes[_laneindex.Value].points.Length;
+            int pointCount = _tsMainManager.lanes[_laneindex.Value].points.Length;
             // At the last point there is nothing ahead, so the target stays unchanged and the next
             // vehicle would use the same spot.
-            if (lineCount == _pointindex + 1)
+            if (pointCount == _pointindex + 1)
             {
                 return;
             }
@@ -2296,7 +2296,7 @@ namespace TellaDor.Services
             _pointindex += i;
         }
 
-        private void OnSiren(InputEventData obj)
+        private void OnSiren(InputEventData eventData)
         {
             foreach (GameObject go in _jamVehicles)
             {
