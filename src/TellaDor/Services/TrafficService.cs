@@ -525,20 +525,18 @@ namespace TellaDor.Services
         public void SpawnTrafficEntity(
             TSLaneInfo.VehicleType trafficentityType, int laneindex, out TSTrafficAI entity)
         {
-            TSTrafficAI entityTemp = TrafficSpawner.TrafficCars.First(item =>
+            entity = TrafficSpawner.TrafficCars.First(item =>
                 item.myVehicleType == trafficentityType && !item.gameObject.activeInHierarchy);
-            SpawnOnNet(entityTemp, laneindex);
-            entity = entityTemp;
+            SpawnOnNet(entity, laneindex);
         }
 
         public void SpawnTrafficEntity(
             TSLaneInfo.VehicleType trafficentityType,
             Vector3 pos, Quaternion rot, int laneIndex, int pointIndex, out TSTrafficAI entity)
         {
-            TSTrafficAI entityTemp = TrafficSpawner.TrafficCars.First(
+            entity = TrafficSpawner.TrafficCars.First(
                 item => item.myVehicleType == trafficentityType && !item.gameObject.activeInHierarchy);
-            TrafficSpawner.AddCarAtPositionWithRotation(entityTemp, pos, rot, laneIndex, pointIndex);
-            entity = entityTemp;
+            TrafficSpawner.AddCarAtPositionWithRotation(entity, pos, rot, laneIndex, pointIndex);
         }
 
         /// <summary>
@@ -941,7 +939,6 @@ namespace TellaDor.Services
         /// </summary>
         private float GetDistanceByDifficulty(TDifficulty diff)
         {
-            float result;
             float minDistance = 64f * 0.25f;
             float carReactionDistance = _vehicleService.MainVehicle.Dynamics.VehicleRigidbody.SpeedInMeterPerSecond() * 0.75f;
             float brakingDistance = _vehicleService.MainVehicle.Dynamics.TheoricalBrakingDistanceInMeters();
@@ -965,9 +962,7 @@ namespace TellaDor.Services
                     break;
             }
 
-            result = totalBrakingDistance;
-
-            return result;
+            return totalBrakingDistance;
         }
 
         /// <summary>
@@ -977,7 +972,7 @@ namespace TellaDor.Services
         /// </summary>
         private Vector2 GetDistancesByDifficulty(TDifficulty diff, CrossingEntityMovement crossingEntity)
         {
-            float speedCar, speedCrosser, time, pedestrianDistance, carDistance;
+            float speedCar, time, pedestrianDistance, carDistance;
 
             speedCar = _vehicleService.MainVehicle.Dynamics.VehicleRigidbody.SpeedInMeterPerSecond();
 
@@ -990,8 +985,7 @@ namespace TellaDor.Services
 
             carDistance = GetDistanceByDifficulty(diff);
             time = carDistance / speedCar;
-            speedCrosser = crossingEntity.kmhSpeed * 1000f / 3600f * time;
-            pedestrianDistance = speedCrosser;
+            pedestrianDistance = crossingEntity.kmhSpeed * 1000f / 3600f * time;
 
             return new Vector2(carDistance, pedestrianDistance);
         }
@@ -1015,9 +1009,7 @@ namespace TellaDor.Services
         {
             Vector3 position = _vehicleService.MainVehicle.Dynamics.VehicleTransform.Position;
             Vector3 positionQuery = _lastVehicleQuery.VehicleTransform.Position;
-            float distance = (position - positionQuery).magnitude;
-
-            return distance;
+            return (position - positionQuery).magnitude;
         }
 
         public float GetUserLaneSpeed()
@@ -1176,7 +1168,7 @@ namespace TellaDor.Services
             for (int i = 0; i < _trafficSetting.EmergencyCars.Count; i++)
             {
                 int vehiclesInScene = _trafficSetting.EmergencyCars[i].VehiclesInScene;
-                TrafficVehicleInfo.Id id = (TrafficVehicleInfo.Id)_trafficSetting.EmergencyCars[i].Id;
+                TrafficVehicleInfo.Id id = _trafficSetting.EmergencyCars[i].Id;
 
                 for (int j = 0; j < vehiclesInScene; j++)
                 {
