@@ -33,7 +33,7 @@ namespace TellaDor.Services.TrainingManager
         private IGUIService guiService;
 
         [Inject]
-        private ITrafficService trafficeService;
+        private ITrafficService trafficService;
 
         [Inject]
         private ILocalizationService localizationService;
@@ -45,7 +45,7 @@ namespace TellaDor.Services.TrainingManager
 
         private InstructionsManager instructionsManager;
 
-        private TrafficRouteManager trafficeRouteManager;
+        private TrafficRouteManager trafficRouteManager;
 
         private IVehicleTransform vehicleTransform;
 
@@ -88,7 +88,7 @@ namespace TellaDor.Services.TrainingManager
 
             if (routes.HasTrafficRoutes)
             {
-                trafficeRouteManager = new TrafficRouteManager(routes.GetTrafficRoutes(), trafficeService, coroutineService);
+                trafficRouteManager = new TrafficRouteManager(routes.GetTrafficRoutes(), trafficService, coroutineService);
             }
         }
 
@@ -97,12 +97,12 @@ namespace TellaDor.Services.TrainingManager
         /// </summary>
         public void PlayTrafficRoute(string routeName)
         {
-            trafficeRouteManager.Play(routeName);
+            trafficRouteManager.Play(routeName);
         }
 
         public void StopTrafficRoute(string routeName)
         {
-            trafficeRouteManager.Stop(routeName);
+            trafficRouteManager.Stop(routeName);
         }
 
         public override void Update()
@@ -124,7 +124,7 @@ namespace TellaDor.Services.TrainingManager
         public override void FinalizeInScene()
         {
             if (instructionsManager != null) instructionsManager.Finish();
-            if (trafficeRouteManager != null) trafficeRouteManager.Finish();
+            if (trafficRouteManager != null) trafficRouteManager.Finish();
         }
     }
 
