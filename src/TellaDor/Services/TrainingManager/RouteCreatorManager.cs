@@ -88,7 +88,7 @@ namespace TellaDor.Services.TrainingManager
                 edit = traffic.RebuildWithEditableLanes,
                 delete = () =>
                 {
-                    RemoveTrafficeRoute(traffic);
+                    RemoveTrafficRoute(traffic);
                 }
             };
             
@@ -131,7 +131,7 @@ namespace TellaDor.Services.TrainingManager
             routes.AddTraffic(newRoute);
         }
 
-        void RemoveTrafficeRoute(RouteCreator.RouteCreatorManager routeManager)
+        void RemoveTrafficRoute(RouteCreator.RouteCreatorManager routeManager)
         {
             routes.RemoveTraffic(routeManager.Route);
             trafficManagers.Remove(routeManager);
@@ -160,9 +160,9 @@ namespace TellaDor.Services.TrainingManager
         bool Unique(string name)
         {
             var count = 0;
-            foreach (var routeLane in _tmEditorGlobalService.Exercise.TrainingManagerExercise.Routes.traffic)
+            foreach (var route in _tmEditorGlobalService.Exercise.TrainingManagerExercise.Routes.traffic)
             {
-                if (routeLane.info.name.Equals(name))
+                if (route.info.name.Equals(name))
                 {
                     count++;
                 }
@@ -181,9 +181,9 @@ namespace TellaDor.Services.TrainingManager
         /// </summary>
         public int Validate()
         {
-            foreach (var routeLane in _tmEditorGlobalService.Exercise.TrainingManagerExercise.Routes.traffic)
+            foreach (var route in _tmEditorGlobalService.Exercise.TrainingManagerExercise.Routes.traffic)
             {
-                if (!Unique(routeLane.info.name))
+                if (!Unique(route.info.name))
                 {
                     return 15;
                 }
