@@ -9,7 +9,7 @@ namespace TellaDor.Services.TrainingManager
     public partial class TrainingManagerEditorFreeRouteManager
     {
         FreeRouteController.FreeRouteFactory _freeRouteFactory;
-        Vector3 _lasCamPos;
+        Vector3 _lastCamPos;
     }
 
     // The editor's confirm dialog: one open at a time; Confirm/Cancel press its buttons.

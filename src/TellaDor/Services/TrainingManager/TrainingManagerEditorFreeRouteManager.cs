@@ -23,7 +23,7 @@ namespace TellaDor.Services.TrainingManager {
 		[InjectOptional]   private          TMRuntimeDialog                     _tmRuntimeDialog;
 		[InjectOptional]   private          IOrchestrator                       _orchestrator;
 		[InjectOptional]   private          ILocalizationService                _localizationService;
-		[InjectOptional]   private          IAWSCameraService                   _logicCamera;
+		[InjectOptional]   private          IAWSCameraService                   _cameraService;
 		[InjectOptional]   private          FreeRoutesInstaller.FreeRouteSettings _settings;
 		[HideInInspector] public            FreeRouteNode                      _selectedNode;
 		public                              List<FreeRouteController>          _freeRoutes;
@@ -274,7 +274,7 @@ namespace TellaDor.Services.TrainingManager {
 			if (_cam.IsNotNull()) {
 				// Line renderers are rebuilt once, on the first frame the camera is still after it
 				// has moved, not on every frame of the movement.
-				if (_isCameraMoving && _lasCamPos == _cam.transform.position) {
+				if (_isCameraMoving && _lastCamPos == _cam.transform.position) {
 					_freeRoutes.ForEach(route => {
 						if (route.floorPath.IsNotNull()) {
 							route.RouteLineRendererSet();
@@ -283,13 +283,13 @@ namespace TellaDor.Services.TrainingManager {
 				}
 				// Order matters: the moving flag is computed against the previous frame's position
 				// before that position is overwritten.
-				_isCameraMoving = _lasCamPos != _cam.transform.position;
-				_lasCamPos      = _cam.transform.position;
+				_isCameraMoving = _lastCamPos != _cam.transform.position;
+				_lastCamPos     = _cam.transform.position;
 			}
 		}
 
 		public void InitializeInScene() {
-			_cam = _logicCamera.MainCamera.GetComponentInChildren<Camera>();
+			_cam = _cameraService.MainCamera.GetComponentInChildren<Camera>();
 			for (int i = 0; i < _freeRoutes.Count; i++) {
 				_freeRoutes[i].EditionStatus = true;
 				foreach (var settings in _freeRoutes[i].routeData.nodeSettingsSerializable) {
