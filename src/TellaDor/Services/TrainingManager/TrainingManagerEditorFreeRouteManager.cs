@@ -104,9 +104,8 @@ namespace TellaDor.Services.TrainingManager {
 					return;
 				}
 				_createFreeRouteNodeOnClick = false;
-				var frc = underEditModeRoute;
-				if (frc != null) {
-					frc.EditionStatus = false;
+				if (underEditModeRoute != null) {
+					underEditModeRoute.EditionStatus = false;
 				}
 			}
 		}
@@ -189,7 +188,7 @@ namespace TellaDor.Services.TrainingManager {
 
 		public void ShowDialog(string title, string subtitle,
 							   string content, Action confirm, Action cancel) {
-			_tmRuntimeDialog.ShowDialog(title, subtitle, content, confirm, cancel);
+			_tmRuntimeDialog.ShowDialog(title, subtitle, cancelText, confirm, cancel);
 		}
 
 		public void DeleteFreeRoute(FreeRouteController frc) {
@@ -386,9 +385,7 @@ namespace TellaDor.Services.TrainingManager {
 		}
 
 		public FreeRouteController GetFrcFromSelectedNodeTransform() {
-			var selectedRoute = _freeRoutes.Find(route => route.routeData.id == GetRouteIdFromSelectedNode());
-
-			return selectedRoute;
+			return _freeRoutes.Find(route => route.routeData.id == GetRouteIdFromSelectedNode());
 		}
 
 		public void SetRouteName(FreeRouteController frc, string name) {
