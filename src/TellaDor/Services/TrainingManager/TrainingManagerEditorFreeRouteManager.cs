@@ -188,7 +188,7 @@ namespace TellaDor.Services.TrainingManager {
 
 		public void ShowDialog(string title, string subtitle,
 							   string content, Action confirm, Action cancel) {
-			_tmRuntimeDialog.ShowDialog(title, subtitle, cancelText, confirm, cancel);
+			_tmRuntimeDialog.ShowDialog(title, subtitle, content, confirm, cancel);
 		}
 
 		public void DeleteFreeRoute(FreeRouteController frc) {
@@ -197,8 +197,8 @@ namespace TellaDor.Services.TrainingManager {
 			var confirm    = new Action(() => DeleteConfirm(frc));
 			var cancel     = new Action(_tmRuntimeDialog.Close);
 			// This empty string is passed as the dialog content argument.
-			var cancelText = "";
-			ShowDialog(title, subtitle, cancelText, confirm, cancel);
+			var content    = "";
+			ShowDialog(title, subtitle, content, confirm, cancel);
 		}
 
 		public void CreateFreeRouteNode(FreeRouteController freeRoute, Vector3 pos) {
