@@ -194,9 +194,8 @@ namespace TellaDor.Services.TrainingManager
         {
             // Takes the parent directory name of the exercise file. For example,
             // "C:\\TM\\Ex1\\file.tm" gives "Ex1".
-            var path = Path.GetDirectoryName(context.GetVariableValue<string>("TMFilePath")).Split('\\', '/');
-            var folderName = path.Last();
-            return folderName;
+            var folders = Path.GetDirectoryName(context.GetVariableValue<string>("TMFilePath")).Split('\\', '/');
+            return folders.Last();
         }
 
         /// <summary>
