@@ -213,8 +213,7 @@ namespace TellaDor.Services.VR
         /// <returns><c>true</c>, if VR was enabled, <c>false</c> otherwise.</returns>
         public bool IsVR()
         {
-            bool isVR = XRDevice.isPresent;
-            return isVR;
+            return XRDevice.isPresent;
         }
 
         public void DebugBaseStations(bool debug)
