@@ -50,7 +50,7 @@ namespace TellaDor.Services.TrainingManager
                 .Select(type => (Activator.CreateInstance(type)) as BaseTrainingManagerStep)
                 .Where(step => step.ShouldAddStep(exerciseConfiguration))
                 .OrderBy(step => step.GetOrder())
-                .ToDictionary(obj => obj.GetType(), obj => obj);
+                .ToDictionary(step => step.GetType(), step => step);
 
             // Inject dependencies
             foreach (var step in steps.Values)
