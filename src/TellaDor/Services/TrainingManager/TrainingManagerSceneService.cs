@@ -267,18 +267,18 @@ namespace TellaDor.Services.TrainingManager
         /// </summary>
         public string GetReportVariable(string key)
         {
-            var cachedResult = string.Empty;
+            var value = string.Empty;
 
             if (reportVariables.ContainsKey(key))
             {
-                cachedResult = reportVariables[key];
+                value = reportVariables[key];
             }
             else
             {
                 UnityEngine.Debug.LogError("Could not get the value for variable '" + key + "'. Returning 0.");
             }
 
-            return cachedResult;
+            return value;
         }
 
         public Dictionary<string, string> GetReportVariables()
@@ -289,9 +289,9 @@ namespace TellaDor.Services.TrainingManager
 
         public void RemoveReportVariable(string key)
         {
-            var r = reportVariables.Remove(key);
+            var removed = reportVariables.Remove(key);
 
-            if (r == false)
+            if (removed == false)
             {
                 UnityEngine.Debug.LogError("Could not remove variable '" + key + "'");
             }
