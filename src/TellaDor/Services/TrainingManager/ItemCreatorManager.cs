@@ -123,15 +123,15 @@ namespace TellaDor.Services.TrainingManager
             var registrableIdentity = prefabBase.GetComponentInChildren<RegistrableIdentity>();
             // The GUID is null when the prefab has no RegistrableIdentity. Rotation and scale are
             // read from the prefab, not from the placed object.
-            int _id = assetManager[itemType].AddOrModify(prefabBase.name, registrableIdentity?.GUID, ground, prefabBase.transform.localRotation.eulerAngles,
+            int id = assetManager[itemType].AddOrModify(prefabBase.name, registrableIdentity?.GUID, ground, prefabBase.transform.localRotation.eulerAngles,
                 prefabBase.transform.localScale);
-            AddOptionsPanel(panelPrefab, _id, newObject.transform);
+            AddOptionsPanel(panelPrefab, id, newObject.transform);
             newObject.AddComponent<ShowOptionsPanelOnClick>();
             InstantiateDescriptors(newObject);
             var specialComponents = newObject.GetComponentInChildren<TMSpecialComponents>();
             specialComponents?.AddComponents();
             assetManager[itemType].AddObject(newObject);
-            return _id;
+            return id;
         }
         
         /// <summary>
