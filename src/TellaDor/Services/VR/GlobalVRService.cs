@@ -50,11 +50,11 @@ namespace TellaDor.Services.VR
             _configuration = configuration;
             ServiceName = "GlobalVRService";
 
-            int res;
+            int usesVrSetting;
             // A missing key leaves VR disabled. Any nonzero value enables it.
-            if (_configuration.TryGetValue("Configuration_Uses_VR", out res))
+            if (_configuration.TryGetValue("Configuration_Uses_VR", out usesVrSetting))
             {
-                VREnabled = (res == 0) ? false : true;
+                VREnabled = (usesVrSetting == 0) ? false : true;
             }
 
             // Without VR, the coroutine service is never stored, so later VR-only members must not
@@ -259,11 +259,11 @@ namespace TellaDor.Services.VR
 
         private bool ConfigUsesLeapMotion()
         {
-            int res;
+            int usesLeapSetting;
             bool usesLeap = false;
-            if (_configuration.TryGetValue("Configuration_Uses_LeapMotion", out res))
+            if (_configuration.TryGetValue("Configuration_Uses_LeapMotion", out usesLeapSetting))
             {
-                usesLeap = (res == 0) ? false : true;
+                usesLeap = (usesLeapSetting == 0) ? false : true;
             }
 
             return usesLeap;
