@@ -154,7 +154,7 @@ namespace TellaDor.Services.VR
         }
 
 
-        private bool OnAcceptPopup(string arg)
+        private bool OnAcceptPopup(string button)
         {
             // The head position is recentered before readiness is reported, so dependents start
             // from a stationary, recentered origin.
