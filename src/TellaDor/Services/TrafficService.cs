@@ -230,7 +230,7 @@ namespace TellaDor.Services
         private List<GameObject> _crossingEntities = new List<GameObject>();
         private GameObject _crash, _brokenCar, _overtakingVehicle;
         private List<GameObject> _jamVehicles = new List<GameObject>();
-        private int index;
+        private int jamVehiclesPlaced;
         private Dictionary<TrafficComponentType, TrafficComponentReady> _trafficComponentsReady = new Dictionary<TrafficComponentType, TrafficComponentReady>();
         private Dictionary<TrafficVehicleInfo.Id, List<TSTrafficAI>> runtimePool = new Dictionary<TrafficVehicleInfo.Id, List<TSTrafficAI>>();
 
@@ -401,8 +401,7 @@ namespace TellaDor.Services
             InitializeLightsManager();
             _levelCrossings = FindObjectsOfType<LevelCrossingDescriptor>();
             LocalizeSpeeds();
-            // 397 is the Rewired action id that triggers OnSiren.
-            _inputService.SubscribeButtonPressed(OnSiren, 397);
+            _inputService.SubscribeButtonPressed(OnSiren, RewiredActions.Siren);
             NetInitialize();
             
 
@@ -526,20 +525,18 @@ namespace TellaDor.Services
         public void SpawnTrafficEntity(
             TSLaneInfo.VehicleType trafficentityType, int laneindex, out TSTrafficAI entity)
         {
-            TSTrafficAI entityTemp = TrafficSpawner.TrafficCars.First(item =>
+            entity = TrafficSpawner.TrafficCars.First(item =>
                 item.myVehicleType == trafficentityType && !item.gameObject.activeInHierarchy);
-            SpawnOnNet(entityTemp, laneindex);
-            entity = entityTemp;
+            SpawnOnNet(entity, laneindex);
         }
 
         public void SpawnTrafficEntity(
             TSLaneInfo.VehicleType trafficentityType,
             Vector3 pos, Quaternion rot, int laneIndex, int pointIndex, out TSTrafficAI entity)
         {
-            TSTrafficAI entityTemp = TrafficSpawner.TrafficCars.First(
+            entity = TrafficSpawner.TrafficCars.First(
                 item => item.myVehicleType == trafficentityType && !item.gameObject.activeInHierarchy);
-            TrafficSpawner.AddCarAtPositionWithRotation(entityTemp, pos, rot, laneIndex, pointIndex);
-            entity = entityTemp;
+            TrafficSpawner.AddCarAtPositionWithRotation(entity, pos, rot, laneIndex, pointIndex);
         }
 
         /// <summary>
@@ -942,33 +939,30 @@ namespace TellaDor.Services
         /// </summary>
         private float GetDistanceByDifficulty(TDifficulty diff)
         {
-            float result;
             float minDistance = 64f * 0.25f;
             float carReactionDistance = _vehicleService.MainVehicle.Dynamics.VehicleRigidbody.SpeedInMeterPerSecond() * 0.75f;
             float brakingDistance = _vehicleService.MainVehicle.Dynamics.TheoricalBrakingDistanceInMeters();
-            float totalBreakingDistance = carReactionDistance + brakingDistance;
+            float totalBrakingDistance = carReactionDistance + brakingDistance;
 
-            if (totalBreakingDistance <= minDistance)
+            if (totalBrakingDistance <= minDistance)
             {
-                totalBreakingDistance = minDistance;
+                totalBrakingDistance = minDistance;
             }
 
             switch (diff)
             {
                 case TDifficulty.Easy:
-                    totalBreakingDistance += totalBreakingDistance * 2f;
+                    totalBrakingDistance += totalBrakingDistance * 2f;
                     break;
                 case TDifficulty.Medium:
-                    totalBreakingDistance += totalBreakingDistance * 0.2f;
+                    totalBrakingDistance += totalBrakingDistance * 0.2f;
                     break;
                 case TDifficulty.Hard:
-                    totalBreakingDistance -= totalBreakingDistance * 0.2f;
+                    totalBrakingDistance -= totalBrakingDistance * 0.2f;
                     break;
             }
 
-            result = totalBreakingDistance;
-
-            return result;
+            return totalBrakingDistance;
         }
 
         /// <summary>
@@ -978,7 +972,7 @@ namespace TellaDor.Services
         /// </summary>
         private Vector2 GetDistancesByDifficulty(TDifficulty diff, CrossingEntityMovement crossingEntity)
         {
-            float speedCar, speedCrosser, time, pedestrianDistance, carDistance;
+            float speedCar, time, pedestrianDistance, carDistance;
 
             speedCar = _vehicleService.MainVehicle.Dynamics.VehicleRigidbody.SpeedInMeterPerSecond();
 
@@ -991,8 +985,7 @@ namespace TellaDor.Services
 
             carDistance = GetDistanceByDifficulty(diff);
             time = carDistance / speedCar;
-            speedCrosser = crossingEntity.kmhSpeed * 1000f / 3600f * time;
-            pedestrianDistance = speedCrosser;
+            pedestrianDistance = crossingEntity.kmhSpeed * 1000f / 3600f * time;
 
             return new Vector2(carDistance, pedestrianDistance);
         }
@@ -1016,9 +1009,7 @@ namespace TellaDor.Services
         {
             Vector3 position = _vehicleService.MainVehicle.Dynamics.VehicleTransform.Position;
             Vector3 positionQuery = _lastVehicleQuery.VehicleTransform.Position;
-            float distance = (position - positionQuery).magnitude;
-
-            return distance;
+            return (position - positionQuery).magnitude;
         }
 
         public float GetUserLaneSpeed()
@@ -1177,7 +1168,7 @@ namespace TellaDor.Services
             for (int i = 0; i < _trafficSetting.EmergencyCars.Count; i++)
             {
                 int vehiclesInScene = _trafficSetting.EmergencyCars[i].VehiclesInScene;
-                TrafficVehicleInfo.Id id = (TrafficVehicleInfo.Id)_trafficSetting.EmergencyCars[i].Id;
+                TrafficVehicleInfo.Id id = _trafficSetting.EmergencyCars[i].Id;
 
                 for (int j = 0; j < vehiclesInScene; j++)
                 {
@@ -1373,16 +1364,16 @@ namespace TellaDor.Services
             StartCoroutine(FindVehicleBehind());
         }
 
-        protected void OnLaneInfoForcedUpdating(LaneChangedEventArgs obj)
+        protected void OnLaneInfoForcedUpdating(LaneChangedEventArgs laneChangedEventArgs)
         {
             // The lane info is only refreshed when UpdatedLaneInfo has subscribers.
             if (UpdatedLaneInfo != null)
             {
-                _currentLaneInfo.Id = obj.Lane;
-                _currentLaneInfo.Lane = _tsMainManager.lanes[obj.Lane];
-                _currentLaneInfo.LaneDirection = obj.LaneDirection;
+                _currentLaneInfo.Id = laneChangedEventArgs.Lane;
+                _currentLaneInfo.Lane = _tsMainManager.lanes[laneChangedEventArgs.Lane];
+                _currentLaneInfo.LaneDirection = laneChangedEventArgs.LaneDirection;
                 _currentLaneInfo.AllowedVehicleTypes = GetVehicleTypesFromLaneInfo(_currentLaneInfo.Lane);
-                _currentLaneInfo.Connector = (obj.Connector != -1) ? _tsMainManager.lanes[obj.Lane].connectors[obj.Connector] : null;
+                _currentLaneInfo.Connector = (laneChangedEventArgs.Connector != -1) ? _tsMainManager.lanes[laneChangedEventArgs.Lane].connectors[laneChangedEventArgs.Connector] : null;
 
                 UpdatedLaneInfo(_currentLaneInfo);
             }
@@ -1481,11 +1472,11 @@ namespace TellaDor.Services
 
         #region traffic entities
 
-        private void OnEmergencySpawn(List<GameObject> GOList)
+        private void OnEmergencySpawn(List<GameObject> vehicles)
         {
             GameObject vehicle = null;
 
-            foreach (GameObject vehicleGO in GOList)
+            foreach (GameObject vehicleGO in vehicles)
             {
                 if (vehicleGO.transform.parent == _emergencyContainer.transform)
                 {
@@ -1611,16 +1602,16 @@ namespace TellaDor.Services
             // Collects every flag value set on the lane's vehicleType mask.
             Array values = Enum.GetValues(typeof(TSLaneInfo.VehicleType));
 
-            List<TSLaneInfo.VehicleType> typesVehicleTypes = new List<TSLaneInfo.VehicleType>();
+            List<TSLaneInfo.VehicleType> vehicleTypes = new List<TSLaneInfo.VehicleType>();
             for (int i = 0; i < values.Length; i++)
             {
                 if (lane.vehicleType.HasValue(values.GetValue(i)))
                 {
-                    typesVehicleTypes.Add((TSLaneInfo.VehicleType)values.GetValue(i));
+                    vehicleTypes.Add((TSLaneInfo.VehicleType)values.GetValue(i));
                 }
             }
 
-            return typesVehicleTypes;
+            return vehicleTypes;
         }
 
         #endregion
@@ -2070,13 +2061,13 @@ namespace TellaDor.Services
             }
         }
 
-        private void OnSlowVehicleSpawn(GameObject gameObject)
+        private void OnSlowVehicleSpawn(GameObject vehicle)
         {
-            gameObject.SetActive(false);
-            TrafficSpawner.AddCarAtPositionWithRotation(gameObject.GetComponent<JALTALORTrafficAI>(), _targetposition.Value, _targetrotation.Value, _laneindex.Value, _pointindex.Value);
-            gameObject.transform.parent = _spawnedEntitiesContainer.transform;
-            gameObject.SetActive(true);
-            gameObject.GetComponent<TrafficParticleEmmiter>().Initialize();
+            vehicle.SetActive(false);
+            TrafficSpawner.AddCarAtPositionWithRotation(vehicle.GetComponent<JALTALORTrafficAI>(), _targetposition.Value, _targetrotation.Value, _laneindex.Value, _pointindex.Value);
+            vehicle.transform.parent = _spawnedEntitiesContainer.transform;
+            vehicle.SetActive(true);
+            vehicle.GetComponent<TrafficParticleEmmiter>().Initialize();
         }
 
         private void EnableOvertakingVehicle(GameObject go)
@@ -2151,7 +2142,7 @@ namespace TellaDor.Services
             ResetJamVehicles();
             _jamVehicles.Clear();
 
-            index = 0;
+            jamVehiclesPlaced = 0;
             // The 0.2 s delay gives the removal time to take effect before the jam lanes are
             // picked.
             Invoke("CreateTrafficJamDelayed", 0.2f);
@@ -2189,7 +2180,7 @@ namespace TellaDor.Services
         private IEnumerator CoroutineSpawn()
         {
             // Activation goes from the last placed vehicle back to the first, one every 0.05 s.
-            for (int i = index - 1; i >= 0; i--)
+            for (int i = jamVehiclesPlaced - 1; i >= 0; i--)
             {
                 _jamVehicles[i].gameObject.SetActive(true);
                 yield return new WaitForSeconds(0.05f);
@@ -2204,7 +2195,7 @@ namespace TellaDor.Services
         public void PopulateLane(int lane)
         {
             float distance = 20f;
-            int origenLane = lane;
+            int originLane = lane;
             int loops = 0;
             bool rightLaneDone = false;
 
@@ -2223,7 +2214,7 @@ namespace TellaDor.Services
                     {
                         int entityIndex = TrafficSpawner.GetNextCarFarIndexNotPedestrian();
                         EnableJamVehicle(TrafficSpawner.trafficCars[entityIndex].gameObject);
-                        index++;
+                        jamVehiclesPlaced++;
                     }
                     else
                     {
@@ -2245,7 +2236,7 @@ namespace TellaDor.Services
                     }
 
                     rightLaneDone = true;
-                    lane = origenLane;
+                    lane = originLane;
                 }
 
                 if (_tsMainManager.lanes[lane].laneLinkLeft != -1 && !populatedLanes.Contains(_tsMainManager.lanes[lane].laneLinkLeft))
@@ -2266,10 +2257,10 @@ namespace TellaDor.Services
         {
             // After a failed search there is no lane and the target stays empty.
             if (!_laneindex.HasValue) return;
-            int lineCount = _tsMainManager.lanes[_laneindex.Value].points.Length;
+            int pointCount = _tsMainManager.lanes[_laneindex.Value].points.Length;
             // At the last point there is nothing ahead, so the target stays unchanged and the next
             // vehicle would use the same spot.
-            if (lineCount == _pointindex + 1)
+            if (pointCount == _pointindex + 1)
             {
                 return;
             }
@@ -2297,7 +2288,7 @@ namespace TellaDor.Services
             _pointindex += i;
         }
 
-        private void OnSiren(InputEventData obj)
+        private void OnSiren(InputEventData eventData)
         {
             foreach (GameObject go in _jamVehicles)
             {

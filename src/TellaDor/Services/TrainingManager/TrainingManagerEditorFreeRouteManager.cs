@@ -23,7 +23,7 @@ namespace TellaDor.Services.TrainingManager {
 		[InjectOptional]   private          TMRuntimeDialog                     _tmRuntimeDialog;
 		[InjectOptional]   private          IOrchestrator                       _orchestrator;
 		[InjectOptional]   private          ILocalizationService                _localizationService;
-		[InjectOptional]   private          IAWSCameraService                   _logicCamera;
+		[InjectOptional]   private          IAWSCameraService                   _cameraService;
 		[InjectOptional]   private          FreeRoutesInstaller.FreeRouteSettings _settings;
 		[HideInInspector] public            FreeRouteNode                      _selectedNode;
 		public                              List<FreeRouteController>          _freeRoutes;
@@ -104,9 +104,8 @@ namespace TellaDor.Services.TrainingManager {
 					return;
 				}
 				_createFreeRouteNodeOnClick = false;
-				var frc = underEditModeRoute;
-				if (frc != null) {
-					frc.EditionStatus = false;
+				if (underEditModeRoute != null) {
+					underEditModeRoute.EditionStatus = false;
 				}
 			}
 		}
@@ -198,8 +197,8 @@ namespace TellaDor.Services.TrainingManager {
 			var confirm    = new Action(() => DeleteConfirm(frc));
 			var cancel     = new Action(_tmRuntimeDialog.Close);
 			// This empty string is passed as the dialog content argument.
-			var cancelText = "";
-			ShowDialog(title, subtitle, cancelText, confirm, cancel);
+			var content    = "";
+			ShowDialog(title, subtitle, content, confirm, cancel);
 		}
 
 		public void CreateFreeRouteNode(FreeRouteController freeRoute, Vector3 pos) {
@@ -274,7 +273,7 @@ namespace TellaDor.Services.TrainingManager {
 			if (_cam.IsNotNull()) {
 				// Line renderers are rebuilt once, on the first frame the camera is still after it
 				// has moved, not on every frame of the movement.
-				if (_isCameraMoving && _lasCamPos == _cam.transform.position) {
+				if (_isCameraMoving && _lastCamPos == _cam.transform.position) {
 					_freeRoutes.ForEach(route => {
 						if (route.floorPath.IsNotNull()) {
 							route.RouteLineRendererSet();
@@ -283,13 +282,13 @@ namespace TellaDor.Services.TrainingManager {
 				}
 				// Order matters: the moving flag is computed against the previous frame's position
 				// before that position is overwritten.
-				_isCameraMoving = _lasCamPos != _cam.transform.position;
-				_lasCamPos      = _cam.transform.position;
+				_isCameraMoving = _lastCamPos != _cam.transform.position;
+				_lastCamPos     = _cam.transform.position;
 			}
 		}
 
 		public void InitializeInScene() {
-			_cam = _logicCamera.MainCamera.GetComponentInChildren<Camera>();
+			_cam = _cameraService.MainCamera.GetComponentInChildren<Camera>();
 			for (int i = 0; i < _freeRoutes.Count; i++) {
 				_freeRoutes[i].EditionStatus = true;
 				foreach (var settings in _freeRoutes[i].routeData.nodeSettingsSerializable) {
@@ -386,9 +385,7 @@ namespace TellaDor.Services.TrainingManager {
 		}
 
 		public FreeRouteController GetFrcFromSelectedNodeTransform() {
-			var selectedRoute = _freeRoutes.Find(route => route.routeData.id == GetRouteIdFromSelectedNode());
-
-			return selectedRoute;
+			return _freeRoutes.Find(route => route.routeData.id == GetRouteIdFromSelectedNode());
 		}
 
 		public void SetRouteName(FreeRouteController frc, string name) {
