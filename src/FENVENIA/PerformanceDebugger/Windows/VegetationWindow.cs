@@ -127,8 +127,7 @@ namespace FENVENIA.PerformanceDebugger.Windows
                 {
                     // The MonoBehaviour enabled flag stops the system's Unity callbacks without
                     // destroying it.
-                    MonoBehaviour mono = cur;
-                    mono.enabled = !mono.enabled;
+                    cur.enabled = !cur.enabled;
                 }
             }
 
